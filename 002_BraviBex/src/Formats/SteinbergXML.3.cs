@@ -1,0 +1,601 @@
+using BraviBex.Model;
+using System;
+using System.Net;
+using System.Xml.XPath;
+
+namespace BraviBex.Formats
+{
+    public partial class SteinbergXML : Project
+    {
+        /// <summary>
+        /// Walks the children of one track node and adds each audio event found to audioEventInfos.
+        /// Start and length values found on sibling elements are applied to events that follow
+        /// them, and each event is stamped with the track's name and index.
+        /// </summary>
+        private void ParseTrackEvents(XPathNodeIterator PTChildren, SteinbergXML.AudioTrackInfo CurrTrack)
+        {
+            SteinbergXML.AudioEventInfo Track_XML_Type = new SteinbergXML.AudioEventInfo();
+            double EventStart = 0d;
+            double EventLength = 0d;
+            try
+            {
+                XPathNodeIterator @member1 = PTChildren.Current.SelectChildren(XPathNodeType.Element);
+                while ((@member1.MoveNext()))
+                {
+                    string CurrName;
+                    string MemberID;
+                    string CurrText;
+                    string MmbrCommaSprtDttPrpty2;
+                    string Value;
+                    // Elements without attributes get empty keys, so they never match any of the
+                    // branches below.
+                    if (@member1.Current.HasAttributes)
+                    {
+                        CurrName = @member1.Current.Name.ToLower();
+                        MemberID = @member1.Current.GetAttribute(StringTable.Strings.Lookup(138188), "").ToUpper();
+                        CurrText = @member1.Current.GetAttribute(StringTable.Strings.Lookup(138200), "");
+                        MmbrCommaSprtDttPrpty2 = @member1.Current.GetAttribute(StringTable.Strings.Lookup(138214), "").ToUpper();
+                        Value = @member1.Current.GetAttribute(StringTable.Strings.Lookup(138228), "");
+                    }
+                    else
+                    {
+                        CurrName = string.Empty;
+                        MemberID = string.Empty;
+                        CurrText = string.Empty;
+                        MmbrCommaSprtDttPrpty2 = string.Empty;
+                        Value = string.Empty;
+                    }
+
+                    if (CurrName == StringTable.Strings.Lookup(138236) && MemberID == StringTable.Strings.Lookup(138250))
+                    {
+                        EventStart = HelperMethods.ConvertStringToDouble(CurrText);
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(138264) && MemberID == StringTable.Strings.Lookup(138278))
+                    {
+                        EventLength = HelperMethods.ConvertStringToDouble(CurrText);
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(138294) && MmbrCommaSprtDttPrpty2 == StringTable.Strings.Lookup(138304))
+                    {
+                        string mCrnt2AttrbName, mCrnt5InrTxtNm, mCrnt6MmbrCS1strg_BeforeComma, mCrnt7IDltrlType_MmmbrSpprtdTyps, mCrnt8MmbrCmmSprtID2;
+                        XPathNodeIterator mCrnt1XPthNdLocalNode = @member1.Current.SelectChildren(XPathNodeType.Element);
+                        while ((mCrnt1XPthNdLocalNode.MoveNext()))
+                        {
+                            mCrnt2AttrbName = mCrnt1XPthNdLocalNode.Current.Name.ToLower();
+                            if ((mCrnt1XPthNdLocalNode.Current.HasAttributes))
+                            {
+                                mCrnt5InrTxtNm = mCrnt1XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138328), "").ToUpper();
+                                mCrnt6MmbrCS1strg_BeforeComma = mCrnt1XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138340), "");
+                                mCrnt7IDltrlType_MmmbrSpprtdTyps = mCrnt1XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138354), "").ToUpper();
+                                mCrnt8MmbrCmmSprtID2 = mCrnt1XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138368), "");
+                            }
+                            else
+                            {
+                                mCrnt2AttrbName = string.Empty;
+                                mCrnt5InrTxtNm = string.Empty;
+                                mCrnt6MmbrCS1strg_BeforeComma = string.Empty;
+                                mCrnt7IDltrlType_MmmbrSpprtdTyps = string.Empty;
+                                mCrnt8MmbrCmmSprtID2 = string.Empty;
+                            }
+                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(138376) && mCrnt5InrTxtNm == StringTable.Strings.Lookup(138392))
+                            {
+                                Track_XML_Type.FilePath = mCrnt6MmbrCS1strg_BeforeComma;
+                            }
+                            else if (mCrnt2AttrbName == StringTable.Strings.Lookup(138404) && mCrnt5InrTxtNm == StringTable.Strings.Lookup(138416))
+                            {
+                                XPathNodeIterator mCrnt9XPthNdLocalNode = mCrnt1XPthNdLocalNode.Current.SelectChildren(XPathNodeType.Element);
+                                string mCrnt10AttrbName = string.Empty;
+                                while ((mCrnt9XPthNdLocalNode.MoveNext()))
+                                {
+                                    mCrnt10AttrbName = mCrnt9XPthNdLocalNode.Current.Name.ToLower();
+                                    string mCrnt11MmbNxtCmmSprtID1, mCrnt12MmbrCSt2_BfrCmm, mCrnt13MmbNxtCmaText2, mCrnt14MmbrCmaSep1_AftrCmma;
+                                    if ((mCrnt9XPthNdLocalNode.Current.HasAttributes))
+                                    {
+                                        mCrnt11MmbNxtCmmSprtID1 = mCrnt9XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138432), "").ToUpper();
+                                        mCrnt12MmbrCSt2_BfrCmm = mCrnt9XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138444), "");
+                                        mCrnt13MmbNxtCmaText2 = mCrnt9XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138458), "").ToUpper();
+                                        mCrnt14MmbrCmaSep1_AftrCmma = mCrnt9XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138472), "");
+                                    }
+                                    else
+                                    {
+                                        mCrnt10AttrbName = string.Empty;
+                                        mCrnt11MmbNxtCmmSprtID1 = string.Empty;
+                                        mCrnt12MmbrCSt2_BfrCmm = string.Empty;
+                                        mCrnt13MmbNxtCmaText2 = string.Empty;
+                                        mCrnt14MmbrCmaSep1_AftrCmma = string.Empty;
+                                    }
+
+                                    if (mCrnt10AttrbName == StringTable.Strings.Lookup(138480) && mCrnt13MmbNxtCmaText2 == StringTable.Strings.Lookup(138490))
+                                    {
+                                        // Track_XML_Type is replaced for every event found, so the
+                                        // instance created at the top of the method keeps only a
+                                        // file path that no later event uses.
+                                        Track_XML_Type = ParseTrackEvent(mCrnt9XPthNdLocalNode);
+                                        if (Track_XML_Type != null)
+                                        {
+                                            // Start is added to EventStart from sibling elements
+                                            // already read in this loop, so only a start element
+                                            // that comes before the event node is applied; one
+                                            // that comes after leaves the offset at its earlier
+                                            // value, 0 at first.
+                                            Track_XML_Type.Start += EventStart;
+                                            // Length from the enclosing element replaces whatever
+                                            // ParseTrackEvent read from the event itself. Like
+                                            // EventStart, it must appear earlier among the
+                                            // siblings to take effect.
+                                            Track_XML_Type.Length = EventLength;
+                                            Track_XML_Type.Name = CurrTrack.Name;
+                                            Track_XML_Type.TrackNr = CurrTrack.Index;
+                                            // The event Id comes from the wrapper element's
+                                            // attribute, replacing the one read inside
+                                            // ParseTrackEvent.
+                                            Track_XML_Type.Id = HelperMethods.ConvertStringToLong(mCrnt14MmbrCmaSep1_AftrCmma);
+                                            audioEventInfos.Add(Track_XML_Type);
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Fire_WriteLog(this, StringTable.Strings.Lookup(138516), true);
+                Fire_WriteLog(this, ex.Message, true);
+            }
+        }
+
+        /// <summary>
+        /// Builds one event from the children of the current node. It also adds the clips,
+        /// automation lanes and nested parts it finds to the shared lists as a side effect. It
+        /// returns null on any exception.
+        /// </summary>
+        private SteinbergXML.AudioEventInfo ParseTrackEvent(XPathNodeIterator PTChildren)
+        {
+            string CurrName = string.Empty;
+            string Name = string.Empty;
+            string Text = string.Empty;
+            string Mmbr_Cma_Spr_Dtt_Properties2 = string.Empty;
+            string iMmbr_Cma_Spr_Dtt_VALUE2 = string.Empty;
+            try
+            {
+                SteinbergXML.AudioEventInfo Track_XML_Type = new SteinbergXML.AudioEventInfo();
+                // Index is taken from the shared list's count when the event is created, before
+                // any nested parts below are added. Nested parts and the parent event therefore
+                // get their indexes in creation order, not list order.
+                Track_XML_Type.Index = audioEventInfos.Count + 1;
+                XPathNodeIterator i_member1 = PTChildren.Current.SelectChildren(XPathNodeType.Element);
+                while ((i_member1.MoveNext()))
+                {
+                    Name = string.Empty;
+                    Text = string.Empty;
+                    CurrName = i_member1.Current.Name.ToLower();
+                    if ((i_member1.Current.HasAttributes))
+                    {
+                        Name = i_member1.Current.GetAttribute(StringTable.Strings.Lookup(138590), "").ToUpper();
+                        Text = i_member1.Current.GetAttribute(StringTable.Strings.Lookup(138602), "");
+                        Mmbr_Cma_Spr_Dtt_Properties2 = i_member1.Current.GetAttribute(StringTable.Strings.Lookup(138616), "").ToUpper();
+                        iMmbr_Cma_Spr_Dtt_VALUE2 = i_member1.Current.GetAttribute(StringTable.Strings.Lookup(138630), "");
+                    }
+                    else
+                    {
+                        Name = string.Empty;
+                        Text = string.Empty;
+                        Mmbr_Cma_Spr_Dtt_Properties2 = string.Empty;
+                        iMmbr_Cma_Spr_Dtt_VALUE2 = string.Empty;
+                    }
+
+                    Track_XML_Type.Id = HelperMethods.ConvertStringToLong(iMmbr_Cma_Spr_Dtt_VALUE2);
+
+                    if (CurrName == StringTable.Strings.Lookup(138638) && Name == StringTable.Strings.Lookup(138652))
+                    {
+                        // The sign is dropped before scaling, so a negative stored start ends up
+                        // positive. For example, "-1.25" becomes 1250. Rounding to 9 decimals
+                        // removes floating-point noise added by the multiply.
+                        Track_XML_Type.Start = Math.Abs(HelperMethods.ConvertStringToDouble(Text));
+                        Track_XML_Type.Start *= 1000;
+                        Track_XML_Type.Start = Math.Round(Track_XML_Type.Start, 9);
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(138666) && Name == StringTable.Strings.Lookup(138680))
+                    {
+                        Track_XML_Type.Length = HelperMethods.ConvertStringToDouble(Text);
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(138696) && Name == StringTable.Strings.Lookup(138710))
+                    {
+                        Track_XML_Type.Offset = HelperMethods.ConvertStringToDouble(Text);
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(138726) && Name == StringTable.Strings.Lookup(138740))
+                    {
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(138762) && Name == StringTable.Strings.Lookup(138772))
+                    {
+                        // Channel and priority use Convert. A malformed value therefore discards
+                        // the entire event through the catch block instead of leaving a default.
+                        Track_XML_Type.Channel = Convert.ToInt32(Text);
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(138792) && Name == StringTable.Strings.Lookup(138802))
+                    {
+                        Track_XML_Type.Priority = Convert.ToInt16(Text);
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(138822) && Name == StringTable.Strings.Lookup(138836))
+                    {
+                        Track_XML_Type.Gain = HelperMethods.ConvertStringToDouble(Text);
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(138852) && Name == StringTable.Strings.Lookup(138868))
+                    {
+                        // The decodeHtml switch chooses whether entity-encoded text is decoded
+                        // before it is stored. The same switch governs the clip name, path and
+                        // format in ParseAudioClip.
+                        if (!decodeHtml) Track_XML_Type.FilePath = Text;
+                        else Track_XML_Type.FilePath = WebUtility.HtmlDecode(Text);
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(138894) && Name == StringTable.Strings.Lookup(138904))
+                    {
+                        Track_XML_Type.AudioFileId = HelperMethods.ConvertStringToLong(iMmbr_Cma_Spr_Dtt_VALUE2);
+                        if ((i_member1.Current.HasChildren))
+                        {
+                            SteinbergXML.AudioClip CurrAudioClip = ParseAudioClip(i_member1);
+                            if (CurrAudioClip != null)
+                            {
+                                // The clip is tied to this event through AudioFileId, which is
+                                // read from the same element just before the clip is parsed.
+                                CurrAudioClip.AudioFileId = Track_XML_Type.AudioFileId;
+
+                                // An event with no file path of its own takes the clip name. This
+                                // works only if the path element comes before the clip element; a
+                                // path appearing later overwrites the clip name.
+                                if (Track_XML_Type.FilePath == null || Track_XML_Type.FilePath == string.Empty)
+                                    Track_XML_Type.FilePath = CurrAudioClip.Name;
+
+                                audioClips.Add(CurrAudioClip);
+                            }
+                        }
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(138926) && Name == StringTable.Strings.Lookup(138936))
+                    {
+                        // The flags are parsed as a double so that the threshold comparisons and
+                        // subtractions work on the value directly. A missing attribute gives the
+                        // same result as whatever ConvertStringToDouble returns for an empty
+                        // string.
+                        double FlagValue = HelperMethods.ConvertStringToDouble(Text);
+
+                        // The flag value is taken apart from the highest checked bit down: 16384,
+                        // then 64, then 8. Subtracting each one found leaves only the lower bits
+                        // for the next test. For example, 16456 = 16384 + 64 + 8 sets IsMuted and
+                        // leaves 0.
+                        if (FlagValue >= 16384)
+                        {
+                            Track_XML_Type.IsMuted = true;
+                            FlagValue -= 16384;
+                        }
+
+                        if (FlagValue >= 64)
+                        {
+                            Track_XML_Type.IsMuted = true;
+                            FlagValue -= 64;
+                        }
+
+                        if (FlagValue >= 8)
+                        {
+                            Track_XML_Type.IsMuted = true;
+                            FlagValue -= 8;
+                        }
+
+                        // Locked is set only when exactly 2 remains after the three mute bits are
+                        // removed. For example, 16386 gives muted and locked, but a remainder of 3
+                        // or 6 does not set IsLocked.
+                        if (FlagValue == 2)
+                        {
+                            Track_XML_Type.IsLocked = true;
+                        }
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(138950) && Name == StringTable.Strings.Lookup(138960))
+                    {
+                        Track_XML_Type.FadeInId = HelperMethods.ConvertStringToLong(iMmbr_Cma_Spr_Dtt_VALUE2);
+                        if ((i_member1.Current.HasChildren))
+                        {
+                            // The fade-in and fade-out automation lanes are stored in the shared
+                            // list under the id taken from this element, so the event's FadeInId
+                            // and FadeOutId can be matched back to them later.
+                            SteinbergXML.AutomationEvent CurrFadeIn = ReadAutomationLane(i_member1);
+                            if (CurrFadeIn != null)
+                            {
+                                CurrFadeIn.Id = Track_XML_Type.FadeInId;
+                                automationEvents.Add(CurrFadeIn);
+                            }
+                        }
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(138976) && Name == StringTable.Strings.Lookup(138986))
+                    {
+                        Track_XML_Type.FadeOutId = HelperMethods.ConvertStringToLong(iMmbr_Cma_Spr_Dtt_VALUE2);
+                        if ((i_member1.Current.HasChildren))
+                        {
+                            SteinbergXML.AutomationEvent CurrFadeOut = ReadAutomationLane(i_member1);
+                            if (CurrFadeOut != null)
+                            {
+                                CurrFadeOut.Id = Track_XML_Type.FadeOutId;
+                                automationEvents.Add(CurrFadeOut);
+                            }
+                        }
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(139004) && Name == StringTable.Strings.Lookup(139014))
+                    {
+                        // Convert.ToInt32 throws on empty or non-numeric text. That exception is
+                        // caught below, the whole event is dropped and null is returned.
+                        int FlagValue = Convert.ToInt32(Text);
+                        if (FlagValue == 2)
+                            Track_XML_Type.IsEnabled = false;
+                    }
+                    else if (CurrName == StringTable.Strings.Lookup(139048) && Name == StringTable.Strings.Lookup(139064))
+                    {
+                        XPathNodeIterator i1_member1 = i_member1.Current.SelectChildren(XPathNodeType.Element);
+                        while ((i1_member1.MoveNext()))
+                        {
+                            CurrName = i1_member1.Current.Name.ToLower();
+                            if (i1_member1.Current.HasAttributes)
+                            {
+                                Name = i1_member1.Current.GetAttribute(StringTable.Strings.Lookup(139110), "").ToUpper();
+                                Text = i1_member1.Current.GetAttribute(StringTable.Strings.Lookup(139122), "");
+                                Mmbr_Cma_Spr_Dtt_Properties2 = i1_member1.Current.GetAttribute(StringTable.Strings.Lookup(139136), "").ToUpper();
+                                iMmbr_Cma_Spr_Dtt_VALUE2 = i1_member1.Current.GetAttribute(StringTable.Strings.Lookup(139150), "");
+                            }
+                            else
+                            {
+                                Name = string.Empty;
+                                Text = string.Empty;
+                                Mmbr_Cma_Spr_Dtt_Properties2 = string.Empty;
+                                iMmbr_Cma_Spr_Dtt_VALUE2 = string.Empty;
+                            }
+                            if (CurrName == StringTable.Strings.Lookup(139158) && Mmbr_Cma_Spr_Dtt_Properties2 == StringTable.Strings.Lookup(139168) && Name == StringTable.Strings.Lookup(139194))
+                            {
+                                Track_XML_Type.Reference = HelperMethods.ConvertStringToLong(iMmbr_Cma_Spr_Dtt_VALUE2);
+                                if ((i1_member1.Current.HasChildren))
+                                {
+                                    // This is a recursive call: a nested part is parsed by the
+                                    // same method and added to audioEventInfos directly. Its
+                                    // parent is returned to the caller separately, so nested parts
+                                    // enter the list before their parent.
+                                    SteinbergXML.AudioEventInfo CurrPart = ParseTrackEvent(i1_member1);
+                                    if (CurrPart != null)
+                                    {
+                                        // The nested part's Id is overwritten with the value from
+                                        // its wrapper element, replacing the Id the recursive call
+                                        // set from its own children.
+                                        CurrPart.Id = HelperMethods.ConvertStringToLong(iMmbr_Cma_Spr_Dtt_VALUE2);
+                                        audioEventInfos.Add(CurrPart);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+
+                // The event is returned even if none of the expected child elements was found. In
+                // that case its fields keep their constructor defaults.
+                return Track_XML_Type;
+            }
+            catch (Exception ex)
+            {
+                Fire_WriteLog(this, StringTable.Strings.Lookup(139206), true);
+                Fire_WriteLog(this, ex.Message, true);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Builds one clip from the name, file, and audio-format subtrees. It returns null on any
+        /// exception, so the caller does not add a partial clip.
+        /// </summary>
+        private SteinbergXML.AudioClip ParseAudioClip(XPathNodeIterator mCrnt1XPthNdLocalNode)
+        {
+            string mCrnt2AttrbName = string.Empty;
+            string MP_comma_separated_Text2 = string.Empty;
+            string mCrnt6MmbrCS1strg_BeforeComma = string.Empty;
+            string mCrnt8MmbrCmmSprtID2 = string.Empty;
+            string mCrnt9DltDtSpprtdTypesHEnumProprty1 = string.Empty;
+            try
+            {
+                SteinbergXML.AudioClip AudioClip_Type_XML_Type = new SteinbergXML.AudioClip();
+                XPathNodeIterator mCrnt3LocalNode = mCrnt1XPthNdLocalNode.Current.SelectChildren(XPathNodeType.Element);
+                while ((mCrnt3LocalNode.MoveNext()))
+                {
+                    mCrnt2AttrbName = mCrnt3LocalNode.Current.Name.ToLower();
+                    if (mCrnt3LocalNode.Current.HasAttributes)
+                    {
+                        MP_comma_separated_Text2 = mCrnt3LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139272), "").ToUpper();
+                        mCrnt6MmbrCS1strg_BeforeComma = mCrnt3LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139284), "");
+                    }
+                    else
+                    {
+                        MP_comma_separated_Text2 = string.Empty;
+                        mCrnt6MmbrCS1strg_BeforeComma = string.Empty;
+                    }
+                    if (mCrnt2AttrbName == StringTable.Strings.Lookup(139298) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139314))
+                    {
+                        if (!decodeHtml) AudioClip_Type_XML_Type.Name = mCrnt6MmbrCS1strg_BeforeComma;
+                        else AudioClip_Type_XML_Type.Name = WebUtility.HtmlDecode(mCrnt6MmbrCS1strg_BeforeComma);
+                    }
+                    else if (mCrnt2AttrbName == StringTable.Strings.Lookup(139326) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139336))
+                    {
+                        XPathNodeIterator mCrnt10LocalNode = mCrnt3LocalNode.Current.SelectChildren(XPathNodeType.Element);
+                        // A size attribute on the file element is read first. The nested size
+                        // found further down is used only while Size is still 0.
+                        if (mCrnt3LocalNode.Current.HasAttributes)
+                        {
+                            string mCrnt11FileSize = mCrnt3LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139348), "");
+                            // The empty-attribute check keeps Convert.ToInt64 from throwing when
+                            // there is no size. Non-numeric text would still throw and drop the
+                            // whole clip.
+                            if (mCrnt11FileSize != string.Empty)
+                            {
+                                AudioClip_Type_XML_Type.Size = Convert.ToInt64(mCrnt11FileSize);
+                            }
+                        }
+                        while ((mCrnt10LocalNode.MoveNext()))
+                        {
+                            mCrnt2AttrbName = mCrnt10LocalNode.Current.Name.ToLower();
+                            if ((mCrnt10LocalNode.Current.HasAttributes))
+                            {
+                                MP_comma_separated_Text2 = mCrnt10LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139356), "").ToUpper();
+                                mCrnt6MmbrCS1strg_BeforeComma = mCrnt10LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139368), "");
+                            }
+                            else
+                            {
+                                MP_comma_separated_Text2 = string.Empty;
+                                mCrnt6MmbrCS1strg_BeforeComma = string.Empty;
+                            }
+
+                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(139382) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139398))
+                            {
+                                if (!decodeHtml) AudioClip_Type_XML_Type.Path = mCrnt6MmbrCS1strg_BeforeComma;
+                                else AudioClip_Type_XML_Type.Path = WebUtility.HtmlDecode(mCrnt6MmbrCS1strg_BeforeComma);
+                            }
+                            else if (mCrnt2AttrbName == StringTable.Strings.Lookup(139410) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139426))
+                            {
+                                if (!decodeHtml) AudioClip_Type_XML_Type.Format = mCrnt6MmbrCS1strg_BeforeComma;
+                                else AudioClip_Type_XML_Type.Format = WebUtility.HtmlDecode(mCrnt6MmbrCS1strg_BeforeComma);
+                            }
+                        }
+                    }
+                    else if (mCrnt2AttrbName == StringTable.Strings.Lookup(139438) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139448))
+                    {
+                        XPathNodeIterator mCrnt12LocalNode = mCrnt3LocalNode.Current.SelectChildren(XPathNodeType.Element);
+                        while ((mCrnt12LocalNode.MoveNext()))
+                        {
+                            mCrnt2AttrbName = mCrnt12LocalNode.Current.Name.ToLower();
+                            if (mCrnt12LocalNode.Current.HasAttributes)
+                            {
+                                MP_comma_separated_Text2 = mCrnt12LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139466), "").ToUpper();
+                            }
+                            else
+                            {
+                                MP_comma_separated_Text2 = string.Empty;
+                            }
+
+                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(139478) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139490))
+                            {
+                                XPathNodeIterator mCrnt13LocalNode = mCrnt12LocalNode.Current.SelectChildren(XPathNodeType.Element);
+                                while ((mCrnt13LocalNode.MoveNext()))
+                                {
+                                    mCrnt2AttrbName = mCrnt13LocalNode.Current.Name.ToLower();
+                                    // Only elements matching this name supply the key and value.
+                                    // Any other element resets them to empty, so the duration
+                                    // branch below is skipped for it.
+                                    if (mCrnt2AttrbName == StringTable.Strings.Lookup(139514))
+                                    {
+                                        mCrnt8MmbrCmmSprtID2 = mCrnt13LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139524), "").ToUpper();
+                                        mCrnt9DltDtSpprtdTypesHEnumProprty1 = mCrnt13LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139538), "");
+                                    }
+                                    else
+                                    {
+                                        mCrnt8MmbrCmmSprtID2 = string.Empty;
+                                        mCrnt9DltDtSpprtdTypesHEnumProprty1 = string.Empty;
+                                    }
+
+                                    if (mCrnt8MmbrCmmSprtID2 == StringTable.Strings.Lookup(139546))
+                                    {
+                                        // Duration is read from the same element whose children
+                                        // hold the size, sample rate, bit depth and channel count.
+                                        AudioClip_Type_XML_Type.Duration = HelperMethods.ConvertStringToLong(mCrnt9DltDtSpprtdTypesHEnumProprty1);
+                                        XPathNodeIterator mCrnt14LocalNode = mCrnt13LocalNode.Current.SelectChildren(XPathNodeType.Element);
+                                        while ((mCrnt14LocalNode.MoveNext()))
+                                        {
+                                            mCrnt2AttrbName = mCrnt14LocalNode.Current.Name.ToLower();
+                                            if (mCrnt14LocalNode.Current.HasAttributes)
+                                            {
+                                                MP_comma_separated_Text2 = mCrnt14LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139568), "").ToUpper();
+                                                mCrnt6MmbrCS1strg_BeforeComma = mCrnt14LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139580), "");
+                                                mCrnt8MmbrCmmSprtID2 = mCrnt14LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139594), "").ToUpper();
+                                                mCrnt9DltDtSpprtdTypesHEnumProprty1 = mCrnt14LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139608), "");
+                                            }
+                                            else
+                                            {
+                                                mCrnt6MmbrCS1strg_BeforeComma = string.Empty;
+                                                MP_comma_separated_Text2 = string.Empty;
+                                                mCrnt8MmbrCmmSprtID2 = string.Empty;
+                                                mCrnt9DltDtSpprtdTypesHEnumProprty1 = string.Empty;
+                                            }
+
+                                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(139616) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139626))
+                                            {
+                                                // A size already taken from the file element's
+                                                // attribute wins. This value fills in only when that
+                                                // attribute was missing or gave 0.
+                                                if (AudioClip_Type_XML_Type.Size == 0L)
+                                                {
+                                                    AudioClip_Type_XML_Type.Size = HelperMethods.ConvertStringToLong(mCrnt9DltDtSpprtdTypesHEnumProprty1);
+                                                }
+                                                // This rescans the children of the outer file
+                                                // element for path and format. Any values found here
+                                                // replace the decoded ones set above, and are stored
+                                                // without HTML decoding.
+                                                if (mCrnt3LocalNode.Current.HasChildren)
+                                                {
+                                                    XPathNodeIterator mCrnt15LocalNode = mCrnt3LocalNode.Current.SelectChildren(XPathNodeType.Element);
+                                                    while ((mCrnt15LocalNode.MoveNext()))
+                                                    {
+                                                        mCrnt2AttrbName = mCrnt15LocalNode.Current.Name.ToLower();
+                                                        if (mCrnt15LocalNode.Current.HasAttributes)
+                                                        {
+                                                            MP_comma_separated_Text2 = mCrnt15LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139640), "").ToUpper();
+                                                            mCrnt6MmbrCS1strg_BeforeComma = mCrnt15LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139652), "");
+                                                        }
+                                                        else
+                                                        {
+                                                            MP_comma_separated_Text2 = string.Empty;
+                                                            mCrnt6MmbrCS1strg_BeforeComma = string.Empty;
+                                                        }
+
+                                                        if (mCrnt2AttrbName == StringTable.Strings.Lookup(139666) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139682))
+                                                        {
+                                                            AudioClip_Type_XML_Type.Path = mCrnt6MmbrCS1strg_BeforeComma;
+                                                        }
+                                                        else if (mCrnt2AttrbName == StringTable.Strings.Lookup(139694) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139710))
+                                                        {
+                                                            AudioClip_Type_XML_Type.Format = mCrnt6MmbrCS1strg_BeforeComma;
+                                                        }
+                                                    }
+                                                }
+                                            }
+                                            // These are separate ifs, not an else chain. Each
+                                            // child is tested against every field, so a child
+                                            // matching nothing simply falls through.
+                                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(139722) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139732))
+                                            {
+                                                AudioClip_Type_XML_Type.SampleRate = HelperMethods.ConvertStringToDouble(mCrnt6MmbrCS1strg_BeforeComma);
+                                            }
+                                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(139756) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139766))
+                                            {
+                                                // SampleType, BitDepth and Channels use
+                                                // Convert.ToInt32, so empty or non-numeric text
+                                                // throws and the whole clip is discarded.
+                                                AudioClip_Type_XML_Type.SampleType = Convert.ToInt32(mCrnt6MmbrCS1strg_BeforeComma);
+                                            }
+                                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(139826) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139836))
+                                            {
+                                                AudioClip_Type_XML_Type.BitDepth = Convert.ToInt32(mCrnt6MmbrCS1strg_BeforeComma);
+                                            }
+                                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(139856) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139870))
+                                            {
+                                                AudioClip_Type_XML_Type.Channels = Convert.ToInt32(mCrnt6MmbrCS1strg_BeforeComma);
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                // A clip with no recognised children is still returned, with default fields. The
+                // caller adds it anyway.
+                return AudioClip_Type_XML_Type;
+            }
+            catch (Exception ex)
+            {
+                Fire_WriteLog(this, StringTable.Strings.Lookup(140042), true);
+                Fire_WriteLog(this, ex.Message, true);
+                return null;
+            }
+        }
+    }
+}
