@@ -287,6 +287,14 @@ namespace BraviBex.Audio_Formats
         }
 
         /// <summary>
+        /// Bit-depth conversion is done by AudioConverter; this format converts no sample data itself.
+        /// </summary>
+        public override bool BitConvert()
+        {
+            return false;
+        }
+
+        /// <summary>
         /// Writes a file of zeroed samples sized from DataSize, BitRate and Channels. It returns
         /// false for bit depths other than 8, 16, 20, 24 and 32. Errors are rethrown once the
         /// writer has been flushed and closed.

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.IO;
 using BraviBex.Formats;
-using BraviBex.Model.AudioFile;
+using static BraviBex.Model.AudioFile;
 using BraviBex.Model;
 
 namespace BraviBex.Audio_Formats
@@ -110,6 +110,18 @@ namespace BraviBex.Audio_Formats
         public bool Write(string aFileName)
         {
             return (true);
+        }
+
+        /// <summary>
+        /// Bit-depth conversion is done by AudioConverter; this format converts no sample data itself.
+        /// </summary>
+        public override bool BitConvert()
+        {
+            return false;
+        }
+
+        public override void SetHeader()
+        {
         }
 
         /// <summary>

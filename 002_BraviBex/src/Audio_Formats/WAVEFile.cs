@@ -560,6 +560,14 @@ namespace BraviBex.Audio_Formats
         }
 
         //==========================================================================================
+        /// <summary>
+        /// Bit-depth conversion is done by AudioConverter; this format converts no sample data itself.
+        /// </summary>
+        public override bool BitConvert()
+        {
+            return false;
+        }
+
         public override bool CreateDummy(string aFileName)
         {
             int nSampleLength = 524288;

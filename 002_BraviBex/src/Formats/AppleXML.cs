@@ -42,6 +42,21 @@ namespace BraviBex.Formats
 			this.mediaCountExt = 0;
 			readSlugs = false;
 		}
+
+		/// <summary>
+		/// A new, empty project of this format, as the conversion creates its target.
+		/// </summary>
+		public AppleXML(string aTitle, string aFolder, double aSampleRate, int aFrameRateId, int aBitRate, bool aBit16, bool aBit24, bool aBit32)
+			: base(FormatInfo.FormatIDFinalCutPro, aTitle, aFolder, aSampleRate, aFrameRateId)
+		{
+			this.BitRate = aBitRate;
+			this.Bit16 = aBit16;
+			this.Bit24 = aBit24;
+			this.Bit32 = aBit32;
+			this.frameRateAsFloat = 0;
+			this.mediaCountExt = 0;
+			readSlugs = false;
+		}
 		#region default properties
 		/// <summary>
 		/// A new list is built on each get, so callers may change it without affecting later calls.
@@ -474,6 +489,22 @@ namespace BraviBex.Formats
 			}
 		}
 		
+		/// <summary>
+		/// Not used in this module
+		/// </summary>
+		public override bool LoadNewProject(Project aProject)
+		{
+		    return false;
+		}
+
+		/// <summary>
+		/// Not used in this module
+		/// </summary>
+		protected override int MapFadeToInternalId(string aFormat, double aParameter)
+		{
+		    return -1;
+		}
+
 		public override string DetectTimeSignature(string aFileName)
 		{
 			return string.Empty;

@@ -501,7 +501,7 @@ namespace BraviBex.Formats
             public int ClipIndex;
             public byte ClipKind;
             public string ClipName;
-            public int AudioChannel;
+            public int AudioFileId;
             public int SourceLength;
             public double Gain;
             public double FadeIn;
@@ -559,11 +559,102 @@ namespace BraviBex.Formats
             public double ScaleX;
             public double ScaleY;
             public double Rotation;
-            public double StartPoint;
+            public double FadeStart;
             public double AnchorX;
             public double AnchorY;
-            public double EndSource;
+            public double FadeInValue;
             public double CropRight;
+        }
+
+        // Distinct audio file directories of WriteProjectFile.
+        private class AudioDirectoryList
+        {
+            public System.Collections.Generic.List<DirEntry> dirList;
+        }
+
+        private class AudioFolderMatchContext
+        {
+            public AudioDirectoryList DirectoryList;
+            public int parentIndex;
+            public string folder;
+
+            // Parents -1 and -2 match any parent, so only the name has to agree for those entries.
+            public bool MatchesAudioFolder(FolderEntry2 entry)
+            {
+                return entry.Folder == folder && (entry.ParentIndex == parentIndex || entry.ParentIndex == -2 || entry.ParentIndex == -1);
+            }
+        }
+
+        private class AudioFileMatcher
+        {
+            public AudioFolderMatchContext FolderContext;
+            public AudioDirectoryList DirectoryContext;
+            public int Index;
+
+            // Reads Index on every call, so one predicate follows the current directory.
+            public bool MatchesAudioDirectory(AudioFile file)
+            {
+                return file.FileDirectory == DirectoryContext.dirList[Index].FileDirectory;
+            }
+        }
+
+        // Distinct video file directories of WritePool.
+        private class ScanState
+        {
+            public System.Collections.Generic.List<DirEntry> dirList;
+        }
+
+        private class ParentContext
+        {
+            public ScanState DirectoryList;
+            public int parentIndex;
+            public string folder;
+
+            // Parents -1 and -2 match any parent, so only the name has to agree for those entries.
+            public bool MatchesVideoFolder(FolderEntry2 entry)
+            {
+                return entry.Folder == folder && (entry.ParentIndex == parentIndex || entry.ParentIndex == -2 || entry.ParentIndex == -1);
+            }
+        }
+
+        private class ScanContext
+        {
+            public ParentContext FolderContext;
+            public ScanState DirectoryContext;
+            public int Index;
+
+            public bool MatchesVideoDirectory(VideoFile file)
+            {
+                return file.FileDirectory == DirectoryContext.dirList[Index].FileDirectory;
+            }
+        }
+
+        // Clip predicates of WriteFadeClips for one entry of fadeFiles: the clip with the fade is
+        // the one whose Id is ClipId, the neighbour whose fade-out it overlaps is the one before.
+        private class FadeClipFinder
+        {
+            public FadeFile fadeFile;
+
+            public bool IsFadeClip(Clip c) { return c.Id == fadeFile.ClipId; }
+            public bool IsPrecedingFadeClip(Clip c) { return c.Id == fadeFile.ClipId - 1; }
+            public bool IsFadeClipSecond(Clip c) { return c.Id == fadeFile.ClipId; }
+            public bool IsFadeClipThird(Clip c) { return c.Id == fadeFile.ClipId; }
+            public bool IsFadeClipFourth(Clip c) { return c.Id == fadeFile.ClipId; }
+            // The neighbour of the second sub-record: its fade-out is clamped against the edit-in
+            // of the clip IsFadeClipFourth finds.
+            public bool IsFadeClipFifth(Clip c) { return c.Id == fadeFile.ClipId - 1; }
+            public bool IsFadeClipSixth(Clip c) { return c.Id == fadeFile.ClipId; }
+            public bool IsFadeClipSeventh(Clip c) { return c.Id == fadeFile.ClipId; }
+            public bool IsPrecedingFadeClipAlt(Clip c) { return c.Id == fadeFile.ClipId - 1; }
+            public bool IsFadeClipEighth(Clip c) { return c.Id == fadeFile.ClipId; }
+        }
+
+        /// <summary>
+        /// Not used in this module
+        /// </summary>
+        public override bool LoadNewProject(Project aProject)
+        {
+            return false;
         }
 
         public override string DetectTimeSignature(string aFileName)

@@ -262,7 +262,7 @@ namespace BraviBex.Formats
                     }
                     else if (OD.TrackType == 0x100B)
                     {
-                        ReadNewMonoStereoChunk(RddBr, OD.StartPosition, bigEngian);
+                        ReadMemoryLocations(RddBr, OD.StartPosition, bigEngian);
                         Fire_ProjectProgress(this, Count);
                     }
                     else if (OD.TrackType == 0x100D)

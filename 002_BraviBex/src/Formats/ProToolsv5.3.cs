@@ -958,8 +958,8 @@ namespace BraviBex.Formats
                         o--;
                         if (go.ClipKind == 0 && go.SourceLength < this.SourceRegions.Count)
                         {
-                            go.ClipName = (double)this.SourceRegions[go.SourceLength].Label;
-                            go.SourceOffset = (double)this.SourceRegions[go.SourceLength].LengthBars;
+                            go.ClipName = this.SourceRegions[go.SourceLength].Label;
+                            go.AudioFileId = this.SourceRegions[go.SourceLength].LengthBars;
                             go.StretchRatio = (double)this.SourceRegions[go.SourceLength].EndSeconds;
                             go.Pan = (double)this.SourceRegions[go.SourceLength].Tempo;
                             go.FadeOut = go.Pan - go.StretchRatio;
@@ -967,7 +967,7 @@ namespace BraviBex.Formats
                         }
                         else if (go.SourceLength < this.clips.Count)
                         {
-                            go.SourceOffset = this.clips[go.SourceLength].Y;
+                            go.AudioFileId = this.clips[go.SourceLength].Y;
                             go.StretchRatio = this.clips[go.SourceLength].ScaleX;
                             go.Pan = this.clips[go.SourceLength].ScaleY;
                             go.FadeOut = go.Pan - go.StretchRatio;

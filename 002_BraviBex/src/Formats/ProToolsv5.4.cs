@@ -150,7 +150,7 @@ namespace BraviBex.Formats
                     item.ScaleX = value;
                     // For code1, the tens range gives highCount, the number of bytes in the second
                     // value, and the remainder gives lowCount, the bytes in the first. For
-                    // example, code1 = 35 means 3 bytes for SourceOffset followed by 2 for
+                    // example, code1 = 35 means 3 bytes for FadeStart followed by 2 for
                     // Rotation.
                     if (code1 >= 0 && code1 <= 15)
                     {
@@ -205,7 +205,7 @@ namespace BraviBex.Formats
                                 break;
                         }
                     }
-                    item.SourceOffset = value;
+                    item.FadeStart = value;
                     value = 0.0;
                     for (int j = 0; j < highCount; j++)
                     {
@@ -339,11 +339,11 @@ namespace BraviBex.Formats
                     if (bigEndian)
                     {
                         buffer = reader.ReadBytes(8);
-                        item.CropLeft = BitConverter.ToDouble(HelperMethods.ReverseByteOrder(buffer), 0);
+                        item.FadeInValue = BitConverter.ToDouble(HelperMethods.ReverseByteOrder(buffer), 0);
                     }
                     else
                     {
-                        item.CropLeft = reader.ReadDouble();
+                        item.FadeInValue = reader.ReadDouble();
                     }
                     blockLength -= 8;
                     if (bigEndian)

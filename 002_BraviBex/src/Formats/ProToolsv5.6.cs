@@ -207,7 +207,7 @@ namespace BraviBex.Formats
 			    WriteHeaderChunk(bw, bw.BaseStream.Position, littleEndian);
 			    WriteProjectFile(bw, bw.BaseStream.Position, littleEndian);
 			    WriteHexPayload2(bw, bw.BaseStream.Position, littleEndian);
-			    Block1028(bw, bw.BaseStream.Position, littleEndian, false);
+			    WritePool(bw, bw.BaseStream.Position, littleEndian, false);
 			    WriteSettingsRecord(bw, bw.BaseStream.Position, littleEndian);
 			    WriteMixerRecord(bw, bw.BaseStream.Position, littleEndian);
 			    WriteViewRecord(bw, bw.BaseStream.Position, littleEndian);
@@ -221,7 +221,7 @@ namespace BraviBex.Formats
 			    WriteHexChunkSecond(bw, bw.BaseStream.Position, littleEndian);
 			    WriteSessionHeader(bw, bw.BaseStream.Position, littleEndian);
 			    WriteHexChunkThird(bw, bw.BaseStream.Position, littleEndian);
-			    Block2625(bw, bw.BaseStream.Position, littleEndian);
+			    WriteHexChunkFourth(bw, bw.BaseStream.Position, littleEndian);
 			    WriteFrameRateHeader(bw, bw.BaseStream.Position, littleEndian);
 			    WriteClipList(bw, bw.BaseStream.Position, littleEndian);
 			    WriteSummaryRecordA(bw, bw.BaseStream.Position, littleEndian);
@@ -290,7 +290,7 @@ namespace BraviBex.Formats
 			    WriteFooterChunk(bw, bw.BaseStream.Position, littleEndian);
 			    WriteFooterChunkAlt(bw, bw.BaseStream.Position, littleEndian);
 			    WriteEndChunk(bw, bw.BaseStream.Position, littleEndian);
-			    Block111D(bw, bw.BaseStream.Position, littleEndian, false);
+			    WriteClipBlock(bw, bw.BaseStream.Position, littleEndian, false);
 
 			    // Every block is written to the memory stream first. Only the stream returned here
 			    // is written to disk.

@@ -5,35 +5,35 @@ namespace BraviBex.Formats
 {
     public partial class ProToolsv5 : BraviBex.Model.Project
     {
-        private List<FadeFile> IndexedFadeRecords;
-        private List<FadeFile> FadeRecords;
-        private List<ChunkEntry> HeaderRecords;
-        private List<ChunkEntry> ChunkEntries;
-        private List<FileEntry> FileEntries;
-        private List<FileEntry> FileEntries2;
-        private List<AudioFile2> AudioFiles;
-        private List<AudioFile2> AudioFiles2;
-        private List<ClipGeometry> ClipGeometries;
-        private List<AudioClipSettings> ClipSettings;
+        private List<FadeFile> grooves;
+        private List<FadeFile> fadeFiles;
+        private List<ChunkEntry> SubRecords;
+        private List<ChunkEntry> blocks;
+        private List<FileEntry> clips2;
+        private List<FileEntry> Files;
+        private List<AudioFile2> SourceRegions;
+        private List<AudioFile2> Regions;
+        private List<ClipGeometry> clips;
+        private List<AudioClipSettings> automations;
         private List<BraviBex.Model.Track> Tracks;
-        private List<BraviBex.Model.Track> Tracks2;
-        private List<BraviBex.Model.Track> Tracks3;
-        private int RecordCount;
+        private List<BraviBex.Model.Track> tracks;
+        private List<BraviBex.Model.Track> TrackOrder;
+        private int blockCount;
         public ProToolsv5()
         {
-            // Lists start empty and RecordCount at zero, so a fresh session holds no records.
-            FileEntries = new List<FileEntry>();
-            FileEntries2 = new List<FileEntry>();
-            AudioFiles = new List<AudioFile2>();
-            AudioFiles2 = new List<AudioFile2>();
-            ClipGeometries = new List<ClipGeometry>();
-            ClipSettings = new List<AudioClipSettings>();
+            // Lists start empty and blockCount at zero, so a fresh session holds no records.
+            clips2 = new List<FileEntry>();
+            Files = new List<FileEntry>();
+            SourceRegions = new List<AudioFile2>();
+            Regions = new List<AudioFile2>();
+            clips = new List<ClipGeometry>();
+            automations = new List<AudioClipSettings>();
             Tracks = new List<BraviBex.Model.Track>();
-            Tracks2 = new List<BraviBex.Model.Track>();
-            Tracks3 = new List<BraviBex.Model.Track>();
-            IndexedFadeRecords = new List<FadeFile>();
-            FadeRecords = new List<FadeFile>();
-            RecordCount = 0;
+            tracks = new List<BraviBex.Model.Track>();
+            TrackOrder = new List<BraviBex.Model.Track>();
+            grooves = new List<FadeFile>();
+            fadeFiles = new List<FadeFile>();
+            blockCount = 0;
         }
         public override List<int> SupportedAudioFormats
         {

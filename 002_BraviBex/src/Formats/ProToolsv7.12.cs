@@ -35,7 +35,7 @@ namespace BraviBex.Formats
                 se.Name = "Audio - 48000 Hz - 16 bit";
                 se.Position = offset;
                 se.ChildCount = offs;
-                se.Index = string.Empty;
+                se.Description = string.Empty;
                 // Each entry added to blocks is matched by a blockCount increment, so the two
                 // always stay equal. Any new section writer must do both.
                 this.blocks.Add(se);
@@ -85,7 +85,7 @@ namespace BraviBex.Formats
                         se2.Name = SanitizeFileName(tempClip.Name);
                         se2.Position = writer.BaseStream.Position;
                         se2.ChildCount = 1;
-                        se2.Index = string.Empty;
+                        se2.Description = string.Empty;
                         this.blocks.Add(se2);
                         this.blockCount++;
 
@@ -285,7 +285,7 @@ namespace BraviBex.Formats
                 se.Name = "Audio / Video Sequences";
                 se.Position = offset;
                 se.ChildCount = offs;
-                se.Index = string.Empty;
+                se.Description = string.Empty;
                 this.blocks.Add(se);
                 this.blockCount++;
 
@@ -337,7 +337,7 @@ namespace BraviBex.Formats
                 se.Name = "Special Paste Events";
                 se.Position = offset;
                 se.ChildCount = 1;
-                se.Index = string.Empty;
+                se.Description = string.Empty;
                 this.blocks.Add(se);
                 this.blockCount++;
 
@@ -379,7 +379,7 @@ namespace BraviBex.Formats
                 se.Name = "Stretch Auditions";
                 se.Position = offset;
                 se.ChildCount = 1;
-                se.Index = string.Empty;
+                se.Description = string.Empty;
                 this.blocks.Add(se);
                 this.blockCount++;
 
@@ -423,7 +423,7 @@ namespace BraviBex.Formats
                 se.Name = "Fade Window";
                 se.Position = offset;
                 se.ChildCount = offs;
-                se.Index = string.Empty;
+                se.Description = string.Empty;
                 this.blocks.Add(se);
                 this.blockCount++;
 
@@ -475,7 +475,7 @@ namespace BraviBex.Formats
                 se.Name = "Fade Window Settings";
                 se.Position = offset;
                 se.ChildCount = offs;
-                se.Index = string.Empty;
+                se.Description = string.Empty;
                 this.blocks.Add(se);
                 this.blockCount++;
 
@@ -527,7 +527,7 @@ namespace BraviBex.Formats
                 se.Name = "Sync Lock Settings";
                 se.Position = offset;
                 se.ChildCount = offs;
-                se.Index = string.Empty;
+                se.Description = string.Empty;
                 this.blocks.Add(se);
                 this.blockCount++;
 
@@ -579,7 +579,7 @@ namespace BraviBex.Formats
                 se.Name = "Session Clips";
                 se.Position = offset;
                 se.ChildCount = offs;
-                se.Index = string.Empty;
+                se.Description = string.Empty;
                 this.blocks.Add(se);
                 this.blockCount++;
 
@@ -631,7 +631,7 @@ namespace BraviBex.Formats
                 se.Name = "Audio Clip Balance Group";
                 se.Position = offset;
                 se.ChildCount = 1;
-                se.Index = string.Empty;
+                se.Description = string.Empty;
                 this.blocks.Add(se);
                 this.blockCount++;
 
@@ -673,7 +673,7 @@ namespace BraviBex.Formats
                 se.Name = "Audio Clip Trim Group";
                 se.Position = offset;
                 se.ChildCount = 1;
-                se.Index = string.Empty;
+                se.Description = string.Empty;
                 this.blocks.Add(se);
                 this.blockCount++;
 

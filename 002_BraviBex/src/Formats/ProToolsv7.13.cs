@@ -65,7 +65,7 @@ namespace BraviBex.Formats
                 // ChildCount starts at 1 and is raised once per audio track below; video clip
                 // entries are added to blocks without raising it.
                 bw.ChildCount = 1;
-                bw.Data = string.Empty;
+                bw.Description = string.Empty;
                 blocks.Add(bw);
                 this.blockCount++;
 
@@ -104,7 +104,7 @@ namespace BraviBex.Formats
                     bw2.Name = SanitizeFileName(t.Name);
                     bw2.Position = writer.BaseStream.Position;
                     bw2.ChildCount = 1;
-                    bw2.Data = string.Empty;
+                    bw2.Description = string.Empty;
                     blocks.Add(bw2);
                     bw.ChildCount++;
 
@@ -259,7 +259,7 @@ namespace BraviBex.Formats
                     bw3.Name = StringTable.Strings.Lookup(51834);
                     bw3.Position = writer.BaseStream.Position;
                     bw3.ChildCount = 1;
-                    bw3.Data = string.Empty;
+                    bw3.Description = string.Empty;
                     ExtraChunkHeaders.Add(bw3);
                     this.blockCount++;
 
@@ -289,7 +289,7 @@ namespace BraviBex.Formats
                         bw4.Name = StringTable.Strings.Lookup(51852);
                         bw4.Position = writer.BaseStream.Position;
                         bw4.ChildCount = 1;
-                        bw4.Data = string.Empty;
+                        bw4.Description = string.Empty;
                         ExtraChunkHeaders.Add(bw4);
                         // chunk
                         writer.Write(dummyByte1);
@@ -873,7 +873,7 @@ namespace BraviBex.Formats
                             bw3.Name = SanitizeFileName(t.Name);
                             bw3.Position = writer.BaseStream.Position;
                             bw3.ChildCount = 1;
-                            bw3.Data = string.Empty;
+                            bw3.Description = string.Empty;
                             blocks.Add(bw3);
                             // chunk
 

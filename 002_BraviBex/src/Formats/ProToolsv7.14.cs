@@ -42,7 +42,7 @@ namespace BraviBex.Formats
 				// moved to, so later steps can find the record again.
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				// blocks and blockCount move together. Each successful Add is matched by one
 				// increment, so the count equals the number of entries logged.
@@ -99,7 +99,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(55054);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -141,7 +141,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(56048);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -183,7 +183,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(56612);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -225,7 +225,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(56904);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -266,7 +266,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(57254);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -307,7 +307,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(57682);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -348,7 +348,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(57886);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -390,7 +390,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(58090);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -431,7 +431,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(58958);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -472,7 +472,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(59338);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -513,7 +513,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(59638);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -555,7 +555,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(59842); 
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				// Here the count is raised before the entry is added, the reverse of the other
 				// writers.
@@ -603,7 +603,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(60278);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blockCount++;
 				blocks.Add(tempEntry);
@@ -644,7 +644,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(60578);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -685,7 +685,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(60854);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -726,7 +726,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(61182);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -767,7 +767,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(61486);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -808,7 +808,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(61866);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -849,7 +849,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(62158);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;
@@ -891,7 +891,7 @@ namespace BraviBex.Formats
 				tempEntry.Name = StringTable.Strings.Lookup(62474);
 				tempEntry.Position = BaseStreamPosition;
 				tempEntry.ChildCount = 1;
-				tempEntry.Extra = string.Empty;
+				tempEntry.Description = string.Empty;
 
 				blocks.Add(tempEntry);
 				blockCount++;

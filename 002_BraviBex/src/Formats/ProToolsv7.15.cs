@@ -33,7 +33,7 @@ namespace BraviBex.Formats
 				headerchunkItem.Name = StringTable.Strings.Lookup(62830);
 				headerchunkItem.Position = q;
 				headerchunkItem.ChildCount = 1;
-				headerchunkItem.HeaderName = string.Empty;
+				headerchunkItem.Description = string.Empty;
 				blocks.Add(headerchunkItem);
 				blockCount++;
 				strHexValues = StringTable.Strings.Lookup(62896);
@@ -72,7 +72,7 @@ namespace BraviBex.Formats
 				headerchunkItem.Name = StringTable.Strings.Lookup(63730);
 				headerchunkItem.Position = q;
 				headerchunkItem.ChildCount = 1;
-				headerchunkItem.HeaderName = string.Empty;
+				headerchunkItem.Description = string.Empty;
 				blocks.Add(headerchunkItem);
 				blockCount++;
 				strHexValues = StringTable.Strings.Lookup(63780);
@@ -108,7 +108,7 @@ namespace BraviBex.Formats
 				headerchunkItem.Name = StringTable.Strings.Lookup(64026);
 				headerchunkItem.Position = q;
 				headerchunkItem.ChildCount = 1;
-				headerchunkItem.HeaderName = string.Empty;
+				headerchunkItem.Description = string.Empty;
 				blocks.Add(headerchunkItem);
 				blockCount++;
 				strHexValues = StringTable.Strings.Lookup(64088);
@@ -144,7 +144,7 @@ namespace BraviBex.Formats
 				headerchunkItem.Name = StringTable.Strings.Lookup(64338);
 				headerchunkItem.Position = q;
 				headerchunkItem.ChildCount = 1;
-				headerchunkItem.HeaderName = string.Empty;
+				headerchunkItem.Description = string.Empty;
 				blocks.Add(headerchunkItem);
 				blockCount++;
 				strHexValues = StringTable.Strings.Lookup(64398);
@@ -180,7 +180,7 @@ namespace BraviBex.Formats
 				headerchunkItem.Name = StringTable.Strings.Lookup(64646);
 				headerchunkItem.Position = q;
 				headerchunkItem.ChildCount = 1;
-				headerchunkItem.HeaderName = string.Empty;
+				headerchunkItem.Description = string.Empty;
 				blocks.Add(headerchunkItem);
 				blockCount++;
 				strHexValues = StringTable.Strings.Lookup(64710);
@@ -216,7 +216,7 @@ namespace BraviBex.Formats
 				headerchunkItem.Name = StringTable.Strings.Lookup(64960);
 				headerchunkItem.Position = q;
 				headerchunkItem.ChildCount = 1;
-				headerchunkItem.HeaderName = string.Empty;
+				headerchunkItem.Description = string.Empty;
 				blocks.Add(headerchunkItem);
 				blockCount++;
 				strHexValues = StringTable.Strings.Lookup(65022);
@@ -252,7 +252,7 @@ namespace BraviBex.Formats
 				headerchunkItem.Name = StringTable.Strings.Lookup(65272);
 				headerchunkItem.Position = q;
 				headerchunkItem.ChildCount = 1;
-				headerchunkItem.HeaderName = string.Empty;
+				headerchunkItem.Description = string.Empty;
 				blocks.Add(headerchunkItem);
 				blockCount++;
 				strHexValues = StringTable.Strings.Lookup(65314);
@@ -288,7 +288,7 @@ namespace BraviBex.Formats
 				headerchunkItem.Name = StringTable.Strings.Lookup(66586);
 				headerchunkItem.Position = q;
 				headerchunkItem.ChildCount = 1;
-				headerchunkItem.HeaderName = string.Empty;
+				headerchunkItem.Description = string.Empty;
 				blocks.Add(headerchunkItem);
 				blockCount++;
 				strHexValues = StringTable.Strings.Lookup(66642);
@@ -324,7 +324,7 @@ namespace BraviBex.Formats
 				headerchunkItem.Name = StringTable.Strings.Lookup(67466);
 				headerchunkItem.Position = q;
 				headerchunkItem.ChildCount = 1;
-				headerchunkItem.HeaderName = string.Empty;
+				headerchunkItem.Description = string.Empty;
 				blocks.Add(headerchunkItem);
 				blockCount++;
 				strHexValues = StringTable.Strings.Lookup(67520);
@@ -362,7 +362,7 @@ namespace BraviBex.Formats
         headerchunkItem.Name = StringTable.Strings.Lookup(68342);
         headerchunkItem.Position = q;
         headerchunkItem.ChildCount = 1;
-        headerchunkItem.HeaderName = string.Empty;
+        headerchunkItem.Description = string.Empty;
         blocks.Add(headerchunkItem);
         blockCount++;
         f.Write(headerEndmarker99);
@@ -409,7 +409,7 @@ namespace BraviBex.Formats
         headerchunkItem.Name = StringTable.Strings.Lookup(68454);
         headerchunkItem.Position = q;
         headerchunkItem.ChildCount = 1;
-        headerchunkItem.HeaderName = string.Empty;
+        headerchunkItem.Description = string.Empty;
         blocks.Add(headerchunkItem);
         blockCount++;
         f.Write(headerEndmarker99);
@@ -461,7 +461,7 @@ namespace BraviBex.Formats
         headerchunkItem.Name = StringTable.Strings.Lookup(68560);
         headerchunkItem.Position = q;
         headerchunkItem.ChildCount = 1;
-        headerchunkItem.HeaderName = string.Empty;
+        headerchunkItem.Description = string.Empty;
         blocks.Add(headerchunkItem);
         blockCount++;
         f.Write(headerEndmarker99);
@@ -722,7 +722,7 @@ namespace BraviBex.Formats
 				headerchunkItem.Name = StringTable.Strings.Lookup(68932);
 				headerchunkItem.Position = q;
 				headerchunkItem.ChildCount = 1;
-				headerchunkItem.HeaderName = string.Empty;
+				headerchunkItem.Description = string.Empty;
 				blocks.Add(headerchunkItem);
 				blockCount++;
 				strHexValues = StringTable.Strings.Lookup(68962);
@@ -758,7 +758,7 @@ namespace BraviBex.Formats
 				headerchunkItem.Name = StringTable.Strings.Lookup(69424);
 				headerchunkItem.Position = q;
 				headerchunkItem.ChildCount = 1;
-				headerchunkItem.HeaderName = string.Empty;
+				headerchunkItem.Description = string.Empty;
 				blocks.Add(headerchunkItem);
 				blockCount++;
 				strHexValues = StringTable.Strings.Lookup(69474);
@@ -794,7 +794,7 @@ namespace BraviBex.Formats
 				headerchunkItem.Name = StringTable.Strings.Lookup(69720);
 				headerchunkItem.Position = q;
 				headerchunkItem.ChildCount = 1;
-				headerchunkItem.HeaderName = string.Empty;
+				headerchunkItem.Description = string.Empty;
 				blocks.Add(headerchunkItem);
 				blockCount++;
 				strHexValues = StringTable.Strings.Lookup(69772);
@@ -830,7 +830,7 @@ namespace BraviBex.Formats
 				headerchunkItem.Name = StringTable.Strings.Lookup(69968);
 				headerchunkItem.Position = q;
 				headerchunkItem.ChildCount = 1;
-				headerchunkItem.HeaderName = string.Empty;
+				headerchunkItem.Description = string.Empty;
 				blocks.Add(headerchunkItem);
 				blockCount++;
 				strHexValues = StringTable.Strings.Lookup(70020);

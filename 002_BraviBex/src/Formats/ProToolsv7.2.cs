@@ -309,7 +309,7 @@ namespace BraviBex.Formats
                 bool bNamedFilesRead = false;
 
                 // Blocks are read in directory order. The readers fill shared lists (auxTracks,
-                // automationLanes, clipFades, audioFiles, mFTrackList and others), and the code
+                // automationLanes, clipFades, audioFiles, videoTracks and others), and the code
                 // after this loop only uses them once they are all filled.
                 foreach (ChunkEntry wInfo in lFiles)
                 {
@@ -1075,12 +1075,12 @@ namespace BraviBex.Formats
                 // A video track is kept only when some track in the same list has a TmpNr equal to
                 // this track's TmpNrOld. It is then renumbered after the video tracks already
                 // present.
-                foreach (Track videoTrack in mFTrackList)
+                foreach (Track videoTrack in videoTracks)
                 {
                     if (videoTrack.TmpNr == 4128 && (FormatID == "Pro Tools 7.x" || FormatID == "Pro Tools 10.0") || FormatID.Equals("Pro Tools 9.X"))
                         continue;
 
-                    Track lTr = mFTrackList.Find(t => t.TmpNr == videoTrack.TmpNrOld);
+                    Track lTr = videoTracks.Find(t => t.TmpNr == videoTrack.TmpNrOld);
 
                     if (lTr != null)
                     {

@@ -99,12 +99,12 @@ namespace BraviBex.Formats
             marker.ISRC = string.Empty;
             if (!(marker.TimeRead == marker.TimeWrite))
             {
-              marker.TypeRead = (short) 7;
-              marker.TypeWrite = (short) 0;
+              marker.TypeRead = (byte) 7;
+              marker.TypeWrite = (byte) 0;
               this.AddMarker(marker);
               Marker endMarker = new Marker();
-              endMarker.TypeRead = (short) 8;
-              endMarker.TypeWrite = (short) 0;
+              endMarker.TypeRead = (byte) 8;
+              endMarker.TypeWrite = (byte) 0;
               endMarker.TimeRead = marker.TimeWrite;
               endMarker.TimeWrite = endMarker.TimeRead;
               endMarker.Name = marker.Name;
@@ -515,7 +515,7 @@ namespace BraviBex.Formats
             reader.ReadInt32();
             reader.ReadInt32();
             reader.ReadInt32();
-            this.G8obAMatrs.Add(track);
+            this.videoTracks.Add(track);
           }
           else if ((int) trackType == 9265)
           {
@@ -554,7 +554,7 @@ namespace BraviBex.Formats
             reader.ReadInt32();
             reader.ReadInt32();
             reader.ReadInt32();
-            this.G8obAMatrs.Add(track);
+            this.videoTracks.Add(track);
           }
           reader.BaseStream.Position = (long) blockSize + blockStart;
         }
@@ -885,7 +885,7 @@ namespace BraviBex.Formats
               }
               else
               {
-                if ((int) this.clipFades[lane.Length].a5qClnNsum == 1)
+                if ((int) this.clipFades[lane.Length].FadeType == 1)
                 {
                   lane.Tempo = lane.Pitch - this.clipFades[lane.Length].Rotation;
                 }
@@ -899,7 +899,7 @@ namespace BraviBex.Formats
           }
           if (remaining > 0)
           {
-            track.TimeBase = (int) reader.ReadByte();
+            track.TimeBase = (byte) reader.ReadByte();
             if (track.TimeBase == 2)
               this.TimeBase = 2;
             --remaining;

@@ -257,7 +257,7 @@ namespace BraviBex.Formats
                     dlen -= lostart;
                     lostart = 0;
                     byte typ = bt.ReadByte();
-                    obj.ClipType = typ;
+                    obj.FadeType = typ;
                     bt.ReadByte();
                     dlen -= 2;
                     byte[] by;
@@ -330,17 +330,17 @@ namespace BraviBex.Formats
                     dlen -= 3;
                     bt.ReadBytes(dlen);
                     dlen = 0;
-                    if (obj.ClipType == 3)
+                    if (obj.FadeType == 3)
                     {
                         obj.Width = MapFadeToInternalId("f" + chn4.ToString(), chn3);
 
                     }
-                    else if (obj.ClipType == 2)
+                    else if (obj.FadeType == 2)
                     {
                         obj.Height = MapFadeToInternalId("f" + chn2.ToString(), chn0);
 
                     }
-                    else if (obj.ClipType == 1)
+                    else if (obj.FadeType == 1)
                     {
                         obj.Width = MapFadeToInternalId("f" + chn4.ToString(), chn3);
                         obj.Height = MapFadeToInternalId("f" + chn2.ToString(), chn0);
@@ -711,7 +711,7 @@ namespace BraviBex.Formats
                         bt.ReadUInt32();
                     }
                     rObj.Pan = (rObj.Gain * rObj.Mode / 8d) * rObj.Type;
-                    rObj.FileFlags = bt.ReadByte();
+                    rObj.FormatCode = bt.ReadByte();
                     if (len > 17)
                     {
                         bt.ReadBytes(len - 17);

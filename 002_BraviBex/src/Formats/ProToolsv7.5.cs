@@ -473,7 +473,7 @@ namespace BraviBex.Formats {
                     region.Channel = index;
                     // folderIndex is a position in the folders list. An index outside the list
                     // throws, and the catch ends the region loop.
-                    region.Name = folders[folderIndex].Name;
+                    region.FileName = folders[folderIndex].Name;
                     region.Comment = folders[folderIndex].Comment;
                     region.Number = folderIndex;
                     region.Color = 0;

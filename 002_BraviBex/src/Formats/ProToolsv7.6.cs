@@ -64,7 +64,7 @@ namespace BraviBex.Formats
 
                 WriteProjectBody(binWriter, binWriter.BaseStream.Position, reversedBytes, false);
 
-                WriteBodyTrailer(binWriter, binWriter.BaseStream.Position, reversedBytes);
+                WritePT_MARKERSMarkers(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteFooterBlock2(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteSettingsBlock(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteHexBlock11(binWriter, binWriter.BaseStream.Position, reversedBytes);
@@ -75,10 +75,10 @@ namespace BraviBex.Formats
                 WriteHexBlock48(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteHexBlock53(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteHexPayloadOne(binWriter, binWriter.BaseStream.Position, reversedBytes);
-                WriteHexPayloadOneExtra(binWriter, binWriter.BaseStream.Position, reversedBytes);
+                WriteVersionInfo(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteHexPayloadTwo(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteHexPayloadThree(binWriter, binWriter.BaseStream.Position, reversedBytes);
-                WriteHexPayloadFour(binWriter, binWriter.BaseStream.Position, reversedBytes);
+                WriteImportedSessionCaption(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteClipList(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteSeparatorBlock(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteTrailerBlock(binWriter, binWriter.BaseStream.Position, reversedBytes);
@@ -120,10 +120,10 @@ namespace BraviBex.Formats
                 WriteHexRecord63(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteHexRecord64(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteHexRecord77(binWriter, binWriter.BaseStream.Position, reversedBytes);
-                WriteHexRecordExtra1(binWriter, binWriter.BaseStream.Position, reversedBytes);
+                WriteHexRecord66(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteHexRecord65(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteHexRecord61(binWriter, binWriter.BaseStream.Position, reversedBytes);
-                WriteHexRecordExtra2(binWriter, binWriter.BaseStream.Position, reversedBytes);
+                WriteHexRecord62(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteHexRecord59(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteHexRecord68(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteHexRecord69(binWriter, binWriter.BaseStream.Position, reversedBytes);
@@ -137,13 +137,13 @@ namespace BraviBex.Formats
                 WriteHeaderBlock(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteTrailerBlock2(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteVersionBlock(binWriter, binWriter.BaseStream.Position, reversedBytes);
-                WriteVersionBlock2(binWriter, binWriter.BaseStream.Position, reversedBytes);
+                WriteInfoBlock(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteStatusBlock(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteTimelineBlock(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteFirstTrackBlock(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteSecondTrackBlock(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteClipTable(binWriter, binWriter.BaseStream.Position, reversedBytes);
-                WriteClipTable2(binWriter, binWriter.BaseStream.Position, reversedBytes);
+                WriteRegionEntry(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteVideoEntry(binWriter, binWriter.BaseStream.Position, reversedBytes);
                 WriteAudioEntry(binWriter, binWriter.BaseStream.Position, reversedBytes);
 

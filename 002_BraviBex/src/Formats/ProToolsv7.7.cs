@@ -134,7 +134,7 @@ namespace BraviBex.Formats
                 objectRef.Name = "44.100 kHz";
                 objectRef.Position = editTableOffset;
                 objectRef.ChildCount = 1;
-                objectRef.MacFilename = string.Empty;
+                objectRef.Description = string.Empty;
 
                 blocks.Add(objectRef);
                 blockCount++;
@@ -769,7 +769,7 @@ namespace BraviBex.Formats
                 objectRef.Name = "137066.88";
                 objectRef.Position = editTableOffset;
                 objectRef.ChildCount = 1;
-                objectRef.MacFilename = string.Empty;
+                objectRef.Description = string.Empty;
 
                 blocks.Add(objectRef);
                 blockCount++;

@@ -48,7 +48,7 @@ namespace BraviBex.Formats
                 part.Name = "Dir 1 : Pro Tools 10.0.0";
                 part.Position = offset;
                 part.ChildCount = 1;
-                part.DataString = string.Empty;
+                part.Description = string.Empty;
                 // Registering the chunk before any byte is written means it stays in blocks even
                 // if writing later fails in the catch below.
                 blocks.Add(part);
@@ -455,7 +455,7 @@ namespace BraviBex.Formats
                 part.Name = "Dir 4 : Pro Tools Markers Extended";
                 part.Position = offset;
                 part.ChildCount = 1;
-                part.DataString = string.Empty;
+                part.Description = string.Empty;
                 blocks.Add(part);
                 blockCount++;
 
@@ -500,7 +500,7 @@ namespace BraviBex.Formats
                 part.Name = "Dir 5 : Pro Tools Extended";
                 part.Position = offset;
                 part.ChildCount =  1;
-                part.DataString = string.Empty;
+                part.Description = string.Empty;
                 blocks.Add(part);
                 blockCount++;
 
@@ -550,7 +550,7 @@ namespace BraviBex.Formats
                 part.Name = "Dir 6 : Pro Tools Something 5";
                 part.Position = offset;
                 part.ChildCount =  1;
-                part.DataString = string.Empty;
+                part.Description = string.Empty;
                 blocks.Add(part);
                 blockCount++;
 
@@ -648,7 +648,7 @@ namespace BraviBex.Formats
                 part1.Name = "Dir 10 : Pro Tools array 2";
                 part1.Position = offset;
                 part1.ChildCount = 1;
-                part1.DataString = string.Empty;
+                part1.Description = string.Empty;
                 blocks.Add(part1);
                 blockCount++;
 
@@ -660,7 +660,7 @@ namespace BraviBex.Formats
                 // below. Editing that data means updating this offset.
                 part2.Position = offset + 459;
                 part2.ChildCount =  1;
-                part2.DataString = string.Empty;
+                part2.Description = string.Empty;
                 blocks.Add(part2);
                 blockCount++;
 
@@ -705,7 +705,7 @@ namespace BraviBex.Formats
                 part1.Name = "Dir 12 : Pro Tools array 4";
                 part1.Position = offset;
                 part1.ChildCount = 1;
-                part1.DataString = string.Empty;
+                part1.Description = string.Empty;
                 blocks.Add(part1);
                 blockCount++;
 
@@ -750,7 +750,7 @@ namespace BraviBex.Formats
                 part1.Name = StringTable.Strings.Lookup(39434);
                 part1.Position = offset;
                 part1.ChildCount = 1;
-                part1.DataString = string.Empty;
+                part1.Description = string.Empty;
                 blocks.Add(part1);
                 blockCount++;
 
@@ -792,7 +792,7 @@ namespace BraviBex.Formats
                 part1.Name = StringTable.Strings.Lookup(39618);
                 part1.Position = offset;
                 part1.ChildCount = 1;
-                part1.DataString = string.Empty;
+                part1.Description = string.Empty;
                 blocks.Add(part1);
                 blockCount++;
 
@@ -832,7 +832,7 @@ namespace BraviBex.Formats
                 part1.Name = StringTable.Strings.Lookup(39834);
                 part1.Position = offset;
                 part1.ChildCount = 1;
-                part1.DataString = string.Empty;
+                part1.Description = string.Empty;
                 blocks.Add(part1);
                 blockCount++;
 
@@ -872,7 +872,7 @@ namespace BraviBex.Formats
                 part1.Name = StringTable.Strings.Lookup(40090);
                 part1.Position = offset;
                 part1.ChildCount = 1;
-                part1.DataString = string.Empty;
+                part1.Description = string.Empty;
                 blocks.Add(part1);
                 blockCount++;
 
@@ -912,7 +912,7 @@ namespace BraviBex.Formats
                 part1.Name = StringTable.Strings.Lookup(40422);
                 part1.Position = offset;
                 part1.ChildCount = 1;
-                part1.DataString = string.Empty;
+                part1.Description = string.Empty;
                 blocks.Add(part1);
                 blockCount++;
 

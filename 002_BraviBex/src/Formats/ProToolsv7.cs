@@ -46,6 +46,32 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
+        /// A new target session with the given title, folder, rates and bit depths. It creates the
+        /// same lists as the constructor above.
+        /// </summary>
+        public ProToolsv7(string title, string folder, double sampleRate, int frameRateId, int bitRate, bool bit16, bool bit24, bool bit32)
+            : base(FormatInfo.FormatIDProTools70, title, folder, sampleRate, frameRateId)
+        {
+            BitRate = bitRate;
+            Bit16 = bit16;
+            Bit24 = bit24;
+            Bit32 = bit32;
+            audioFiles = new List<AudioFile2>();
+            pendingRegionClips = new List<AudioFile2>();
+            envelopes = new List<EnvelopeEntry>();
+            pendingEnvelopes = new List<EnvelopeEntry>();
+            clipFades = new List<ClipFadeInfo>();
+            automationLanes = new List<AutomationLane>();
+            audioTracks = new List<Track>();
+            auxTracks = new List<Track>();
+            videoTracks = new List<Track>();
+            midiTracks = new List<Track>();
+            markers = new List<FadeFile>();
+            fadeFiles = new List<FadeFile>();
+            blockCount = 0;
+        }
+
+        /// <summary>
         /// Each getter builds a new list on every call, so a caller that changes the result does
         /// not change what this format reports.
         /// </summary>

@@ -591,6 +591,14 @@ namespace BraviBex.Formats
 		}
 
 		
+		/// <summary>
+		/// Not used in this module
+		/// </summary>
+		public override bool LoadNewProject(Project aProject)
+		{
+		    return false;
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override string DetectTimeSignature(string aFileName)
 		{
@@ -655,14 +663,14 @@ namespace BraviBex.Formats
 		{
 			public int Channel;
 			public int Number;
-			public string Name;
+			public string FileName;
 			public string Comment;
 			public long Offset;
 			public byte Type;
 			public byte Mode;
 			public double Gain;
 			public double Pan;
-			public byte Format;
+			public byte FormatCode;
 			public double Duration;
 			public int Color;
 		}
@@ -701,6 +709,8 @@ namespace BraviBex.Formats
 			public int Number;
 			public int GroupId;
 			public int Width;
+			public int Height;
+			public byte FadeType;
 			public int FilterCount;
 			public double X;
 			public double Y;

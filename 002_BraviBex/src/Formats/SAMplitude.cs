@@ -23,6 +23,11 @@ namespace BraviBex.Formats
         /// </summary>
         private CultureInfo Usc = System.Globalization.CultureInfo.GetCultureInfo("en-US");
 
+        /// <summary>
+        /// Texts of the messages Load shows.
+        /// </summary>
+        private ResourceManager rm = BraviBex.Properties.Resources.ResourceManager;
+
         private List<string> EventList;
         private List<SourceFileEntry> SrcList;
         /// <summary>
@@ -46,6 +51,21 @@ namespace BraviBex.Formats
             // and name tokens. Load also sets 6 for every header it recognises.
             this.FadeType = 6;
 
+        }
+
+        /// <summary>
+        /// A new, empty project of this format, as the conversion creates its target.
+        /// </summary>
+        public SAMplitude(string aTitle, string aFolder, double aSampleRate, int aFrameRateId, int aBitRate, bool aBit16, bool aBit24, bool aBit32)
+            : base(FormatInfo.FormatIDSamplitude, aTitle, aFolder, aSampleRate, aFrameRateId)
+        {
+            this.BitRate = aBitRate;
+            this.Bit16 = aBit16;
+            this.Bit24 = aBit24;
+            this.Bit32 = aBit32;
+            this.EventList = null;
+            this.SrcList = null;
+            this.FadeType = 6;
         }
  
    #region "FORMAT-SPECIFICATIONS"
@@ -1846,6 +1866,14 @@ namespace BraviBex.Formats
             }
         }
 
+
+        /// <summary>
+        /// Not used in this module
+        /// </summary>
+        public override bool LoadNewProject(Project aProject)
+        {
+            return false;
+        }
 
         public override string DetectTimeSignature(string aFileName)
         {

@@ -603,6 +603,29 @@ namespace BraviBex.Formats
 			PointRef = 1;
 		}
 
+		/// <summary>
+		/// Not used in this module
+		/// </summary>
+		public override bool LoadNewProject(Project aProject)
+		{
+		    return false;
+		}
+
+		/// <summary>
+		/// Not used in this module
+		/// </summary>
+		protected override int MapFadeToInternalId(string aFormat, double aParameter)
+		{
+		    return -1;
+		}
+
+		/// <summary>
+		/// Not used in this module
+		/// </summary>
+		public override void ConvertFade(Fade aFade)
+		{
+		}
+
 		public override string DetectTimeSignature(string aFileName)
 		{
 			// Time signature detection is not supported by this format and always yields an empty

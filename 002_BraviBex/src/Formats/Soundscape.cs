@@ -84,6 +84,23 @@ namespace BraviBex.Formats {
             this.nrMutedParts = 0;
         }
 
+        /// <summary>
+        /// A new, empty project of this format, as the conversion creates its target.
+        /// </summary>
+        public Soundscape(string aTitle, string aFolder, double aSampleRate, int aFrameRateId, int aBitRate, bool aBit16, bool aBit24, bool aBit32)
+            : base(ProFormatIds.Soundscape, aTitle, aFolder, aSampleRate, aFrameRateId)
+        {
+            this.BitRate = aBitRate;
+            this.Bit16 = aBit16;
+            this.Bit24 = aBit24;
+            this.Bit32 = aBit32;
+            this.layouting = 0;
+            this.ignoreUnassignedParts = false;
+            this.ignoreMutedParts = false;
+            this.nrUnassignedParts = 0;
+            this.nrMutedParts = 0;
+        }
+
         protected override void SetFormatSpecifications() {
             // The gain limits follow the level scale used in the file: 32768 is unity, and Save
             // clamps part levels there, so clip gain above 0 dB cannot be stored.
@@ -659,7 +676,7 @@ namespace BraviBex.Formats {
                                         // left side.
                                         if (tmpDp.LevelRight <= 3 && tmpDp.LevelLeft > tmpDp.LevelRight) {
                                             Fade aFade = new Fade();
-                                            aFade.Id = AudioCalculations.GetInternalFadeId(Convert.ToInt32(tmpDp.FadeInType));
+                                            aFade.Id = AudioCalculations.GetInternalFadeId(Convert.ToByte(tmpDp.FadeInType));
                                             aFade.Samples = (long)AudioCalculations.GetUsgLong(Convert.ToInt32(tmpDp.DurationSamples));
                                             aFade.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(aFade.Samples, this.SampleRate);
                                             aFade.Millis = aFade.Samples / this.SampleRate * 1000;
@@ -672,7 +689,7 @@ namespace BraviBex.Formats {
                                         }
                                         else if (tmpDp.FadeOutLink > 0) {
                                             Fade aFade = new Fade();
-                                            aFade.Id = AudioCalculations.GetInternalFadeId(Convert.ToInt32(tmpDp.FadeOutType));
+                                            aFade.Id = AudioCalculations.GetInternalFadeId(Convert.ToByte(tmpDp.FadeOutType));
                                             aFade.CutMillis = tmpDp.FadeOutCutMillis;
                                             aFade.FrameCount = tmpDp.FadeOutFrames;
                                             tmpCA.FadeOut = aFade;
@@ -2910,6 +2927,14 @@ namespace BraviBex.Formats {
         public override void ConvertFade(Fade aFade){
         }
 		
+        /// <summary>
+        /// Not used in this module
+        /// </summary>
+        public override bool LoadNewProject(Project aProject)
+        {
+            return false;
+        }
+
         public override string DetectTimeSignature(string aFileName) {
 			return string.Empty;
         }

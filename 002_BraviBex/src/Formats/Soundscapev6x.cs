@@ -32,7 +32,7 @@ namespace BraviBex.Formats
 		private int nrUnassignedParts;
 		private int nrMutedParts;
 		private bool isVersion6;
-		private int trackSlotCount;
+		private int trackSlotCount = 1024;
 		private int muteTrackOffset;
 
 		private const int LayoutAudio = 0;
@@ -91,6 +91,28 @@ namespace BraviBex.Formats
 			this.isVersion6 = true;
             this.trackSlotCount = 1024;
             this.muteTrackOffset = 512;
+		}
+
+		/// <summary>
+		/// A new, empty project of this format, as the conversion creates its target.
+		/// </summary>
+		public Soundscapev6x(string aTitle, string aFolder, double aSampleRate, int aFrameRateId, int aBitRate, bool aBit16, bool aBit24, bool aBit32)
+			: base(FileTypesHelper.VasoFormatIdV3, aTitle, aFolder, aSampleRate, aFrameRateId)
+		{
+			this.BitRate = aBitRate;
+			this.Bit16 = aBit16;
+			this.Bit24 = aBit24;
+			this.Bit32 = aBit32;
+			this.effectFiles = null;
+			this.stringPool = string.Empty;
+			this.layouting = 0;
+			this.ignoreUnassignedParts = false;
+			this.ignoreMutedParts = false;
+			this.nrUnassignedParts = 0;
+			this.nrMutedParts = 0;
+			this.isVersion6 = true;
+			this.trackSlotCount = 1024;
+			this.muteTrackOffset = 512;
 		}
 
 		protected override void SetFormatSpecifications()
@@ -776,7 +798,7 @@ namespace BraviBex.Formats
 									if ((cursor.part.LevelRight <= 3 && cursor.part.LevelLeft > cursor.part.LevelRight))
 									{
 										Fade aFade = new Fade();
-										aFade.Id = AudioCalculations.GetInternalFadeId((int)cursor.part.FadeInCurve);
+										aFade.Id = AudioCalculations.GetInternalFadeId((byte)cursor.part.FadeInCurve);
 										aFade.Samples = (long)AudioCalculations.GetUsgLong(cursor.part.DurationSamples);
 										aFade.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(aFade.Samples, SampleRate);
 										aFade.Millis = aFade.Samples / SampleRate * 1000d;
@@ -3617,6 +3639,14 @@ namespace BraviBex.Formats
 		public override void ConvertFade(Fade aFade)
 		{
 
+		}
+
+		/// <summary>
+		/// Not used in this module
+		/// </summary>
+		public override bool LoadNewProject(Project aProject)
+		{
+		    return false;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -67,9 +67,9 @@ namespace BraviBex.Formats
                 // A new list is built on each read, so callers may change it without affecting
                 // this module.
                 List<int> af = new List<int>();
-                af.Add((int)AudioFileClass.AudioFileType.BWF);
-                af.Add((int)AudioFileClass.AudioFileType.SDII);
-                af.Add((int)AudioFileClass.AudioFileType.WAVE);
+                af.Add((int)FileTypes.BWFWAVE);
+                af.Add((int)FileTypes.SDII);
+                af.Add((int)FileTypes.WAVE);
                 return af;
             }
         }

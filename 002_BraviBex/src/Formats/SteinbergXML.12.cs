@@ -646,6 +646,22 @@ namespace BraviBex.Formats
 		{
 		}
 
+		/// <summary>
+		/// Not used in this module
+		/// </summary>
+		public override bool LoadNewProject(Project aProject)
+		{
+		    return false;
+		}
+
+		/// <summary>
+		/// Not used in this module
+		/// </summary>
+		protected override int MapFadeToInternalId(string aFormat, double aParameter)
+		{
+		    return -1;
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override string DetectTimeSignature(string aFileName)
 		{

@@ -215,7 +215,7 @@ namespace BraviBex.Formats
                     }
                     else if (CurrName == StringTable.Strings.Lookup(138792) && Name == StringTable.Strings.Lookup(138802))
                     {
-                        Track_XML_Type.Priority = Convert.ToInt16(Text);
+                        Track_XML_Type.Mode = Convert.ToInt16(Text);
                     }
                     else if (CurrName == StringTable.Strings.Lookup(138822) && Name == StringTable.Strings.Lookup(138836))
                     {
@@ -239,7 +239,7 @@ namespace BraviBex.Formats
                             {
                                 // The clip is tied to this event through AudioFileId, which is
                                 // read from the same element just before the clip is parsed.
-                                CurrAudioClip.AudioFileId = Track_XML_Type.AudioFileId;
+                                CurrAudioClip.Id = Track_XML_Type.AudioFileId;
 
                                 // An event with no file path of its own takes the clip name. This
                                 // works only if the path element comes before the clip element; a
@@ -569,7 +569,7 @@ namespace BraviBex.Formats
                                                 // SampleType, BitDepth and Channels use
                                                 // Convert.ToInt32, so empty or non-numeric text
                                                 // throws and the whole clip is discarded.
-                                                AudioClip_Type_XML_Type.SampleType = Convert.ToInt32(mCrnt6MmbrCS1strg_BeforeComma);
+                                                AudioClip_Type_XML_Type.Kind = Convert.ToInt32(mCrnt6MmbrCS1strg_BeforeComma);
                                             }
                                             if (mCrnt2AttrbName == StringTable.Strings.Lookup(139826) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139836))
                                             {

@@ -302,7 +302,7 @@ namespace BraviBex.Formats
                             {
                                 // The clip is linked to its event through the same AudioFileId,
                                 // which is the only key between importedTimedEvents and clips.
-                                clip.AudioFileId = audioEvent.AudioFileId;
+                                clip.Id = audioEvent.AudioFileId;
                                 // The clip name is used as the file path only if no path was read
                                 // before this element. A path element that comes later overwrites
                                 // it.
@@ -561,7 +561,7 @@ namespace BraviBex.Formats
                                                     // value. The catch then returns null for the whole
                                                     // clip, and the event gets no clip and no fallback
                                                     // file path.
-                                                    clip.SampleType = Convert.ToInt32(currentNodeValue);
+                                                    clip.Kind = Convert.ToInt32(currentNodeValue);
                                                 }
                                                 if (CurrentElementName == StringTable.Strings.Lookup(141776) && currentAttributeValue == StringTable.Strings.Lookup(141786))
                                                 {

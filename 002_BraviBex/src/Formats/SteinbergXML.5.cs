@@ -130,7 +130,7 @@ namespace BraviBex.Formats
                             clip.TrackSolo = false;
                             clip.Mute = eventContext.audioEvent.IsLocked;
                             clip.Locked = eventContext.audioEvent.IsMuted;
-                            clip.Layer = eventContext.audioEvent.Layer;
+                            clip.Layer = eventContext.audioEvent.Mode;
                             clip.Priority = eventContext.audioEvent.Channel;
                             clip.LevelFcL = eventContext.audioEvent.Gain;
                             clip.LevelFcR = eventContext.audioEvent.Gain;
@@ -176,7 +176,7 @@ namespace BraviBex.Formats
                                 audioFile.GetHeader(filePath);
                                 audioFile.Nr = this.AudioFileList.Count + 1;
                                 audioFile.FileId = this.AudioFileList.Count + 1;
-                                audioFile.OMFSourceId1 = fileContext.tempAudioFile.SourceId;
+                                audioFile.OMFSourceId1 = fileContext.tempAudioFile.Id;
                                 if (audioFile.FileName == string.Empty)
                                 {
                                     audioFile.FileName = fileContext.tempAudioFile.Path;
@@ -203,7 +203,7 @@ namespace BraviBex.Formats
                                 }
                                 if (audioFile.BitRate < 1)
                                 {
-                                    audioFile.BitRate = fileContext.tempAudioFile.BitsPerSample;
+                                    audioFile.BitRate = fileContext.tempAudioFile.Kind;
                                 }
                                 if (audioFile.Channels < 1)
                                 {
@@ -440,7 +440,7 @@ namespace BraviBex.Formats
                                     videoFile.GetHeader(filePath);
                                     videoFile.Nr = this.VideoFileList.Count + 1;
                                     videoFile.FileId = this.VideoFileList.Count + 1;
-                                    videoFile.OMFSourceId1 = videoClip.SourceId;
+                                    videoFile.OMFSourceId1 = videoClip.Id;
                                     if (videoFile.FileBaseName == string.Empty)
                                     {
                                         videoFile.FileBaseName = videoClip.Name;
@@ -467,7 +467,7 @@ namespace BraviBex.Formats
                                     }
                                     if (videoFile.BitRate < 1)
                                     {
-                                        videoFile.BitRate = videoClip.BitsPerSample;
+                                        videoFile.BitRate = videoClip.Kind;
                                     }
                                     if (videoFile.Channels < 1)
                                     {

@@ -11,7 +11,7 @@ namespace BraviBex.Formats
         /// Writes one "streams" element holding the title, marker, video stream and file entry for
         /// the first video file only; nothing is written when the list is empty.
         /// </summary>
-        private void WriteHam(XmlWriter writer, long streamId, long fileId, long videoStreamId)
+        private void WriteVideoBase(XmlWriter writer, long streamId, long fileId, long videoStreamId)
         {
             try
             {

@@ -14,7 +14,7 @@ namespace BraviBex.Formats
         /// midpoint. Example: curveType 31 with length 1000 gives points at the fixed start, then
         /// 125, 250, 500, 750, 875 and 999.999.
         /// </summary>
-        private void WriteFadeCurve(XmlWriter writer, long id, int curveType, double length)
+        private void WriteScaledLayout(XmlWriter writer, long id, int curveType, double length)
         {
             // Any exception from the writer or from a string lookup inside this block is caught
             // below, logged and not rethrown. The caller therefore sees no exception from this

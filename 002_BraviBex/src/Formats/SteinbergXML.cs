@@ -53,6 +53,20 @@ namespace BraviBex.Formats
             decodeHtml = htmlEncoded;
         }
 
+        /// <summary>
+        /// A new, empty project of this format, as the conversion creates its target.
+        /// </summary>
+        public SteinbergXML(string aTitle, string aFolder, double aSampleRate, int aFrameRateId, int aBitRate, bool aBit16, bool aBit24, bool aBit32)
+            : base(FormatInfo.FormatIDSteinbergXML, aTitle, aFolder, aSampleRate, aFrameRateId)
+        {
+            this.BitRate = aBitRate;
+            this.Bit16 = aBit16;
+            this.Bit24 = aBit24;
+            this.Bit32 = aBit32;
+            markers = new List<Marker2>();
+            decodeHtml = false;
+        }
+
         public override List<int> SupportedSampleRates
         {
             get

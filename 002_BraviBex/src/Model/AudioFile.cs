@@ -7,9 +7,9 @@ namespace BraviBex.Model
 {
 	public class AudioFile : AbstractFile, ICloneable
 	{
-		private AudioFormat audioFormat;
+		private BraviBex.Audio_Formats.AudioFormat audioFormat;
 
-		public AudioFormat Format
+		public BraviBex.Audio_Formats.AudioFormat Format
 		{
 			get
 			{
@@ -37,7 +37,7 @@ namespace BraviBex.Model
 		/// Pushes the values already held by this file into aFormat, the opposite direction of the
 		/// Format setter, and keeps aFormat as the format. aFormat must not be null.
 		/// </summary>
-		public void SetDummyAudioFormat(AudioFormat aFormat)
+		public void SetDummyAudioFormat(BraviBex.Audio_Formats.AudioFormat aFormat)
 		{
 			this.audioFormat = aFormat;
 			this.audioFormat.SampleCount = (long)base.SampleCount;

@@ -136,6 +136,22 @@ namespace BraviBex.Model
         public static string SamEdlLineM1 = @"M1 {8}  {9}                                                   x {0} {1:0.000}    {2}    {3}    {4} {5:0.0} {6:0.#####E+000} {7} -inf.dB";
         public static string SamEdlLineM2Seperator = StringTable.Strings.Lookup(5368);
 
+        /// <summary>
+        /// Starts of the EDL lines that SAMplitude reads and writes.
+        /// </summary>
+        public static string SamEdlLineVer = "EDL-Version";
+        public static string SamEdlLineSourceFile = "Source-File      :";
+        public static string SamEdlLineTitle = "Title:";
+        public static string SamEdlLineSyncRate = "Sync-Rate      :";
+        public static string SamEdlLineOutputChannels = "Output-Channels:";
+        public static string SamEdlLineSourceFiles = "Source-Files     :";
+        public static string SamEdlLineTrack = "[Track";
+        public static string SamEdlLineDashRow = "----";
+        public static string SamplitudeTrackIdentifierVolumePoints = "[Volume Track";
+        public static string SamplitudeTrackIdentifierPanPoints = "[Pan Track";
+        public static string SamplitudeIdentifierMarker = "[Marker";
+        public static string SamEdlLineMarkerOne = "[Marker]";
+
         public static string CoolNessIdentifier = "CoolNess";
         public static string Audition20Identifier = "Adobe Audition 2.0";
         public static string Audition15Identifier = "Adobe Audition 1.5";
@@ -150,6 +166,26 @@ namespace BraviBex.Model
         public static string ArrangeFileFormatVersion_Native = "ArrangeFileFormatVersion_25";
         public static string ArrangeFileFormatVersion_30 = "ArrangeFileFormatVersion_30";
         public static string SoundScapeFileFormatV3 = "SoundScapeFileFormat_V3";
+
+        /// <summary>
+        /// Version tag of Soundscape v6.6 arrange files, matched within the first 8 bytes.
+        /// </summary>
+        public static string VasoFileFormatV66 = "VASO_V66";
+
+        public const string VASOAbsoluteTimeCode = "Absolute";
+        public const string VASOMinuteTimeCode = "Minutes";
+        public const string VASOTimeCode23_976 = "23.976";
+        public const string VASOTimeCode23_98 = "23.98";
+        public const string VASOTimeCode24 = "24";
+        public const string VASOTimeCode25 = "25";
+        public const string VASOTimeCode29_97Drop = "29.97 DF";
+        public const string VASOTimeCode29_97NonDrop = "29.97";
+        public const string VASOTimeCode30 = "30";
+        public const string VASOHDTimeCode30Drop = "HD 30 DF";
+        public const string VASOHDTimeCode30NonDrop = "HD 30";
+        public const string VASOTimeCode47_95 = "47.95";
+        public const string VASOTimeCode60Drop = "60 DF";
+        public const string VASOTimeCode60 = "60";
 
         /// <summary>
         /// The trailing null character is part of the marker, so a text search must match that
@@ -214,7 +250,7 @@ namespace BraviBex.Model
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static int GetTargetProjectID(BraviBex.Project project)
+        public static int GetTargetProjectID(BraviBex.Model.Project project)
         {
             if (project.GetType() == typeof(BraviBex.Formats.Soundscapev6x))
                 return KnownFileTypeDescriptions.IndexOf(FormatInfo.FormatStringSSoundScape_Native);

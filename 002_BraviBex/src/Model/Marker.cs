@@ -4,6 +4,37 @@ namespace BraviBex.Model
 {
     public class Marker : IComparable<Marker>, ICloneable
     {
+        /// <summary>
+        /// Marker types read from a project (TypeRead), numbered as MarkerType.
+        /// </summary>
+        public static class EnumMarkerRead
+        {
+            public const byte MARKER = (byte)MarkerType.Generic;
+            public const byte START_MARK = (byte)MarkerType.SourceIn;
+            public const byte END_MARK = (byte)MarkerType.SourceOut;
+            public const byte CLIP_START_MARK = (byte)MarkerType.DestinationIn;
+            public const byte CLIP_END_MARK = (byte)MarkerType.DestinationOut;
+        }
+
+        /// <summary>
+        /// Marker types to write (TypeWrite), numbered as MarkerType.
+        /// </summary>
+        public static class EnumMarkerWrite
+        {
+            public const byte MARKER = (byte)MarkerType.Generic;
+            public const byte CUE_MARK = (byte)MarkerType.TrackStart;
+            public const byte SCENE_MARK = (byte)MarkerType.SubIndex;
+            public const byte CHAPTER_MARK = (byte)MarkerType.TrackEnd;
+            public const byte COMMENT_MARK = (byte)MarkerType.EndOfCD;
+            public const byte START_MARK = (byte)MarkerType.SourceIn;
+            public const byte END_MARK = (byte)MarkerType.SourceOut;
+            public const byte CLIP_START_MARK = (byte)MarkerType.DestinationIn;
+            public const byte CLIP_END_MARK = (byte)MarkerType.DestinationOut;
+            public const byte SYNC_MARK = (byte)MarkerType.PlaybackStarter;
+            public const byte LOOP_START_MARK = (byte)MarkerType.LoopStart;
+            public const byte LOOP_END_MARK = (byte)MarkerType.LoopEnd;
+        }
+
         #region Fields
         bool mMarkerData;
         bool mPQData;
@@ -89,15 +120,15 @@ namespace BraviBex.Model
         public double TimeRead { get { return mTimeRead; } set { mTimeRead = value; } }
 
         /// <summary>
-        /// Gets or sets the type of the marker to write, as defined in the constants in 
-        /// MarkerTypeConstants.cs.
+        /// Gets or sets the type of the marker to write, as defined in the constants of 
+        /// EnumMarkerWrite.
         /// </summary>
         /// <value>The marker's type.</value>
         public byte TypeWrite { get { return mTypeWrite; } set { mTypeWrite = value; } }
 
         /// <summary>
-        /// Gets or sets the type of the marker read, as defined in the constants in 
-        /// MarkerTypeConstants.cs.
+        /// Gets or sets the type of the marker read, as defined in the constants of 
+        /// EnumMarkerRead.
         /// </summary>
         /// <value>The marker's type.</value>
         public byte TypeRead { get { return mTypeRead; } set { mTypeRead = value; } }

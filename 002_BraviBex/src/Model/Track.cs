@@ -28,6 +28,7 @@ namespace BraviBex.Model
         private int _spanCount;
         private bool _checked;
         private int _tmpNr;
+        private int _tmpNrOld;
         private byte _timeBase;
         private int _newNrSSC;
         private bool _isAlternativeTrack = false;
@@ -320,6 +321,15 @@ namespace BraviBex.Model
         {
             get { return _tmpNr; }
             set { _tmpNr = value; }
+        }
+
+        /// <summary>
+        /// The former temporary number of the Pro Tools Track.
+        /// </summary>
+        public int TmpNrOld
+        {
+            get { return _tmpNrOld; }
+            set { _tmpNrOld = value; }
         }
 
         /// <summary>

@@ -1,0 +1,63 @@
+using BraviBex.Model;
+using Xunit;
+
+namespace BraviBex.Tests
+{
+    public class FormatInfoTests
+    {
+        [Fact]
+        public void GetTypeNamesTheFormatFromTheFirstLines()
+        {
+            using (TestFiles files = new TestFiles())
+            {
+                string edl = files.Text("a.txt", FormatInfo.SamplitudeEdlIdentifier + " [M.3]");
+                string sonar = files.Text("b.txt", "SONAR project");
+                string steinberg = files.Text("c.xml", FormatInfo.XMLFormat, "<allocxml>");
+                string apple = files.Text("d.xml", FormatInfo.XMLFormat, "<plist version=\"1.0\">");
+                string unknown = files.Text("e.txt", "nothing known");
+
+                Assert.Equal(FormatInfo.FormatStringSSamplitude, FormatInfo.GetType(edl));
+                Assert.Equal(FormatInfo.FormatStringSonar, FormatInfo.GetType(sonar));
+                Assert.Equal(FormatInfo.FormatStringSteinbergXML, FormatInfo.GetType(steinberg));
+                Assert.Equal(FormatInfo.FormatStringAppleXML, FormatInfo.GetType(apple));
+                Assert.Equal("unknown filetype", FormatInfo.GetType(unknown));
+                // Unknown first line: only the extension is left to go by.
+                Assert.Equal(FormatInfo.FormatStringSSamplitude, FormatInfo.GetType(files.Text("f.edl", "x")));
+
+                // The index is the position of the same description in the known list.
+                Assert.Equal(FormatInfo.GetKnownFileFormatDescriptions().IndexOf(FormatInfo.FormatStringAppleXML), FormatInfo.GetFileFormatDescriptionIndex(apple));
+                Assert.Equal(-1, FormatInfo.GetFileFormatDescriptionIndex(unknown));
+                Assert.Equal(-1, FormatInfo.GetFileFormatDescriptionIndex(files.Folder + "/missing.edl"));
+            }
+        }
+
+        [Fact]
+        public void FormatListsAndConversionRules()
+        {
+            Assert.Equal(6, FormatInfo.GetConversionTargetFormats().Length);
+            Assert.Equal(6, FormatInfo.GetTargetExtensions().Length);
+            Assert.Equal(6, FormatInfo.GetKnownFileFormatDescriptions().Count);
+            Assert.False(FormatInfo.CanConvert(2, 2));
+            Assert.False(FormatInfo.CanConvert(0, 4));
+            Assert.True(FormatInfo.CanConvert(4, 0));
+            Assert.True(FormatInfo.CanConvert(1, 3));
+        }
+
+        [Fact]
+        public void GetHeaderReadsAWaveFile()
+        {
+            using (TestFiles files = new TestFiles())
+            {
+                AudioFile audioFile = new AudioFile();
+                audioFile.GetHeader(files.Wav("tone.wav", 48000, 2, 4800));
+
+                Assert.Equal(48000, audioFile.SampleRate);
+                Assert.Equal(16, audioFile.BitRate);
+                Assert.Equal(2, audioFile.Channels);
+                Assert.Equal(4800, audioFile.SampleCount);
+                Assert.Equal(1, audioFile.TypeId);
+                Assert.Equal("tone", audioFile.FileBaseName);
+            }
+        }
+    }
+}
