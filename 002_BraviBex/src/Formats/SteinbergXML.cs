@@ -165,15 +165,14 @@ namespace BraviBex.Formats
                 XPathNodeIterator nodeChildren = nodeIter.Current.SelectChildren(XPathNodeType.Element);
                 while (nodeChildren.MoveNext())
                 {
-                    // Element names are lower-cased and the "from" and "h" attribute values
-                    // upper-cased before comparing. Each literal below must be written in the
-                    // matching case to ever match.
+                    // Element names are lower-cased and the "from" attribute value upper-cased
+                    // before comparing; the "h" value keeps its case, as the literals below do.
                     nodeName = nodeChildren.Current.Name.ToLower();
                     if (nodeChildren.Current.HasAttributes)
                     {
                         attrName = nodeChildren.Current.GetAttribute("from", "").ToUpper();
                         attrClass = nodeChildren.Current.GetAttribute("v", "");
-                        parentId = nodeChildren.Current.GetAttribute("h", "").ToUpper();
+                        parentId = nodeChildren.Current.GetAttribute("h", "");
                         nodeClass = nodeChildren.Current.GetAttribute("i", "");
                     }
                     else
@@ -445,7 +444,7 @@ namespace BraviBex.Formats
                     {
                         attrName = nodeChildren.Current.GetAttribute("from", "").ToUpper();
                         attrClass = nodeChildren.Current.GetAttribute("v", "");
-                        parentId = nodeChildren.Current.GetAttribute("h", "").ToUpper();
+                        parentId = nodeChildren.Current.GetAttribute("h", "");
                         nodeClass = nodeChildren.Current.GetAttribute("i", "");
                     }
                     else

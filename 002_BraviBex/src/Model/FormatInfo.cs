@@ -27,6 +27,10 @@ namespace BraviBex.Model
         public const string FormatStringProTools51 = "ProTools 5.1 - 6.9";
         public const string FormatIDSteinbergXML = "SteinbergXML";
         public const string FormatIDSteinbergXMLH = "SteinbergXMLH";
+        /// <summary>
+        /// What GetType answers for a Steinberg XML file saved as .ptx, the HTML-encoded variant.
+        /// </summary>
+        public const string SteinbergXMLptx = FormatIDSteinbergXMLH;
         public const string FormatStringSteinbergXML = "Steinberg XML";
         public const string FormatIDSteinbergNative = "SteinbergNative";
         public const string FormatStringCubase = "Cubase";
@@ -312,12 +316,12 @@ namespace BraviBex.Model
                         string xmlsecondline = sr.ReadLine();
 
                         if (xmlsecondline.Contains(FormatInfo.SteinbergXMLFormat))
-                            return FormatInfo.FormatStringSteinbergXML;
+                            return Path.GetExtension(aFileName).ToUpper() == ".PTX" ? FormatInfo.SteinbergXMLptx : FormatInfo.FormatStringSteinbergXML;
                         else if (xmlsecondline.Contains(FormatInfo.AppleXMLFormat))
                             return FormatInfo.FormatStringAppleXML;
                     }
                     else if (s.Contains(FormatInfo.SteinbergXMLFormat))
-                        return FormatInfo.FormatStringSteinbergXML;
+                        return Path.GetExtension(aFileName).ToUpper() == ".PTX" ? FormatInfo.SteinbergXMLptx : FormatInfo.FormatStringSteinbergXML;
                     else if (s.Contains(FormatInfo.CoolNessIdentifier))
                         return FormatInfo.FormatStringSSamplitude;
                     else if (s.Contains(StringTable.Strings.Lookup(2838)))
