@@ -108,7 +108,8 @@ namespace BraviBex.Tests
                 string path = files.Text("two.xml", FormatInfo.XMLFormat, "<plist version=\"1.0\">",
                     "<sequence id=\"A\"><name>First</name><rate><timebase>25</timebase></rate></sequence>",
                     "<sequence id=\"B\"><name>Second</name><rate><timebase>25</timebase></rate>",
-                    "<marker><name>Verse</name><in>250</in><out>-1</out></marker></sequence>", "</plist>");
+                    "<marker><name>Verse</name><in>250</in><out>-1</out></marker>",
+                    "<marker><in>500</in><out>-1</out></marker></sequence>", "</plist>");
 
                 Assert.Equal(FormatInfo.FormatStringAppleXML, FormatInfo.GetType(path));
                 AppleXML project = new AppleXML();
@@ -119,6 +120,8 @@ namespace BraviBex.Tests
                 Assert.Equal(3, project.FrameRateId);
                 Assert.Equal("Verse", project.MarkerList[0].Name);
                 Assert.Equal(10000, project.MarkerList[0].TimeRead);
+                // A marker without a name is numbered after those read before it.
+                Assert.Equal("Mark 2", project.MarkerList[1].Name);
 
                 // Without a choice, a file with two sequences is not loaded.
                 Assert.False(new AppleXML().Load(path, null));

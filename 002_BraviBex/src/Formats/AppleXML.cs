@@ -672,7 +672,7 @@ namespace BraviBex.Formats
 			try
 			{
 				BraviBex.Model.Marker mark = new BraviBex.Model.Marker();
-				mark.Name = "Mark " + this.MarkerCount + 1;
+				mark.Name = "Mark " + (this.MarkerCount + 1);
 				
 				XPathNodeIterator attributes = aMarkerNode.Current.SelectChildren(XPathNodeType.Element);
 				string marks = string.Empty;
@@ -705,7 +705,7 @@ namespace BraviBex.Formats
 								mark.TypeRead = Marker.EnumMarkerRead.CLIP_START_MARK;
 								mark.TypeWrite = Marker.EnumMarkerWrite.CLIP_START_MARK;
 								temp = new BraviBex.Model.Marker();
-								temp.Name = "Mark " + this.MarkerCount + 1;
+								temp.Name = "Mark " + (this.MarkerCount + 1);
 								temp.TimeRead = duration;
 								temp.TimeWrite = duration;
 								temp.TypeRead = Marker.EnumMarkerRead.CLIP_END_MARK;
@@ -713,7 +713,7 @@ namespace BraviBex.Formats
 								this.AddMarker(temp);
 							} else {
 								temp = new BraviBex.Model.Marker();
-								temp.Name = "Mark " + this.MarkerCount + 1;
+								temp.Name = "Mark " + (this.MarkerCount + 1);
 								temp.TimeRead = duration;
 								temp.TimeWrite = duration;
 								temp.TypeRead = Marker.EnumMarkerRead.MARKER;
