@@ -238,14 +238,14 @@ namespace BraviBex.Formats
                 }
                 else if (EdlLine.StartsWith(FormatInfo.SamEdlLineSyncRate))
                 {
-                    string SR = EdlLine.Remove(0, 13);  // remove "Sync-Rate      :"
+                    string SR = EdlLine.Remove(0, 16);  // remove "Sync-Rate      :"
                     // int.Parse throws when the text left after the fixed-width prefix is not a
                     // plain integer.
                     this.SampleRate = int.Parse(SR);
                 }
                 else if (EdlLine.StartsWith(FormatInfo.SamEdlLineOutputChannels))
                 {
-                    string OC = EdlLine.Remove(0, 17);  // gets b from a/b
+                    string OC = EdlLine.Substring(EdlLine.IndexOf('/') + 1);  // gets b from a/b
                     this.OutputChannels = int.Parse(OC);
                 }
                 else if (EdlLine.StartsWith(FormatInfo.SamEdlLineSourceFiles))
@@ -255,7 +255,7 @@ namespace BraviBex.Formats
                     // The text after the prefix must parse as an int. That count says how many of
                     // the following lines are read as source entries, whether or not each one is
                     // valid.
-                    string Fc = EdlLine.Remove(0, 22); // contains 1 or more files
+                    string Fc = EdlLine.Remove(0, 18).Split('/')[0]; // contains 1 or more files
                     int n = int.Parse(Fc);
 
                     for (int i = 0; i < n; i++)
@@ -269,9 +269,9 @@ namespace BraviBex.Formats
                             string[] xx = LN.Split('"');
                             if (xx != null && xx.Length == 3)
                             {
-                                // The whole text before the path must parse as the id. Entries
-                                // where it does not are dropped.
-                                if (int.TryParse(xx[0].ToString(), out SId))
+                                // The second tab field before the path must parse as the id.
+                                // Entries where it does not are dropped.
+                                if (int.TryParse(xx[0].Split('\t')[1], out SId))
                                 {
                                     if (this.SrcList == null) this.SrcList = new List<SourceFileEntry>();
                                     SourceFileEntry s = new SourceFileEntry();
@@ -497,7 +497,7 @@ namespace BraviBex.Formats
                                     {
                                         LN = Wl[0];
                                         m.Name = Wl[3];
-                                        m.ISRC = Wl[1];
+                                        m.ISRC = Wl[1].Trim().Trim('"');
                                     }
                                     else
                                     {
@@ -1093,7 +1093,7 @@ namespace BraviBex.Formats
         {
             Track t = new Track();
 
-            // The track number is the text between the first '[' and the first ']'. If ']' is at
+            // The track number is the text between "[Track" and the first ']'. If ']' is at
             // position 6 or earlier, WS stays empty and int.Parse throws a FormatException.
             int x1 = a.IndexOf("]");
             int y1 = a.IndexOf("[");
@@ -1103,25 +1103,25 @@ namespace BraviBex.Formats
 
             if (x1 > 6)     // too avoid mute error
             {
-                WS = a.Substring(y1 + 1, L1);
+                WS = a.Substring(y1 + 6, L1 - 5);
 
             }
             t.Nr = int.Parse(WS);
             t.NrOrig = t.Nr;
             t.NrOld = t.Nr;
 
-            // The name is the text between the first quote and the last "Sql". Without "Sql", the
+            // The name is the text between the first and the last quote. Without quotes, the
             // name is "Track" plus the number.
-            int x0 = a.LastIndexOf("Sql");
+            int x0 = a.LastIndexOf("\"");
             int y0 = a.IndexOf("\"");
             if (x0 > 0) t.Name = a.Substring(y0 + 1, x0 - y0 - 1); else t.Name = "Track" + ((t.Nr > 9) ? t.Nr : t.Nr);
 
             // solo
-            string WD = a.Substring(a.IndexOf("Solo") + 6, 1);
+            string WD = a.Substring(a.IndexOf("Solo") + 5, 1);
             if (WD == "Y") t.Solo = true; else t.Solo = false;
 
             // mute
-            string WE = a.Substring(a.IndexOf("Mute") + 6, 1);
+            string WE = a.Substring(a.IndexOf("Mute") + 5, 1);
             if (WE == "Y") t.Mute = true; else t.Mute = false;
 
             return t;
@@ -1140,13 +1140,13 @@ namespace BraviBex.Formats
             TextWriter _TW = null;
             string FN;
 
-            // Adds ".evt" when it is missing and puts a separator between folder and name only
+            // Adds FormatInfo.SamExtension when it is missing and puts a separator between folder and name only
             // when the folder does not already end with one.
             if (aFolder.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
             {
-                if (!aFileName.EndsWith(".evt"))
+                if (!aFileName.EndsWith(FormatInfo.SamExtension))
                 {
-                    FN = aFolder + aFileName + ".evt";
+                    FN = aFolder + aFileName + FormatInfo.SamExtension;
                 }
                 else
                 {
@@ -1155,9 +1155,9 @@ namespace BraviBex.Formats
             }
             else
             {
-                if (!aFileName.EndsWith(".evt"))
+                if (!aFileName.EndsWith(FormatInfo.SamExtension))
                 {
-                    FN = aFolder + System.IO.Path.DirectorySeparatorChar + aFileName + ".evt";
+                    FN = aFolder + System.IO.Path.DirectorySeparatorChar + aFileName + FormatInfo.SamExtension;
                 }
                 else
                 {
@@ -1369,9 +1369,9 @@ namespace BraviBex.Formats
 
                     // Audio track numbers are shifted by the video track count so they follow the
                     // video tracks. Example: 2 video tracks make audio track 1 into Track3.
-                    _TW.WriteLine(" [Track" + (VideoTrackCount + t.Nr) + "] Sql30 \"" + t.Name + "\"" + "^" + LN);
                     _TW.WriteLine(FormatInfo.SamEdlLineA);
                     _TW.WriteLine(FormatInfo.SamEdlLineBSeperator);
+                    _TW.WriteLine(" [Track" + (VideoTrackCount + t.Nr) + "] Sql30 \"" + t.Name + "\"" + "^" + LN);
 
                     foreach (Clip c in t.ClipList)
                     {
@@ -1632,9 +1632,9 @@ namespace BraviBex.Formats
                 if (MarkerCount > 0)
                 {
                     _TW.WriteLine();
-                    _TW.WriteLine(FormatInfo.SamEdlLineMarkerOne);
                     _TW.WriteLine(FormatInfo.SamEdlLineM1);
                     _TW.WriteLine(FormatInfo.SamEdlLineM2Seperator);
+                    _TW.WriteLine(FormatInfo.SamEdlLineMarkerOne);
 
                     Marker m;
 
@@ -1658,7 +1658,7 @@ namespace BraviBex.Formats
 
                         LN = Math.Round(m.TimeWrite).ToString();
                         LN = LN.PadLeft(12, ' ');
-                        SB.Append(LN + " ^");
+                        SB.Append(LN + " ");
 
                         // TYPE, MUST FILTER FOR ISRC ONLY MARKERS
                         if (m.TypeWrite == 1 || m.TypeWrite == 2 || m.TypeWrite == 3 || m.TypeWrite == 4)
@@ -1671,7 +1671,7 @@ namespace BraviBex.Formats
                         }
 
                         LN = LN.PadLeft(7, ' ');
-                        SB.Append(LN + "^");
+                        SB.Append(LN + " ");
 
 
                         // COPY PERMIT AND PREEMPHASIS FOR ISRC MARKERS ONLY, ELSE DUMMY = -89
@@ -1688,7 +1688,7 @@ namespace BraviBex.Formats
                         }
 
                         LN = LN.PadLeft(2, ' ');
-                        SB.Append(LN + "^");
+                        SB.Append(LN + " ");
 
 
                         // PREEMPHASIS, only for isrc
@@ -1698,7 +1698,7 @@ namespace BraviBex.Formats
                             LN = "0";
 
                         LN = LN.PadLeft(2, ' ');
-                        SB.Append(LN + "^");
+                        SB.Append(LN + "\t");
 
 
                         // ISRC CODE
@@ -1708,11 +1708,11 @@ namespace BraviBex.Formats
                             LN = "\"\"";
 
                         LN = LN.PadLeft(14, ' ');
-                        SB.Append(LN + "^");
+                        SB.Append(LN + "\t");
 
 
-                        // NAME
-                        SB.Append(" [\"" + m.Name + "\"\"\"]");
+                        // UNUSED FIELD AND NAME, the four tab fields Load reads
+                        SB.Append("\"\"\t" + m.Name);
 
                         _TW.WriteLine(SB);
                     }
