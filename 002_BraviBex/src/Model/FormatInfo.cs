@@ -298,10 +298,10 @@ namespace BraviBex.Model
                         return FormatInfo.FormatStringSSamplitude;
                     else if (s.Contains(FormatInfo.SamplitudeEdlIdentifier))
                         return FormatInfo.FormatStringSSamplitude;
-                    else if (s.Contains(FormatInfo.SoundScapeFileFormat_Native) || s.Contains(FormatInfo.SoundScapeFileFormatV3))
-                        return FormatInfo.FormatStringSSoundScape_Native;
                     else if (s.Contains(FormatInfo.SoundScapeFileFormatV2))
                         return FormatInfo.FormatStringSSoundScape;
+                    else if (s.Contains(FormatInfo.SoundScapeFileFormat_Native) || s.Contains(FormatInfo.SoundScapeFileFormatV3))
+                        return FormatInfo.FormatStringSSoundScape_Native;
                     else if (s.Contains(FormatInfo.ProToolsEncryptedFormat))
                         return FormatInfo.FormatStringProTools7;
                     else if (s.Contains(FormatInfo.SonarFormat))
@@ -386,9 +386,9 @@ namespace BraviBex.Model
                         return KnownFileTypeDescriptions.IndexOf(FormatInfo.FormatStringSSamplitude);
                     else if (s.Contains(FormatInfo.SamplitudeEdlIdentifier))
                         return KnownFileTypeDescriptions.IndexOf(FormatInfo.FormatStringSSamplitude);
-                    else if (s.Contains(FormatInfo.SoundScapeFileFormat_Native))
+                    else if (s.Contains(FormatInfo.SoundScapeFileFormatV2))
                         return KnownFileTypeDescriptions.IndexOf(FormatInfo.FormatStringSSoundScape);
-                    else if (s.Contains(FormatInfo.SoundScapeFileFormatV2) || s.Contains(FormatInfo.SoundScapeFileFormatV3))
+                    else if (s.Contains(FormatInfo.SoundScapeFileFormat_Native) || s.Contains(FormatInfo.SoundScapeFileFormatV3))
                         return KnownFileTypeDescriptions.IndexOf(FormatInfo.FormatStringSSoundScape_Native);
                     else if (s.Contains(FormatInfo.ProToolsEncryptedFormat))
                         return KnownFileTypeDescriptions.IndexOf(FormatInfo.FormatStringProTools7);
