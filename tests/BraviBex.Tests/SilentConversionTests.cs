@@ -1,0 +1,96 @@
+using System.ComponentModel;
+using System.IO;
+using BraviBex.Formats;
+using BraviBex.Model;
+using Xunit;
+
+namespace BraviBex.Tests
+{
+    /// <summary>
+    /// The core calls of ProgressWindow.StartSilentConvert, LoadProjectType and DoWork, in their order.
+    /// </summary>
+    public class SilentConversionTests
+    {
+        internal static Project ConvertSilently(string aSourcePath, string aTargetPath, int aTargetFormat)
+        {
+            if (FormatInfo.GetType(aSourcePath) != FormatInfo.FormatStringSSamplitude)
+                return null;
+            Project source = new SAMplitude();
+            if (!source.Load(aSourcePath, null))
+                return null;
+            source.UpdateMissingAudioFiles();
+            source.MakeClipNamesUnique();
+            source.HandleOverlappingClips();
+
+            UserSettings settings = new UserSettings();
+            settings.IgnoreEmptyTracks = true;
+            settings.IgnoreAlternativeTracksOrLayers = true;
+            settings.UseMarkers = true;
+            settings.UsePQData = true;
+            settings.TranslateVolumeCurves = true;
+            settings.TranslatePanoramaCurves = true;
+            settings.FrameRateID = source.FrameRateId;
+            settings.BitRate = source.BitRate;
+            settings.AllFilesToNewFolder = false;
+            settings.UseSourceFoldersForAudioFiles = true;
+            settings.DummyLengthInSeconds = 0;
+            settings.KeepFadeTimes = true;
+            settings.FileName = aTargetPath;
+            settings.ProjectFolder = Path.GetDirectoryName(aTargetPath) + Path.DirectorySeparatorChar;
+            settings.NewFolderForAudioFiles = settings.ProjectFolder + "Audio Files" + Path.DirectorySeparatorChar;
+            settings.ProjectName = source.Title;
+            settings.SampleRate = (int)source.SampleRate;
+            settings.SplitAudioFiles = true;
+            settings.TargetAudioBitRate = source.BitRate;
+            settings.TargetAudioFormat = aTargetFormat;
+            settings.ProjectFolder = source.Folder;
+
+            Conversion conversion = new Conversion(source, settings);
+            Project target = null;
+            object[] args = { settings.ProjectName, settings.ProjectFolder, source.SampleRate, source.FrameRateId, source.BitRate, source.Bit16, source.Bit24, source.Bit32 };
+            switch (aTargetFormat)
+            {
+                case 0: target = new Soundscapev6x(settings.ProjectName, settings.ProjectFolder, source.SampleRate, source.FrameRateId, source.BitRate, source.Bit16, source.Bit24, source.Bit32); break;
+                case 1: target = new ProToolsv7(settings.ProjectName, settings.ProjectFolder, source.SampleRate, source.FrameRateId, source.BitRate, source.Bit16, source.Bit24, source.Bit32); break;
+                case 2: target = new AppleXML(settings.ProjectName, settings.ProjectFolder, source.SampleRate, source.FrameRateId, source.BitRate, source.Bit16, source.Bit24, source.Bit32); break;
+                case 3: target = new SAMplitude(settings.ProjectName, settings.ProjectFolder, source.SampleRate, source.FrameRateId, source.BitRate, source.Bit16, source.Bit24, source.Bit32); break;
+                case 4: target = new Soundscape(settings.ProjectName, settings.ProjectFolder, source.SampleRate, source.FrameRateId, source.BitRate, source.Bit16, source.Bit24, source.Bit32); break;
+                case 5: target = new SteinbergXML(settings.ProjectName, settings.ProjectFolder, source.SampleRate, source.FrameRateId, source.BitRate, source.Bit16, source.Bit24, source.Bit32); break;
+            }
+            Assert.True(conversion.PrepareConversion(target));
+
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.WorkerReportsProgress = true;
+            DoWorkEventArgs e = new DoWorkEventArgs(aTargetPath);
+            conversion.HandleMedia(Path.GetDirectoryName(aTargetPath) + Path.DirectorySeparatorChar, worker, e, 0);
+            Assert.True(conversion.StartConversion(settings, worker, e));
+            Assert.True(target.Save(Path.GetDirectoryName(aTargetPath) + Path.DirectorySeparatorChar, Path.GetFileName(aTargetPath)));
+            return target;
+        }
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        [InlineData(2)]
+        [InlineData(3)]
+        [InlineData(4)]
+        [InlineData(5)]
+        public void Probe(int aTarget)
+        {
+            using (TestFiles files = new TestFiles())
+            {
+                string edl = SoundscapeSamplitudeTests.HandMadeEdl(files);
+                Directory.CreateDirectory(Path.Combine(files.Folder, "out"));
+                Project target = ConvertSilently(edl, Path.Combine(files.Folder, "out", "result"), aTarget);
+                string saved = Directory.GetFiles(Path.Combine(files.Folder, "out"), "result*")[0];
+                string type = FormatInfo.GetType(saved);
+                Project again = null;
+                switch (aTarget) { case 0: again = new Soundscapev6x(); break; case 1: again = new ProToolsv7(); break; case 2: again = new AppleXML(); break; case 3: again = new SAMplitude(); break; case 4: again = new Soundscape(); break; case 5: again = new SteinbergXML(); break; }
+                bool ok = false; string err = "";
+                try { ok = again.Load(saved, null); } catch (System.Exception ex) { err = ex.GetType().Name + ex.Message; }
+                string text = File.ReadAllText(saved);
+                System.Console.WriteLine("T" + aTarget + ": type=" + type + " load=" + ok + err + " tracks " + again.TrackList.Count + " clips " + (again.ClipList == null ? -1 : again.ClipList.Count) + " names=" + text.Contains("Line two") + text.Contains("Dialog") + " markers " + again.MarkerList.Count);
+            }
+        }
+    }
+}
