@@ -15,6 +15,7 @@ using System.Xml.Serialization;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Forms = System.Windows.Forms;
+using Track = BraviBex.Model.Track;
 using System.Diagnostics;
 
 
@@ -219,11 +220,11 @@ namespace BraviBexControl
                             this.oProject = new SteinbergNative();
                             // Both Steinberg native variants share one class, and the Format
                             // string set here is what tells them apart later.
-                            this.oProject.Format = FormatInfo.SteinbergNativeCubase;
+                            this.oProject.Format = FormatInfo.FormatStringCubase;
                             break;
                         case "Steinberg Nuendo":
                             this.oProject = new SteinbergNative();
-                            this.oProject.Format = FormatInfo.SteinbergNativeNuendo;
+                            this.oProject.Format = FormatInfo.FormatStringNuendo;
                             break;
                         case "Sonar X3 / X1":
                             this.oProject = new Sonar();

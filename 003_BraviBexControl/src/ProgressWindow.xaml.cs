@@ -693,25 +693,25 @@ namespace BraviBexControl
 
                     switch (formatName)
                     {
-                        case FormatInfo.SAMPLitude:
+                        case FormatInfo.FormatStringSSamplitude:
                             sourceProject = new SAMplitude();
                             break;
-                        case FormatInfo.Soundscape:
+                        case FormatInfo.FormatStringSSoundScape:
                             sourceProject = new Soundscape();
                             break;
-                        case FormatInfo.Soundscapev6x:
+                        case FormatInfo.FormatStringSSoundScape_Native:
                             sourceProject = new Soundscapev6x();
                             break;
-                        case FormatInfo.AppleXML:
+                        case FormatInfo.FormatStringAppleXML:
                             sourceProject = new AppleXML();
                             break;
-                        case FormatInfo.SteinbergXMLxml:
+                        case FormatInfo.FormatStringSteinbergXML:
                             sourceProject = new SteinbergXML();
                             break;
-                        case FormatInfo.SteinbergXMLptx:
+                        case FormatInfo.FormatIDSteinbergXMLH:
                             sourceProject = new SteinbergXML(true);
                             break;
-                        case FormatInfo.PT7:
+                        case FormatInfo.FormatStringProTools7:
                             sourceProject = new ProToolsv7();
                             break;
                         default:

@@ -42,6 +42,9 @@ namespace BraviBex.Model
         public const string FormatStringSSoundScape_Native = "Soundscape v6.x";
         public const string FormatIDSonar = "Sonar";
         public const string FormatStringSonar = "Sonar";
+        public const string AudioFormatUnchanged = "Unchanged";
+        public const string Unchanged = "Unchanged";
+        public const string FortyEightBit = "48 Bit";
 
         private static string IconPath = "Images" + Path.DirectorySeparatorChar;
 

@@ -46,5 +46,230 @@ namespace BraviBexControl.Properties {
                 resourceCulture = value;
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to .bbx.
+        /// </summary>
+        internal static string braviBexFileExtension {
+            get {
+                return ResourceManager.GetString("braviBexFileExtension", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to BraviBexSettings.bbx.
+        /// </summary>
+        internal static string braviBexSettings {
+            get {
+                return ResourceManager.GetString("braviBexSettings", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to : the format of this file is not recognised..
+        /// </summary>
+        internal static string formatNotRecognized {
+            get {
+                return ResourceManager.GetString("formatNotRecognized", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The session was opened successfully..
+        /// </summary>
+        internal static string openingProjectSucces {
+            get {
+                return ResourceManager.GetString("openingProjectSucces", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The session has no active tracks to convert..
+        /// </summary>
+        internal static string noActiveTracksInProject {
+            get {
+                return ResourceManager.GetString("noActiveTracksInProject", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Audio file folder set to: .
+        /// </summary>
+        internal static string audioFileFolderSet {
+            get {
+                return ResourceManager.GetString("audioFileFolderSet", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Session location set to: .
+        /// </summary>
+        internal static string projectLocationSet {
+            get {
+                return ResourceManager.GetString("projectLocationSet", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Some audio files are missing or were changed. See the Audio ....
+        /// </summary>
+        internal static string reportFilesFound {
+            get {
+                return ResourceManager.GetString("reportFilesFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All audio files were found..
+        /// </summary>
+        internal static string reportNofilesfound {
+            get {
+                return ResourceManager.GetString("reportNofilesfound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The folder .
+        /// </summary>
+        internal static string warningFolder1 {
+            get {
+                return ResourceManager.GetString("warningFolder1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  does not exist..
+        /// </summary>
+        internal static string warningFolder2 {
+            get {
+                return ResourceManager.GetString("warningFolder2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please enter a name for the target session..
+        /// </summary>
+        internal static string warningName {
+            get {
+                return ResourceManager.GetString("warningName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Audio Files.
+        /// </summary>
+        internal static string audiofilesFolder {
+            get {
+                return ResourceManager.GetString("audiofilesFolder", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Settings .
+        /// </summary>
+        internal static string usersettingsLoaded1 {
+            get {
+                return ResourceManager.GetString("usersettingsLoaded1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  loaded..
+        /// </summary>
+        internal static string usersettingsLoaded2 {
+            get {
+                return ResourceManager.GetString("usersettingsLoaded2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The settings could not be loaded from .
+        /// </summary>
+        internal static string usersettingsLoadError {
+            get {
+                return ResourceManager.GetString("usersettingsLoadError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  saved..
+        /// </summary>
+        internal static string usersettingsSaved {
+            get {
+                return ResourceManager.GetString("usersettingsSaved", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The settings could not be saved to .
+        /// </summary>
+        internal static string usersettingsSavedError1 {
+            get {
+                return ResourceManager.GetString("usersettingsSavedError1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ..
+        /// </summary>
+        internal static string usersettingsSavedError2 {
+            get {
+                return ResourceManager.GetString("usersettingsSavedError2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The shortcut .
+        /// </summary>
+        internal static string deleteerrorLog1 {
+            get {
+                return ResourceManager.GetString("deleteerrorLog1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  could not be deleted..
+        /// </summary>
+        internal static string deleteerrorLog2 {
+            get {
+                return ResourceManager.GetString("deleteerrorLog2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Audio Tracks.
+        /// </summary>
+        internal static string standardtracks {
+            get {
+                return ResourceManager.GetString("standardtracks", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Video Tracks.
+        /// </summary>
+        internal static string videotracks {
+            get {
+                return ResourceManager.GetString("videotracks", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Warning.
+        /// </summary>
+        internal static string warningMsg {
+            get {
+                return ResourceManager.GetString("warningMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Audio files of the target session were relinked, replaced or....
+        /// </summary>
+        internal static string overwriteProVersion {
+            get {
+                return ResourceManager.GetString("overwriteProVersion", resourceCulture);
+            }
+        }
     }
 }
