@@ -192,7 +192,7 @@ namespace BraviBex.Model
                 XPathNavigator nav = doc.CreateNavigator();
                 XPathExpression exp;
 
-                exp = XPathExpression.Compile(@"settingFile/projectInfo/targetFormatIndex");
+                exp = XPathExpression.Compile(@"UserSettings/TargetFormatIndex");
                 XPathNodeIterator nodeItter = nav.Select(exp);
 
                 string tfi;
