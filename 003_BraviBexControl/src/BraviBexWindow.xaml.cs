@@ -69,7 +69,7 @@ namespace BraviBexControl
         /// <summary>
         /// The constructor that takes paths sets noSupportedFormat, so the Loaded handler opens the
         /// source path at once and derives the default output location from the target path. The
-        /// format argument is not stored.
+        /// format argument is kept to preselect the target format once the project is loaded.
         /// </summary>
         public BraviBexWindow(string aSourceFilePath, string aTargetFilePath, int aFormat)
         {
@@ -82,6 +82,7 @@ namespace BraviBexControl
             InitializeComponent();
             this.sSetLocalPath = aSourceFilePath;
             this.sSaveSettingsPath = aTargetFilePath;
+            this.lastTargetFormat = aFormat;
         }
 
         private void btnSetFormat_Loaded(object sender, RoutedEventArgs e)
@@ -102,6 +103,7 @@ namespace BraviBexControl
                 tvTracks.DataContext = this.oProject;
                 gridProjectProperties.DataContext = this.oProject;
                 SetUserSettings();
+                cmbTargetFormats.SelectedIndex = this.lastTargetFormat;
                 SetConvertButton();
             }
             // Shortcuts are gathered from the app folder on every load, after the target formats
@@ -119,13 +121,13 @@ namespace BraviBexControl
             SetUserSettings();
 
             int oldFormatIndex;
-            // AVR-based sources map to the "Pro Tools 10/11" entry when checking whether
+            // AVR-based sources map to the Pro Tools entry when checking whether
             // conversion is allowed. The same mapping appears in OpenAndLoadProject and
             // OnWorkerCompleted.
             if (this.oProject.Format.Contains("AVR"))
-                oldFormatIndex = FormatInfo.GetKnownFileFormatDescriptions().IndexOf("Pro Tools 10/11");
+                oldFormatIndex = FormatInfo.GetKnownFileFormatDescriptions().IndexOf(FormatInfo.FormatStringProTools7);
             else
-                oldFormatIndex = FormatInfo.GetKnownFileFormatDescriptions().IndexOf(this.oProject.Format);
+                oldFormatIndex = FormatInfo.GetTargetProjectID(this.oProject);
 
             // The saved target format is kept only if the source can convert to it. Otherwise
             // nothing is selected, and the Convert button stays off.
@@ -190,43 +192,42 @@ namespace BraviBexControl
                 if (strType != String.Empty)
                 {
 
-                    // These case strings must match the descriptions returned by
-                    // FormatInfo.GetType exactly. Any other text falls to default, which logs and
-                    // fails.
+                    // The case labels are FormatInfo's names for what FormatInfo.GetType returns.
+                    // Any other text falls to default, which logs and fails.
                     switch (strType)
                     {
-                        case "SampleCell for Soundscape 2.6.x":
+                        case FormatInfo.FormatStringSSamplitude:
                             this.oProject = new SAMplitude();
                             break;
-                        case "Soundscape Pro 3.x":
+                        case FormatInfo.FormatStringSSoundScape:
                             this.oProject = new Soundscape();
                             break;
-                        case "Soundscape Pro 4.0.1 / 6.x":
+                        case FormatInfo.FormatStringSSoundScape_Native:
                             this.oProject = new Soundscapev6x();
                             break;
-                        case "Soundscape Pro 4.2.x/Audio Studio/Metaspace":
+                        case FormatInfo.FormatStringAppleXML:
                             this.oProject = new AppleXML();
                             break;
-                        case "Steinberg Nuendo 5.5/6":
+                        case FormatInfo.FormatStringSteinbergXML:
                             this.oProject = new SteinbergXML();
                             break;
-                        case "Steinberg Nuendo 4.1":
+                        case FormatInfo.FormatIDSteinbergXMLH:
                             this.oProject = new SteinbergXML(true);
                             break;
-                        case "Pro Tools 10/11":
+                        case FormatInfo.FormatStringProTools7:
                             this.oProject = new ProToolsv7();
                             break;
-                        case "Steinberg Cubase/Nuendo":
+                        case FormatInfo.FormatStringCubase:
                             this.oProject = new SteinbergNative();
                             // Both Steinberg native variants share one class, and the Format
                             // string set here is what tells them apart later.
                             this.oProject.Format = FormatInfo.FormatStringCubase;
                             break;
-                        case "Steinberg Nuendo":
+                        case FormatInfo.FormatStringNuendo:
                             this.oProject = new SteinbergNative();
                             this.oProject.Format = FormatInfo.FormatStringNuendo;
                             break;
-                        case "Sonar X3 / X1":
+                        case FormatInfo.FormatStringSonar:
                             this.oProject = new Sonar();
                             break;
                         default:
@@ -334,9 +335,9 @@ namespace BraviBexControl
                     int oldTargetFormatProjectID = 0;
 
                     if (this.oProject.Format.Contains("AVR"))
-                        oldTargetFormatProjectID = FormatInfo.GetKnownFileFormatDescriptions().IndexOf("Pro Tools 10/11");
+                        oldTargetFormatProjectID = FormatInfo.GetKnownFileFormatDescriptions().IndexOf(FormatInfo.FormatStringProTools7);
                     else
-                        oldTargetFormatProjectID = FormatInfo.GetKnownFileFormatDescriptions().IndexOf(this.oProject.Format);
+                        oldTargetFormatProjectID = FormatInfo.GetTargetProjectID(this.oProject);
 
                     // Each target format entry is enabled or disabled according to whether
                     // conversion from the loaded source format is possible.
@@ -429,9 +430,9 @@ namespace BraviBexControl
                     int oldTargetFormatProjectID = 0;
 
                     if (this.oProject.Format.Contains("AVR"))
-                        oldTargetFormatProjectID = FormatInfo.GetKnownFileFormatDescriptions().IndexOf("Pro Tools 10/11");
+                        oldTargetFormatProjectID = FormatInfo.GetKnownFileFormatDescriptions().IndexOf(FormatInfo.FormatStringProTools7);
                     else
-                        oldTargetFormatProjectID = FormatInfo.GetKnownFileFormatDescriptions().IndexOf(this.oProject.Format);
+                        oldTargetFormatProjectID = FormatInfo.GetTargetProjectID(this.oProject);
 
                     for (int i = 0; i < cmbTargetFormats.Items.Count; i++)
                     {
@@ -573,6 +574,7 @@ namespace BraviBexControl
                 // The Conversion is built with the current settings object, which may still be
                 // null on the first selection. It is reassigned below once settings are loaded.
                 this.NewConversion = new Conversion(this.oProject, this.oUserSettings);
+                this.NewConversion.WriteLog += new WriteLogEventHandler(this.progressWindow.WriteLog);
                 this.newProject = CreateNewPrject(cmbTargetFormats.SelectedIndex);
                 if (this.newProject == null)
                 {

@@ -59,7 +59,7 @@ namespace BraviBexControl
         public Conversion NewConversion
         {
             get { return _conversion; }
-            set { _conversion = value; }
+            set { _conversion = value; _targetProject = value.TargetProject; }
         }
 
         public bool ConvertAudio
