@@ -671,7 +671,7 @@ namespace BraviBexControl
 
                 Binding bTC = new Binding();
                 bTC.Source = this.newProject;
-                bTC.Path = new PropertyPath("TimeFormat");
+                bTC.Path = new PropertyPath("TimeBase");
                 cmbTargetTimeCodeBase.SetBinding(Selector.SelectedIndexProperty, bTC);
 
                 cmbTargetFrameRate.ItemsSource = this.newProject.SupportedFrameRates;
@@ -1362,7 +1362,7 @@ namespace BraviBexControl
 
         /// <summary>
         /// Builds a filter from each known format description "Name (ext)". For example, "X
-        /// (*.abc)" adds "X (*.abc)|*.abc|". The app's own extension filter comes last and is
+        /// (*.abc)" adds "X (*.abc)|*.abc|". The all-files filter comes last and is
         /// preselected through FilterIndex i + 1.
         /// </summary>
         private void Window_Loaded_1(object sender, RoutedEventArgs e)
@@ -1382,7 +1382,7 @@ namespace BraviBexControl
                 filter += knownFormat + "|" + ext[1].Remove(ext[1].Length - 1) + "|";
             }
 
-            filter += this.allowedExtensions;
+            filter += "All files (*.*)|*.*";
             openFileDialog.Filter = filter;
             openFileDialog.FilterIndex = i + 1;
 
@@ -1601,15 +1601,14 @@ namespace BraviBexControl
         }
 
         /// <summary>
-        /// Combo boxes are saved by index, not by value, so a saved file matches only the same list
-        /// order.
+        /// The audio target combo boxes are saved by their Tag values, which the conversion reads.
         /// </summary>
         private void HandleChangedSettings()
         {
             if (this.oUserSettings != null)
             {
-                this.oUserSettings.TargetAudioBitRate = cmbAudioTargetBitRate.SelectedIndex;
-                this.oUserSettings.TargetAudioFormat = cmbAudioTargetFormat.SelectedIndex;
+                this.oUserSettings.TargetAudioBitRate = Convert.ToInt32(cmbAudioTargetBitRate.SelectedValue);
+                this.oUserSettings.TargetAudioFormat = Convert.ToInt32(cmbAudioTargetFormat.SelectedValue);
                 this.oUserSettings.TargetFormatIndex = cmbTargetFormats.SelectedIndex;
                 // This cast throws if the checkbox is in the indeterminate state (null).
                 this.oUserSettings.CreateProjectFolder = (bool)chkCreateProjectFolder.IsChecked;

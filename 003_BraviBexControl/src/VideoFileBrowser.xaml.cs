@@ -101,6 +101,7 @@ namespace BraviBexControl
 
                     // Get selected ListView item (MP3/WAV/Video)
                     VideoFile videoSelected = (VideoFile)lstVideoFiles.SelectedItem;
+                    oldFile = videoSelected.FileName;
 
                     Fire_WriteLog(this, "trying to find " + oldFile + " withing path " + searchPath, false);
 
@@ -251,7 +252,7 @@ namespace BraviBexControl
             // Clears the project's list and rebuilds the dialog's copy from it, discarding
             // replacements made here.
             targetProject.VideoFileList = new List<VideoFile>(); // Lists will be rebuild during targetProject.CreateTargetProject()
-            sourceProject.SetTargetProjectAudio(); // Media files and clip folders might have been reset with new files selected
+            sourceProject.SetTargetProjectVideo(); // Media files and clip folders might have been reset with new files selected
             
             FileList = targetProject.VideoFileList;
             lstVideoFiles.ItemsSource = FileList;
