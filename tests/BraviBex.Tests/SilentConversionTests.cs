@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.IO;
+using BraviBex.Audio_Formats;
 using BraviBex.Formats;
 using BraviBex.Model;
 using Xunit;
@@ -47,7 +48,6 @@ namespace BraviBex.Tests
 
             Conversion conversion = new Conversion(source, settings);
             Project target = null;
-            object[] args = { settings.ProjectName, settings.ProjectFolder, source.SampleRate, source.FrameRateId, source.BitRate, source.Bit16, source.Bit24, source.Bit32 };
             switch (aTargetFormat)
             {
                 case 0: target = new Soundscapev6x(settings.ProjectName, settings.ProjectFolder, source.SampleRate, source.FrameRateId, source.BitRate, source.Bit16, source.Bit24, source.Bit32); break;
@@ -59,12 +59,32 @@ namespace BraviBex.Tests
             }
             Assert.True(conversion.PrepareConversion(target));
 
+            // CheckConversionSettings(false): an unsupported depth or format turns conversion on.
+            int audioType = 0;
+            foreach (AudioFile audioFile in target.AudioFileList)
+            {
+                if (!target.SupportedBitRates.Contains(audioFile.BitRate))
+                    settings.ConvertAudioFiles = true;
+                if (!target.SupportedAudioFormats.Contains((int)audioFile.Format.Tag))
+                {
+                    settings.ConvertAudioFiles = true;
+                    audioType = target is Soundscape ? 12 : 2;
+                    settings.TargetAudioFormat = audioType;
+                }
+            }
+
             BackgroundWorker worker = new BackgroundWorker();
             worker.WorkerReportsProgress = true;
             DoWorkEventArgs e = new DoWorkEventArgs(aTargetPath);
-            conversion.HandleMedia(Path.GetDirectoryName(aTargetPath) + Path.DirectorySeparatorChar, worker, e, 0);
+            string projectFolder = Path.GetDirectoryName(aTargetPath) + Path.DirectorySeparatorChar;
+            if (settings.ConvertAudioFiles)
+            {
+                conversion.HandleDummyFiles();
+                new AudioConverter().ConvertAll(conversion.TargetProject, audioType, 0, projectFolder + "Audio Files" + Path.DirectorySeparatorChar, worker, e, settings);
+            }
+            conversion.HandleMedia(projectFolder, worker, e, 0);
             Assert.True(conversion.StartConversion(settings, worker, e));
-            Assert.True(target.Save(Path.GetDirectoryName(aTargetPath) + Path.DirectorySeparatorChar, Path.GetFileName(aTargetPath)));
+            Assert.True(target.Save(projectFolder, Path.GetFileName(aTargetPath)));
             return target;
         }
 
