@@ -200,12 +200,12 @@ namespace BraviBex.Formats
                     s7 = StringTable.Strings.Lookup(51638);
                     string dataHex;
                     // The looked-up string is read as hex pairs, one byte per two characters, so
-                    // it must have an even length and hold only hex digits. An odd length throws
-                    // in Substring, and a non-hex pair throws in Convert.ToByte.
+                    // it must have an even length. An odd length throws in Substring, and a
+                    // non-hex pair is written as 0.
                     for (int j = 0; j < s7.Length; j += 2)
                     {
                         dataHex = s7.Substring(j, 2);
-                        blub = Convert.ToByte(dataHex, 16);
+                        byte.TryParse(dataHex, System.Globalization.NumberStyles.HexNumber, null, out blub);
                         writer.Write(blub);
                     }
 
@@ -771,7 +771,7 @@ namespace BraviBex.Formats
                         for (int k = 0; k < s7.Length; k += 2)
                         {
                             dataHex = s7.Substring(k, 2);
-                            blub = Convert.ToByte(dataHex, 16);
+                            byte.TryParse(dataHex, System.Globalization.NumberStyles.HexNumber, null, out blub);
                             writer.Write(blub);
                         }
                     }
@@ -843,7 +843,7 @@ namespace BraviBex.Formats
                     for (int j = 0; j < s7.Length; j += 2)
                     {
                         dataHex = s7.Substring(j, 2);
-                        blub = Convert.ToByte(dataHex, 16);
+                        byte.TryParse(dataHex, System.Globalization.NumberStyles.HexNumber, null, out blub);
                         writer.Write(blub);
                     }
 

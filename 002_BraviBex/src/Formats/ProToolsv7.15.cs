@@ -586,13 +586,13 @@ namespace BraviBex.Formats
                     if (k) headerEndmarker102 = IPAddress.HostToNetworkOrder(headerEndmarker102);
                     f.Write(headerEndmarker102);
                     // Fixed bytes between the time pair and the description, stored as a hex
-                    // string with two characters per byte. An odd length or a non-hex pair throws,
-                    // and the catch below logs the exception.
+                    // string with two characters per byte. An odd length throws, and the catch below
+                    // logs the exception; a non-hex pair is written as 0.
                     strHexValues = StringTable.Strings.Lookup(68604);
                     for (int i = 0; i < strHexValues.Length; i += 2)
                     {
                         string sub = strHexValues.Substring(i, 2);
-                        headerEndmarker104 = Convert.ToByte(sub, 16);
+                        byte.TryParse(sub, System.Globalization.NumberStyles.HexNumber, null, out headerEndmarker104);
                         f.Write(headerEndmarker104);
                     }
                     strHexValues = SanitizeFileName(currentMarker.Description);

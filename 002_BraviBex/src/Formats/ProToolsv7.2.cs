@@ -49,9 +49,9 @@ namespace BraviBex.Formats
                 if (lIndex > -1)
                     Title = aFileName.Substring(lIndex + 1);
 
-                // LastIndexOf returns -1 when the title does not contain ".ptx", and Substring
-                // then throws. The general catch logs that, and Load returns false.
-                Title = Title.Substring(0, Title.LastIndexOf(".ptx"));
+                // LastIndexOf returns -1 when the title does not contain the session extension,
+                // and Substring then throws. The general catch logs that, and Load returns false.
+                Title = Title.Substring(0, Title.LastIndexOf(FormatInfo.ProToolsExtension));
 
                 // The header fields begin at a fixed offset of 20 bytes. Every read from here to
                 // the session start depends on this position.
@@ -271,14 +271,14 @@ namespace BraviBex.Formats
                         String sTemp = String.Empty;
 
                         // Entries carry a length-prefixed name only for formats other than these
-                        // identifiers. Otherwise the name stays empty and lPos keeps the value
-                        // from the loop above.
+                        // identifiers. Otherwise the name stays empty. lPos keeps the value from
+                        // the loop above either way.
                         if (FormatID != "Pro Tools 3.X" && FormatID != "Pro Tools 4.X")
                         {
-                            lPos = bin.ReadInt32();
+                            int lLen = bin.ReadInt32();
                             if (lIsBigEndian)
-                                lPos = IPAddress.NetworkToHostOrder(lPos);
-                            byte[] bTemp = bin.ReadBytes(lPos);
+                                lLen = IPAddress.NetworkToHostOrder(lLen);
+                            byte[] bTemp = bin.ReadBytes(lLen);
                             sTemp = Encoding.UTF8.GetString(bTemp);
                         }
                         frameType = bin.ReadByte();
