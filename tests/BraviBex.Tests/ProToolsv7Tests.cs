@@ -91,17 +91,57 @@ namespace BraviBex.Tests
             using (TestFiles files = new TestFiles())
             {
                 ProToolsv7 target = Convert(Source(files), files.Folder);
-                target.WriteLog += (s, text, err) => Console.WriteLine((err ? "ERR " : "") + text);
                 Assert.True(target.Save(files.Folder + Path.DirectorySeparatorChar, "Mix" + FormatInfo.ProToolsExtension));
-                string[] saved = Directory.GetFiles(files.Folder, "Mix*");
-                Assert.Single(saved);
+                string saved = Assert.Single(Directory.GetFiles(files.Folder, "Mix*"));
 
+                // Save writes no text line that FormatInfo.GetType knows, so the file is loaded
+                // directly, as LoadProjectType does once the type is known.
                 ProToolsv7 loaded = new ProToolsv7();
-                loaded.WriteLog += (s, text, err) => Console.WriteLine((err ? "ERR " : "") + text);
-                Assert.True(loaded.Load(saved[0], null));
-                Assert.Equal(2, loaded.TrackList.Count);
-                foreach (Track t in loaded.TrackList) foreach (Clip c in t.ClipList) Console.WriteLine("DBG " + t.Name + " " + c.Name + " " + c.EditInSamples + " " + c.EditOutSamples + " " + c.SourceInSamples + " " + ((AudioFile)c.File).FileName + " fi=" + (c.FadeIn == null ? "-" : c.FadeIn.Samples + "/" + c.FadeIn.Id) + " fo=" + (c.FadeOut == null ? "-" : c.FadeOut.Samples + "/" + c.FadeOut.Id));
-                foreach (Marker m in loaded.MarkerList) Console.WriteLine("DBG m " + m.Name + " " + m.TimeRead);
+                Assert.True(loaded.Load(saved, null));
+
+                Assert.Equal("Mix", loaded.Title);
+                Assert.Equal(new[] { "Track 1", "Track 2" }, loaded.TrackList.ConvertAll(t => t.Name));
+                Clip first = Assert.Single(loaded.TrackList[0].ClipList);
+                Clip second = Assert.Single(loaded.TrackList[1].ClipList);
+                Assert.Equal("clip1", first.Name);
+                Assert.Equal("clip2", second.Name);
+                Assert.Equal(72000, first.DurationSamples);
+                Assert.Equal(12000, second.SourceInSamples);
+                Assert.Equal(4800, first.FadeIn.Samples);
+                Marker marker = Assert.Single(loaded.MarkerList);
+                Assert.Equal("Verse", marker.Name);
+                Assert.Equal(1000, marker.TimeRead);
+            }
+        }
+
+        [Fact]
+        public void SecondSaveWritesTheSameFile()
+        {
+            using (TestFiles files = new TestFiles())
+            {
+                ProToolsv7 target = Convert(Source(files), files.Folder);
+                string folder = files.Folder + Path.DirectorySeparatorChar;
+                Assert.True(target.Save(folder, "Mix" + FormatInfo.ProToolsExtension));
+                string saved = Assert.Single(Directory.GetFiles(files.Folder, "Mix*"));
+                long firstLength = new FileInfo(saved).Length;
+
+                // The rendered fade files get new random names, so the two files match in length
+                // and content read back, not byte for byte.
+                Assert.True(target.Save(folder, "Mix" + FormatInfo.ProToolsExtension));
+                Assert.Equal(firstLength, new FileInfo(saved).Length);
+                ProToolsv7 loaded = new ProToolsv7();
+                Assert.True(loaded.Load(saved, null));
+                Assert.Equal(2, loaded.ClipList.Count);
+                Assert.Single(loaded.MarkerList);
+            }
+        }
+
+        [Fact]
+        public void LoadRefusesAFileThatIsNoSession()
+        {
+            using (TestFiles files = new TestFiles())
+            {
+                Assert.False(new ProToolsv7().Load(files.Text("Notes" + FormatInfo.ProToolsExtension, "no session"), null));
             }
         }
     }

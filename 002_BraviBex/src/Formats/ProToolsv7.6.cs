@@ -34,10 +34,13 @@ namespace BraviBex.Formats
                 // the looked-up ending, so a name that already has it is not extended twice.
                 if (!aFileName.EndsWith(StringTable.Strings.Lookup(34070))) { aFileName += StringTable.Strings.Lookup(34082); }
 
-                // Both chunk lists are replaced on every save so entries from an earlier save are
-                // not written again; blockCount is not reset here.
+                // The chunk lists, blockCount and the rendered fade lists are replaced on every
+                // save so entries from an earlier save are not written again.
                 blocks = new List<ChunkEntry>();
                 ExtraChunkHeaders = new List<ChunkEntry>();
+                blockCount = 0;
+                markers = new List<FadeFile>();
+                fadeFiles = new List<FadeFile>();
 
                 Fire_WriteLog(this, StringTable.Strings.Lookup(34094) + Folder + aFileName, false);
                 // Save always passes true, so every multi-byte value is written big-endian.
