@@ -1205,7 +1205,7 @@ namespace BraviBex.Audio_Formats
                         //007 Abort reading...
                         break;
 
-                    libSndfile.WriteFloat();
+                    libSndfile.WriteFloat(loop);
                 }
 
                 // Closing is what finishes the target file. Leaving early without it keeps both

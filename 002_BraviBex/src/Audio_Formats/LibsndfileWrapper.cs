@@ -376,9 +376,9 @@ namespace BraviBex.Audio_Formats
         public int SetBroadCastInformation(string aFileName, SF_BROADCAST_INFO aBWFInfo)
         {
             SF_INFO pInfo = new SF_INFO();
-            // The file is opened for read and write so the broadcast chunk can be changed in
-            // place. Opening an existing file in RDWR mode lets sf_open fill pInfo.
-            IntPtr pNewSoundIn = sf_open(aFileName, (int)fileMode.SFM_RDWR, ref pInfo);
+            // libsndfile takes the chunk only before any data is written, so the output file this
+            // wrapper is writing is set through its open handle; any other file is opened RDWR.
+            IntPtr pNewSoundIn = aFileName == mOutputFile ? mSoundOut : sf_open(aFileName, (int)fileMode.SFM_RDWR, ref pInfo);
             IntPtr pointer = Marshal.AllocHGlobal(Marshal.SizeOf(aBWFInfo));
             int error;
             string errorString; 
@@ -402,7 +402,7 @@ namespace BraviBex.Audio_Formats
             // The error is read before sf_close, because the handle is invalid afterwards.
             int outError = sf_error(pNewSoundIn);
 
-            int outRes = sf_close(pNewSoundIn);
+            int outRes = pNewSoundIn == mSoundOut ? 0 : sf_close(pNewSoundIn);
 
             return outError;
         }
@@ -618,11 +618,11 @@ namespace BraviBex.Audio_Formats
 
         // write the file (in floats)
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Int64 WriteFloat()
+        public Int64 WriteFloat(Int64 aCount)
         {
-            // This always writes all BUFFER_LEN items, even after a short read. A caller must use
-            // this only after a read that filled the whole buffer.
-            Int64 result = sf_write_float(mSoundOut, mFloatBuffer, BUFFER_LEN);
+            // aCount is what the last ReadFloat returned, so a short last read writes no stale
+            // samples.
+            Int64 result = sf_write_float(mSoundOut, mFloatBuffer, aCount);
             return result;
         }
 

@@ -588,19 +588,18 @@ namespace BraviBex.Audio_Formats
                 switch ((int)BitRate)
                 {
                     case 8:
-                        // BlockSize is a divisor used to derive the sample count, not the on-disk
-                        // frame size; only 20 and 24 bits scale with the channel count.
-                        BlockSize = 2;
+                        // BlockSize is the frame size: bytes per sample times the channel count.
+                        BlockSize = Channels;
                         break;
                     case 16:
-                        BlockSize = 4;
+                        BlockSize = 2 * Channels;
                         break;
                     case 20:
                     case 24:
                         BlockSize = 3 * Channels;
                         break;
                     case 32:
-                        BlockSize = 8;
+                        BlockSize = 4 * Channels;
                         break;
                     default:
                         return false;
@@ -611,7 +610,7 @@ namespace BraviBex.Audio_Formats
                 Length = (int)DataSize / BlockSize;
                 Length *= Channels;
                 // An odd data size adds one frame of samples and recomputes DataSize from it; an
-                // even size is halved before being written as the data chunk length.
+                // even size is written as the data chunk length as it is.
                 if ((DataSize % 2) > 0)
                 {
                     bOddSamples = true;
@@ -622,7 +621,6 @@ namespace BraviBex.Audio_Formats
                 else
                 {
                     bOddSamples = false;
-                    DataSize /= 2;
                 }
 
 
@@ -895,8 +893,8 @@ namespace BraviBex.Audio_Formats
 
                 // write RIFF CK size
                 llPos = w_Org.BaseStream.Position;
-                // The value patched at offset 4 is taken from the final stream position.
-                llPos -= 9;
+                // The value patched at offset 4 counts every byte after the RIFF id and size.
+                llPos -= 8;
 
                 len = Convert.ToInt32(llPos);
                 w_Org.BaseStream.Position = 4;

@@ -2474,8 +2474,12 @@ namespace BraviBex.Model
 				aDummyFile.DataSize = ((aDummyFile.SampleRate * aDummyFile.Channels) * aDummyFile.BitRate) / 8;
 				aDummyFile.DataSize = aDummyFile.DataSize * aDummyLength;
 
-				// finally create the dummy
-				if (aDummyFile.Format != null) aDummyFile.Format.CreateDummy(aDummyFile.FullFileName);
+				// finally create the dummy, from the size just worked out
+				if (aDummyFile.Format != null)
+				{
+					aDummyFile.SetDummyAudioFormat(aDummyFile.Format);
+					aDummyFile.Format.CreateDummy(aDummyFile.FullFileName);
+				}
 			}
 			catch (Exception aException)
 			{

@@ -1,0 +1,145 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using BraviBex.Audio_Formats;
+using BraviBex.Formats;
+using BraviBex.Model;
+using Xunit;
+
+namespace BraviBex.Tests
+{
+    /// <summary>
+    /// The audio steps of ProgressWindow.DoWork: ConvertAll, HandleDummyFiles, HandleMedia, on files
+    /// the tests write.
+    /// </summary>
+    public class AudioFilesTests
+    {
+        private readonly List<string> _errors = new List<string>();
+
+        /// <summary>
+        /// A source project with one track holding a clip on each file, and a Conversion prepared for
+        /// aTarget, as StartSilentConvert does.
+        /// </summary>
+        private Conversion Prepare(Project aTarget, UserSettings aSettings, params string[] aFiles)
+        {
+            Project source = new SAMplitude();
+            source.SampleRate = 44100;
+            Track track = new Track { Nr = 1, NrOrig = 1, Name = "A", Checked = true };
+            foreach (string path in aFiles)
+            {
+                AudioFile file = new AudioFile { FilePath = path, FileId = source.AudioFileList.Count + 1 };
+                file.GetHeader(path);
+                source.AudioFileList.Add(file);
+                track.AddClip(new Clip { File = file, DurationMillis = 10, TrackLeft = 1, TrackRight = 1, TrackChannel = 2 });
+            }
+            source.TrackList.Add(track);
+            Conversion conversion = new Conversion(source, aSettings);
+            conversion.WriteLog += (sender, text, isError) => { if (isError) _errors.Add(text); };
+            conversion.PrepareConversion(aTarget);
+            return conversion;
+        }
+
+        private static AudioFile Header(string aPath)
+        {
+            AudioFile file = new AudioFile();
+            file.GetHeader(aPath);
+            return file;
+        }
+
+        private static BackgroundWorker Worker()
+        {
+            return new BackgroundWorker { WorkerReportsProgress = true };
+        }
+
+        [Fact]
+        public void ConvertAllWritesTheTargetDepthAndFormatAndRelinksTheClips()
+        {
+            using (TestFiles files = new TestFiles())
+            {
+                string wav = files.Wav("take.wav", 44100, 2, 5000);
+                Conversion conversion = Prepare(new ProToolsv7("T", files.Folder, 44100, 1, 16, true, false, false), new UserSettings(), wav);
+                Project target = conversion.TargetProject;
+                string folder = files.Folder + "/Audio Files/";
+
+                List<AudioFile> converted = new AudioConverter().ConvertAll(target, 1, 24, folder, Worker(), new DoWorkEventArgs(null), conversion.UserSettings);
+
+                AudioFile wav24 = Header(folder + "take.wav");
+                Assert.Equal(new[] { 24, 1, 2, 5000 }, new[] { wav24.BitRate, wav24.TypeId, wav24.Channels, (int)wav24.SampleCount });
+                Assert.Same(converted[0], target.AudioFileList[0]);
+                Assert.Equal(folder + "take.wav", target.TrackList[0].ClipList[0].File.FilePath);
+
+                new AudioConverter().ConvertAll(target, 4, 16, files.Folder + "/aif", Worker(), new DoWorkEventArgs(null), conversion.UserSettings);
+                AudioFile aif = Header(files.Folder + "/aif/take.aif");
+                Assert.Equal(new[] { 16, 4, 2, 5000 }, new[] { aif.BitRate, aif.TypeId, aif.Channels, (int)aif.SampleCount });
+
+                // Type 2 is the fallback CheckConversionSettings picks: a WAV with a bext chunk.
+                new AudioConverter().ConvertAll(target, 2, 24, files.Folder + "/bwf", Worker(), new DoWorkEventArgs(null), conversion.UserSettings);
+                AudioFile bwf = Header(files.Folder + "/bwf/take.wav");
+                Assert.Equal(new[] { 24, 2, 5000 }, new[] { bwf.BitRate, bwf.TypeId, (int)bwf.SampleCount });
+                byte[] before = File.ReadAllBytes(wav);
+                new AudioConverter().ConvertAll(Prepare(new ProToolsv7("T", files.Folder, 44100, 1, 16, true, false, false), new UserSettings(), wav).TargetProject, 2, 16, files.Folder + "/bwf2", Worker(), new DoWorkEventArgs(null), conversion.UserSettings);
+                Assert.Equal(2, Header(files.Folder + "/bwf2/take.wav").TypeId);
+                Assert.Equal(before, File.ReadAllBytes(wav));
+            }
+        }
+
+        [Fact]
+        public void HandleMediaSplitsStereoFilesForAMonoTarget()
+        {
+            using (TestFiles files = new TestFiles())
+            {
+                string wav = files.Wav("take.wav", 48000, 2, 3000);
+                Soundscape target = new Soundscape("T", files.Folder, 48000, 1, 16, true, false, false);
+                Conversion conversion = Prepare(target, new UserSettings(), wav);
+                string folder = files.Folder + "/out";
+
+                conversion.HandleMedia(folder, Worker(), new DoWorkEventArgs(null), 0);
+
+                AudioFile left = Header(folder + "/take" + target.SplitLeftFormat + ".wav");
+                AudioFile right = Header(folder + "/take" + target.SplitRightFormat + ".wav");
+                Assert.Equal(new[] { 1, 3000, 1, 3000 }, new[] { left.Channels, (int)left.SampleCount, right.Channels, (int)right.SampleCount });
+                Assert.Equal(new[] { left.FileName, right.FileName }, target.AudioFileList.ConvertAll(f => f.FileName));
+                Assert.Same(target.AudioFileList[0], target.TrackList[0].ClipList[0].File);
+                Assert.Empty(_errors);
+            }
+        }
+
+        [Fact]
+        public void DummiesAreWrittenForMissingFilesWithTheirLength()
+        {
+            using (TestFiles files = new TestFiles())
+            {
+                ProToolsv7 target = new ProToolsv7("T", files.Folder, 48000, 1, 16, true, false, false);
+                Conversion conversion = Prepare(target, new UserSettings(), files.Folder + "/gone.wav");
+
+                Assert.True(conversion.SetDummyFiles(target.AudioFileList));
+                conversion.HandleDummyFiles();
+
+                AudioFile dummy = Header(target.AudioFileList[0].FilePath);
+                Assert.Equal(new[] { 1, 1, 16, 48000, 480000 }, new[] { dummy.StatusId, dummy.TypeId, dummy.BitRate, (int)dummy.SampleRate, (int)dummy.SampleCount });
+                Assert.Equal("___DUMMY___gone.wav", dummy.FileName);
+                Assert.Equal(dummy.FileSize - 8, System.BitConverter.ToInt32(File.ReadAllBytes(dummy.FilePath), 4));
+            }
+        }
+
+        [Fact]
+        public void HandleMediaCopiesIntoTheNewFolderAndRelinksButSkipsFilesThatAreNotAudio()
+        {
+            using (TestFiles files = new TestFiles())
+            {
+                string wav = files.Wav("mono.wav", 44100, 1, 100);
+                string text = files.Text("notes.wav", "not audio");
+                ProToolsv7 target = new ProToolsv7("T", files.Folder, 44100, 1, 16, true, false, false);
+                Conversion conversion = Prepare(target, new UserSettings(), wav, text);
+                string folder = files.Folder + "/copies/";
+
+                conversion.HandleMedia(folder, Worker(), new DoWorkEventArgs(null), 0);
+
+                Assert.True(File.Exists(folder + "mono.wav"));
+                Assert.Equal(folder + "mono.wav", target.TrackList[0].ClipList[0].File.FilePath);
+                Assert.False(File.Exists(folder + "notes.wav"));
+                Assert.Contains("Audio file notes.wav is skipped!", _errors);
+            }
+        }
+    }
+}
