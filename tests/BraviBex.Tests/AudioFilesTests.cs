@@ -71,6 +71,8 @@ namespace BraviBex.Tests
                 new AudioConverter().ConvertAll(target, 4, 16, files.Folder + "/aif", Worker(), new DoWorkEventArgs(null), conversion.UserSettings);
                 AudioFile aif = Header(files.Folder + "/aif/take.aif");
                 Assert.Equal(new[] { 16, 4, 2, 5000 }, new[] { aif.BitRate, aif.TypeId, aif.Channels, (int)aif.SampleCount });
+                // A missing file gets the type a present one of its kind has.
+                Assert.Equal(aif.TypeId, Header(files.Folder + "/gone.aif").TypeId);
 
                 // Type 2 is the fallback CheckConversionSettings picks: a WAV with a bext chunk.
                 new AudioConverter().ConvertAll(target, 2, 24, files.Folder + "/bwf", Worker(), new DoWorkEventArgs(null), conversion.UserSettings);
@@ -80,6 +82,10 @@ namespace BraviBex.Tests
                 new AudioConverter().ConvertAll(Prepare(new ProToolsv7("T", files.Folder, 44100, 1, 16, true, false, false), new UserSettings(), wav).TargetProject, 2, 16, files.Folder + "/bwf2", Worker(), new DoWorkEventArgs(null), conversion.UserSettings);
                 Assert.Equal(2, Header(files.Folder + "/bwf2/take.wav").TypeId);
                 Assert.Equal(before, File.ReadAllBytes(wav));
+
+                // Type 12 is the Soundscape take file (SscFormat), as Soundscape's only supported format.
+                new AudioConverter().ConvertAll(target, 12, 16, files.Folder + "/tff", Worker(), new DoWorkEventArgs(null), conversion.UserSettings);
+                Assert.True(File.Exists(files.Folder + "/tff/take.tff"));
             }
         }
 

@@ -341,9 +341,9 @@ namespace BraviBex.Audio_Formats
             libSndfile = new LibsndfileWrapper();
             sfInfo = new LibsndfileWrapper.SF_INFO();
 
-            // Broadcast-wave sources take a separate path that reads the raw sample bytes itself,
-            // and it returns here. The library branches below then only ever see non-BWF sources.
-            if (aSourceAudio.TypeId == 12) //.bwf
+            // Take-file sources (type 12, SscFormat) take a separate path that reads the raw sample
+            // bytes itself, and it returns here. The library branches below never see them.
+            if (aSourceAudio.TypeId == 12) //.tff
             {
                 this.convertFromBWF(aSourceAudio, ref aTargetAudioFile, aTargetAudioFile.TypeId, overwriteExisting);
                 return;
@@ -353,12 +353,12 @@ namespace BraviBex.Audio_Formats
             //IRCAM (Berkeley) | W64 (Sonic Foundry) | MAT4 (Matlab) | MAT5 (Matlab) | PVF (PormatbleVoice) | XI (FastTracker 2) | HTK (HMM ToolKit)
             //| NWAV (SDSMIDI) | AVR (Audio Visual R.) | MPC2000 | RF64
 
-            if (aTargetAudioFile.TypeId == 12) //.bwf
+            if (aTargetAudioFile.TypeId == 12) //.tff
             {
                 if (m_TargetFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
-                    aTargetAudioFile.FilePath = m_TargetFolder + aTargetAudioFile.FileBaseName + ".bwf";
+                    aTargetAudioFile.FilePath = m_TargetFolder + aTargetAudioFile.FileBaseName + ".tff";
                 else
-                    aTargetAudioFile.FilePath = m_TargetFolder + Path.DirectorySeparatorChar + aTargetAudioFile.FileBaseName + ".bwf";
+                    aTargetAudioFile.FilePath = m_TargetFolder + Path.DirectorySeparatorChar + aTargetAudioFile.FileBaseName + ".tff";
                 
                 if (!File.Exists(aTargetAudioFile.FilePath) || overwriteExisting) {
                     //create broadcast-information, if not existent
@@ -438,7 +438,7 @@ namespace BraviBex.Audio_Formats
         }
 
         /// <summary>
-        /// Reads the raw sample bytes of a broadcast-wave source directly and writes them through
+        /// Reads the raw sample bytes of a take-file (type 12) source directly and writes them through
         /// libsndfile in the target format. Only the 16/24-bit source and target pairs listed below
         /// produce output.
         /// </summary>

@@ -336,7 +336,7 @@ namespace BraviBex.Model
 				break;
 			case "AIF":
 			case "AIFF":
-				base.TypeId = 5;
+				base.TypeId = 4;
 				break;
 			case "UAIF":
 				base.TypeId = 8;
