@@ -22,7 +22,11 @@ namespace BraviBex.Tests
         /// </summary>
         private Conversion Prepare(Project aTarget, UserSettings aSettings, params string[] aFiles)
         {
-            Project source = new SAMplitude();
+            return Prepare(new SAMplitude(), aTarget, aSettings, aFiles);
+        }
+
+        private Conversion Prepare(Project source, Project aTarget, UserSettings aSettings, params string[] aFiles)
+        {
             source.SampleRate = 44100;
             Track track = new Track { Nr = 1, NrOrig = 1, Name = "A", Checked = true };
             foreach (string path in aFiles)
@@ -129,22 +133,32 @@ namespace BraviBex.Tests
         }
 
         [Fact]
-        public void HandleMediaCopiesIntoTheNewFolderAndRelinksButSkipsFilesThatAreNotAudio()
+        public void HandleMediaAndHandleVideoCopyIntoTheNewFolderAndRelinkButSkipFilesThatAreNotAudio()
         {
             using (TestFiles files = new TestFiles())
             {
                 string wav = files.Wav("mono.wav", 44100, 1, 100);
                 string text = files.Text("notes.wav", "not audio");
+                Project source = new SAMplitude();
+                VideoFile video = new VideoFile();
+                video.GetHeader(files.Text("pic.avi", "x"));
+                Track videoTrack = new Track { Nr = 1, Checked = true };
+                videoTrack.AddClip(new Clip { File = video });
+                source.VideoTrackList.Add(videoTrack);
                 ProToolsv7 target = new ProToolsv7("T", files.Folder, 44100, 1, 16, true, false, false);
-                Conversion conversion = Prepare(target, new UserSettings(), wav, text);
+                Conversion conversion = Prepare(source, target, new UserSettings { TranslateVideo = true }, wav, text);
                 string folder = files.Folder + "/copies/";
 
                 conversion.HandleMedia(folder, Worker(), new DoWorkEventArgs(null), 0);
+                conversion.HandleVideo(files.Folder + "/Video Files", Worker(), new DoWorkEventArgs(null), 0);
 
                 Assert.True(File.Exists(folder + "mono.wav"));
                 Assert.Equal(folder + "mono.wav", target.TrackList[0].ClipList[0].File.FilePath);
                 Assert.False(File.Exists(folder + "notes.wav"));
-                Assert.Contains("Audio file notes.wav is skipped!", _errors);
+                Assert.Equal(new[] { "Invalid sample rate in audio file notes.wav!", "Invalid number of channels in audio file notes.wav!",
+                    "Invalid bit rate in audio file notes.wav!", "Audio file notes.wav is skipped!" }, _errors);
+                Assert.Equal(files.Folder + "/Video Files/pic.avi", target.VideoTrackList[0].ClipList[0].File.FullFileName);
+                Assert.True(File.Exists(files.Folder + "/Video Files/pic.avi"));
             }
         }
     }

@@ -2204,6 +2204,9 @@ namespace BraviBex.Model
 
 			if (UserSettings.TranslateVideo)
 			{
+				if (!Directory.Exists(aFolder))
+					Directory.CreateDirectory(aFolder);
+
 				foreach (VideoFile videoFile in outPutProject.VideoFileList)
 				{
 					if (aBackgroundWorker.CancellationPending)
