@@ -88,28 +88,68 @@ namespace BraviBex.Tests
             return target;
         }
 
+        private static Project ReadBack(int aTarget, string aSaved)
+        {
+            Project again = null;
+            switch (aTarget)
+            {
+                case 0: again = new Soundscapev6x(); break;
+                case 1: again = new ProToolsv7(); break;
+                case 3: again = new SAMplitude(); break;
+                case 4: again = new Soundscape(); break;
+                default: return null;
+            }
+            // ProTools names its file with a hidden extension; Load wants FormatInfo.ProToolsExtension.
+            if (aTarget == 1)
+                File.Copy(aSaved, aSaved = aSaved + FormatInfo.ProToolsExtension);
+            Assert.True(again.Load(aSaved, null));
+            return again;
+        }
+
         [Theory]
-        [InlineData(0)]
-        [InlineData(1)]
-        [InlineData(2)]
-        [InlineData(3)]
-        [InlineData(4)]
-        [InlineData(5)]
-        public void Probe(int aTarget)
+        [InlineData(0, 4)]
+        [InlineData(1, 4)]
+        [InlineData(2, 2)]
+        [InlineData(3, 2)]
+        [InlineData(4, 2)]
+        [InlineData(5, 2)]
+        public void SessionIsConvertedToEachTarget(int aTarget, int aTracks)
         {
             using (TestFiles files = new TestFiles())
             {
                 string edl = SoundscapeSamplitudeTests.HandMadeEdl(files);
-                Directory.CreateDirectory(Path.Combine(files.Folder, "out"));
-                Project target = ConvertSilently(edl, Path.Combine(files.Folder, "out", "result"), aTarget);
-                string saved = Directory.GetFiles(Path.Combine(files.Folder, "out"), "result*")[0];
-                string type = FormatInfo.GetType(saved);
-                Project again = null;
-                switch (aTarget) { case 0: again = new Soundscapev6x(); break; case 1: again = new ProToolsv7(); break; case 2: again = new AppleXML(); break; case 3: again = new SAMplitude(); break; case 4: again = new Soundscape(); break; case 5: again = new SteinbergXML(); break; }
-                bool ok = false; string err = "";
-                try { ok = again.Load(saved, null); } catch (System.Exception ex) { err = ex.GetType().Name + ex.Message; }
-                string text = File.ReadAllText(saved);
-                System.Console.WriteLine("T" + aTarget + ": type=" + type + " load=" + ok + err + " tracks " + again.TrackList.Count + " clips " + (again.ClipList == null ? -1 : again.ClipList.Count) + " names=" + text.Contains("Line two") + text.Contains("Dialog") + " markers " + again.MarkerList.Count);
+                string folder = Path.Combine(files.Folder, "out");
+                Directory.CreateDirectory(folder);
+                Project target = ConvertSilently(edl, Path.Combine(folder, "result"), aTarget);
+
+                // The mono targets get the stereo tracks split in two.
+                Assert.Equal(aTracks, target.TrackList.Count);
+                Assert.Equal(aTracks == 4 ? 6 : 3, target.ClipList.Count);
+                string saved = Directory.GetFiles(folder, "result*")[0];
+                Project again = ReadBack(aTarget, saved);
+                if (again == null)
+                {
+                    string text = File.ReadAllText(saved);
+                    Assert.Contains("Line one", text);
+                    Assert.Contains("Line two", text);
+                    Assert.Contains("Bed", text);
+                }
+                else
+                {
+                    Assert.Equal(aTracks, again.TrackList.Count);
+                    Assert.Equal(target.ClipList.Count, again.ClipList.Count);
+                    Assert.Contains(again.ClipList, c => c.Name.StartsWith("Line two"));
+                    Assert.Single(again.MarkerList);
+                }
+            }
+        }
+
+        [Fact]
+        public void AnUnknownSourceGivesNoProject()
+        {
+            using (TestFiles files = new TestFiles())
+            {
+                Assert.Null(ConvertSilently(files.Text("notes.txt", "no session"), Path.Combine(files.Folder, "result"), 3));
             }
         }
     }
