@@ -164,12 +164,12 @@ namespace BraviBex.Model
         public static string CoolEdit20Identifier = "Cool Edit 2.0";
         public static string CoolEdit10Identifier = "Cool Edit 1.0";
 
-        public static string SoundScapeFileFormatV2 = "SoundScapeFileFormat_V2";
-        public static string SoundScapeFileFormat_Native = "SoundScapeFileFormat";
-        public static string ArrangeFileFormatVersion = "ArrangeFileFormatVersion_20";
-        public static string ArrangeFileFormatVersion_Native = "ArrangeFileFormatVersion_25";
-        public static string ArrangeFileFormatVersion_30 = "ArrangeFileFormatVersion_30";
-        public static string SoundScapeFileFormatV3 = "SoundScapeFileFormat_V3";
+        public static string SoundScapeFileFormatV2 = "SSC_V2";
+        public static string SoundScapeFileFormat_Native = "SSC_V";
+        public static string ArrangeFileFormatVersion = "SSC_V2.0";
+        public static string ArrangeFileFormatVersion_Native = "SSC_V2.5";
+        public static string ArrangeFileFormatVersion_30 = "SSC_V3.0";
+        public static string SoundScapeFileFormatV3 = "SSC_V3";
 
         /// <summary>
         /// Version tag of Soundscape v6.6 arrange files, matched within the first 8 bytes.
