@@ -2541,7 +2541,7 @@ namespace BraviBex.Formats {
                         record = new MarkerRecord();
                         record.Type = Convert.ToInt32(marker.TypeWrite);                    // 0 = marker, 1 = pq start, 2 = pq end
                         record.Name = marker.Name.PadRight(64, '\0');
-                        record.SampleOffset = 0;
+                        record.SampleOffset = Convert.ToInt32(marker.TimeWrite);
                         record.StartValue = 0;
                         record.EndValue = 0;
                         record.Flags = 0;
@@ -2558,9 +2558,10 @@ namespace BraviBex.Formats {
                     }
                     for (i2 = 0; i2 < records.Count; i2++) {
                         MarkerRecord rec = records[i2];
-                        aBinaryWriter.Write(rec.Type);
-                        aBinaryWriter.Write(rec.Name.ToCharArray());
+                        // Load reads the time first, then the name.
                         aBinaryWriter.Write(rec.SampleOffset);
+                        aBinaryWriter.Write(rec.Name.ToCharArray());
+                        aBinaryWriter.Write(rec.Type);
                         aBinaryWriter.Write(rec.StartValue);
                         aBinaryWriter.Write(rec.EndValue);
                         aBinaryWriter.Write(rec.Flags);

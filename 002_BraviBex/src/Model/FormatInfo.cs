@@ -164,12 +164,16 @@ namespace BraviBex.Model
         public static string CoolEdit20Identifier = "Cool Edit 2.0";
         public static string CoolEdit10Identifier = "Cool Edit 1.0";
 
-        public static string SoundScapeFileFormatV2 = "SSC_V2";
-        public static string SoundScapeFileFormat_Native = "SSC_V";
-        public static string ArrangeFileFormatVersion = "SSC_V2.0";
-        public static string ArrangeFileFormatVersion_Native = "SSC_V2.5";
-        public static string ArrangeFileFormatVersion_30 = "SSC_V3.0";
-        public static string SoundScapeFileFormatV3 = "SSC_V3";
+        public static string SoundScapeFileFormatV2 = "SSCV2";
+        public static string SoundScapeFileFormat_Native = "SSCV";
+        /// <summary>
+        /// The 8-byte arrange file versions: the header GetType looks for, then the version number
+        /// (Soundscape.Load takes a "1.0" version as its own).
+        /// </summary>
+        public static string ArrangeFileFormatVersion = "SSCV21.0";
+        public static string ArrangeFileFormatVersion_Native = "SSCV 2.5";
+        public static string ArrangeFileFormatVersion_30 = "SSCV33.0";
+        public static string SoundScapeFileFormatV3 = "SSCV3";
 
         /// <summary>
         /// Version tag of Soundscape v6.6 arrange files, matched within the first 8 bytes.
