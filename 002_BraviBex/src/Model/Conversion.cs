@@ -2148,9 +2148,10 @@ namespace BraviBex.Model
 					}
 					else
 					{
+						// The tracks from the new track's position on move one place down.
 						for (int trackIndex = rightTrack.Nr - 1; trackIndex < outPutProject.TrackList.Count; trackIndex++)
 						{
-							outPutProject.TrackList[trackIndex].Nr = trackIndex + 1;
+							outPutProject.TrackList[trackIndex].Nr = trackIndex + 2;
 						}
 					}
 
