@@ -163,6 +163,7 @@ namespace BraviBex.Formats
 
 				if (GetProjectInfo(ref aProject))
 				{
+				   CreateInternalProject(aProject);
 				   Fire_WriteLog(this, "Number of tracks in Project file: " + aProject.TrackCount, false);
 
                    for (int i = 0; i < aProject.TrackCount; i++)
@@ -315,8 +316,8 @@ namespace BraviBex.Formats
 
 				       Fire_WriteLog(this, "Writing Sonic Foundry Track: " + (m + 1), false);
 
-				       // Tracks are written by one-based position in TrackList, while clips, fades
-				       // and automation use the model's own Nr values.
+				       // Tracks, clips and fades are written by one-based position, while
+				       // automation uses the model's own Nr values.
 				       if (SetTrackInfo(m + 1, ref aTrack))
 				       {
 						  // CLIP
@@ -333,6 +334,7 @@ namespace BraviBex.Formats
 								  if (lClip.FadeIn.Id > -1)
 								  {
 									  FadeStruct lFadeIn = new FadeStruct();
+									  lFadeIn.Type = FADE_IN;
 									  lFadeIn.CurveID = MapInternalFadeToAPI(lClip.FadeIn.Id);
 									  lFadeIn.Start = lClip.FadeIn.Samples;
 									  lFadeIn.ClipNr = lClip.Nr;
@@ -341,13 +343,14 @@ namespace BraviBex.Formats
 								  if (lClip.FadeOut.Id > -1)
 								  {
 									  FadeStruct lFadeOut = new FadeStruct();
+									  lFadeOut.Type = FADE_OUT;
 									  lFadeOut.CurveID = MapInternalFadeToAPI(lClip.FadeOut.Id);
 									  lFadeOut.Start = lClip.FadeOut.Samples;
 									  lFadeOut.ClipNr = lClip.Nr;
 									  lFade[1] = lFadeOut;
 								  }
 
-								  if (SetFadesOfClip(lClip.Nr, lTrack.Nr, lFade))
+								  if (SetFadesOfClip(i + 1, lTrack.Nr, lFade))
 								  {
 									  Fire_WriteLog(this, "Writing Fades for clip", false);
 

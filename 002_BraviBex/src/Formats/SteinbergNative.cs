@@ -191,6 +191,7 @@ namespace BraviBex.Formats
                 // return below.
                 if (prcGetProjectInformation(ref prj))
                 {
+                    CreateInternalProject(prj);
                     NoAudioFiles = prcGetNumberOfAudioFiles();
                     
                     //Get files
@@ -421,8 +422,8 @@ namespace BraviBex.Formats
                         //Fill struct
                         TrackStruct ts = CreateTrack(t);
                         Fire_WriteLog(this, "Track : " + (i + 1), false);
-                        // Tracks are written by 1-based position in TrackList, while clips and
-                        // fades below use the model's own Nr values.
+                        // Tracks, clips and fades are written by 1-based position, while
+                        // automation below uses the model's own Nr values.
                         if (prcSetTrackInfo((i + 1), ref ts))
                         {
                             //Fill Clips
@@ -440,6 +441,7 @@ namespace BraviBex.Formats
                                     if (c.FadeIn.Id > -1)
                                     {
                                         FadeStruct fsin = new FadeStruct();
+                                        fsin.Type = FADE_IN;
                                         fsin.CurveID = MapInternalFadeToAPI(c.FadeIn.Id);
                                         fsin.Start = c.FadeIn.Samples;
                                         fsin.ClipNr = c.Nr;
@@ -448,12 +450,13 @@ namespace BraviBex.Formats
                                     if (c.FadeOut.Id > -1)
                                     {
                                         FadeStruct fsout = new FadeStruct();
+                                        fsout.Type = FADE_OUT;
                                         fsout.CurveID = MapInternalFadeToAPI(c.FadeOut.Id);
                                         fsout.Start = c.FadeOut.Samples;
                                         fsout.ClipNr = c.Nr;
                                         fl[1] = fsout;
                                     }
-                                    if (prcSetFadesOfClip(c.Nr, t.Nr, fl))
+                                    if (prcSetFadesOfClip((j + 1), t.Nr, fl))
                                     {
                                         Fire_WriteLog(this, "New fades sucessfully written", false);
                                     }

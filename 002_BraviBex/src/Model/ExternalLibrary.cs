@@ -377,6 +377,7 @@ namespace BraviBex.Model
 					AudioFile lFile = new AudioFile();
 
 					// Make the audiofile with the info we got
+					lFile.FileName = lStruct.Name;
 					lFile.BitRate = (int)lStruct.BitDepth;
 					lFile.Channels = lStruct.Channels;
 					lFile.TypeId = lStruct.Format;
@@ -439,7 +440,7 @@ namespace BraviBex.Model
 					// and will not match the intended track.
 					Track lTrack = FindTrackByNr((int)lStruct.TrackNumber);
 
-					if (lStruct.Type == 1) { // Volume
+					if (lStruct.Type == POINT_VOLUME) { // Volume
 						VolumePoint lVolumePoint = new VolumePoint();
 
 						lVolumePoint.MixPositionInSamples = lStruct.Position;
@@ -457,7 +458,7 @@ namespace BraviBex.Model
 							}
 						}
 					}
-					else if (lStruct.Type == 2) { // Pan
+					else if (lStruct.Type == POINT_PAN) { // Pan
 						PanPoint lPanPoint = new PanPoint();
 
 						lPanPoint.MixPositionInSamples = lStruct.Position;

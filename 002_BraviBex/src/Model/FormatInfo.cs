@@ -31,6 +31,8 @@ namespace BraviBex.Model
         public const string FormatIDSteinbergNative = "SteinbergNative";
         public const string FormatStringCubase = "Cubase";
         public const string FormatStringNuendo = "Nuendo";
+        public const string SteinbergNativeCubase = FormatStringCubase;
+        public const string SteinbergNativeNuendo = FormatStringNuendo;
         public const string FormatIDLogic = "Logic";
         public const string FormatIDFinalCutPro = "FCP";
         public const string FormatStringAppleXML = "Apple XML";
