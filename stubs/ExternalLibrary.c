@@ -8,7 +8,10 @@
  * memory, prcWriteFile writes it to a plain text file of this stand-in's own ("PRC-STANDIN 1"),
  * prcGetProjectInformation reads such a file from the path handed in ProjectStruct.Name, and the
  * Get calls answer from what was read. The audio file list written is the one given to
- * prcSetAudioFiles followed by every clip audio file name not yet in it.
+ * prcSetAudioFiles followed by every clip audio file name not yet in it. The Set calls refuse
+ * (return 0) values outside the API's ranges (flags 0/1, track, fade, curve, point and marker
+ * types, a clip ending before it starts, a point on a track not set), so a caller whose struct
+ * layout is off is told so.
  */
 #include <stddef.h>
 #include <stdint.h>
@@ -327,7 +330,7 @@ int prcSetProjectInformation(ProjectStruct *p)
 
 int prcSetTrackInfo(int64_t aTrackNr, TrackStruct *t)
 {
-    if (aTrackNr < 1) return 0;
+    if (aTrackNr < 1 || t->Solo > 1 || t->Mute > 1 || t->Type > 2 || t->TimeBase > 2) return 0;
     if (aTrackNr > ntracks) {
         tracks = realloc(tracks, (size_t)aTrackNr * sizeof *tracks);
         memset(tracks + ntracks, 0, (size_t)(aTrackNr - ntracks) * sizeof *tracks);
@@ -340,6 +343,7 @@ int prcSetTrackInfo(int64_t aTrackNr, TrackStruct *t)
 int prcSetClipInfo(int64_t aClipNr, int64_t aTrackNr, ClipStruct *c)
 {
     ClipEntry *e = find_clip(aClipNr, aTrackNr);
+    if (c->Mute > 1 || c->Locked > 1 || c->SourceOut < c->SourceIn || c->EditOut < c->EditIn) return 0;
     if (!e) { e = GROW(clips, nclips); e->Clip = aClipNr; e->Track = aTrackNr; }
     e->C = *c;
     return 1;
@@ -348,6 +352,7 @@ int prcSetClipInfo(int64_t aClipNr, int64_t aTrackNr, ClipStruct *c)
 int prcSetFadesOfClip(int64_t aClipNr, int64_t aTrackNr, FadeStruct *f)
 {
     FadeEntry *e = find_fades(aClipNr, aTrackNr);
+    for (int k = 0; k < 2; k++) if (f[k].Type > 2 || f[k].CurveID > 20) return 0;
     if (!e) { e = GROW(fades, nfades); e->Clip = aClipNr; e->Track = aTrackNr; }
     e->F[0] = f[0];
     e->F[1] = f[1];
@@ -356,6 +361,11 @@ int prcSetFadesOfClip(int64_t aClipNr, int64_t aTrackNr, FadeStruct *f)
 
 int prcSetAutomationPointList(AutomationPointStruct *p, int64_t n)
 {
+    for (int64_t i = 0; i < n; i++) {
+        int64_t t = 0;
+        while (t < ntracks && tracks[t].Number != p[i].TrackNumber) t++;
+        if (p[i].Type > 2 || t == ntracks) return 0;
+    }
     points = realloc(points, (size_t)(n > 0 ? n : 1) * sizeof *points);
     memcpy(points, p, (size_t)n * sizeof *p);
     npoints = n;
@@ -364,6 +374,7 @@ int prcSetAutomationPointList(AutomationPointStruct *p, int64_t n)
 
 int prcSetMarkers(MarkerStruct *m, int64_t n)
 {
+    for (int64_t i = 0; i < n; i++) if ((uint32_t)m[i].Locked > 1 || (uint32_t)m[i].PQData > 1 || m[i].Type > 11) return 0;
     set_markers(m, n);
     return 1;
 }
