@@ -133,6 +133,9 @@ namespace BraviBex.Tests
                     Assert.Contains("Line one", text);
                     Assert.Contains("Line two", text);
                     Assert.Contains("Bed", text);
+                    // BraviBexWindow refuses a Steinberg file when this answers non-empty.
+                    if (aTarget == 5)
+                        Assert.Equal(string.Empty, new SteinbergXML().DetectTimeSignature(saved));
                 }
                 else
                 {
