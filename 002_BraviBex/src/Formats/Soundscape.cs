@@ -2341,7 +2341,7 @@ namespace BraviBex.Formats {
             uint i50;
             try {
                 string tmpVersion = BraviBex.Model.FormatInfo.ArrangeFileFormatVersion;
-                tmpVersion = tmpVersion.PadRight(8, '\0').Substring(0, 8);
+                tmpVersion = tmpVersion.PadRight(8, '\0');
                 // The version is padded with NUL to 8 bytes. Load reads exactly 8 bytes before the
                 // part count.
                 aBinaryWriter.Write(tmpVersion.ToCharArray());

@@ -2870,7 +2870,7 @@ namespace BraviBex.Formats
 			try
 			{
 				// The version string is padded to the 8 bytes Load reads back as the version.
-				tmpName = tmpName.PadRight(8, '\0').Substring(0, 8);
+				tmpName = tmpName.PadRight(8, '\0');
 				writer.Write(tmpName.ToCharArray());
 				
 				tmpTrackName = null;
