@@ -105,7 +105,11 @@ namespace BraviBex.Tests
                 Clip second = Assert.Single(loaded.TrackList[1].ClipList);
                 Assert.Equal("clip1", first.Name);
                 Assert.Equal("clip2", second.Name);
+                Assert.Equal(48000, first.EditInSamples);
+                Assert.Equal(96000, second.EditInSamples);
                 Assert.Equal(72000, first.DurationSamples);
+                Assert.Equal("take1.wav", first.File.FileName);
+                Assert.Equal("take2.wav", second.File.FileName);
                 Assert.Equal(12000, second.SourceInSamples);
                 Assert.Equal(4800, first.FadeIn.Samples);
                 Marker marker = Assert.Single(loaded.MarkerList);

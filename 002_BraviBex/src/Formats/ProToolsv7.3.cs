@@ -667,7 +667,9 @@ namespace BraviBex.Formats
             remaining -= 9;
             laneRemaining -= 9;
             headerRemaining -= 9;
-            if (this.FormatID.Equals("ProToolsSessionv9") || this.FormatID.Equals("ProToolsSessionv10") || this.FormatID.Equals("ProToolsSessionv11") || this.FormatID.Equals("ProToolsSessionv12"))
+            // Save writes the edit-in as this fixed 8-byte field (int 0, then the sample position)
+            // in a session it marks as 7.X, so that version reads it here as well.
+            if (this.FormatID.Equals("Pro Tools 7.X") || this.FormatID.Equals("ProToolsSessionv9") || this.FormatID.Equals("ProToolsSessionv10") || this.FormatID.Equals("ProToolsSessionv11") || this.FormatID.Equals("ProToolsSessionv12"))
             {
               if (bigEndian)
               {

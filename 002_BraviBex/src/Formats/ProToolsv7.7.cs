@@ -365,7 +365,7 @@ namespace BraviBex.Formats
                     char[] fSeparatorChar = new char[] { System.IO.Path.DirectorySeparatorChar };
                     for (int i = 0; i < diList.Count; i++)
                     {
-                        // Second pass. Each path is split into segments, and a segment whose Title
+                        // Second pass. Each path is split into segments, and a segment whose Folder
                         // matches an existing entry is reused instead of added.
                         string[] sTemp = diList[i].Path.Split(fSeparatorChar, StringSplitOptions.RemoveEmptyEntries);
 
@@ -374,7 +374,7 @@ namespace BraviBex.Formats
                             virtualFolder = sTemp[j];
 
                             //Does (the virtual) folder already exist?
-                            fIndex = tsoList.FindIndex(delegate(FolderEntry t) { return t.Title == virtualFolder; });
+                            fIndex = tsoList.FindIndex(delegate(FolderEntry t) { return t.Folder == virtualFolder; });
                             if (fIndex == -1 && j == 0)
                             {
                                 //Not found, Is the first in diList!!
