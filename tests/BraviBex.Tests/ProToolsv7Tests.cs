@@ -51,7 +51,7 @@ namespace BraviBex.Tests
                 fade.Samples = 4800;
                 fade.Millis = 100;
                 fade.Power = 1;
-                fade.Id = 1;
+                fade.Id = 21;
                 if (t == 1) clip.FadeIn = fade; else clip.FadeOut = fade;
 
                 Track track = new Track();
@@ -112,6 +112,8 @@ namespace BraviBex.Tests
                 Assert.Equal("take2.wav", second.File.FileName);
                 Assert.Equal(12000, second.SourceInSamples);
                 Assert.Equal(4800, first.FadeIn.Samples);
+                Assert.Equal(21, first.FadeIn.Id);
+                Assert.Equal(4800, second.FadeOut.Samples);
                 Marker marker = Assert.Single(loaded.MarkerList);
                 Assert.Equal("Verse", marker.Name);
                 Assert.Equal(1000, marker.TimeRead);

@@ -878,7 +878,8 @@ namespace BraviBex.Formats
               lane.Fade = this.clipFades[lane.Length].X;
               lane.Offset = this.clipFades[lane.Length].Y;
               lane.Pitch = lane.Offset - lane.Fade;
-              if (this.FormatID.Equals("ProToolsSessionv13") || this.FormatID.Equals("ProToolsSessionv14") || this.FormatID.Equals("ProToolsSessionv17") || this.FormatID.Equals("ProToolsSessionv18"))
+              // Save writes a fade-out lane from the clip end and its length as Rotation, as here.
+              if (this.FormatID.Equals("Pro Tools 7.X") || this.FormatID.Equals("ProToolsSessionv13") || this.FormatID.Equals("ProToolsSessionv14") || this.FormatID.Equals("ProToolsSessionv17") || this.FormatID.Equals("ProToolsSessionv18"))
               {
                 lane.Tempo = this.clipFades[lane.Length].Scale - this.clipFades[lane.Length].Rotation;
                 lane.Gain = lane.Gain - this.clipFades[lane.Length].Rotation;

@@ -965,7 +965,9 @@ namespace BraviBex.Formats {
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override int MapFadeToInternalId(string aFormat, double aParameter) {
-            if (aFormat.Equals("SA")) {
+            // The readers pass "f" and the fade byte Save writes (Alpha): f0 is the SA family,
+            // f1 the SGEN family that has Alpha +1 in ConvertFade.
+            if (aFormat.Equals("SA") || aFormat.Equals("f0")) {
                 // For SA, negative values give ids 11 to 17 and positive values give ids 21 to 27.
                 // A larger magnitude gives a higher id.
                 if (aParameter < -9001) return 17;
@@ -985,7 +987,7 @@ namespace BraviBex.Formats {
                 else if (aParameter > 9000) return 27;
 
                 else return 0;
-            } else if (aFormat.Equals("SGEN") || aFormat.Equals("SGEN4")) {
+            } else if (aFormat.Equals("SGEN") || aFormat.Equals("SGEN4") || aFormat.Equals("f1")) {
                 // SGEN and SGEN4 use the same bands, but map to the 41 to 47 and 31 to 37
                 // families, which have Alpha +1 in ConvertFade.
                 if (aParameter < -9001) return 47;
