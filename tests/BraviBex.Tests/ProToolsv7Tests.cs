@@ -51,7 +51,7 @@ namespace BraviBex.Tests
                 fade.Samples = 4800;
                 fade.Millis = 100;
                 fade.Power = 1;
-                fade.Id = 1;
+                fade.Id = 21;
                 if (t == 1) clip.FadeIn = fade; else clip.FadeOut = fade;
 
                 Track track = new Track();
@@ -105,9 +105,15 @@ namespace BraviBex.Tests
                 Clip second = Assert.Single(loaded.TrackList[1].ClipList);
                 Assert.Equal("clip1", first.Name);
                 Assert.Equal("clip2", second.Name);
+                Assert.Equal(48000, first.EditInSamples);
+                Assert.Equal(96000, second.EditInSamples);
                 Assert.Equal(72000, first.DurationSamples);
+                Assert.Equal("take1.wav", first.File.FileName);
+                Assert.Equal("take2.wav", second.File.FileName);
                 Assert.Equal(12000, second.SourceInSamples);
                 Assert.Equal(4800, first.FadeIn.Samples);
+                Assert.Equal(21, first.FadeIn.Id);
+                Assert.Equal(4800, second.FadeOut.Samples);
                 Marker marker = Assert.Single(loaded.MarkerList);
                 Assert.Equal("Verse", marker.Name);
                 Assert.Equal(1000, marker.TimeRead);
