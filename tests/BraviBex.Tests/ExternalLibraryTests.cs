@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -129,8 +130,44 @@ namespace BraviBex.Tests
                 loaded.Format = FormatInfo.SteinbergNativeNuendo;
                 AssertSameSession(saved, LoadAsWindow(loaded, Path.Combine(files.Folder, "n.npr")));
                 // Clips find their file in the library's audio file list by name.
-                Assert.All(loaded.ClipList, c => Assert.Equal(wav.FilePath, c.File.FileName));
+                Assert.All(loaded.ClipList, c => Assert.Equal(wav.FilePath, c.File.FilePath));
             }
+        }
+
+        /// <summary>
+        /// A session saved through the stand-in, loaded as the window loads a source, then the core
+        /// calls of its conversion to a SAMplitude target: the clips keep their files.
+        /// </summary>
+        [Fact]
+        public void LoadedSessionConvertsWithItsClipsAndFiles()
+        {
+            foreach (Func<Project> make in new Func<Project>[] { () => new Sonar(), () => new SteinbergNative { Format = FormatInfo.SteinbergNativeNuendo } })
+                using (TestFiles files = new TestFiles())
+                {
+                    Project saved = make(), source = make();
+                    AudioFile wav = new AudioFile();
+                    wav.GetHeader(files.Wav("a.wav", 44100, 1, 441000));
+                    FillConverted(saved, wav);
+                    // The first two clips overlap.
+                    saved.TrackList[0].ClipList[0].EditOutSamples += 88200;
+                    Assert.True(saved.Save(files.Folder, "s"));
+                    LoadAsWindow(source, Path.Combine(files.Folder, source is Sonar ? "s.prfx" : "s.npr"));
+
+                    UserSettings settings = new UserSettings { FileName = Path.Combine(files.Folder, "t"), ProjectFolder = source.Folder,
+                        ProjectName = source.Title, SampleRate = (int)source.SampleRate, BitRate = source.BitRate, TargetAudioBitRate = source.BitRate,
+                        FrameRateID = source.FrameRateId, UseSourceFoldersForAudioFiles = true, KeepFadeTimes = true };
+                    Conversion conversion = new Conversion(source, settings);
+                    SAMplitude target = new SAMplitude(source.Title, source.Folder, source.SampleRate, source.FrameRateId, source.BitRate, source.Bit16, source.Bit24, source.Bit32);
+                    Assert.True(conversion.PrepareConversion(target));
+                    BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true };
+                    DoWorkEventArgs e = new DoWorkEventArgs(settings.FileName);
+                    conversion.HandleMedia(files.Folder + Path.DirectorySeparatorChar, worker, e, 0);
+                    Assert.True(conversion.StartConversion(settings, worker, e));
+                    Assert.True(target.Save(files.Folder + Path.DirectorySeparatorChar, "t"));
+
+                    Assert.Equal(new[] { "Kick", "Kick:1", "Bass" }, target.ClipList.Select(c => c.Name));
+                    Assert.All(target.ClipList, c => Assert.Equal(wav.FilePath, c.File.FilePath));
+                }
         }
 
         [Fact]

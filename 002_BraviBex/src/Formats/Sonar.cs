@@ -188,6 +188,19 @@ namespace BraviBex.Formats
 						      {
 								  // Create Clip
 								  Clip lClip = CreateInternalClip(aClip);
+								  // The clip's audio file, read once and put in the project's file list
+								  if (aClip.AudioFileName != string.Empty)
+								  {
+									  AudioFile af = FindAudioFileByPathInList(aClip.AudioFileName);
+									  if (af == null)
+									  {
+										  af = new AudioFile();
+										  af.FilePath = aClip.AudioFileName;
+										  af.GetHeader(aClip.AudioFileName);
+										  AudioFileList.Add(af);
+									  }
+									  lClip.File = af;
+								  }
 								  // Check IF Clips has Fades
 								  FadeStruct[] aFade = new FadeStruct[2];
 								  // The native call fills a fixed two-slot array; each slot is
@@ -604,6 +617,7 @@ namespace BraviBex.Formats
 			// Track-level automation is the default for this format; see the PointRef values used
 			// in Save.
 			PointRef = 1;
+			FormatID = FormatInfo.FormatIDSonar;
 		}
 
 		/// <summary>

@@ -323,6 +323,14 @@ namespace BraviBex.Formats
                         }
                     }//Next Track
 
+                    // The linked files get their headers and join the project's file list.
+                    if (audiofilelist != null)
+                        foreach (AudioFile af in audiofilelist)
+                        {
+                            af.GetHeader(af.FileName);
+                            AudioFileList.Add(af);
+                        }
+
                     // Automation points and markers are fetched once for the whole project, after
                     // all tracks, and not per track.
                     NoAut = prcGetNumberOfAutomationPoints();

@@ -354,6 +354,12 @@ namespace BraviBex.Model
 				lClip.NrOrig = lClip.Nr;
 				lClip.SourceInSamples = aClipStruct.SourceIn;
 				lClip.SourceOutSamples = aClipStruct.SourceOut;
+				// Milliseconds from the sample rate read with the project, as the other readers do.
+				lClip.EditInMillis = lClip.EditInSamples / SampleRate * 1000;
+				lClip.EditOutMillis = lClip.EditOutSamples / SampleRate * 1000;
+				lClip.DurationMillis = lClip.DurationSamples / SampleRate * 1000;
+				lClip.SourceInMillis = lClip.SourceInSamples / SampleRate * 1000;
+				lClip.SourceOutMillis = lClip.SourceOutSamples / SampleRate * 1000;
 
 				return lClip;
 			} catch (Exception E1) {
