@@ -2140,18 +2140,22 @@ namespace BraviBex.Model
 					if (shiftFollowingTracks)
 					{
 						// Every track from the left track's position onward is renumbered one
-						// higher, to make room for the new track.
+						// higher, with its clips, to make room for the new track.
 						for (int trackIndex = leftTrack.Nr; trackIndex < outPutProject.TrackList.Count; trackIndex++)
 						{
 							outPutProject.TrackList[trackIndex].Nr += 1;
+							foreach (Clip movedClip in outPutProject.TrackList[trackIndex].ClipList)
+								movedClip.TrackNr = outPutProject.TrackList[trackIndex].Nr;
 						}
 					}
 					else
 					{
-						// The tracks from the new track's position on move one place down.
+						// The tracks from the new track's position on move one place down, with their clips.
 						for (int trackIndex = rightTrack.Nr - 1; trackIndex < outPutProject.TrackList.Count; trackIndex++)
 						{
 							outPutProject.TrackList[trackIndex].Nr = trackIndex + 2;
+							foreach (Clip movedClip in outPutProject.TrackList[trackIndex].ClipList)
+								movedClip.TrackNr = trackIndex + 2;
 						}
 					}
 
