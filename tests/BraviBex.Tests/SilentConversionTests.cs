@@ -106,14 +106,17 @@ namespace BraviBex.Tests
             return again;
         }
 
+        // The target's own Load reads back the clips of the EDL (Soundscape keeps them stereo: its
+        // files are converted to take files first, which are not split); GetType names the formats
+        // whose files it knows.
         [Theory]
-        [InlineData(0, 4)]
-        [InlineData(1, 4)]
-        [InlineData(2, 2)]
-        [InlineData(3, 2)]
-        [InlineData(4, 2)]
-        [InlineData(5, 2)]
-        public void SessionIsConvertedToEachTarget(int aTarget, int aTracks)
+        [InlineData(0, 4, FormatInfo.FormatStringSSoundScape_Native)]
+        [InlineData(1, 4, null)]
+        [InlineData(2, 2, null)]
+        [InlineData(3, 2, FormatInfo.FormatStringSSamplitude)]
+        [InlineData(4, 2, FormatInfo.FormatStringSSoundScape)]
+        [InlineData(5, 2, null)]
+        public void SessionIsConvertedToEachTarget(int aTarget, int aTracks, string aType)
         {
             using (TestFiles files = new TestFiles())
             {
@@ -126,6 +129,8 @@ namespace BraviBex.Tests
                 Assert.Equal(aTracks, target.TrackList.Count);
                 Assert.Equal(aTracks == 4 ? 6 : 3, target.ClipList.Count);
                 string saved = Directory.GetFiles(folder, "result*")[0];
+                if (aType != null)
+                    Assert.Equal(aType, FormatInfo.GetType(saved));
                 Project again = ReadBack(aTarget, saved);
                 if (again == null)
                 {
@@ -141,8 +146,16 @@ namespace BraviBex.Tests
                 {
                     Assert.Equal(aTracks, again.TrackList.Count);
                     Assert.Equal(target.ClipList.Count, again.ClipList.Count);
-                    Assert.Contains(again.ClipList, c => c.Name.StartsWith("Line two"));
-                    Assert.Single(again.MarkerList);
+                    Clip two = again.TrackList[0].ClipList[1];
+                    Assert.StartsWith("Line two", two.Name);
+                    Assert.Equal(48000, two.EditInSamples);
+                    Assert.Equal(24000, two.DurationSamples);
+                    Assert.Equal(12000, two.SourceInSamples);
+                    Assert.Equal(2400, two.FadeOut.Samples);
+                    Assert.Equal(4800, again.TrackList[0].ClipList[0].FadeIn.Samples);
+                    Marker marker = Assert.Single(again.MarkerList);
+                    Assert.Equal("Scene 2", marker.Name.TrimEnd('\0'));
+                    Assert.Equal(24000, marker.TimeRead);
                 }
             }
         }
