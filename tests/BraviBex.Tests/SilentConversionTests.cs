@@ -153,6 +153,9 @@ namespace BraviBex.Tests
                     Assert.Equal(12000, two.SourceInSamples);
                     Assert.Equal(2400, two.FadeOut.Samples);
                     Assert.Equal(4800, again.TrackList[0].ClipList[0].FadeIn.Samples);
+                    // Soundscape looks its audio up by the stamps of the session folder's files.
+                    if (aTarget != 4)
+                        Assert.Equal(target.TrackList[0].ClipList[1].File.FileName, two.File.FileName);
                     Marker marker = Assert.Single(again.MarkerList);
                     Assert.Equal("Scene 2", marker.Name.TrimEnd('\0'));
                     Assert.Equal(24000, marker.TimeRead);

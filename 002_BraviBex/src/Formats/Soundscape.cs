@@ -1956,7 +1956,7 @@ namespace BraviBex.Formats {
             tmpPAN.Part.TrackNr = tmpInt;
             tmpPAN.Part.PartType = 3;
             // File ids in the file start at 0, while AudioFile.Nr starts at 1.
-            tmpPAN.Part.FileId = aClip.File.Nr - 1;
+            tmpPAN.Part.FileId = aClip.File.FileId - 1;
             tmpPAN.Part.ChannelMode = -1;
             tmpPAN.Part.MixMode = 0;
             tmpPAN.Part.Layer = 0;

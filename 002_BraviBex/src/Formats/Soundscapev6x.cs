@@ -2464,7 +2464,7 @@ namespace BraviBex.Formats
 			aPart.Part.TrackNumber = tmpValue;
 			aPart.Part.Kind = 3;
 			// Source ids are 0-based positions in the audio file list written by WriteArrangement.
-			aPart.Part.SourceFileId = aClip.File.Nr - 1;
+			aPart.Part.SourceFileId = aClip.File.FileId - 1;
 			aPart.Part.Subtype = -1;
 			aPart.Part.GroupId = 0;
 			aPart.Part.Layer = 0;
