@@ -156,11 +156,11 @@ namespace BraviBex.Formats
                 reader.XmlResolver = null;
                 XPathDocument xp = new XPathDocument(reader);
                 XPathNavigator xn = xp.CreateNavigator();
-                XPathExpression index = xn.Compile("/");
+                XPathExpression index = xn.Compile("/*");
                 XPathNodeIterator nodeIter = xn.Select(index);
 
-                // The first MoveNext puts the iterator on the document root, so nodeChildren walks
-                // the top-level elements.
+                // The first MoveNext puts the iterator on the document element, so nodeChildren
+                // walks its children: the settings bins and the interchange element side by side.
                 nodeIter.MoveNext();
                 XPathNodeIterator nodeChildren = nodeIter.Current.SelectChildren(XPathNodeType.Element);
                 while (nodeChildren.MoveNext())
