@@ -102,6 +102,47 @@ namespace BraviBex.Tests
                 Assert.Equal("a&amp;b", xml.TrackList.Single().Name);
                 Assert.Equal(24, xml.ClipList.Single().File.BitRate);
                 Assert.Equal(1, xml.AudioFilesInError);
+
+                // An event whose audio file entry is missing makes ReadProject fail, and Load with it.
+                Assert.False(new SteinbergXML().Load(files.Text("noentry.xml", lines.Select(l => l.Replace(clip, "")).ToArray()), null));
+            }
+        }
+
+        // An element named by a token around its content.
+        static string T(int tag, params string[] inner) { return "<" + L(tag) + ">" + string.Concat(inner) + "</" + L(tag) + ">"; }
+
+        [Fact]
+        public void AppleXmlReadsTracksClipsTransitionsMarkersAndFiles()
+        {
+            using (TestFiles files = new TestFiles())
+            {
+                files.Wav("a.wav", 48000, 1, 96000);
+                string transitionIn = T(18586, T(19362, "0"), T(19376, "25"), T(19386, L(18504)), T(19408, T(19424, L(18570))));
+                string transitionOut = T(18586, T(19362, "100"), T(19376, "125"), T(19386, L(18618)));
+                string clip = "<" + L(18484) + A(18850, "Take") + ">" + T(18870, T(18906, "25")) + T(18958, "0") + T(18966, "125")
+                    + T(18976, "-1") + T(18990, "-1") + "<" + L(19120) + A(19132, "F1") + "/></" + L(18484) + ">";
+                string path = files.Text("edit.xml", FormatInfo.XMLFormat, "<plist version=\"1.0\">",
+                    "<sequence id=\"S\"><name>Edit</name><rate><timebase>25</timebase></rate>",
+                    T(17198, T(17226, T(18214, T(18332, T(18378, "24"), T(18392, "48000"))),
+                        T(18248, transitionIn, clip, transitionOut, T(18696, L(18714))))),
+                    "<marker><name>Verse</name><in>25</in><out>50</out></marker></sequence>",
+                    // ConvertURLtoPath cuts "file://localhost/", the leading "/" of a Unix path with it.
+                    "<file id=\"F1\"><name>a.wav</name><pathurl>file://localhost/" + files.Folder + "/a.wav</pathurl><duration>50</duration>",
+                    T(17476, T(17600, T(17614, T(17660, "16"), T(17674, "48000")), T(17698, "1"))) + "</file></plist>");
+
+                Assert.Equal(FormatInfo.FormatStringAppleXML, FormatInfo.GetType(path));
+                AppleXML project = new AppleXML();
+                Assert.True(project.Load(path, null));
+                Assert.Equal(48000, project.SampleRate);
+                Track track = project.TrackList.Single();
+                Assert.True(track.Mute);
+                Clip read = project.ClipList.Single();
+                Assert.Equal(new object[] { "Take", 0d, 5000d, 5000d, 14, 1000d, 1000d },
+                    new object[] { read.Name, read.EditInMillis, read.EditOutMillis, read.SourceOutMillis, read.FadeIn.Id, read.FadeIn.Millis, read.FadeOut.Millis });
+                Assert.Equal(Path.Combine(files.Folder, "a.wav"), read.File.FilePath);
+                Assert.Equal(new[] { 16, 1 }, new[] { read.File.BitRate, (int)read.File.Channels });
+                Assert.Equal(new[] { "Verse:1000:" + (int)Marker.EnumMarkerRead.START_MARK, "Mark 1:2000:" + (int)Marker.EnumMarkerRead.END_MARK },
+                    project.MarkerList.Select(m => m.Name + ":" + m.TimeRead + ":" + m.TypeRead).OrderByDescending(m => m.StartsWith("V")));
             }
         }
 
