@@ -1955,7 +1955,7 @@ namespace BraviBex.Formats {
             if (aClip.Mute == true) tmpInt = tmpInt + 192;
             tmpPAN.Part.TrackNr = tmpInt;
             tmpPAN.Part.PartType = 3;
-            // File ids in the file start at 0, while AudioFile.Nr starts at 1.
+            // File ids in the file start at 0, while AudioFile.FileId starts at 1.
             tmpPAN.Part.FileId = aClip.File.FileId - 1;
             tmpPAN.Part.ChannelMode = -1;
             tmpPAN.Part.MixMode = 0;
