@@ -5,9 +5,11 @@
  * layouts of Model/ExternalLibrary.cs (natural alignment, C# long = int64_t).
  *
  * It does not read or write the vendors' session files. The Set calls fill one project in
- * memory, prcWriteFile writes it to a plain text file of this stand-in's own ("PRC-STANDIN 1"),
+ * memory, prcWriteFile writes it to a plain text file of this stand-in's own (first line
+ * STANDIN_HEADER: libCKPC.so's holds "SONAR", the mark FormatInfo.GetType names Sonar files by),
  * prcGetProjectInformation reads such a file from the path handed in ProjectStruct.Name, and the
- * Get calls answer from what was read. The audio file list written is the one given to
+ * Get calls answer from what was read; a fade slot never given a fade (ClipNr 0) is answered with
+ * the type NO_FADE, which the callers ignore. The audio file list written is the one given to
  * prcSetAudioFiles followed by every clip audio file name not yet in it. The Set calls refuse
  * (return 0) values outside the API's ranges (flags 0/1, track, fade, curve, point and marker
  * types, a clip ending before it starts, a point on a track not set), so a caller whose struct
@@ -18,6 +20,13 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+
+#ifdef CKPC
+#define STANDIN_HEADER "SONAR PRC-STANDIN 1"
+#else
+#define STANDIN_HEADER "PRC-STANDIN 1"
+#endif
+#define NO_FADE 255
 
 typedef struct { char Name[64]; char Path[255]; int64_t SampleRate, FrameRateId, BitDepth, SessionStart, RecordStart, TrackCount; } ProjectStruct;
 typedef struct { int64_t Number; char Name[64]; uint8_t Solo, Mute; int64_t Gain; uint8_t Type, TimeBase; int64_t ClipCount; } TrackStruct;
@@ -103,7 +112,7 @@ static int write_project(const char *path)
 {
     FILE *f = fopen(path, "w");
     if (!f) return 0;
-    fprintf(f, "PRC-STANDIN 1\n");
+    fprintf(f, STANDIN_HEADER "\n");
     fprintf(f, "P %lld %lld %lld %lld %lld %lld\n", (long long)prj.SampleRate, (long long)prj.FrameRateId, (long long)prj.BitDepth,
             (long long)prj.SessionStart, (long long)prj.RecordStart, (long long)prj.TrackCount);
     put_str(f, prj.Name, sizeof prj.Name);
@@ -172,7 +181,7 @@ static int read_project(const char *path)
     FILE *f = fopen(path, "r");
     clear_project();
     if (!f) return 0;
-    if (!get_line(f, line, sizeof line) || strcmp(line, "PRC-STANDIN 1") != 0) { fclose(f); return 0; }
+    if (!get_line(f, line, sizeof line) || strcmp(line, STANDIN_HEADER) != 0) { fclose(f); return 0; }
     while (ok && get_line(f, line, sizeof line)) {
         switch (line[0]) {
         case 'P':
@@ -290,8 +299,10 @@ int prcGetFadesOfClip(int64_t aClipNr, int64_t aTrackNr, FadeStruct *f)
 {
     FadeEntry *e = find_fades(aClipNr, aTrackNr);
     if (!e) return 0;
-    f[0] = e->F[0];
-    f[1] = e->F[1];
+    for (int k = 0; k < 2; k++) {
+        f[k] = e->F[k];
+        if (f[k].ClipNr == 0) f[k].Type = NO_FADE;
+    }
     return 1;
 }
 

@@ -53,8 +53,12 @@ namespace BraviBex.Tests
                         EditInSamples = 88200 * nr, EditOutSamples = 88200 * nr + 44100 };
                     clip.FadeIn.Id = 21;
                     clip.FadeIn.Samples = 4410 * nr;
-                    clip.FadeOut.Id = 13;
-                    clip.FadeOut.Samples = 441 * nr;
+                    // The last clip has a fade-in and no fade-out.
+                    if (nr < 3)
+                    {
+                        clip.FadeOut.Id = 13;
+                        clip.FadeOut.Samples = 441 * nr;
+                    }
                     track.AddClip(clip);
                     aProject.AddClip(clip);
                 }
@@ -110,7 +114,12 @@ namespace BraviBex.Tests
                 FillConverted(saved, null);
                 Assert.True(saved.Save(files.Folder, "s"));
 
-                AssertSameSession(saved, LoadAsWindow(new Sonar(), Path.Combine(files.Folder, "s.prfx")));
+                // The window names the file by its first line and reads the loaded project's Format.
+                string path = Path.Combine(files.Folder, "s.prfx");
+                Assert.Equal(FormatInfo.FormatStringSonar, FormatInfo.GetType(path));
+                Project loaded = LoadAsWindow(new Sonar(), path);
+                AssertSameSession(saved, loaded);
+                Assert.Equal(FormatInfo.FormatStringSonar, loaded.Format);
             }
         }
 

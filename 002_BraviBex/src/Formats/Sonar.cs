@@ -618,6 +618,7 @@ namespace BraviBex.Formats
 			// in Save.
 			PointRef = 1;
 			FormatID = FormatInfo.FormatIDSonar;
+			Format = FormatInfo.FormatStringSonar;
 		}
 
 		/// <summary>
