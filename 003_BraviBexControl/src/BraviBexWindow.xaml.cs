@@ -103,6 +103,8 @@ namespace BraviBexControl
                 tvTracks.DataContext = this.oProject;
                 gridProjectProperties.DataContext = this.oProject;
                 SetUserSettings();
+                // The host's target path gives the target location.
+                txtTargetProjectLocation.Text = Path.GetDirectoryName(this.sSaveSettingsPath);
                 cmbTargetFormats.SelectedIndex = this.lastTargetFormat;
                 SetConvertButton();
             }
@@ -273,7 +275,8 @@ namespace BraviBexControl
 
                 this.progressWindow.StartProgress();
 
-                if (this.oProject.Load(this.sSetLocalPath, appChosen))
+                bool loaded = this.oProject.Load(this.sSetLocalPath, appChosen);
+                if (loaded)
                 {
                     if (this.oProject.GetType() == typeof(Soundscapev6x) ||
                         this.oProject.GetType() == typeof(Soundscape))
@@ -360,11 +363,10 @@ namespace BraviBexControl
                     }
                 }
 
-                // When Load returns false, this point is still reached, and the method reports
-                // success.
+                // When Load returns false, the progress stops and the method reports failure.
                 this.progressWindow.StopProgress();
 
-                return true;
+                return loaded;
             }
             catch (Exception ex)
             {
@@ -1071,12 +1073,13 @@ namespace BraviBexControl
 
 
 
-                // Disabling the last entry removes "unchanged" as an option. For the format list,
-                // the item before it, the last real target format, is selected in its place.
+                // Disabling the last entry removes "unchanged" as an option. In each list the item
+                // before it, the last real bit depth or target format, is selected in its place.
                 if (existComboBoxBitRateItems)
                 {
                     ((ComboBoxItem)cmbAudioTargetBitRate.Items[cmbAudioTargetBitRate.Items.Count - 1]).IsEnabled = false;
                     ((ComboBoxItem)cmbAudioTargetBitRate.Items[cmbAudioTargetBitRate.Items.Count - 1]).IsSelected = false;
+                    ((ComboBoxItem)cmbAudioTargetBitRate.Items[cmbAudioTargetBitRate.Items.Count - 2]).IsSelected = true;
                 }
                 if (existComboBoxFormatItems)
                 {
@@ -1185,12 +1188,12 @@ namespace BraviBexControl
                     if (txtTargetProjectName.Text == string.Empty)
                     {
                         Fire_WriteLog(this, Properties.Resources.warningName, false);
-                        txtTargetProjectLocation.Background = System.Windows.Media.Brushes.DarkRed;
+                        txtTargetProjectName.Background = System.Windows.Media.Brushes.DarkRed;
                         enabled = false;
                     }
                     else
                     {
-                        txtTargetProjectLocation.Background = System.Windows.Media.Brushes.White;
+                        txtTargetProjectName.Background = System.Windows.Media.Brushes.White;
                     }
 
                     // A disabled audio folder field, for example when source folders are used, is
@@ -2080,7 +2083,7 @@ namespace BraviBexControl
                 if (this.oProject.VideoTrackList.Count > 0)
                 {
                     TreeViewItemWithCheckbox newTreeViewItem = new TreeViewItemWithCheckbox();
-                    newTreeViewItem.Header = Properties.Resources.videotracks;
+                    newTreeViewItem.HeaderText = Properties.Resources.videotracks;
                     newTreeViewItem.IsExpanded = true;
                     tvTracks.Items.Add(newTreeViewItem);
 

@@ -160,8 +160,8 @@ namespace BraviBexControl
         }
 
         /// <summary>
-        /// Loads and converts synchronously from the caller's view. On a load failure it switches
-        /// to a modal dialog so the user can read the log before it returns false.
+        /// Loads and converts synchronously from the caller's view. On a load failure it hides the
+        /// window and returns false, and StartSilent shows it modally so the user can read the log.
         /// </summary>
         public bool StartSilentConvert(String aSourceProjectPath, String aTargetProjectPath, int aTargetFormat)
         {
@@ -182,7 +182,7 @@ namespace BraviBexControl
                 MessageBox.Show("Error starting the conversion. No valid source project\r\rSource = " + aSourceProjectPath, "Error loading source project", MessageBoxButton.OK);
                 this.btnDone.IsEnabled = true;
                 this.btnCancel.IsEnabled = false;
-                ShowDialog();
+                Hide();
                 return false;
             }
 
@@ -192,7 +192,7 @@ namespace BraviBexControl
             {
                 this.btnDone.IsEnabled = true;
                 this.btnCancel.IsEnabled = false;
-                ShowDialog();
+                Hide();
                 return false;
             }
 
@@ -883,9 +883,10 @@ namespace BraviBexControl
 
         public void OnProjectProgress(object sender, int percent)
         {
-            // This sets the control directly, so it is only valid when the project raises
-            // ProjectProgress on the UI thread.
-            pbImportProgress.Value = percent;
+            // Projects load on the UI thread (BraviBexWindow) or on the load worker (StartSilent),
+            // so the value goes through the Dispatcher.
+            pbImportProgress.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render,
+                new Action(delegate() { pbImportProgress.Value = percent; }));
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using BraviBex.Formats;
 using BraviBex.Model;
@@ -29,8 +30,12 @@ namespace BraviBex.Tests
                 // Save writes no text line that FormatInfo.GetType knows, so the file is loaded
                 // directly, as LoadProjectType does once the type is known.
                 ProToolsv7 loaded = new ProToolsv7();
+                List<int> progress = new List<int>();
+                loaded.ProjectProgress += (sender, percent) => progress.Add(percent);
                 Assert.True(loaded.Load(saved, null));
 
+                // ProgressWindow's bar follows the load.
+                Assert.NotEmpty(progress);
                 Assert.Equal("Mix", loaded.Title);
                 Assert.Equal(target.TrackList.ConvertAll(t => t.Name), loaded.TrackList.ConvertAll(t => t.Name));
                 for (int t = 0; t < target.TrackList.Count; t++)

@@ -2446,6 +2446,10 @@ namespace BraviBex.Model
 
         protected void Fire_ProjectProgress(object sender, int percent)
         {
+            if (ProjectProgress != null)
+            {
+                ProjectProgress(this, percent);
+            }
         }
 
         protected void Fire_ShowDialog(object sender, string aMessage)
