@@ -404,7 +404,8 @@ namespace BraviBexControl
         {
             if (lstAudioFiles.SelectedIndex >= 0)
             {
-                AudioFile audioFile = (AudioFile)lstAudioFiles.SelectedItem;
+                // The list shows clones; Replace acts on the project's entry at the same place.
+                AudioFile audioFile = _targetProject.AudioFileList[lstAudioFiles.SelectedIndex];
                 if (audioFile != null)
                 {
                     Microsoft.Win32.OpenFileDialog _openFileDialog = new Microsoft.Win32.OpenFileDialog();
@@ -427,7 +428,7 @@ namespace BraviBexControl
                         }
                         else
                         {
-                            SetAudioFileListItemsSource();
+                            SetAudioFileListItemsSource(true);
                         }
                     }
                 }
@@ -482,7 +483,7 @@ namespace BraviBexControl
                     }
                     else
                     {
-                        SetAudioFileListItemsSource();
+                        SetAudioFileListItemsSource(true);
                     }
                 }
             }
@@ -501,23 +502,24 @@ namespace BraviBexControl
                     }
                     else
                     {
-                        SetAudioFileListItemsSource();
+                        SetAudioFileListItemsSource(true);
                     }
                 }
             }
         }
         /// <summary>
-        /// Activates the audio file list.
+        /// Activates the audio file list: FileList, the clones a search updates and OK hands back.
+        /// After a Replace (aReplaced) the selected clone is made again from the project's entry,
+        /// which Replace changed in place.
         /// </summary>
-        void SetAudioFileListItemsSource()
+        void SetAudioFileListItemsSource(bool aReplaced = false)
         {
-            // The ItemsSource is detached before FileList is swapped, so the view never binds to a
-            // list that is being replaced.
+            int index = lstAudioFiles.SelectedIndex;
+            // The ItemsSource is detached before FileList changes, so the view never binds to a
+            // list that is being changed.
             lstAudioFiles.ItemsSource = null;
-            FileList = null;
-            // The list is rebuilt from the target project each time, so changes made to the clones
-            // in FileList do not survive a refresh unless the project holds them too.
-            FileList = _targetProject.AudioFileList;
+            if (aReplaced)
+                FileList[index] = (AudioFile)_targetProject.AudioFileList[index].Clone();
             lstAudioFiles.ItemsSource = FileList;
             lstAudioFiles.Items.Refresh();
        

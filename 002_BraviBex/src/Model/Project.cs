@@ -2631,10 +2631,9 @@ namespace BraviBex.Model
                 newAudioFile.FileId = anOriginalAudioFile.FileId;
                 newAudioFile.FileIdOld = anOriginalAudioFile.FileIdOld;
 
-                AudioFileList.Remove(anOriginalAudioFile);
-                // Inserted at Nr - 1, which assumes Nr is the 1-based list position. An Nr beyond
-                // Count + 1 after the removal makes Insert throw, which ends in return 1.
-                AudioFileList.Insert(newAudioFile.Nr - 1, newAudioFile);
+                // The new file takes the old one's place in the list (a target's list is in clip
+                // order, not in Nr order).
+                AudioFileList[AudioFileList.IndexOf(anOriginalAudioFile)] = newAudioFile;
 
                 return replaceResult;
             }
