@@ -623,7 +623,7 @@ namespace BraviBexControl
                 if (_conversion != null)
                 {
                     _conversion.UserSettings = _userSettings;
-                    _conversion.SetDummyFiles(_targetProject.AudioFileList);
+                    _conversion.SetDummyFiles(FileList);
                     SetAudioFileListItemsSource();
                 }
             }
@@ -648,7 +648,7 @@ namespace BraviBexControl
             // Without a conversion the flag is still changed but the list is left as it is.
             if (_conversion != null)
             {
-                _conversion.ResetDummyFiles(_targetProject.AudioFileList);
+                _conversion.ResetDummyFiles(FileList);
                 SetAudioFileListItemsSource();
             }
             }
