@@ -189,8 +189,6 @@ namespace BraviBex.Audio_Formats
                     // Position to next chunk
                     originalPosition = position = aReader.BaseStream.Position + DataSize;
 
-                    // Add 4 bytes to position for four # of sampleframes
-                    originalPosition = position = position + 4;
                     Int16 value16 = aReader.ReadInt16();
                     value16 = IPAddress.NetworkToHostOrder(value16);
                     // The channel count is cut to a byte, so values above 255 wrap.
