@@ -154,6 +154,7 @@ namespace BraviBex.Audio_Formats
 
         public string GetLibsndfileVersion()
         {
+            if (libSndfile == null) libSndfile = new LibsndfileWrapper();
             return libSndfile.GetLibraryVersion() ;
         }
 
@@ -269,6 +270,7 @@ namespace BraviBex.Audio_Formats
                 }
 
                 //convert a file
+                m_TargetFolder = aTargetFolder;
                 StartConvert(file, ref newAudioFile, userSettings.OverWriteExistingAudioFiles);
 
                 // The header is read back from the new path, so the clone's properties describe
@@ -368,7 +370,7 @@ namespace BraviBex.Audio_Formats
                                   " already exists. Skipped over...", false);
                 }                    
             }
-            else if (aTargetAudioFile.TypeId == 1 || aTargetAudioFile.TypeId == 2 || aTargetAudioFile.TypeId == 4)
+            else if (aTargetAudioFile.TypeId == 1 || aTargetAudioFile.TypeId == 2 || aTargetAudioFile.TypeId == 4 || aTargetAudioFile.TypeId == 5)
             {                
                            
                 //check sound-format
@@ -427,9 +429,9 @@ namespace BraviBex.Audio_Formats
             }
             else if (aTargetAudioFile.TypeId == 5)
             {
-                // ULAW is a subtype, so this replaces nothing. It ORs onto whatever PCM subtype
-                // the bit rate already set.
-                formatFile = formatFile | soundFormat.ULAW;
+                // ULAW is a subtype, so it replaces whatever PCM subtype the bit rate already
+                // set.
+                formatFile = (formatFile & ~soundFormat.SUBMASK) | soundFormat.ULAW;
                 formatFile = formatFile | soundFormat.AIFF;
                 aTargetAudioFile.FilePath = Path.Combine(m_TargetFolder, aSourceAudio.FileBaseName + ".aif");
                 aTargetAudioFile.FileType = "AIFF";
@@ -446,6 +448,7 @@ namespace BraviBex.Audio_Formats
         {
             FileStream inputStream = null;
             BinaryReader reader = null;
+            LibsndfileWrapper openWriter = null;
             long dataPosition = 0;
             try
             {
@@ -473,6 +476,7 @@ namespace BraviBex.Audio_Formats
                 targetInfo.channels = aSourceAudio.Channels;
                 targetInfo.frames = (long)aSourceAudio.SampleCount;
                 writer.InitializeForWriting(aTargetAudioFile.FilePath, targetInfo);
+                openWriter = writer;
 
                 byte[] buffer;
                 int[] intBuffer;
@@ -496,7 +500,6 @@ namespace BraviBex.Audio_Formats
                                 Fire_UpdateProgress(this, Convert.ToInt32(reader.BaseStream.Length / buffer.Length));
                             }
                         } while (buffer.Length > 0);
-                        writer.Close();
                     }
                     else if (aTargetAudioFile.BitRate == 16)
                     {
@@ -510,7 +513,6 @@ namespace BraviBex.Audio_Formats
                                 Fire_UpdateProgress(this, Convert.ToInt32(reader.BaseStream.Length / buffer.Length));
                             }
                         } while (buffer.Length > 0);
-                        writer.Close();
                     }
                 }
                 else if (aSourceAudio.BitRate == 24)
@@ -527,7 +529,6 @@ namespace BraviBex.Audio_Formats
                                 Fire_UpdateProgress(this, Convert.ToInt32(reader.BaseStream.Length / buffer.Length));
                             }
                         } while (buffer.Length > 0);
-                        writer.Close();
                     }
                     else if (aTargetAudioFile.BitRate == 24)
                     {
@@ -541,7 +542,6 @@ namespace BraviBex.Audio_Formats
                                 Fire_UpdateProgress(this, Convert.ToInt32(reader.BaseStream.Length / buffer.Length));
                             }
                         } while (buffer.Length > 0);
-                        writer.Close();
                     }
                 }
             }
@@ -553,6 +553,10 @@ namespace BraviBex.Audio_Formats
             }
             finally
             {
+                if (openWriter != null)
+                {
+                    openWriter.Close();
+                }
                 if (reader != null)
                 {
                     reader.Close();
@@ -859,6 +863,11 @@ namespace BraviBex.Audio_Formats
                     }
                 }
                 
+                long dataEnd = oWriter.BaseStream.Position;
+                oWriter.BaseStream.Position = dataSizeOffset + 4;
+                oWriter.Write((int)(dataEnd - dataSizeOffset - 8));
+                oWriter.BaseStream.Position = dataEnd;
+
                 // Logs the declared data size next to the copied count, so the two can be
                 // compared.
                 this.Fire_WriteLog(this,"Wave Chunk: "+aSourceAudio.DataSize+ " - Copied: "+ 
@@ -949,11 +958,11 @@ namespace BraviBex.Audio_Formats
             
             if (endianess == 1)
             {            
-                buffer16[0] = dummy[1];
-                buffer16[1] = dummy[0];
-            } else {
-                buffer16[0] = dummy[1];
+                buffer16[0] = dummy[3];
                 buffer16[1] = dummy[2];
+            } else {
+                buffer16[0] = dummy[2];
+                buffer16[1] = dummy[3];
             }
             return buffer16;
         }
@@ -968,15 +977,15 @@ namespace BraviBex.Audio_Formats
 
             if (endianess == 1)
             {
-                buffer24[0] = 0x00;
-                buffer24[1] = dummy[1];
-                buffer24[2] = dummy[0];
+                buffer24[0] = dummy[1];
+                buffer24[1] = dummy[0];
+                buffer24[2] = 0x00;
             }
             else
             {
-                buffer24[0] = dummy[0];
-                buffer24[1] = dummy[1];
-                buffer24[2] = 0x00;
+                buffer24[0] = 0x00;
+                buffer24[1] = dummy[0];
+                buffer24[2] = dummy[1];
             }
             return buffer24;
         }
@@ -988,16 +997,14 @@ namespace BraviBex.Audio_Formats
 
             if (endianess == 1)
             {
-                buffer16[0] = 0x00;
-                buffer16[1] = dummy[1];
-                buffer16[2] = dummy[0];
+                buffer16[0] = dummy[3];
+                buffer16[1] = dummy[2];
             }
             else
             {
 
-                buffer16[0] = dummy[0];
-                buffer16[1] = dummy[1];
-                buffer16[2] = 0x00;
+                buffer16[0] = dummy[2];
+                buffer16[1] = dummy[3];
             }
             return buffer16 ;
         }
@@ -1008,15 +1015,15 @@ namespace BraviBex.Audio_Formats
 
             if (endianess == 1)
             {
-                buffer24[0] = dummy[2];
-                buffer24[1] = dummy[1];
-                buffer24[2] = dummy[0];
+                buffer24[0] = dummy[3];
+                buffer24[1] = dummy[2];
+                buffer24[2] = dummy[1];
             }
             else
             {
-                buffer24[0] = dummy[0];
-                buffer24[1] = dummy[1];
-                buffer24[2] = dummy[2];
+                buffer24[0] = dummy[1];
+                buffer24[1] = dummy[2];
+                buffer24[2] = dummy[3];
             }
             return buffer24;
         }
@@ -1036,9 +1043,9 @@ namespace BraviBex.Audio_Formats
         private short[] Convert24to16bit(byte[] buffer)
         {
             List<short> buffer16 = new List<short>();
-            for (int i = 0; i < buffer.Length; i += 3)
+            for (int i = 0; i + 2 < buffer.Length; i += 3)
             {
-                Int16 tmp16 = BitConverter.ToInt16(buffer, i);
+                Int16 tmp16 = BitConverter.ToInt16(buffer, i + 1);
                 buffer16.Add(tmp16);
             }
             return buffer16.ToArray();
@@ -1048,12 +1055,12 @@ namespace BraviBex.Audio_Formats
         {
             List<int> buffer32 = new List<int>();
 
-            // The condition i + 3 < Length stops one sample before the end, so a final complete
-            // sample at the very end of the buffer is not converted.
-            for (int i = 0; i + 3 < buffer.Length; i += 3) 
+            // Each 16-bit little-endian sample goes to the top 16 bits of the int. A trailing
+            // odd byte is not converted.
+            for (int i = 0; i + 1 < buffer.Length; i += 2) 
             {
                 Int32 tmp32 = 0;
-                tmp32 = ((0x0F << 4) | (buffer[i]<<16) | (buffer[i+1] << 24));
+                tmp32 = ((buffer[i] << 16) | (buffer[i+1] << 24));
                 buffer32.Add(tmp32);
             }
             return buffer32.ToArray();
