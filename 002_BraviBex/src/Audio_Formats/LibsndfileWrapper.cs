@@ -51,10 +51,10 @@ namespace BraviBex.Audio_Formats
         }
 
         /// <summary>
-        /// Pack = 1 with a fixed array length for each field mirrors the byte layout of the
+        /// Natural alignment with a fixed array length for each field mirrors the byte layout of the
         /// library's broadcast struct. Changing any SizeConst shifts every field after it.
         /// </summary>
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Pack = 1)]
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
         public struct SF_BROADCAST_INFO
         {
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
@@ -385,7 +385,7 @@ namespace BraviBex.Audio_Formats
             try
             {
                 // The struct's char arrays must be exactly as long as their SizeConst, or the
-                // marshal step throws. With Pack = 1, the native layout matches the packed library
+                // marshal step throws. With natural alignment, the native layout matches the library
                 // struct.
                 Marshal.StructureToPtr(aBWFInfo, pointer, false);
                 //SF_TRUE is success
@@ -549,6 +549,10 @@ namespace BraviBex.Audio_Formats
                 //open the output file.
                 
                 mSoundOut = sf_open(anOutputFile, (int)fileMode.SFM_WRITE, ref mSoundInfo);
+                if (mSoundOut == System.IntPtr.Zero)
+                {
+                    return sf_error(mSoundOut);
+                }
 
                 return 0;  // success
             }
@@ -567,9 +571,12 @@ namespace BraviBex.Audio_Formats
                 // beforehand.
                 mSoundInfo = aSoundInfo;
                 mInputFile = anInputFile;
-                // A failed open is not reported here. mSoundIn stays zero and the method still
-                // returns 0.
+                // A failed open leaves mSoundIn zero and returns the library's error code.
                 mSoundIn = sf_open(anInputFile, (int)fileMode.SFM_READ, ref mSoundInfo);
+                if (mSoundIn == System.IntPtr.Zero)
+                {
+                    return sf_error(mSoundIn);
+                }
                 return 0;  // success
             }
             catch (System.Exception ex)
@@ -592,9 +599,8 @@ namespace BraviBex.Audio_Formats
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Int64 ReadInts( ref int[] aBuffer)
         {
-            // The count is BUFFER_LEN and not aBuffer.Length, so aBuffer must hold at least 4096
-            // ints.
-            return sf_read_int(mSoundIn, aBuffer , BUFFER_LEN);
+            // At most BUFFER_LEN ints are read, and never more than aBuffer can hold.
+            return sf_read_int(mSoundIn, aBuffer , Math.Min(aBuffer.Length, BUFFER_LEN));
         }
 
         // read the file (in floats)
@@ -696,10 +702,16 @@ namespace BraviBex.Audio_Formats
                 {
                     local_sndfile_list.Add(localSndFile);
                 }
+                else
+                {
+                    foreach (IntPtr openedFile in local_sndfile_list)
+                        sf_close(openedFile);
+                    sf_close(localSndfileInput);
+                    return sf_error(localSndFile);
+                }
 
-                // The counter goes up even when sf_open failed and nothing was added to
-                // local_sndfile_list. After a failed open, the channel loop indexes past the end
-                // of that list.
+                // The counter goes up once for each output file that was opened and added to
+                // local_sndfile_list.
                 channelcounter++;
             }
 
