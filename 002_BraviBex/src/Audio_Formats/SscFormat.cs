@@ -162,9 +162,9 @@ namespace BraviBex.Audio_Formats
                 switch (BitRate)
                 {
                     case 8:
-                        sampleSize = 2; break;
+                        sampleSize = 1 * Channels; break;
                     case 16:
-                        sampleSize = 4; break;
+                        sampleSize = 2 * Channels; break;
                     case 20:
                     case 24:
                         // For 20 and 24-bit, the size is per frame across all channels. For
@@ -172,13 +172,13 @@ namespace BraviBex.Audio_Formats
                         // the division below would throw.
                         sampleSize = 3 * Channels; break;
                     case 32:
-                        sampleSize = 8; break;
+                        sampleSize = 4 * Channels; break;
                     default:
                         return false;
                 }
                 numSamples = (int)DataSize / sampleSize;
                 // An odd DataSize rounds up by one frame and recomputes DataSize; an even one is
-                // halved. Both paths divide by Channels in the odd case, so Channels must be
+                // recomputed the same way. Both paths divide by Channels, so Channels must be
                 // nonzero.
                 numSamples = numSamples * Channels; // number of samples* channel count
                 if ((DataSize % 2) > 0)
@@ -190,7 +190,7 @@ namespace BraviBex.Audio_Formats
                 else
                 {
                     isSizeOdd = false;
-                    DataSize = DataSize / 2;
+                    DataSize = (numSamples * sampleSize / Channels);
                 }
 
                 Tag = 1; // SSC
@@ -231,12 +231,11 @@ namespace BraviBex.Audio_Formats
                 }
                 Writer.Write(r2);
 
-                // Each Ticks value is 8 bytes, 32 in all, where GetInfo skips only 16. The writer
-                // and reader layouts here do not line up byte for byte.
-                Writer.Write(DateTime.Now.Ticks);	// SSC process creation date (obsolete)
-                Writer.Write(DateTime.Now.Ticks);	// SSC process modification date (obsolete)
-                Writer.Write(DateTime.Now.Ticks);	// SSC process invoked date (obsolete)
-                Writer.Write(DateTime.Now.Ticks);	// Time when SSC file created
+                // Each date is a 4-byte value, 16 in all, matching the 16 bytes GetInfo skips.
+                Writer.Write((int)DateTimeOffset.Now.ToUnixTimeSeconds());	// SSC process creation date (obsolete)
+                Writer.Write((int)DateTimeOffset.Now.ToUnixTimeSeconds());	// SSC process modification date (obsolete)
+                Writer.Write((int)DateTimeOffset.Now.ToUnixTimeSeconds());	// SSC process invoked date (obsolete)
+                Writer.Write((int)DateTimeOffset.Now.ToUnixTimeSeconds());	// Time when SSC file created
 
                 Writer.Write(SSCFileStamp.day);
                 Writer.Write(SSCFileStamp.month);
