@@ -441,6 +441,7 @@ namespace BraviBex.Formats
 				writer.WriteRaw(Strings.Lookup(30102));
 				writer.WriteStartElement(Strings.Lookup(30146));
 				writer.WriteAttributeString(Strings.Lookup(30160), Strings.Lookup(30178));
+				this.writtenFiles = new List<string>();
 				WriteSequence(writer);
 				writer.WriteEndElement();
 				writer.WriteEndDocument();
@@ -2094,7 +2095,7 @@ namespace BraviBex.Formats
 						if (remainder > 0) sourceIn++;
 						long sourceOut = AudioCalculations.GetFramesFromMillis(clip.SourceOutMillis, this.FrameRateId);
 						double durationFrames = sourceOut - sourceIn;
-						long duration = AudioCalculations.GetFramesFromMillis(durationFrames, this.FrameRateId, out remainder);
+						long duration = (long)durationFrames;
 						writer.WriteElementString(Strings.Lookup(25594), duration.ToString());
 						WriteRate(writer);
 						writer.WriteElementString(Strings.Lookup(25614), sourceIn.ToString());
@@ -2239,8 +2240,8 @@ namespace BraviBex.Formats
 				writer.WriteStartElement(Strings.Lookup(27074));
 				writer.WriteAttributeString(Strings.Lookup(27086), aFile.FileBaseName);
 				// A file already written in full is written again only as a reference: an element
-				// with its id and nothing else. The list lives as long as this object, so it also
-				// spans later Save calls.
+				// with its id and nothing else. The list is reset at the start of each Save, so it
+				// spans one output only.
 				if (writtenFiles.Contains(aFile.FileBaseName)) {
 					writer.WriteEndElement();
 					return;
