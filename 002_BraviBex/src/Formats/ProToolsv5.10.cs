@@ -426,7 +426,7 @@ namespace BraviBex.Formats {
 
             // Convert.ToByte throws for an Alpha outside 0 to 255, or for a fractional Alpha that
             // doesn't round into that range.
-            b = Convert.ToByte(clip.FadeOut.Alpha);
+            b = Convert.ToByte(prev_clip.FadeOut.Alpha);
             stream.Write(b);
             // The same short is written three times. It is -1 for the Id range that matches the
             // Alpha case, and 0 otherwise.
