@@ -308,12 +308,12 @@ namespace BraviBex.Formats {
                         o = 0; // index16
                         a.Write(o);
 
-                        // The start position here is written as a zero int followed by an int
-                        // start. That fills the same 8 bytes as the 64-bit start in the fade
-                        // entries, keeping the entry length at 34.
+                        // The start position here is written as a zero int and an int start,
+                        // ordered to match the byte order so they form the same 64-bit start as
+                        // the fade entries, keeping the entry length at 34.
                         i = 0;
                         if (e) i = IPAddress.HostToNetworkOrder(i);
-                        a.Write(i);
+                        if (e) a.Write(i);
 
                         // When the clip overlaps, the main entry uses the same start rule as its
                         // crossfade entry. Convert.ToInt32 throws if the sample position exceeds
@@ -329,6 +329,7 @@ namespace BraviBex.Formats {
                         }
                         if (e) i = IPAddress.HostToNetworkOrder(i);
                         a.Write(i);
+                        if (!e) a.Write((int)0);
 
                         // The main entry uses 3 here where the fade entries use 1, and it ends
                         // with 0 rather than 1.
