@@ -676,6 +676,13 @@ namespace BraviBex.Formats
                     nBytes = 0x00;
                     if (isConvert) nBytes = System.Net.IPAddress.HostToNetworkOrder(nBytes);
                     f.Write(nBytes);
+
+                    posmi = f.BaseStream.Position;
+                    f.BaseStream.Position = patchON;
+                    nBytes = System.Convert.ToInt32(posmi - patchON - 4);
+                    if (isConvert) nBytes = System.Net.IPAddress.HostToNetworkOrder(nBytes);
+                    f.Write(nBytes);
+                    f.BaseStream.Position = posmi;
                 }
                 //*************************************************************************************************************
 
