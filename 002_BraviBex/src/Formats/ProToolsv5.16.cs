@@ -377,15 +377,15 @@ namespace BraviBex.Formats
                             if (fadeClip != null && fadeClip.OverlapInMillis > 0)
                             {
                                 BraviBex.Model.Clip nextClip = ClipList.Find(finder.IsPrecedingFadeClip);
-                                samples = nextClip.EditOutSamples - nextClip.FadeOut.Samples;
+                                if (nextClip != null) samples = nextClip.EditOutSamples - nextClip.FadeOut.Samples;
                                 // Clamp the start to the earlier of two points: where the
                                 // neighbouring clip's fade-out begins, and this clip's edit-in.
                                 // For example, EditOut 48000 minus FadeOut 4800 gives 43200.
                                 // Against an EditIn of 44100, this writes 43200.
-                                if (samples < fadeClip.EditInSamples) intValue = System.Convert.ToInt32(samples);
+                                if (nextClip != null && samples < fadeClip.EditInSamples) intValue = System.Convert.ToInt32(samples);
                                 else intValue = System.Convert.ToInt32(fadeClip.EditInSamples);
                             }
-                            else intValue = System.Convert.ToInt32(fadeClip.EditInSamples);
+                            else if (fadeClip != null) intValue = System.Convert.ToInt32(fadeClip.EditInSamples);
                             flag = 0x3;
                             break;
                         case 2:
@@ -467,7 +467,7 @@ namespace BraviBex.Formats
                             clip = ClipList.Find(finder.IsFadeClipFourth);
                             fadeClip = ClipList.Find(finder.IsFadeClipFifth);
 
-                            if (fadeClip != null)
+                            if (fadeClip != null && clip != null)
                             {
                                 samples = fadeClip.EditOutSamples - fadeClip.FadeOut.Samples;
                                 // This uses the same clamp as the first entry, but the fade-out
@@ -476,7 +476,7 @@ namespace BraviBex.Formats
                                 if (samples < clip.EditInSamples) intValue = System.Convert.ToInt32(samples);
                                 else intValue = System.Convert.ToInt32(clip.EditInSamples);
                             }
-                            else intValue = System.Convert.ToInt32(clip.EditInSamples);
+                            else if (clip != null) intValue = System.Convert.ToInt32(clip.EditInSamples);
                             flag = 0x1;
                             break;
                         case 2:
@@ -545,7 +545,7 @@ namespace BraviBex.Formats
                         writer.Write(intValue);
                         fadeClip = ClipList.Find(finder.IsPrecedingFadeClipAlt);
                         clip = ClipList.Find(finder.IsFadeClipEighth);
-                        if (fadeClip != null)
+                        if (fadeClip != null && clip != null)
                         {
                             // This uses the same clamp again for the third entry, which only
                             // FadeInLength 1 writes. The neighbour here comes from
@@ -554,7 +554,7 @@ namespace BraviBex.Formats
                             if (samples < clip.EditInSamples) intValue = System.Convert.ToInt32(samples);
                             else intValue = System.Convert.ToInt32(clip.EditInSamples);
                         }
-                        else intValue = System.Convert.ToInt32(clip.EditInSamples);
+                        else if (clip != null) intValue = System.Convert.ToInt32(clip.EditInSamples);
                         flag = 0x3;
                         if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
                         writer.Write(intValue);
