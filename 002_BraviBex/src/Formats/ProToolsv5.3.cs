@@ -368,7 +368,7 @@ namespace BraviBex.Formats
                                     gv = (int)a.ReadUInt16();
                                     if (e)
                                     {
-                                        gv = IPAddress.NetworkToHostOrder(gv);
+                                        gv = (ushort)IPAddress.NetworkToHostOrder((short)gv);
                                     }
                                     ge = (double)(gd + gv);
                                     gf = a.ReadInt32();
@@ -651,6 +651,7 @@ namespace BraviBex.Formats
                         Fire_WriteLog(this, StringTable.Strings.Lookup(84636) + (gh + 1), false);
                         TrackOrder.Add(gi);
                     }
+                    a.BaseStream.Position = m + @as;
                 }
                 Fire_WriteLog(this, StringTable.Strings.Lookup(84692), false);
             }
