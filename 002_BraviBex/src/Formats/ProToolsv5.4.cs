@@ -107,11 +107,11 @@ namespace BraviBex.Formats
                     {
                         lowCount = 2;
                     }
-                    else if (code1 >= 48 && code1 <= 63)
+                    else if (code0 >= 48 && code0 <= 63)
                     {
                         lowCount = 3;
                     }
-                    else if (code1 >= 64 && code1 <= 80)
+                    else if (code0 >= 64 && code0 <= 80)
                     {
                         lowCount = 4;
                     }
@@ -120,9 +120,8 @@ namespace BraviBex.Formats
                         lowCount = 0;
                     }
                     value = 0.0;
-                    // Reads one byte fewer than lowCount, so a code0 of 32 (lowCount 2) consumes a
-                    // single byte. Changing the bound shifts every later field in the entry.
-                    for (int j = 0; j < lowCount - 1; j++)
+                    // Reads lowCount bytes, so a code0 of 32 (lowCount 2) consumes two bytes.
+                    for (int j = 0; j < lowCount; j++)
                     {
                         byte octet = reader.ReadByte();
                         blockLength--;
@@ -258,13 +257,14 @@ namespace BraviBex.Formats
                         lowCount = 0;
                     }
                     value = 0.0;
-                    // The code2 bytes are skipped without being decoded, and only blockLength and
-                    // innerLength are reduced, because they lie outside the sub-block.
+                    // The code2 bytes are skipped without being decoded, and blockLength,
+                    // innerLength and subLength are all reduced, because they lie inside the sub-block.
                     for (int j = 0; j < lowCount; j++)
                     {
                         reader.ReadByte();
                         blockLength--;
                         innerLength--;
+                        subLength--;
                     }
                     // Skips whatever remains of the sub-block. subLength has been reduced for
                     // every byte read since its header, so a wrong decrement above misaligns this
