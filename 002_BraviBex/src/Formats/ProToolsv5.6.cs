@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Runtime.CompilerServices;
+using System.Text;
 using BraviBex.Model;
 
 namespace BraviBex.Formats
@@ -298,9 +299,9 @@ namespace BraviBex.Formats
 
 			    string path = Path.Combine(aFolder, aFileName);
 
-				// Folder and the file name are joined as plain strings, so Folder must already end
-				// with a path separator for the file to land inside it.
-				SaveStreamToFile(end, Folder + aFileName);
+				// Folder and the file name are joined with Path.Combine, so the file lands inside
+				// the folder whether or not it ends with a path separator.
+				SaveStreamToFile(end, path);
 			    Fire_WriteLog(this, "Pro Tools file created", false);
 
 			    return true;
@@ -674,7 +675,7 @@ namespace BraviBex.Formats
 				{
 					st = paths[i];
 
-					num = st.Length;
+					num = Encoding.UTF8.GetByteCount(st);
 					if (littleEndian) num = IPAddress.HostToNetworkOrder(num);
 					bw.Write(num);
 					bw.Write(st.ToCharArray());
@@ -685,7 +686,7 @@ namespace BraviBex.Formats
 
 				st = name;
 
-				num = st.Length;
+				num = Encoding.UTF8.GetByteCount(st);
 				if (littleEndian) num = IPAddress.HostToNetworkOrder(num);
 				bw.Write(num);
 				bw.Write(st.ToCharArray());
