@@ -302,7 +302,7 @@ namespace BraviBex.Formats
 
                         DirEntry dirEntry = new DirEntry();
                         dirEntry.FileDirectory = AudioFileList[i].FileDirectory;
-                        string parentDir = Path.GetDirectoryName(dirEntry.FileDirectory);
+                        string parentDir = Path.GetDirectoryName(dirEntry.FileDirectory) ?? string.Empty;
                         // DirectoryName always ends with a separator unless it is empty.
                         if (parentDir != string.Empty && !(parentDir.EndsWith(Path.DirectorySeparatorChar.ToString())))
                             dirEntry.DirectoryName = parentDir + Path.DirectorySeparatorChar;
