@@ -171,7 +171,7 @@ namespace BraviBex.Formats {
 								break;
 							}
 						}
-						if (match0) { break; }
+						if (match0) { continue; }
 						aDir = new DirEntry();
 						aDir.FileDirectory = VideoFileList[i].FileDirectory;
 						// DirectoryName holds the parent path with a trailing separator. It is
@@ -226,7 +226,7 @@ namespace BraviBex.Formats {
 							parentContext.parentIndex = dirData.Count - 1;
 						}
 
-						if (scanContext.Index < scanState.dirList.Count - 1) { // add files
+						if (scanContext.Index < scanState.dirList.Count) { // add files
 							tVfList = VideoFileList.FindAll(videoMatch = new Predicate<VideoFile>(scanContext.MatchesVideoDirectory));
 							for (vi = 0; vi < tVfList.Count; vi++) {
 								entry = new FolderEntry2();
@@ -260,7 +260,7 @@ namespace BraviBex.Formats {
 								tVfList[vi].SourceID = vi;
 								dirData.Add(entry);
 							} // for
-						} // if (i < dirList.Count - 1)
+						} // if (i < dirList.Count)
 					} // for
 
 					parentContext.folder = String.Empty;
