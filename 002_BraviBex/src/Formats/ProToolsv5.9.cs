@@ -381,6 +381,7 @@ namespace BraviBex.Formats
             long pos2 = 0;
             long pos3 = 0;
             long pos4 = 0;
+            long pos5 = 0;
             int clipItemCount = 0;
             byte inFlag = 0, lenFlag = 0, pad1 = 0, pad2 = 0;
             byte bb1 = 0, bb2 = 0, bb3 = 0, bb4 = 0, bb5 = 0, bb6 = 0, bb7 = 0, bb8 = 0;
@@ -439,9 +440,10 @@ namespace BraviBex.Formats
                         {
                             inFlag = 0x00; lenFlag = 0x00; pad1 = 0x00; pad2 = 0x00;
                             cc = tt.ClipList[k];
+                            pos5 = bw.BaseStream.Position;   // Start of this clip record
                             // A failing clip is logged with its name and the loop moves on to the
-                            // next clip. Any bytes already written for that clip stay in the
-                            // stream.
+                            // next clip. The write head returns to the clip's start so the next
+                            // clip overwrites its bytes, and the clip count is reduced.
                             try
                             {
                                 cp = null;
@@ -707,6 +709,8 @@ namespace BraviBex.Formats
                             {
                                 Fire_WriteLog(this, StringTable.Strings.Lookup(95462) + cc.Name, true);
                                 Fire_WriteLog(this, e2.Message, true);
+                                bw.BaseStream.Position = pos5;
+                                clipItemCount--;
                             }
                         }
                     }
@@ -719,6 +723,12 @@ namespace BraviBex.Formats
                     // The list length is everything after its 4-byte field: the type code, the
                     // count and all the clip records.
                     i32 = Convert.ToInt32(pos2 - pos0 - 4);
+                    if (msb) i32 = IPAddress.HostToNetworkOrder(i32);
+                    bw.Write(i32);
+
+                    // The clip count follows the 4-byte length and the 2-byte type code.
+                    bw.BaseStream.Position = pos0 + 6;
+                    i32 = clipItemCount;
                     if (msb) i32 = IPAddress.HostToNetworkOrder(i32);
                     bw.Write(i32);
 
