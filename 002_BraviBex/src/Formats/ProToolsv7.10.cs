@@ -147,7 +147,7 @@ p = 0xFF;a.Write(p);a.Write(p);a.Write(p);a.Write(p);a.Write(p);a.Write(p);a.Wri
 // The two Int64 values are positions of the outgoing fade start and end as a fraction of the span
 // v - t. Each is 0 when the point coincides with the span edge.
 if (gi > t){o=Convert.ToInt64((gi-t) / (v-t));if ( e ) { o = IPAddress.HostToNetworkOrder(o); }a.Write(o);}else{o=0; if ( e ) { o = IPAddress.HostToNetworkOrder(o); }a.Write(o);}if (gj < v){o=Convert.ToInt64((v-gj) / (v-t));if ( e ) { o = IPAddress.HostToNetworkOrder(o); }a.Write(o);}else{o=0; if ( e ) { o = IPAddress.HostToNetworkOrder(o); }a.Write(o);}
-p=Convert.ToByte(fone.FadeOut.Alpha);a.Write(p);
+p=Convert.ToByte(cxm.FadeOut.Alpha);a.Write(p);
 // Whether the three repeated shorts are -1 or 0 depends on the outgoing fade Id range together
 // with its Alpha. Ids 21 to 27 apply when Alpha is 0, and Ids 41 to 47 otherwise.
 if (cxm != null && cxm.FadeOut.Alpha == 0) { if (cxm.FadeOut.Id >= 21 && cxm.FadeOut.Id <= 27) { m = -1; } else { m = 0; }; } else { p=Convert.ToByte(cxm.FadeOut.Alpha); if (cxm.FadeOut.Id >= 41 && cxm.FadeOut.Id <= 47) { m = -1; } else { m = 0; }; };
