@@ -74,11 +74,14 @@ namespace BraviBex.Formats
                     {
                         Model.Clip clip = VideoClipList[clipIndex];
 
-                        // The total clip count is written in front of every clip record, not once
-                        // for the section.
-                        intValue = VideoClipCount;
-                        if (convertToMotorola) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
-                        binaryWriter.Write(intValue);
+                        // The total clip count is written once for the section, in front of the
+                        // first clip record.
+                        if (clipIndex == 0)
+                        {
+                            intValue = VideoClipCount;
+                            if (convertToMotorola) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
+                            binaryWriter.Write(intValue);
+                        }
 
                         // Section prefix
                         binaryWriter.Write(sectionPrefix);
