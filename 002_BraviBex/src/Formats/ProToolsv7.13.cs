@@ -83,12 +83,12 @@ namespace BraviBex.Formats
                 pos = bw.EventCode;
                 if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                 writer.Write(pos);
-                // The child count written into the file is the audio track count plus one when any
-                // video track exists, no matter how many video tracks or clips there are. With 3
-                // audio tracks and 2 video tracks it is 4.
+                // The child count written into the file is the audio track count plus the number
+                // of clips on all video tracks, one per chunk emitted below.
                 dummyInt = TrackList.Count;
                 if (this.VideoTrackCount > 0)
-                    dummyInt++;
+                    for (int i = 0; i < VideoTrackList.Count; i++)
+                        dummyInt += VideoTrackList[i].ClipList.Count;
                 if (bigEndian) dummyInt = IPAddress.HostToNetworkOrder(dummyInt);
                 writer.Write(dummyInt);
 
@@ -858,8 +858,8 @@ namespace BraviBex.Formats
                 }
 
                 // One chunk per clip of each video track; all clips of a track carry that track's
-                // name. A video track with no clips writes nothing, though the root count was
-                // still raised by one.
+                // name. A video track with no clips writes nothing and adds nothing to the root
+                // count.
                 if (this.VideoTrackCount > 0)
                 {
                     for (int i = 0; i < VideoTrackList.Count; i++)
