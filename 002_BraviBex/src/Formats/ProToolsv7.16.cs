@@ -529,17 +529,17 @@ namespace BraviBex.Formats
 								// two places back minus its fade-out, or the edit-in of the
 								// previous clip. For example, with EditOut 48000, FadeOut 4800 and
 								// EditIn 44000, the value written is 43200.
-								samples = clip.EditOutSamples - clip.FadeOut.Samples;
+								if (clip != null) samples = clip.EditOutSamples - clip.FadeOut.Samples;
 								// Convert.ToInt32 on a double rounds to the nearest integer, with
 								// halves going to the even value. It throws OverflowException
 								// outside the int range, and that exception ends the whole table
 								// through the catch block.
-								if (samples < otherClip.EditInSamples) intValue = Convert.ToInt32(samples);
+								if (clip != null && samples < otherClip.EditInSamples) intValue = Convert.ToInt32(samples);
 								else intValue = Convert.ToInt32(otherClip.EditInSamples);
 							}
 							else
 							{
-								intValue = Convert.ToInt32(otherClip.EditInSamples);
+								if (otherClip != null) intValue = Convert.ToInt32(otherClip.EditInSamples);
 							}
 							// The flag byte written after each sample position depends on the
 							// layout. It is 3 for FadeLength 1 and 2 and 1 for FadeLength 3 in the
