@@ -794,7 +794,7 @@ namespace BraviBex.Formats
               }
               sum = 0.0;
               byteIndex = 0;
-              for (; byteIndex < startBytes; ++byteIndex)
+              for (byteIndex = 1; byteIndex <= startBytes; ++byteIndex)
               {
                 value = reader.ReadByte();
                 --remaining;
@@ -833,7 +833,7 @@ namespace BraviBex.Formats
               }
               sum = 0.0;
               byteIndex = 0;
-              for (; byteIndex < endBytes; ++byteIndex)
+              for (byteIndex = 1; byteIndex <= endBytes; ++byteIndex)
               {
                 value = reader.ReadByte();
                 --remaining;
