@@ -95,11 +95,11 @@ namespace BraviBex.Formats
                     {
                         offsetlen = 2;
                     }
-                    else if (hi2 >= 48 && hi2 <= 63)
+                    else if (hi1 >= 48 && hi1 <= 63)
                     {
                         offsetlen = 3;
                     }
-                    else if (hi2 >= 64 && hi2 <= 80)
+                    else if (hi1 >= 64 && hi1 <= 80)
                     {
                         offsetlen = 4;
                     }
@@ -108,7 +108,7 @@ namespace BraviBex.Formats
                         offsetlen = 0;
                     }
                     offsetvalue = 0;
-                    for (int t = 0; t < offsetlen - 1; t++)
+                    for (int t = 0; t < offsetlen; t++)
                     {
                         byte bs = bt.ReadByte();
                         dlen -= 1;
@@ -242,6 +242,7 @@ namespace BraviBex.Formats
                         byte bs = bt.ReadByte();
                         dlen -= 1;
                         lostart -= 1;
+                        loend -= 1;
                     }
                     bt.ReadBytes(loend);
                     dlen -= loend;
