@@ -141,6 +141,8 @@ namespace BraviBex.Formats {
 
                     // The bytes are little-endian in both file orders. For example, 0x34 0x12
                     // gives 0x1234 = 4660.
+                    value = 0;
+
                     for (int byteIndex = 0; byteIndex < lowCount; byteIndex++) {
                         byte b = reader.ReadByte();
 
@@ -501,8 +503,11 @@ namespace BraviBex.Formats {
                             (FormatID == "SGEN_MF" ||
                                 FormatID == "1_3_3" ||
                                 FormatID.Equals("SGEN4_MF"))) {
-                        // The double is read without a byte swap, even for big-endian files.
-                        region.Duration = reader.ReadDouble();
+                        // The double is byte-swapped for big-endian files, like the integers.
+                        long durationBits = reader.ReadInt64();
+                        if (bigEndian)
+                            durationBits = IPAddress.NetworkToHostOrder(durationBits);
+                        region.Duration = BitConverter.Int64BitsToDouble(durationBits);
                         value = reader.ReadInt32();
                         if (bigEndian)
                             value = IPAddress.NetworkToHostOrder(value);
