@@ -483,30 +483,31 @@ namespace BraviBex.Formats
                 else pathParts = Folder.Split('/');
 
 
-                // A trailing separator leaves an empty last element, and that element is not
-                // counted. For example, "C:\Audio\Song\" splits into "C:", "Audio", "Song" and "",
-                // so the count written is 3.
-                if (pathParts[pathParts.Length - 1] != string.Empty) i = pathParts.Length;
-                else i = pathParts.Length - 1;
+                // The count is the volume label slot plus every non-empty part after the first,
+                // one per string written below. For example, "C:\Audio\Song\" splits into "C:",
+                // "Audio", "Song" and "", so the count written is 3.
+                i = 1;
+                for (int i5 = 1; i5 < pathParts.Length; i5++)
+                    if (pathParts[i5] != string.Empty) i++;
 
                 if (reversedBytes) i = IPAddress.HostToNetworkOrder(i);
                 binWriter.Write(i);
-                // When there is more than one part, the first part is treated as a drive, and the
-                // volume label of that drive is written. DriveInfo throws when the drive root is
-                // not a valid drive, and the block is then left unfinished.
-                if (pathParts.Length > 1)
+                // When there is more than one part and the first part is not empty, the first part
+                // is treated as a drive, and the volume label of that drive is written. DriveInfo
+                // throws when the drive root is not a valid drive, and the block is then left unfinished.
+                if (pathParts.Length > 1 && pathParts[0] != string.Empty)
                 {
 
                     DriveInfo di = new DriveInfo(pathParts[0]);
                     stringType = di.VolumeLabel;
-                    i = stringType.Length;
+                    i = System.Text.Encoding.UTF8.GetByteCount(stringType);
                     if (reversedBytes) i = IPAddress.HostToNetworkOrder(i);
                     binWriter.Write(i);
                     binWriter.Write(stringType.ToCharArray());
                 }
                 else
                 {
-                    // With a single path part, an empty volume label is written instead, which is
+                    // Otherwise, an empty volume label is written instead, which is
                     // just a zero length.
                     stringType = "";
                     i = stringType.Length;
@@ -521,7 +522,7 @@ namespace BraviBex.Formats
                     if (pathParts[i4] != string.Empty)
                     {
                         stringType = pathParts[i4];
-                        i = stringType.Length;
+                        i = System.Text.Encoding.UTF8.GetByteCount(stringType);
                         if (reversedBytes) i = IPAddress.HostToNetworkOrder(i);
                         binWriter.Write(i);
                         binWriter.Write(stringType.ToCharArray());
@@ -532,7 +533,7 @@ namespace BraviBex.Formats
                 // suffix.
                 string stringSessionType = Title + StringTable.Strings.Lookup(34598);
                 stringType = stringSessionType;
-                i = stringType.Length;
+                i = System.Text.Encoding.UTF8.GetByteCount(stringType);
                 if (reversedBytes) i = IPAddress.HostToNetworkOrder(i);
                 binWriter.Write(i);
                 binWriter.Write(stringType.ToCharArray());
