@@ -183,9 +183,9 @@ namespace BraviBex.Formats
                             parentIndex = directoryEntries.Count - 1;
                         }
 
-                        // Files are collected here only for directories before the last one in
+                        // Files are collected here for every directory in
                         // dirList.
-                        if (x < dirList.Count - 1)
+                        if (x < dirList.Count)
                         {
                             // The anonymous delegate reads x while FindAll runs synchronously
                             // inside this iteration, so it sees the current directory.
