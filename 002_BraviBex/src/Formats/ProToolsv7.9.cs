@@ -450,7 +450,7 @@ namespace BraviBex.Formats {
                                     fadeStart = clip.EditOutSamples-clip.FadeOut.Samples;
                                     if (next != null && clip.FadeOut != null && fadeStart<next.EditInSamples) {
                                         samples -= clip.FadeOut.Samples;
-                                    } else {
+                                    } else if (next != null) {
                                         samples += next.EditInSamples-clip.EditOutSamples;
                                     }
                                 }
