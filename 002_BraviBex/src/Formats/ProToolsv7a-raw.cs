@@ -351,6 +351,7 @@ namespace BraviBex.Formats
 									// fewer than ChildCount - 1.
 									if (hasVideo && VideoClipCount > 0 && child == childCount - 1)
 									{
+										index = firstIndex + childCount - 1;
 										break; //don't export the last edit if the file contains video media
 									}
 
@@ -500,8 +501,8 @@ namespace BraviBex.Formats
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private string SanitizeFileName(string fileName)
 		{
-			// Bytes come from the system's default code page but are turned back into a string as
-			// UTF-8, so any non-ASCII byte left unreplaced may not survive as the same character.
+			// Bytes come from the system's default code page and are turned back into a string
+			// with the same code page.
 			var bytes = System.Text.Encoding.Default.GetBytes(fileName);
 			for (var i = 0; i < bytes.Length; i++)
 			{
@@ -523,7 +524,7 @@ namespace BraviBex.Formats
 					bytes[i] = 95;
 				}
 			}
-			return System.Text.Encoding.UTF8.GetString(bytes);
+			return System.Text.Encoding.Default.GetString(bytes);
 		}
 		
 		
