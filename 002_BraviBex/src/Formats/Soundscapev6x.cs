@@ -850,7 +850,7 @@ namespace BraviBex.Formats
 									CrossingMidnight++;
 								// num16 tracks the earliest edit-in seen. It is applied to
 								// EditInFirstSamples only after all tracks are read.
-								if (ClipCount == 0 || item.EditInSamples < EditInFirstSamples)
+								if (ClipCount == 0 || item.EditInSamples < num16)
 									num16 = item.EditInSamples;
 
 								item.SourceInSamples = cursor.part.SourceInSamples;
@@ -1135,7 +1135,7 @@ namespace BraviBex.Formats
 									aFade.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(aFade.Samples, SampleRate);
 									aFade.Millis = aFade.Samples / SampleRate * 1000d;
 
-									aFade.MixGaindb = AudioCalculations.GetGaindB(cursor.part.LevelRight / 32768);
+									aFade.MixGaindb = AudioCalculations.GetGaindB(cursor.part.LevelRight / 32768d);
 									item.FadeIn = aFade;
 
 									if (cursor.part.FadeOutFlag >= 0)
@@ -1160,7 +1160,7 @@ namespace BraviBex.Formats
 									aFade.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(aFade.Samples, SampleRate);
 									aFade.Millis = aFade.Samples / SampleRate * 1000d;
 
-									aFade.MixGaindb = AudioCalculations.GetGaindB(cursor.part.LevelLeft / 32768);
+									aFade.MixGaindb = AudioCalculations.GetGaindB(cursor.part.LevelLeft / 32768d);
 									item.FadeOut = aFade;
 
 									if (cursor.part.FadeInFlag >= 0)
@@ -1826,7 +1826,7 @@ namespace BraviBex.Formats
 				char[] chars;
 				MemoryStream aStream = LoadFileIntoMemory(path);
 				BinaryReader binaryReader = new BinaryReader(aStream);
-				chars = Encoding.UTF8.GetChars(binaryReader.ReadBytes(4));
+				chars = Encoding.UTF8.GetChars(binaryReader.ReadBytes(8));
 				str = new string(chars);
 				// Only effect files with the SSC/125 signature, whose stamp equals the one
 				// recorded for the part, yield mix points.
@@ -2141,6 +2141,9 @@ namespace BraviBex.Formats
 			this.FileName = aFileName;
 			this.trackHeaders = new List<TrackHeader>();
 			this.events = new List<EventRecord>();
+			// Save always writes the version-3 layout.
+			this.trackSlotCount = 1024;
+			this.muteTrackOffset = 512;
 			this.trackFirstEvent = new int[this.trackSlotCount];
 
 			MemoryStream memoryStream = null;
@@ -2401,8 +2404,8 @@ namespace BraviBex.Formats
 			aPart.Part.Flags = tmpValue;
 
 			// With a unit size of 16, each further bank of 16 tracks skips 16 slots: track 17
-			// lands in slot 33 and track 33 in slot 65. Tracks beyond 80 keep the value computed
-			// above.
+			// lands in slot 33 and track 33 in slot 65. Tracks beyond 80 follow the same
+			// pattern.
 			if (this.UnitSize == 16)
 			{
 				if (trackNr >= 1 && trackNr <= 16)
@@ -2424,6 +2427,10 @@ namespace BraviBex.Formats
 				else if (trackNr >= 65 && trackNr <= 80)
 				{
 					tmpValue = trackNr + 64;
+				}
+				else
+				{
+					tmpValue = trackNr + 16 * ((trackNr - 1) / 16);
 				}
 			}
 			else if (this.UnitSize == 24)
@@ -2447,6 +2454,10 @@ namespace BraviBex.Formats
 				else if (trackNr >= 97 && trackNr <= 120)
 				{
 					tmpValue = trackNr + 32;
+				}
+				else
+				{
+					tmpValue = trackNr + 8 * ((trackNr - 1) / 24);
 				}
 			}
 			else
@@ -2656,7 +2667,7 @@ namespace BraviBex.Formats
 				aPart.Part.SourceInSamples = Convert.ToInt32(aClip.SourceInSamples);
 				aPart.Part.DurationSamples = Convert.ToInt32(aClip.DurationSamples);
 				aPart.Part.FadeInCurve = 0;
-				aPart.Part.FadeInLength = this.MapFadeTypeToShape(aClip.FadeOut.Id); 
+				aPart.Part.FadeInLength = this.MapFadeTypeToShape(aClip.FadeIn.Id); 
 				aPart.Part.FadeOutCurve = 0;
 				aPart.Part.FadeOutLength = 0;
 				aPart.Part.FadeInFlag = 1;
@@ -2820,8 +2831,8 @@ namespace BraviBex.Formats
 			record.Index = Convert.ToInt16(this.events.Count);
 			record.Position = 0;
 			// The automation event's slot comes after the regular tracks, shifted by the number of
-			// events already built.
-			record.TrackIndex = Convert.ToInt16(this.TrackList.Count - 1 + this.events.Count);
+			// effect tracks added so far.
+			record.TrackIndex = Convert.ToInt16(this.TrackList.Count + this.trackHeaders.Count - 1);
 
 			Int32 tmpClipLength = WriteEffectFile(tmpAudioPath, tmpName, aTrack, item, isVol, isPan);
 			if (this.effectFiles == null)
@@ -3056,14 +3067,14 @@ namespace BraviBex.Formats
 				else if (tmpCounterPQ_End > 0 && tmpCounterNoPQ <= 200)
 				{
 					indxPQ_End = 199;
-					tmpCounterNoPQ = tmpCounterPQ_Start + 200;
+					tmpCounterNoPQ = tmpCounterPQ_End + 200;
 				}
 				if (tmpCounterPQ_Sub > 0 && tmpCounterNoPQ > 300)
 				{
 					indxPQ_Sub = tmpCounterNoPQ;
 					tmpCounterNoPQ += tmpCounterPQ_Sub;
 				}
-				else if (tmpCounterPQ_Sub > 0 && tmpCounterNoPQ <= 100)
+				else if (tmpCounterPQ_Sub > 0 && tmpCounterNoPQ <= 300)
 				{
 					indxPQ_Sub = 299;
 					tmpCounterNoPQ = tmpCounterPQ_Sub + 300;
