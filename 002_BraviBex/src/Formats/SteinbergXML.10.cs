@@ -58,12 +58,10 @@ namespace BraviBex.Formats
                 // Closes the header group opened above, so the position entries that follow are
                 // siblings of it inside the element opened at the top.
                 writer.WriteEndElement();
-                // This check stands on its own and does not start the else-if chain. It is tested
-                // first, and the chain that follows is tested separately. For code 11 the chain
-                // finds no match and falls to its final else, so code 11 writes three entries here
-                // and then the single middle entry from the default branch. With length 100, code
-                // 11 writes entries at 25, 50 and 75, then 50 again, then the closing entry at
-                // 100. Every other code takes at most one branch.
+                // This check starts the else-if chain and is tested first. Code 11 writes three
+                // entries here and nothing from the default branch. With length 100, code 11
+                // writes entries at 25, 50 and 75, then the closing entry at 100. Every code
+                // takes exactly one branch.
                 if (layout == 11)
                 {
                     // Every position entry has the same shape: an outer element that holds two
@@ -112,10 +110,10 @@ namespace BraviBex.Formats
                     writer.WriteEndElement();
                     writer.WriteEndElement();
                 }
-                // The else-if chain starts here and is independent of the code 11 check above.
+                // The else-if chain continues here from the code 11 check above.
                 // Only one branch of this chain runs for a given code, and any code not listed
                 // falls to the final else.
-                if (layout == 12)
+                else if (layout == 12)
                 {
                     // Code 12 writes three entries at 0.25, 0.5 and 0.75 of length. This is the
                     // same split used by codes 13, 21, 22 and 23. Only the string table keys
@@ -1508,7 +1506,7 @@ namespace BraviBex.Formats
                 {
                     // Any code not matched by the chain lands here and gets a single entry at the
                     // middle. That includes zero, negative numbers, gaps such as 18 to 20 or 28 to
-                    // 30, and code 11. No code is rejected, so an unknown layout still gives a
+                    // 30. No code is rejected, so an unknown layout still gives a
                     // well-formed section.
                     writer.WriteStartElement(StringTable.Strings.Lookup(183212));
                     writer.WriteStartElement(StringTable.Strings.Lookup(183224));
