@@ -253,38 +253,36 @@ namespace BraviBex.Formats
                     }
                     else if (CurrName == StringTable.Strings.Lookup(138926) && Name == StringTable.Strings.Lookup(138936))
                     {
-                        // The flags are parsed as a double so that the threshold comparisons and
-                        // subtractions work on the value directly. A missing attribute gives the
+                        // The flags are parsed as a double and tested bit by bit through a
+                        // conversion to long. A missing attribute gives the
                         // same result as whatever ConvertStringToDouble returns for an empty
                         // string.
                         double FlagValue = HelperMethods.ConvertStringToDouble(Text);
 
-                        // The flag value is taken apart from the highest checked bit down: 16384,
-                        // then 64, then 8. Subtracting each one found leaves only the lower bits
-                        // for the next test. For example, 16456 = 16384 + 64 + 8 sets IsMuted and
-                        // leaves 0.
-                        if (FlagValue >= 16384)
+                        // The flag value is tested for the mute bits 16384, 64 and 8. Each one
+                        // found is subtracted, leaving the other bits. For example,
+                        // 16456 = 16384 + 64 + 8 sets IsMuted and leaves 0.
+                        if (((long)FlagValue & 16384) != 0)
                         {
                             Track_XML_Type.IsMuted = true;
                             FlagValue -= 16384;
                         }
 
-                        if (FlagValue >= 64)
+                        if (((long)FlagValue & 64) != 0)
                         {
                             Track_XML_Type.IsMuted = true;
                             FlagValue -= 64;
                         }
 
-                        if (FlagValue >= 8)
+                        if (((long)FlagValue & 8) != 0)
                         {
                             Track_XML_Type.IsMuted = true;
                             FlagValue -= 8;
                         }
 
-                        // Locked is set only when exactly 2 remains after the three mute bits are
-                        // removed. For example, 16386 gives muted and locked, but a remainder of 3
-                        // or 6 does not set IsLocked.
-                        if (FlagValue == 2)
+                        // Locked is set when bit 2 is present. For example, 16386 gives muted and
+                        // locked.
+                        if (((long)FlagValue & 2) != 0)
                         {
                             Track_XML_Type.IsLocked = true;
                         }
