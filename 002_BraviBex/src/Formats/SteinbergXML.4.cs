@@ -239,7 +239,7 @@ namespace BraviBex.Formats
                 audioEvent.Index = clips.Count + 1;
                 // AudioFileId is set once, before the loop. The clip found below copies it, which
                 // ties the clip to this event.
-                audioEvent.AudioFileId = HelperMethods.ConvertStringToLong(currentAttributeName);
+                audioEvent.AudioFileId = HelperMethods.ConvertStringToLong(refNode.Current.GetAttribute("name", String.Empty));
 
 
                 //Get all child nodes of the TrackRef
