@@ -321,7 +321,7 @@ namespace BraviBex.Formats
                                 this.EditOutLastSamples = clip.EditOutSamples;
                                 this.EditOutLast = clip.EditOutMillis;
                             }
-                            if (clip.EditOutSamples > AudioCalculations.CrossingMidnightCheck)
+                            if (clip.EditOutMillis > AudioCalculations.CrossingMidnightCheck)
                             {
                                 base.CrossingMidnight++;
                             }
@@ -517,7 +517,7 @@ namespace BraviBex.Formats
                             {
                                 this.EditInFirst = clip2.EditInMillis;
                             }
-                            else if (clip2.EditInMillis < this.EditInFirstSamples)
+                            else if (clip2.EditInMillis < this.EditInFirst)
                             {
                                 this.EditInFirst = clip2.EditInMillis;
                             }
@@ -541,6 +541,14 @@ namespace BraviBex.Formats
                                 base.CrossingMidnight++;
                             }
                             clip2.DurationMillis = videoEventContext.videoEvent.Length;
+                            if (clip2.FileSampleRate > 0.0)
+                            {
+                                clip2.DurationSamples = (long)Math.Round(clip2.DurationMillis / 1000.0 * clip2.FileSampleRate);
+                            }
+                            else
+                            {
+                                clip2.DurationSamples = (long)Math.Round(clip2.DurationMillis / 1000.0 * (this.SampleRate));
+                            }
                             clip2.DurationTime = AudioCalculations.GetTimeMsecFromMillis(clip2.DurationMillis);
                             clip2.DurationFrames = AudioCalculations.GetTimeInFramesFromMillis(clip2.DurationMillis, this.FrameRateId);
                             clip2.EditOutMillis = clip2.EditInMillis + clip2.DurationMillis;
@@ -555,18 +563,19 @@ namespace BraviBex.Formats
                             }
                             clip2.EditOutFrames = AudioCalculations.GetTimeInFramesFromMillis(clip2.EditOutMillis, this.FrameRateId);
                             // Video edit out is compared and stored in milliseconds.
-                            if (clip2.EditOutMillis > this.EditOutLastSamples)
+                            if (clip2.EditOutMillis > this.EditOutLast)
                             {
-                                this.EditOutLastSamples = clip2.EditOutMillis;
+                                this.EditOutLastSamples = clip2.EditOutSamples;
+                                this.EditOutLast = clip2.EditOutMillis;
                             }
                             if (clip2.EditOutMillis > AudioCalculations.CrossingMidnightCheck)
                             {
                                 base.CrossingMidnight++;
                             }
-                            // DurationSamples is never set on video clips, so source out here is
-                            // based on the clip's existing DurationSamples value.
+                            // Source out is source in plus duration in samples. It is converted
+                            // back at the project rate.
                             clip2.SourceOutSamples = clip2.SourceInSamples + clip2.DurationSamples;
-                            clip2.SourceOutMillis = clip2.SourceOutSamples / this.SampleRate * 1000.0;
+                            clip2.SourceOutMillis = (double)clip2.SourceOutSamples / (double)this.SampleRate * 1000.0;
                             clip2.SourceOutTime = AudioCalculations.GetTimeMsecFromSamples(clip2.SourceOutSamples, this.SampleRate);
                             clip2.SourceOutFrames = AudioCalculations.GetTimeInFramesFromSamples(clip2.SourceOutSamples, this.SampleRate, this.FrameRateId);
                             if (clip2.SourceOutMillis > AudioCalculations.CrossingMidnightCheck)
