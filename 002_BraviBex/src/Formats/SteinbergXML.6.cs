@@ -219,14 +219,13 @@ namespace BraviBex.Formats
 							xmlWriter.WriteEndElement(); // end begin
 							xmlWriter.WriteStartElement("length");
 							xmlWriter.WriteAttributeString("unit", "seconds");
-							// These values are written with unit "seconds", but they are passed
-							// through unchanged, unlike begin, which is divided by 1000.
-							xmlWriter.WriteAttributeString("value", HelperMethods.ConvertDoubleToString(myClip.DurationSamples));
+							// These values are converted from milliseconds to seconds.
+							xmlWriter.WriteAttributeString("value", HelperMethods.ConvertDoubleToString(myClip.DurationMillis / 1000.0));
 							xmlWriter.WriteEndElement(); // end length
 
 							xmlWriter.WriteStartElement("offset");
 							xmlWriter.WriteAttributeString("unit", "seconds");
-							xmlWriter.WriteAttributeString("value", HelperMethods.ConvertDoubleToString(myClip.SourceInSamples));
+							xmlWriter.WriteAttributeString("value", HelperMethods.ConvertDoubleToString(myClip.SourceInMillis / 1000.0));
 							xmlWriter.WriteEndElement(); // end offset
 
 							xmlWriter.WriteStartElement("edit");
