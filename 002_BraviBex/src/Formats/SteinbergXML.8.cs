@@ -21,8 +21,9 @@ namespace BraviBex.Formats
 			// through an exception.
 			try
 			{
-				// Tracks are written in list order. trackIndex is the list position and feeds
-				// point ids, while track.Nr feeds track, volume and pan ids.
+				// Tracks are written in list order. trackIndex is the list position, point ids
+				// come from a running counter, and track.Nr feeds track, volume and pan ids.
+				long nextPointId = pointIdBase;
 				for (int trackIndex = 0; trackIndex < TrackList.Count; trackIndex++)
 				{
 					Track track = TrackList[trackIndex];
@@ -199,11 +200,10 @@ namespace BraviBex.Formats
 							VolumePoint volumePoint = track.VolumePointList[pointIndex];
 							writer.WriteStartElement(StringTable.Strings.Lookup(151766));
 							writer.WriteAttributeString(StringTable.Strings.Lookup(151776), StringTable.Strings.Lookup(151790));
-							// Point ids are pointIdBase + trackIndex + pointIndex, so neighbouring
-							// tracks produce the same ids. Track 0 point 1 and track 1 point 0
-							// both give pointIdBase + 1. Pan points below use the same formula and
-							// base, so volume and pan points on one track share ids as well.
-							writer.WriteAttributeString(StringTable.Strings.Lookup(151816), Convert.ToString(pointIdBase + trackIndex + pointIndex));
+							// Point ids are taken from one counter that starts at pointIdBase and
+							// is shared by volume and pan points on all tracks, so every point
+							// gets its own id.
+							writer.WriteAttributeString(StringTable.Strings.Lookup(151816), Convert.ToString(nextPointId++));
 							writer.WriteStartElement(StringTable.Strings.Lookup(151824));
 							writer.WriteAttributeString(StringTable.Strings.Lookup(151838), StringTable.Strings.Lookup(151850));
 							// Position in seconds: 96000 samples at 48000 Hz gives 2. The result
@@ -275,7 +275,7 @@ namespace BraviBex.Formats
 							PanPoint panPoint = track.PanPointList[pointIndex];
 							writer.WriteStartElement(StringTable.Strings.Lookup(152658));
 							writer.WriteAttributeString(StringTable.Strings.Lookup(152668), StringTable.Strings.Lookup(152682));
-							writer.WriteAttributeString(StringTable.Strings.Lookup(152708), Convert.ToString(pointIdBase + trackIndex + pointIndex));
+							writer.WriteAttributeString(StringTable.Strings.Lookup(152708), Convert.ToString(nextPointId++));
 							writer.WriteStartElement(StringTable.Strings.Lookup(152716));
 							writer.WriteAttributeString(StringTable.Strings.Lookup(152730), StringTable.Strings.Lookup(152742));
 							// Unlike the volume position above, this goes through Convert.ToString
