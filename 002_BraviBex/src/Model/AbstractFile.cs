@@ -162,16 +162,16 @@ namespace BraviBex.Model
             {
                 if (_mergeFileChannel == null)
                 {
-                    if (FileBaseName != null && (FileBaseName.EndsWith("_L.wav") || FileBaseName.EndsWith("_R.wav")
-                                                                               || FileBaseName.EndsWith("_C.wav")
-                                                                               || FileBaseName.EndsWith("_LFE.wav")
-                                                                               || FileBaseName.EndsWith("_Ls.wav")
-                                                                               || FileBaseName.EndsWith("_Rs.wav")
-                                                                               || FileBaseName.EndsWith("_Lc.wav")
-                                                                               || FileBaseName.EndsWith("_Rc.wav")
-                                                                               || FileBaseName.EndsWith("_Cs.wav")
-                                                                               || FileBaseName.EndsWith("_Sl.wav")
-                                                                               || FileBaseName.EndsWith("_Sr.wav")
+                    if (FileBaseName != null && (FileName.EndsWith("_L.wav") || FileName.EndsWith("_R.wav")
+                                                                               || FileName.EndsWith("_C.wav")
+                                                                               || FileName.EndsWith("_LFE.wav")
+                                                                               || FileName.EndsWith("_Ls.wav")
+                                                                               || FileName.EndsWith("_Rs.wav")
+                                                                               || FileName.EndsWith("_Lc.wav")
+                                                                               || FileName.EndsWith("_Rc.wav")
+                                                                               || FileName.EndsWith("_Cs.wav")
+                                                                               || FileName.EndsWith("_Sl.wav")
+                                                                               || FileName.EndsWith("_Sr.wav")
                     ))
                     {
                         _mergeFileChannel = FileBaseName.Substring(FileBaseName.Length - 2, 2);
@@ -194,17 +194,17 @@ namespace BraviBex.Model
                 if (_mergeFileName == null)
                 {
                     if (FileBaseName != null && (
-                        FileBaseName.EndsWith("_ML.wav") || FileBaseName.EndsWith("_MR.wav")
-                                                         || FileBaseName.EndsWith("_MC.wav")
-                                                         || FileBaseName.EndsWith("_MSL.wav")
-                                                         || FileBaseName.EndsWith("_MSR.wav")
-                                                         || FileBaseName.EndsWith("_MLs.wav")
-                                                         || FileBaseName.EndsWith("_MRs.wav")
-                                                         || FileBaseName.EndsWith("_MLc.wav")
-                                                         || FileBaseName.EndsWith("_MRc.wav")
-                                                         || FileBaseName.EndsWith("_MCs.wav")
-                                                         || FileBaseName.EndsWith("_MSl.wav")
-                                                         || FileBaseName.EndsWith("_MSr.wav")
+                        FileName.EndsWith("_ML.wav") || FileName.EndsWith("_MR.wav")
+                                                         || FileName.EndsWith("_MC.wav")
+                                                         || FileName.EndsWith("_MSL.wav")
+                                                         || FileName.EndsWith("_MSR.wav")
+                                                         || FileName.EndsWith("_MLs.wav")
+                                                         || FileName.EndsWith("_MRs.wav")
+                                                         || FileName.EndsWith("_MLc.wav")
+                                                         || FileName.EndsWith("_MRc.wav")
+                                                         || FileName.EndsWith("_MCs.wav")
+                                                         || FileName.EndsWith("_MSl.wav")
+                                                         || FileName.EndsWith("_MSr.wav")
                     ))
                     {
                         _mergeFileName = FileBaseName.Remove(FileBaseName.Length - 2);
@@ -231,11 +231,11 @@ namespace BraviBex.Model
                     var imageExtensions = new System.Collections.Generic.List<string>
                         {
                             ".jpg", ".bmp", ".tif", ".png", ".eps", ".cin", ".dpx", ".ct", ".itl", ".qtl", ".dat",
-                            ".qt", ".aif", ".tga", ".gif", ".jpeg", ".preview"
+                            ".qt", ".tga", ".gif", ".jpeg", ".preview"
                         };
 
                     var audioExtensions = new System.Collections.Generic.List<string>
-                        {".wav", ".aifc", ".w64", ".bwf", ".W64", ".RF64", ".mpa", ".mp2", ".rmm", ".mp3"};
+                        {".wav", ".aif", ".aifc", ".w64", ".bwf", ".W64", ".RF64", ".mpa", ".mp2", ".rmm", ".mp3"};
 
                     if (imageExtensions.Contains(FileExt))
                     {
