@@ -258,7 +258,7 @@ namespace BraviBex.Model
                 case 2: // 24 sound drop 
                 {
                     fps = 25;
-                    dropFrame = true;
+                    dropFrame = false;
                     a = a / 1.001;
                     break;
                 }
@@ -324,7 +324,7 @@ namespace BraviBex.Model
                 s = (int)Math.Floor(a);
                 a -= s;
             }
-            int ns2, add;
+            int ns2, add, step;
             // Remaining fraction of a second expressed in frames. It is not rounded here. The "0#"
             // format further down prints it rounded to a whole number.
             double _fc = a * fps;
@@ -356,12 +356,13 @@ namespace BraviBex.Model
                 ns2 = (ns2 - (int)System.Math.Floor(ns2 / 10d)) * 2;
 
                 add = ns2;
+                step = add;
                 // Adding the skipped frames can push the time into further minutes, and those
                 // minutes owe skips of their own. The loop therefore recomputes the total and adds
                 // only the shortfall each pass. It stops once the total no longer grows.
                 do
                 {
-                    _fc += add;
+                    _fc += step;
                     if (_fc >= fps)
                     {
                         s2 = (int)(Math.Floor((double)(_fc / fps)));
@@ -387,7 +388,7 @@ namespace BraviBex.Model
                     ns2 = h * 60 + m;
                     ns2 = (ns2 - (int)System.Math.Floor(ns2 / 10d)) * 2;
                     ns2 = ns2 - add;
-                    if (ns2 > 0) add = add + ns2;
+                    if (ns2 > 0) { add = add + ns2; step = ns2; }
                     
                 }
                 while (ns2 > 0);
@@ -418,7 +419,7 @@ namespace BraviBex.Model
 
         /// <summary>
         /// Converts milliseconds to whole frames: fps * ms / 1000, truncated. For example, 1000 ms
-        /// at id 1 gives 24 frames. Ids 0, 4, 5 and 9 divide by 1.001. Id 2 multiplies by 1.001.
+        /// at id 1 gives 24 frames. Ids 0, 2, 4, 5 and 9 divide by 1.001.
         /// Unknown ids and zero input give 0.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -444,7 +445,7 @@ namespace BraviBex.Model
                     }
                     case 2:
                     {
-                        _fc = 24 * millis * 1.001;
+                        _fc = 25 * millis / 1.001;
                         break;
                     }
                     case 3:
@@ -513,7 +514,7 @@ namespace BraviBex.Model
                         }
                     case 2:
                         {
-                            _fc = 24 * millis * 1.001;
+                            _fc = 25 * millis / 1.001;
                             break;
                         }
                     case 3:
@@ -665,7 +666,7 @@ namespace BraviBex.Model
                 }
                 case 2: // 24 sound drop 
                 {
-                    fps = 24;
+                    fps = 25;
                     dropFrame = false;
                     break;
                 }
@@ -731,6 +732,7 @@ namespace BraviBex.Model
             switch (aFrameRateId)
             {
                 case 0: // 24 drop 
+                case 2:
                 case 4: // 30 drop 
                 case 5: // 30 sound drop 
                     result *= 1.001;
