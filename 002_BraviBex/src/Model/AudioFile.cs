@@ -118,7 +118,7 @@ namespace BraviBex.Model
 							if (base.FileBaseName.IndexOf("(Part") > -1)
 							{
 								base.FileBaseName = base.FileBaseName.Substring(0, base.FileBaseName.IndexOf("(Part"));
-								base.FileExt = base.FileName.Substring(base.FileName.Length - base.FileBaseName.Length, base.FileName.Length);
+								base.FileExt = base.FileName.Substring(base.FileBaseName.Length, base.FileName.Length - base.FileBaseName.Length);
 							}
 							else if (base.FileBaseName.ToUpper().IndexOf("(RIFX") > -1)
 							{
@@ -194,19 +194,19 @@ namespace BraviBex.Model
 							waveFile.SampleCount = sf_INFO.frames;
 							if (bitRate == 8)
 							{
-								waveFile.DataSize = waveFile.SampleCount;
+								waveFile.DataSize = waveFile.SampleCount * sf_INFO.channels;
 							}
 							else if (bitRate == 16)
 							{
-								waveFile.DataSize = waveFile.SampleCount * 2L;
+								waveFile.DataSize = waveFile.SampleCount * 2L * sf_INFO.channels;
 							}
 							else if (bitRate == 24)
 							{
-								waveFile.DataSize = waveFile.SampleCount * 3L;
+								waveFile.DataSize = waveFile.SampleCount * 3L * sf_INFO.channels;
 							}
 							else if (bitRate == 32)
 							{
-								waveFile.DataSize = waveFile.SampleCount * 4L;
+								waveFile.DataSize = waveFile.SampleCount * 4L * sf_INFO.channels;
 							}
 							waveFile.SampleRate = (uint)sf_INFO.samplerate;
 							waveFile.BitRate = bitRate;
@@ -248,19 +248,19 @@ namespace BraviBex.Model
 							aiff.DataSize = base.FileSize;
 							if (bitRate == 8)
 							{
-								aiff.DataSize = aiff.SampleCount;
+								aiff.DataSize = aiff.SampleCount * sf_INFO.channels;
 							}
 							else if (bitRate == 16)
 							{
-								aiff.DataSize = aiff.SampleCount * 2L;
+								aiff.DataSize = aiff.SampleCount * 2L * sf_INFO.channels;
 							}
 							else if (bitRate == 24)
 							{
-								aiff.DataSize = aiff.SampleCount * 3L;
+								aiff.DataSize = aiff.SampleCount * 3L * sf_INFO.channels;
 							}
 							else if (bitRate == 32)
 							{
-								aiff.DataSize = aiff.SampleCount * 4L;
+								aiff.DataSize = aiff.SampleCount * 4L * sf_INFO.channels;
 							}
 							if (isCompressed)
 							{
@@ -407,9 +407,9 @@ namespace BraviBex.Model
 			}
 			if (base.TypeId == 4 || base.TypeId == 5)
 			{
-				// For types 4 and 5 the size comes from SampleCount times bytes per sample rather
-				// than DataSize, e.g. 48000 samples at 24 bits give 144000 bytes.
-				dataBytes = (double)base.SampleCount * (double)base.BitRate / 8.0;
+				// For types 4 and 5 the size comes from SampleCount times bytes per frame rather
+				// than DataSize, e.g. 48000 mono samples at 24 bits give 144000 bytes.
+				dataBytes = (double)base.SampleCount * (double)frameSize;
 			}
 			else
 			{
