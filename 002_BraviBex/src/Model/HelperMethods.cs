@@ -58,12 +58,12 @@ namespace BraviBex.Model
 
         public static string ConvertDoubleToString(double aValue)
         {
-            // N10 always shows ten decimals and group separators in the current culture, so 1234.5
-            // becomes "1,234.5000000000" in an English culture.
-            string result = aValue.ToString("N10");
+            // F10 always shows ten decimals and no group separators in the current culture, so 1234.5
+            // becomes "1234.5000000000" in an English culture.
+            string result = aValue.ToString("F10");
             string decimalseparator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
-            // Only a comma decimal mark is turned into a dot, and group separators change with it,
-            // so the text may not read back correctly.
+            // Only a comma decimal mark is turned into a dot; there are no group separators to
+            // change with it.
             if (decimalseparator == ",")
                 result = result.Replace(',', '.');
 
@@ -98,7 +98,10 @@ namespace BraviBex.Model
                 int index = anURL.ToLower().IndexOf(tag);
                 if (index > -1)
                 {
-                    newPath = anURL.Remove(0, index + tag.Length + hostname.Length);
+                    int start = index + tag.Length;
+                    if (string.Compare(anURL, start, hostname, 0, hostname.Length, StringComparison.OrdinalIgnoreCase) == 0)
+                        start += hostname.Length;
+                    newPath = anURL.Remove(0, start);
                 }
                 else
                 {
