@@ -192,15 +192,14 @@ namespace BraviBex.Model
             // only if this write type is larger. For example, two markers at 2.0 s with write
             // types 3 and 1 give 1 when the type-3 marker is compared.
             if (this.TimeRead == other.TimeRead &&
-                this.TimeWrite == other.TimeWrite
-                && this.TypeWrite > other.TypeWrite)
+                this.TimeWrite == other.TimeWrite)
             {
                 ret = this.TypeWrite.CompareTo(other.TypeWrite);
             }
             else
             {
-                // Every other case orders by read time alone. So a tie where this write type is
-                // equal or smaller returns 0, and the write time never orders markers at different
+                // Every other case orders by read time alone. So equal read times with different
+                // write times return 0, and the write time never orders markers at different
                 // read times.
                 ret = this.TimeRead.CompareTo(other.TimeRead);
             }
