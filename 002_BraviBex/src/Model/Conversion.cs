@@ -299,11 +299,11 @@ namespace BraviBex.Model
 									&& sourceClip.FadeIn != null && sourceClip.FadeOut != null
 									&& sourceClip.FadeIn.Samples > 0 && sourceClip.FadeOut.Samples > 0)
 								{
-									Clip auxClip = InputProject.ConvertClipTo(aDestinationProject, sourceClip, targetTrack);
+									Clip auxClip = InputProject.ConvertClipTo(aDestinationProject, sourceClip, targetTrack, iOverlapLevel);
 								}
 								else if (prevClip.EditOutSamples > sourceClip.EditInSamples)
 								{
-									Clip auxClip = InputProject.ConvertClipTo(aDestinationProject, sourceClip, targetTrack);
+									Clip auxClip = InputProject.ConvertClipTo(aDestinationProject, sourceClip, targetTrack, iOverlapLevel);
 
 									// avoid overwrite overlap fade out time
 									if (sourceClip.OverlapInMillis > 0)
@@ -334,12 +334,12 @@ namespace BraviBex.Model
 								}
 								else
 								{
-									Clip auxClip = InputProject.ConvertClipTo(aDestinationProject, sourceClip, targetTrack);
+									Clip auxClip = InputProject.ConvertClipTo(aDestinationProject, sourceClip, targetTrack, iOverlapLevel);
 								}
 							}
 							else
 							{
-								Clip auxClip = InputProject.ConvertClipTo(aDestinationProject, sourceClip, targetTrack);
+								Clip auxClip = InputProject.ConvertClipTo(aDestinationProject, sourceClip, targetTrack, iOverlapLevel);
 							}
 						}
 						

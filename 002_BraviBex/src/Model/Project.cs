@@ -1795,11 +1795,12 @@ namespace BraviBex.Model
         /// Copies a clip into another project's track. The clone gets the next clip number in the
         /// destination and is moved to the destination track number.
         /// </summary>
-        public Clip ConvertClipTo(Project aDestinationProject, Clip aSourceClip, Track aDestinationTrack)
+        public Clip ConvertClipTo(Project aDestinationProject, Clip aSourceClip, Track aDestinationTrack, int aChannel)
         {
-            // chan starts at -1 and is not changed before these tests, so the final else runs:
-            // TrackRight = TrackLeft.
-            int chan = -1;
+            // chan is the caller's overlap level: 2 for a clip spanning two converted tracks, 21
+            // or 22 when only its left or right track is converted. Any other value (-1 for a
+            // clip on one track) runs the final else: TrackRight = TrackLeft.
+            int chan = aChannel;
             Clip newClip = (Clip)aSourceClip.Clone();
             // ClipCount reads the destination's ClipList, which is rebuilt from its tracks when
             // empty, so the number follows the clips already placed.
@@ -1938,7 +1939,7 @@ namespace BraviBex.Model
 
                 if (aClip.EditOutSamples > outDelta)
                 {
-                    aClip.EditOutSamples = outDelta;
+                    aClip.EditOutSamples = anOutTime;
                     aClip.EditOutMillis = AudioCalculations.GetMillisFromSamples(aClip.EditOutSamples, SampleRate);
                     aClip.EditOutTime = AudioCalculations.GetTimeMsecFromSamples(aClip.EditOutSamples, SampleRate);
 
@@ -2066,11 +2067,11 @@ namespace BraviBex.Model
                     clip.SourceInTime = AudioCalculations.GetTimeMsecFromSamples(clip.SourceInSamples, this.SampleRate);
                     clip.SourceInFrames = AudioCalculations.GetTimeInFramesFromSamples(clip.SourceInSamples, this.SampleRate, this.FrameRateId);
 
-                    // When the clip would read past the end of the file, its end is clamped to the
-                    // samples left after SourceInSamples.
+                    // When the clip would read past the end of the file, its end is clamped to its
+                    // start plus the samples left after SourceInSamples.
                     if (clip.SourceInSamples + durationInS > fileSampleCount)
                     {
-                        clip.EditOutSamples = fileSampleCount - clip.SourceInSamples;
+                        clip.EditOutSamples = clip.EditInSamples + fileSampleCount - clip.SourceInSamples;
                         clip.EditOutMillis = AudioCalculations.GetMillisFromSamples(clip.EditOutSamples, this.SampleRate);
                     }
 
@@ -2085,7 +2086,7 @@ namespace BraviBex.Model
                     {
                         if (prevClip.EditOutSamples > clip.EditInSamples)
                         {
-                            prevClip.OverlapOutMillis = prevClip.EditOutMillis - prevClip.EditInMillis;
+                            prevClip.OverlapOutMillis = prevClip.EditOutMillis - clip.EditInMillis;
                             clip.OverlapInMillis = prevClip.OverlapOutMillis;
                         }
                         else
@@ -2158,7 +2159,7 @@ namespace BraviBex.Model
                                             clip.EditInMillis - prevClip.EditOutMillis;
 
                                         prevClip.SourceOutTime = AudioCalculations.GetTimeMsecFromSamples(
-                                            clip.SourceOutSamples, SampleRate);
+                                            prevClip.SourceOutSamples, SampleRate);
 
                                         // The times, frames and duration are copied from the
                                         // winning clip's start so that both clips meet exactly,
@@ -2272,7 +2273,7 @@ namespace BraviBex.Model
 
                                         clip.SourceInMillis = clip.SourceInMillis + inFadeDiff;
                                         clip.SourceInTime = AudioCalculations.GetTimeMsecFromSamples(clip.SourceInMillis, 0);
-                                        clip.SourceInSamples = clip.SourceInSamples + clip.DurationSamples;
+                                        clip.SourceInSamples = (long)Math.Round((clip.SourceInMillis / 1000) * SampleRate, 0);
                                     }
 
                                     // The overlap is measured again after the adjustments and
@@ -2394,8 +2395,8 @@ namespace BraviBex.Model
         }
 
         /// <summary>
-        /// Gives each video clip in the target its own cloned VideoFile, numbered by the target
-        /// list's count. Every clip must have a File, since Clone is called without a null check.
+        /// Gives the video clips in the target cloned VideoFiles, one per path, numbered by the
+        /// target list's count. Every clip must have a File, since Clone is called without a null check.
         /// </summary>
         public void SetTargetProjectVideo()
         {
@@ -2415,12 +2416,16 @@ namespace BraviBex.Model
                     origVideoFile.FileId = origVideoFile.Nr;
 
                     
-                    VideoFile videoFile = TargetProject.FindVideoFileByPathInList(origVideoFile.FilePath);
+                    VideoFile videoFile = TargetProject.FindVideoFileByPathInList(origVideoFile.FilePathOriginal);
 
                     if (videoFile == null)
                     {
                         clip.File = origVideoFile;
                         TargetProject.VideoFileList.Add(origVideoFile);                        
+                    }
+                    else
+                    {
+                        clip.File = videoFile;
                     }
                 }
             }
@@ -2560,7 +2565,7 @@ namespace BraviBex.Model
 
         public List<Clip> FindClipsByVideoFilePath(string aFilePath)
         {
-            return ClipList.FindAll(delegate(Clip c) { return (c.File.FilePath == aFilePath); });
+            return VideoClipList.FindAll(delegate(Clip c) { return (c.File.FilePath == aFilePath); });
         }
 
         /// <summary>
