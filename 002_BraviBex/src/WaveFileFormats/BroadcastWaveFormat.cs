@@ -35,7 +35,7 @@ namespace WaveFileFormats
             short tShort = 0;
             uint tUint = 0;
             long NewPosition = 0;
-            long LIST_Position = 0;
+            long LIST_Position = Position;
             int t = 0;
             byte[] TempID;
             string shortID = string.Empty;
@@ -72,7 +72,7 @@ namespace WaveFileFormats
                         }
                         LIST_Position = (br.BaseStream.Position + (long)Temp) - 1;
                     }
-                    else if (shortID == "JUNK" || shortID == "fmt " || shortID == "data" || shortID == "bext"
+                    else if (shortID == "JUNK" || shortID == "fmt " || shortID == "DATA" || shortID == "bext"
                         || shortID == ".SFC" || shortID == "SD2M" || shortID == "LGWV")
                     {
                         // A chunk that is parsed further below. The stream is left just after its
@@ -96,7 +96,7 @@ namespace WaveFileFormats
                     LIST_Position = br.BaseStream.Position + Temp;
                     TempID = br.ReadBytes(4);
                     shortID = Encoding.UTF8.GetString(TempID).ToUpper();
-                    if (shortID == "sfhd")
+                    if (shortID == "SFHD")
                     {
                         // Fixed field widths: 64+192+32+32+10+8 bytes of text, two 4-byte time
                         // references, 63 SMPTE bytes and 189 skipped, 512 bytes in all.
@@ -121,7 +121,7 @@ namespace WaveFileFormats
                     {
                         TempID = br.ReadBytes(4);
                         shortID = Encoding.UTF8.GetString(TempID).ToUpper();
-                        if (shortID == "fmtd")
+                        if (shortID == "FMTD")
                         {
                             Temp = (Int32)br.ReadInt32();
                             Temp = IPAddress.NetworkToHostOrder(Temp);
@@ -168,7 +168,7 @@ namespace WaveFileFormats
                 }
                 // Big-endian data header: size, then a sample frame count, then the rate as an
                 // exponent byte and a 16-bit mantissa.
-                if (shortID == "data")
+                if (shortID == "DATA")
                 {
                     this.DataSize = IPAddress.NetworkToHostOrder((Int32)br.ReadInt32());
                     LIST_Position = br.BaseStream.Position + this.DataSize;
