@@ -227,7 +227,10 @@ namespace BraviBex.Formats
                                         // record, so the output has one fewer video group than the
                                         // block has children.
                                         if (removeLastVideoClip && VideoClipCount > 0 && l == m - 1)
+                                        {
+                                            i = k + m - 1;
                                             break;
+                                        }
                                         i = k + l;
                                         bk = blocks[i];
                                         tmpLength = 4;           // block size 0x04000000
@@ -377,8 +380,7 @@ namespace BraviBex.Formats
         private string SanitizeName(string str)
         {
             // The name is turned into bytes using the system ANSI code page, and each listed byte
-            // value becomes an underscore; the result is then read back as UTF-8, so bytes at 128
-            // or above that are left in place do not come back as the same characters.
+            // value becomes an underscore; the result is then read back with the same code page.
             Byte[] byteString = Encoding.Default.GetBytes(str);
             for (int l = 0; l < byteString.Length; ++l)
             {
@@ -394,7 +396,7 @@ namespace BraviBex.Formats
                 }
             }
             //End Remove forbidden Chars with the help of ANSI-Codes
-            return Encoding.UTF8.GetString(byteString);
+            return Encoding.Default.GetString(byteString);
         }
 
         //Decode a ProTools session
