@@ -210,7 +210,7 @@ namespace BraviBex.Formats
                         {
                             DirectoryEntry iFolder = new DirectoryEntry();
                             iFolder.Path = this.AudioFileList[i].FileDirectory;
-                            string tPDirectory = System.IO.Path.GetDirectoryName(iFolder.Path);
+                            string tPDirectory = System.IO.Path.GetDirectoryName(iFolder.Path) ?? string.Empty;
                             
                             // The parent name gets a trailing separator unless it is empty or
                             // already ends in one, as a root does.
