@@ -316,8 +316,8 @@ namespace BraviBex.Formats {
                 shortValue = entry.EventCode;
                 if (bigEndian) shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                 writer.Write(shortValue);
-                // The count comes from ClipCount, not from the loop below. It is written before
-                // any region and is not rewritten if a region fails.
+                // The count comes from ClipCount and is written before any region. A region that
+                // fails is taken out again, and the count is rewritten after the loop below.
                 clipTotal = ClipCount;
                 intValue = clipTotal;
                 if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
@@ -334,7 +334,8 @@ namespace BraviBex.Formats {
                             reserved0 = 0;
                             clip = track.ClipList[clipIndex];
                             // Each clip has its own try block, so a failing clip is logged by name
-                            // and later clips are still written.
+                            // and later clips are still written over its bytes.
+                            long regionStart = writer.BaseStream.Position;
                             try {
                                 previous = null;
                                 next = null;
@@ -575,6 +576,8 @@ namespace BraviBex.Formats {
                                 error = clipEx;
                                 Fire_WriteLog(this, "WriteProToolsAudioRegion Error!: "+clip.Name, true);
                                 Fire_WriteLog(this, error.Message, true);
+                                writer.BaseStream.Position = regionStart;
+                                clipTotal--;
                             }
                         }
                     }
@@ -583,6 +586,11 @@ namespace BraviBex.Formats {
                     listEnd = writer.BaseStream.Position;
                     writer.BaseStream.Position = listLengthPos;
                     intValue = System.Convert.ToInt32(listEnd-listLengthPos-4);
+                    if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
+                    writer.Write(intValue);
+                    // The count follows the 4-byte length and the 2-byte event code.
+                    writer.BaseStream.Position = listLengthPos + 6;
+                    intValue = clipTotal;
                     if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
                     writer.Write(intValue);
                     writer.BaseStream.Position = listEnd;
