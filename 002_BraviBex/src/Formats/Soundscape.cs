@@ -680,7 +680,7 @@ namespace BraviBex.Formats {
                                             aFade.Samples = (long)AudioCalculations.GetUsgLong(Convert.ToInt32(tmpDp.DurationSamples));
                                             aFade.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(aFade.Samples, this.SampleRate);
                                             aFade.Millis = aFade.Samples / this.SampleRate * 1000;
-                                            aFade.MixGaindb = AudioCalculations.GetGaindB(Convert.ToInt32(tmpDp.LevelLeft) / 32768);
+                                            aFade.MixGaindb = AudioCalculations.GetGaindB(Convert.ToDouble(tmpDp.LevelLeft) / 32768);
                                             tmpCA.FadeOut = aFade;
                                             tmpCA.LevelFcL = Convert.ToDouble(tmpDp.LevelLeft) / 32768;
                                             tmpCA.LevelFcR = tmpCA.LevelFcL;
@@ -733,7 +733,7 @@ namespace BraviBex.Formats {
                                     // Tracks the earliest clip start in a local variable. It is
                                     // stored into EditInFirstSamples only after all chains are
                                     // done.
-                                    if (this.ClipCount == 0 || tmpC.EditInSamples < this.EditInFirstSamples) {
+                                    if (this.ClipCount == 0 || tmpC.EditInSamples < firstEditInSamples) {
                                         firstEditInSamples = tmpC.EditInSamples;
                                     }
 
@@ -973,7 +973,7 @@ namespace BraviBex.Formats {
                                         aFade.Samples = tmpC.DurationSamples;
                                         aFade.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(aFade.Samples, this.SampleRate);
                                         aFade.Millis = aFade.Samples / this.SampleRate * 1000;
-                                        aFade.MixGaindb = AudioCalculations.GetGaindB(Convert.ToInt32(tmpDp.LevelRight) / 32768);
+                                        aFade.MixGaindb = AudioCalculations.GetGaindB(Convert.ToDouble(tmpDp.LevelRight) / 32768);
                                         tmpC.FadeIn = aFade;
                                         if (tmpDp.FadeOutLink >= 0) {
                                             aFade = new Fade();
@@ -993,7 +993,7 @@ namespace BraviBex.Formats {
                                         aFade.Id = this.MapFadeToInternalId(null, Convert.ToInt32(tmpDp.FadeInType));
                                         aFade.Samples = tmpC.DurationSamples;
                                         aFade.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(aFade.Samples, this.SampleRate);
-                                        aFade.MixGaindb = AudioCalculations.GetGaindB(Convert.ToInt32(tmpDp.LevelLeft) / 32768);
+                                        aFade.MixGaindb = AudioCalculations.GetGaindB(Convert.ToDouble(tmpDp.LevelLeft) / 32768);
                                         tmpC.FadeOut = aFade;
                                         if (tmpDp.FadeInLink >= 0) {
                                             aFade = new Fade();
@@ -1917,8 +1917,8 @@ namespace BraviBex.Formats {
             tmpPAN.Part.Flags = tmpInt;
             // With unit size 16 the tracks are spread in groups of 16 over blocks of 32. For
             // example, track 17 becomes 33 and track 33 becomes 65. With unit size 24 the step is
-            // 8 per group, so track 25 becomes 33. Only tracks up to 80 or 120 are mapped; above
-            // that tmpInt keeps the flag value.
+            // 8 per group, so track 25 becomes 33. Tracks above 80 or 120 follow the same
+            // pattern.
             if (this.UnitSize == 16) {
                 if (aTrackNr >= 1 && aTrackNr <= 16) {
                     tmpInt = aTrackNr;
@@ -1930,6 +1930,8 @@ namespace BraviBex.Formats {
                     tmpInt = aTrackNr + 48;
                 } else if (aTrackNr >= 65 && aTrackNr <= 80) {
                     tmpInt = aTrackNr + 64;
+                } else {
+                    tmpInt = aTrackNr + 16 * ((aTrackNr - 1) / 16);
                 }
             }
             else if (this.UnitSize == 24) {
@@ -1943,6 +1945,8 @@ namespace BraviBex.Formats {
                     tmpInt = aTrackNr + 24;
                 } else if (aTrackNr >= 97 && aTrackNr <= 120) {
                     tmpInt = aTrackNr + 32;
+                } else {
+                    tmpInt = aTrackNr + 8 * ((aTrackNr - 1) / 24);
                 }
             }
             else {
