@@ -89,7 +89,11 @@ namespace BraviBex.Tests
 
                 // Type 12 is the Soundscape take file (SscFormat), as Soundscape's only supported format.
                 new AudioConverter().ConvertAll(target, 12, 16, files.Folder + "/tff", Worker(), new DoWorkEventArgs(null), conversion.UserSettings);
-                Assert.True(File.Exists(files.Folder + "/tff/take.tff"));
+                // Its 16-bit samples are the top of the 24-bit ones (the last is 1999), after
+                // their byte count.
+                byte[] tff = File.ReadAllBytes(files.Folder + "/tff/take.tff");
+                Assert.Equal(1999, System.BitConverter.ToInt16(tff, tff.Length - 2));
+                Assert.Equal(20000, System.BitConverter.ToInt32(tff, tff.Length - 20004));
             }
         }
 

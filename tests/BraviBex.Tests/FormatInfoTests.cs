@@ -55,6 +55,7 @@ namespace BraviBex.Tests
                 Assert.Equal(16, audioFile.BitRate);
                 Assert.Equal(2, audioFile.Channels);
                 Assert.Equal(4800, audioFile.SampleCount);
+                Assert.Equal(4800 * 2 * 2, audioFile.DataSize);
                 Assert.Equal(1, audioFile.TypeId);
                 Assert.Equal("tone", audioFile.FileBaseName);
             }

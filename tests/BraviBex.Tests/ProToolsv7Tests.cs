@@ -70,8 +70,12 @@ namespace BraviBex.Tests
                 long firstLength = new FileInfo(saved).Length;
 
                 // The rendered fade files get new random names, so the two files match in length
-                // and content read back, not byte for byte.
+                // and content read back, not byte for byte. A Unix folder has no drive, and its
+                // folder block is written without the error that ended it.
+                List<string> errors = new List<string>();
+                target.WriteLog += (sender, text, isError) => { if (isError) errors.Add(text); };
                 Assert.True(target.Save(Path.GetDirectoryName(saved) + Path.DirectorySeparatorChar, "Mix" + FormatInfo.ProToolsExtension));
+                Assert.DoesNotContain(StringTable.Strings.Lookup(34610), errors);
                 Assert.Equal(firstLength, new FileInfo(saved).Length);
                 ProToolsv7 loaded = new ProToolsv7();
                 Assert.True(loaded.Load(saved, null));

@@ -141,6 +141,14 @@ namespace BraviBex.Tests
                     // BraviBexWindow refuses a Steinberg file when this answers non-empty.
                     if (aTarget == 5)
                         Assert.Equal(string.Empty, new SteinbergXML().DetectTimeSignature(saved));
+                    // "Line two" lasts 24000 samples from 12000 into its file: 0.5 s from 0.25 s,
+                    // or 11 frames from its in point 6 to its out point 17.
+                    if (aTarget == 5)
+                        Assert.Contains("<length unit=\"seconds\" value=\"0.5000000000\" />", text);
+                    if (aTarget == 5)
+                        Assert.Contains("<offset unit=\"seconds\" value=\"0.2500000000\" />", text);
+                    if (aTarget == 2)
+                        Assert.Contains("<" + StringTable.Strings.Lookup(25594) + ">11<", text);
                 }
                 else
                 {
