@@ -1797,10 +1797,9 @@ namespace BraviBex.Model
         /// </summary>
         public Clip ConvertClipTo(Project aDestinationProject, Clip aSourceClip, Track aDestinationTrack, int aChannel)
         {
-            // chan is the caller's overlap level: 2 for a clip spanning two converted tracks, 21
+            // aChannel is the caller's overlap level: 2 for a clip spanning two converted tracks, 21
             // or 22 when only its left or right track is converted. Any other value (-1 for a
             // clip on one track) runs the final else: TrackRight = TrackLeft.
-            int chan = aChannel;
             Clip newClip = (Clip)aSourceClip.Clone();
             // ClipCount reads the destination's ClipList, which is rebuilt from its tracks when
             // empty, so the number follows the clips already placed.
@@ -1812,19 +1811,19 @@ namespace BraviBex.Model
             // TrackLeft 3 on track 2, moved to track 5, becomes TrackLeft 6.
             newClip.TrackLeft = aSourceClip.TrackLeft - aSourceClip.TrackNr + aDestinationTrack.Nr;
 
-            if (chan == 2)
+            if (aChannel == 2)
             {
                 newClip.TrackRight = newClip.TrackLeft + 1;
                 newClip.TrackChannel = 2;
                 newClip.FileChannel = 'S';
             }
-            else if (chan == 21)
+            else if (aChannel == 21)
             {
                 newClip.TrackRight = newClip.TrackLeft;
                 newClip.TrackChannel = 21;
                 newClip.FileChannel = 'L';
             }
-            else if (chan == 22)
+            else if (aChannel == 22)
             {
                 newClip.TrackRight = newClip.TrackLeft;
                 newClip.TrackChannel = 22;
