@@ -1,4 +1,4 @@
-namespace SOGAjEP6ilZOgHxNdk
+namespace BraviBex.Audio_Formats
 {
 	/// <summary>
 	/// A value type whose fields all default to zero or null until set.
