@@ -71,7 +71,7 @@ namespace BraviBex.Tests
 
                 // The rendered fade files get new random names, so the two files match in length
                 // and content read back, not byte for byte. A Unix folder has no drive, and its
-                // folder block is written without the error that ended it.
+                // folder block is written without an error.
                 List<string> errors = new List<string>();
                 target.WriteLog += (sender, text, isError) => { if (isError) errors.Add(text); };
                 Assert.True(target.Save(Path.GetDirectoryName(saved) + Path.DirectorySeparatorChar, "Mix" + FormatInfo.ProToolsExtension));
