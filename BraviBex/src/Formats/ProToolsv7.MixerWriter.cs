@@ -24,11 +24,11 @@ namespace BraviBex.Formats
         {
             // The following byte is the marker that starts every chunk
             // of the file format.
-            byte dummyByte1 = 0x5A;
+            byte chunkMarker = 0x5A;
 
             int dummyInt = 0;
             short pos;
-            byte blub = 0x00;
+            byte byteValue = 0x00;
             string s7 = string.Empty;
             long rootSizePos = 0;
             long endPos = 0;
@@ -57,20 +57,20 @@ namespace BraviBex.Formats
                 // rootSizePos is only patched at the very end, after all tracks and video clips
                 // are written.
                 writer.BaseStream.Position = offset;
-                ChunkEntry bw = new ChunkEntry();
-                bw.EventType = 0x0014;
-                bw.EventCode = 0x2009;
-                bw.Name = StringTable.Strings.Lookup(51606);
-                bw.Position = offset;
+                ChunkEntry rootEntry = new ChunkEntry();
+                rootEntry.EventType = 0x0014;
+                rootEntry.EventCode = 0x2009;
+                rootEntry.Name = StringTable.Strings.Lookup(51606);
+                rootEntry.Position = offset;
                 // ChildCount starts at 1 and is raised once per audio track below; video clip
                 // entries are added to blocks without raising it.
-                bw.ChildCount = 1;
-                bw.Description = string.Empty;
-                blocks.Add(bw);
+                rootEntry.ChildCount = 1;
+                rootEntry.Description = string.Empty;
+                blocks.Add(rootEntry);
                 this.blockCount++;
 
                 // 1st chunk...
-                writer.Write(dummyByte1);
+                writer.Write(chunkMarker);
                 pos = (short)1;
                 if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                 writer.Write(pos);
@@ -80,7 +80,7 @@ namespace BraviBex.Formats
                 dummyInt = 6;
                 if (bigEndian) dummyInt = IPAddress.HostToNetworkOrder(dummyInt);
                 writer.Write(dummyInt);
-                pos = bw.EventCode;
+                pos = rootEntry.EventCode;
                 if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                 writer.Write(pos);
                 // The child count written into the file is the audio track count plus the number
@@ -98,18 +98,18 @@ namespace BraviBex.Formats
                 for (int i = 0; i < TrackList.Count; i++)
                 {
                     BraviBex.Model.Track t = TrackList[i];
-                    ChunkEntry bw2 = new ChunkEntry();
-                    bw2.EventType = 0x0014;
-                    bw2.EventCode = 0x2009;
-                    bw2.Name = SanitizeFileName(t.Name);
-                    bw2.Position = writer.BaseStream.Position;
-                    bw2.ChildCount = 1;
-                    bw2.Description = string.Empty;
-                    blocks.Add(bw2);
-                    bw.ChildCount++;
+                    ChunkEntry trackEntry = new ChunkEntry();
+                    trackEntry.EventType = 0x0014;
+                    trackEntry.EventCode = 0x2009;
+                    trackEntry.Name = SanitizeFileName(t.Name);
+                    trackEntry.Position = writer.BaseStream.Position;
+                    trackEntry.ChildCount = 1;
+                    trackEntry.Description = string.Empty;
+                    blocks.Add(trackEntry);
+                    rootEntry.ChildCount++;
 
                     // 2nd chunk...
-                    writer.Write(dummyByte1);
+                    writer.Write(chunkMarker);
                     pos = (short)5;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
@@ -124,7 +124,7 @@ namespace BraviBex.Formats
                     writer.Write(pos);
 
                     // 3rd chunk...
-                    writer.Write(dummyByte1);
+                    writer.Write(chunkMarker);
                     pos = (short)7;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
@@ -139,7 +139,7 @@ namespace BraviBex.Formats
                     writer.Write(pos);
 
                     // 4th chunk...
-                    writer.Write(dummyByte1);
+                    writer.Write(chunkMarker);
                     pos = (short)2;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
@@ -154,7 +154,7 @@ namespace BraviBex.Formats
                     writer.Write(pos);
 
                     // 5th chunk...
-                    writer.Write(dummyByte1);
+                    writer.Write(chunkMarker);
                     pos = (short)3;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
@@ -181,12 +181,12 @@ namespace BraviBex.Formats
 
                     writer.Write(s7.ToCharArray());
 
-                    blub = 0x01;
-                    writer.Write(blub);
-                    writer.Write(blub);
+                    byteValue = 0x01;
+                    writer.Write(byteValue);
+                    writer.Write(byteValue);
 
                     // 6th chunk...
-                    writer.Write(dummyByte1);
+                    writer.Write(chunkMarker);
                     pos = (short)1;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
@@ -205,8 +205,8 @@ namespace BraviBex.Formats
                     for (int j = 0; j < s7.Length; j += 2)
                     {
                         dataHex = s7.Substring(j, 2);
-                        byte.TryParse(dataHex, System.Globalization.NumberStyles.HexNumber, null, out blub);
-                        writer.Write(blub);
+                        byte.TryParse(dataHex, System.Globalization.NumberStyles.HexNumber, null, out byteValue);
+                        writer.Write(byteValue);
                     }
 
                     // The name size counts everything after its own 4-byte field, up to and
@@ -222,16 +222,16 @@ namespace BraviBex.Formats
                     writer.BaseStream.Position = nameEnd;
 
                     if (t.Solo)
-                        blub = 0x01;
+                        byteValue = 0x01;
                     else
-                        blub = 0x00;
-                    writer.Write(blub);
+                        byteValue = 0x00;
+                    writer.Write(byteValue);
 
-                    blub = 0x01;
-                    writer.Write(blub);
+                    byteValue = 0x01;
+                    writer.Write(byteValue);
 
-                    blub = 0x00;
-                    writer.Write(blub);
+                    byteValue = 0x00;
+                    writer.Write(byteValue);
 
                     // The flags size is patched after the solo byte and the two bytes that follow
                     // it, so it encloses the name chunk.
@@ -242,29 +242,29 @@ namespace BraviBex.Formats
                     writer.Write(dummyInt);
                     writer.BaseStream.Position = flagsEnd;
 
-                    blub = 0x00;
-                    writer.Write(blub);
+                    byteValue = 0x00;
+                    writer.Write(byteValue);
 
                     pos = 1;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
 
-                    blub = 0x01;
-                    writer.Write(blub);
+                    byteValue = 0x01;
+                    writer.Write(byteValue);
 
                     // 101A Chunk Marker...
-                    ChunkEntry bw3 = new ChunkEntry();
-                    bw3.EventType = 0x0014;
-                    bw3.EventCode = 0x101a;
-                    bw3.Name = StringTable.Strings.Lookup(51834);
-                    bw3.Position = writer.BaseStream.Position;
-                    bw3.ChildCount = 1;
-                    bw3.Description = string.Empty;
-                    ExtraChunkHeaders.Add(bw3);
+                    ChunkEntry chunk101AEntry = new ChunkEntry();
+                    chunk101AEntry.EventType = 0x0014;
+                    chunk101AEntry.EventCode = 0x101a;
+                    chunk101AEntry.Name = StringTable.Strings.Lookup(51834);
+                    chunk101AEntry.Position = writer.BaseStream.Position;
+                    chunk101AEntry.ChildCount = 1;
+                    chunk101AEntry.Description = string.Empty;
+                    ExtraChunkHeaders.Add(chunk101AEntry);
                     this.blockCount++;
 
                     // chunk
-                    writer.Write(dummyByte1);
+                    writer.Write(chunkMarker);
                     pos = (short)2;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
@@ -283,16 +283,16 @@ namespace BraviBex.Formats
                     // their layout must not change without also changing those numbers.
                     for (int k = 0; k < 5; k++)
                     {
-                        ChunkEntry bw4 = new ChunkEntry();
-                        bw4.EventType = 0x0014;
-                        bw4.EventCode = 0x101a;
-                        bw4.Name = StringTable.Strings.Lookup(51852);
-                        bw4.Position = writer.BaseStream.Position;
-                        bw4.ChildCount = 1;
-                        bw4.Description = string.Empty;
-                        ExtraChunkHeaders.Add(bw4);
+                        ChunkEntry subChunkEntry = new ChunkEntry();
+                        subChunkEntry.EventType = 0x0014;
+                        subChunkEntry.EventCode = 0x101a;
+                        subChunkEntry.Name = StringTable.Strings.Lookup(51852);
+                        subChunkEntry.Position = writer.BaseStream.Position;
+                        subChunkEntry.ChildCount = 1;
+                        subChunkEntry.Description = string.Empty;
+                        ExtraChunkHeaders.Add(subChunkEntry);
                         // chunk
-                        writer.Write(dummyByte1);
+                        writer.Write(chunkMarker);
                         pos = (short)1;
                         if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                         writer.Write(pos);
@@ -302,7 +302,7 @@ namespace BraviBex.Formats
                         pos = 0x1036;
                         if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                         writer.Write(pos);
-                        writer.Write(dummyByte1);
+                        writer.Write(chunkMarker);
 
                         pos = 1;
                         if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
@@ -315,7 +315,7 @@ namespace BraviBex.Formats
                         writer.Write(pos);
                     }
 
-                    writer.Write(dummyByte1);
+                    writer.Write(chunkMarker);
                     pos = (short)2;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
@@ -329,7 +329,7 @@ namespace BraviBex.Formats
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
 
-                    writer.Write(dummyByte1);
+                    writer.Write(chunkMarker);
                     pos = (short)4;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
@@ -340,8 +340,8 @@ namespace BraviBex.Formats
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
 
-                    blub = 0x01;
-                    writer.Write(blub);
+                    byteValue = 0x01;
+                    writer.Write(byteValue);
 
                     // Mute is written as a full 4-byte int of 0 or 1 after a zero int, unlike
                     // solo, which is a single byte.
@@ -357,11 +357,11 @@ namespace BraviBex.Formats
                     if (bigEndian) dummyInt = IPAddress.HostToNetworkOrder(dummyInt);
                     writer.Write(dummyInt);
 
-                    blub = 0x00;
+                    byteValue = 0x00;
                     // A run of 69 zero bytes. Its length counts toward the fixed 0x1029 chunk size
                     // of 80, which is never patched.
                     for (int j = 0; j < 69; j++)
-                        writer.Write(blub);
+                        writer.Write(byteValue);
 
                     dummyInt = 0x01;
                     if (bigEndian) dummyInt = IPAddress.HostToNetworkOrder(dummyInt);
@@ -370,11 +370,11 @@ namespace BraviBex.Formats
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
 
-                    blub = 0x01;
-                    writer.Write(blub);
+                    byteValue = 0x01;
+                    writer.Write(byteValue);
 
                     // volume envelope
-                    writer.Write(dummyByte1);
+                    writer.Write(chunkMarker);
                     pos = (short)4;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
@@ -463,8 +463,8 @@ namespace BraviBex.Formats
                             // gain×10 goes past 315.
                             if (dummyInt > 60)
                             {
-                                blub = Convert.ToByte(dummyInt - 60);
-                                volBuffer.Add(blub);
+                                byteValue = Convert.ToByte(dummyInt - 60);
+                                volBuffer.Add(byteValue);
                             }
                             else
                             {
@@ -496,8 +496,8 @@ namespace BraviBex.Formats
 
                     // A zero separator, then one trailer byte per point. Both lie inside the
                     // patched volume size.
-                    blub = 0x00;
-                    writer.Write(blub);
+                    byteValue = 0x00;
+                    writer.Write(byteValue);
 
                     for (int j = 0; j < volBuffer.Count; j++)
                     {
@@ -520,7 +520,7 @@ namespace BraviBex.Formats
 
                     // new chunk - 2
 
-                    writer.Write(dummyByte1);
+                    writer.Write(chunkMarker);
                     pos = (short)4;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
@@ -542,7 +542,7 @@ namespace BraviBex.Formats
                     writer.Write(dummyInt);
 
                     // new chunk - 3
-                    writer.Write(dummyByte1);
+                    writer.Write(chunkMarker);
                     pos = (short)4;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
@@ -555,11 +555,11 @@ namespace BraviBex.Formats
                     dummyInt = 0;
                     if (bigEndian) dummyInt = IPAddress.HostToNetworkOrder(dummyInt);
                     writer.Write(dummyInt);
-                    blub = 0x00;
-                    writer.Write(blub);
+                    byteValue = 0x00;
+                    writer.Write(byteValue);
 
                     // new chunk - 4 stuff
-                    writer.Write(dummyByte1);
+                    writer.Write(chunkMarker);
                     pos = (short)1;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
@@ -574,7 +574,7 @@ namespace BraviBex.Formats
                     writer.Write(pos);
 
                     // pan envelope
-                    writer.Write(dummyByte1);
+                    writer.Write(chunkMarker);
                     pos = (short)4;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
@@ -668,8 +668,8 @@ namespace BraviBex.Formats
                         volBuffer.Add(0x0);
                     }
 
-                    blub = 0x00;
-                    writer.Write(blub);
+                    byteValue = 0x00;
+                    writer.Write(byteValue);
 
                     for (int j = 0; j < volBuffer.Count; j++)
                     {
@@ -692,7 +692,7 @@ namespace BraviBex.Formats
                     // payload, matching its fixed size.
                     for (int j = 0; j < 6; j++)
                     {
-                        writer.Write(dummyByte1);
+                        writer.Write(chunkMarker);
                         pos = (short)4;
                         if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                         writer.Write(pos);
@@ -705,8 +705,8 @@ namespace BraviBex.Formats
                         dummyInt = 0;
                         if (bigEndian) dummyInt = IPAddress.HostToNetworkOrder(dummyInt);
                         writer.Write(dummyInt);
-                        blub = 0x00;
-                        writer.Write(blub);
+                        byteValue = 0x00;
+                        writer.Write(byteValue);
                     }
 
                     panEnd = writer.BaseStream.Position;
@@ -717,7 +717,7 @@ namespace BraviBex.Formats
                     writer.BaseStream.Position = panEnd;
                     // A second 0x1026 group with a fixed size of 100 that is never patched; its
                     // seven empty sub-chunks must keep that size.
-                    writer.Write(dummyByte1);
+                    writer.Write(chunkMarker);
                     pos = (short)1;
                     if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                     writer.Write(pos);
@@ -730,7 +730,7 @@ namespace BraviBex.Formats
 
                     for (int j = 0; j < 7; j++)
                     {
-                        writer.Write(dummyByte1);
+                        writer.Write(chunkMarker);
                         pos = (short)4;
                         if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                         writer.Write(pos);
@@ -743,12 +743,12 @@ namespace BraviBex.Formats
                         dummyInt = 0;
                         if (bigEndian) dummyInt = IPAddress.HostToNetworkOrder(dummyInt);
                         writer.Write(dummyInt);
-                        blub = 0x00;
-                        writer.Write(blub);
+                        byteValue = 0x00;
+                        writer.Write(byteValue);
                     }
 
-                    blub = 0x01;
-                    writer.Write(blub);
+                    byteValue = 0x01;
+                    writer.Write(byteValue);
 
                     // The mixer size is patched here, before the trailing records, which stay
                     // outside the 0x1023 chunk but inside track info.
@@ -771,14 +771,14 @@ namespace BraviBex.Formats
                         for (int k = 0; k < s7.Length; k += 2)
                         {
                             dataHex = s7.Substring(k, 2);
-                            byte.TryParse(dataHex, System.Globalization.NumberStyles.HexNumber, null, out blub);
-                            writer.Write(blub);
+                            byte.TryParse(dataHex, System.Globalization.NumberStyles.HexNumber, null, out byteValue);
+                            writer.Write(byteValue);
                         }
                     }
 
-                    blub = 0x01;
-                    writer.Write(blub);
-                    writer.Write(blub);
+                    byteValue = 0x01;
+                    writer.Write(byteValue);
+                    writer.Write(byteValue);
 
                     // The fixed int sequence 2 through 6, then two zero ints and a zero byte,
                     // closes the track info block.
@@ -809,8 +809,8 @@ namespace BraviBex.Formats
                     if (bigEndian) dummyInt = IPAddress.HostToNetworkOrder(dummyInt);
                     writer.Write(dummyInt);
 
-                    blub = 0x00;
-                    writer.Write(blub);
+                    byteValue = 0x00;
+                    writer.Write(byteValue);
 
                     trackInfoEnd = writer.BaseStream.Position;
 
@@ -843,8 +843,8 @@ namespace BraviBex.Formats
                     for (int j = 0; j < s7.Length; j += 2)
                     {
                         dataHex = s7.Substring(j, 2);
-                        byte.TryParse(dataHex, System.Globalization.NumberStyles.HexNumber, null, out blub);
-                        writer.Write(blub);
+                        byte.TryParse(dataHex, System.Globalization.NumberStyles.HexNumber, null, out byteValue);
+                        writer.Write(byteValue);
                     }
 
                     // The track size, patched last, encloses all of the above for this track.
@@ -867,17 +867,17 @@ namespace BraviBex.Formats
                         BraviBex.Model.Track t = VideoTrackList[i];
                         for (int j = 0; j < t.ClipList.Count; j++)
                         {
-                            ChunkEntry bw3 = new ChunkEntry();
-                            bw3.EventType = 0x0014;
-                            bw3.EventCode = 0x2009;
-                            bw3.Name = SanitizeFileName(t.Name);
-                            bw3.Position = writer.BaseStream.Position;
-                            bw3.ChildCount = 1;
-                            bw3.Description = string.Empty;
-                            blocks.Add(bw3);
+                            ChunkEntry videoClipEntry = new ChunkEntry();
+                            videoClipEntry.EventType = 0x0014;
+                            videoClipEntry.EventCode = 0x2009;
+                            videoClipEntry.Name = SanitizeFileName(t.Name);
+                            videoClipEntry.Position = writer.BaseStream.Position;
+                            videoClipEntry.ChildCount = 1;
+                            videoClipEntry.Description = string.Empty;
+                            blocks.Add(videoClipEntry);
                             // chunk
 
-                            writer.Write(dummyByte1);
+                            writer.Write(chunkMarker);
                             pos = (short)2;
                             if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                             writer.Write(pos);
@@ -892,7 +892,7 @@ namespace BraviBex.Formats
                             writer.Write(pos);
 
                             // track name chunk
-                            writer.Write(dummyByte1);
+                            writer.Write(chunkMarker);
                             pos = 3;
                             if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                             writer.Write(pos);
@@ -911,11 +911,11 @@ namespace BraviBex.Formats
                             writer.Write(dummyInt);
                             writer.Write(UTF8BytesTrackName);
 
-                            blub = 0x01;
-                            writer.Write(blub);
-                            writer.Write(blub);
+                            byteValue = 0x01;
+                            writer.Write(byteValue);
+                            writer.Write(byteValue);
 
-                            writer.Write(dummyByte1);
+                            writer.Write(chunkMarker);
                             pos = (short)1;
                             if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                             writer.Write(pos);
@@ -949,7 +949,7 @@ namespace BraviBex.Formats
                             writer.Write(dummyInt);
 
                             // unknown chunk
-                            writer.Write(dummyByte1);
+                            writer.Write(chunkMarker);
                             pos = (short)2;
                             if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                             writer.Write(pos);
@@ -960,7 +960,7 @@ namespace BraviBex.Formats
                             if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                             writer.Write(pos);
 
-                            writer.Write(dummyByte1);
+                            writer.Write(chunkMarker);
                             pos = (short)9;
                             if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                             writer.Write(pos);
@@ -970,7 +970,7 @@ namespace BraviBex.Formats
                             pos = 0x2015;
                             if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                             writer.Write(pos);
-                            writer.Write(dummyByte1);
+                            writer.Write(chunkMarker);
                             pos = (short)1;
                             if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                             writer.Write(pos);
@@ -980,7 +980,7 @@ namespace BraviBex.Formats
                             pos = 0x2039;
                             if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                             writer.Write(pos);
-                            writer.Write(dummyByte1);
+                            writer.Write(chunkMarker);
                             pos = (short)1;
                             if (bigEndian) pos = IPAddress.HostToNetworkOrder(pos);
                             writer.Write(pos);
