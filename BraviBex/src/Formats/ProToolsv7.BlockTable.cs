@@ -665,7 +665,7 @@ namespace BraviBex.Formats
 			public int Channel;
 			public int Number;
 			public string FileName;
-			public string Comment;
+			public string FolderPath;
 			public long Offset;
 			public byte Type;
 			public byte Mode;
@@ -727,9 +727,9 @@ namespace BraviBex.Formats
 		{
 			public byte Type;
 			public int Position;
-			public int Duration;
+			public int ParentIndex;
 			public string Name;
-			public string Comment;
+			public string FolderPath;
 		}
 
 		private sealed class VideoTrackFilter

@@ -526,7 +526,7 @@ namespace BraviBex.Formats
                                 // project folder and the lane label instead.
                                 if (cInfo.Start >= 0 && audioFiles.Count > 0 && cInfo.Start < audioFiles.Count)
                                 {
-                                    af = audioFiles[cInfo.Start].Comment + audioFiles[cInfo.Start].FileName;
+                                    af = audioFiles[cInfo.Start].FolderPath + audioFiles[cInfo.Start].FileName;
                                 }
                                 else
                                 {
@@ -553,7 +553,7 @@ namespace BraviBex.Formats
                                 {
                                     tempWavF.GetHeader(af);
 
-                                    tempWavF.FilePathOriginal = audioFiles[cInfo.Start].Comment;
+                                    tempWavF.FilePathOriginal = audioFiles[cInfo.Start].FolderPath;
 
                                     // When the header cannot be read from disk, the values stored
                                     // in the session are used instead. A sample rate below 1 falls
@@ -569,7 +569,7 @@ namespace BraviBex.Formats
                                         tempWavF.Channels = audioFiles[cInfo.Start].Type;
                                         tempWavF.DataSize = audioFiles[cInfo.Start].Pan;
                                         tempWavF.FileName = audioFiles[cInfo.Start].FileName;
-                                        tempWavF.FilePath = audioFiles[cInfo.Start].Comment;
+                                        tempWavF.FilePath = audioFiles[cInfo.Start].FolderPath;
                                     }
 
                                     // The type is taken from the session's format code only when
@@ -1125,10 +1125,10 @@ namespace BraviBex.Formats
                             vc.File = lVF;
 
                             // When the header read fails, the path is rebuilt from the region's
-                            // folder (Comment) and file name, with any "0/" removed.
+                            // folder (FolderPath) and file name, with any "0/" removed.
                             if (lVF.StatusId == (int)WaveFileStatus.Error)
                             {
-                                lVF.FilePath = pendingRegionClips[pendingEnvelopes[vc.Id].Count].Comment + Path.DirectorySeparatorChar + pendingRegionClips[pendingEnvelopes[vc.Id].Count].FileName;
+                                lVF.FilePath = pendingRegionClips[pendingEnvelopes[vc.Id].Count].FolderPath + Path.DirectorySeparatorChar + pendingRegionClips[pendingEnvelopes[vc.Id].Count].FileName;
 
                                 if (lVF.FilePath.StartsWith("0/"))
                                     lVF.FilePath = lVF.FilePath.Replace("0/", "");

@@ -622,7 +622,7 @@ namespace BraviBex.Formats
                     int parentid = bt.ReadInt32();
                     if (BigEndian == true)
                         parentid = IPAddress.NetworkToHostOrder(parentid);
-                    obj.Duration = parentid;
+                    obj.ParentIndex = parentid;
                     int nchars = bt.ReadInt32();
                     if (BigEndian == true)
                         nchars = IPAddress.NetworkToHostOrder(nchars);
@@ -632,7 +632,7 @@ namespace BraviBex.Formats
                     bt.ReadInt32();
                     if (parentid == -1)
                     {
-                        obj.Comment = obj.Name;
+                        obj.FolderPath = obj.Name;
                         obj.Type = 0;
                     }
                     else
@@ -654,14 +654,14 @@ namespace BraviBex.Formats
                     FolderEntry2 objFSSEG = lstFSSEG[i];
                     if (objFSSEG.Type == 2)
                     {
-                        int p = objFSSEG.Duration;
+                        int p = objFSSEG.ParentIndex;
                         int depth = 0;
                         while (p != -1)
                         {
                             if (++depth > lstFSSEG.Count)
                                 throw new InvalidDataException("Folder hierarchy contains a cycle.");
-                            objFSSEG.Comment = lstFSSEG[p].Name + Path.DirectorySeparatorChar + objFSSEG.Comment;
-                            p = lstFSSEG[p].Duration;
+                            objFSSEG.FolderPath = lstFSSEG[p].Name + Path.DirectorySeparatorChar + objFSSEG.FolderPath;
+                            p = lstFSSEG[p].ParentIndex;
                         }
                     }
                     lstFSSEG[i] = objFSSEG;   // userereferenced struct therefore reassign the modified object back to list at same index
@@ -682,7 +682,7 @@ namespace BraviBex.Formats
                     AudioFile2 rObj = new AudioFile2();
                     rObj.Channel = i;
                     rObj.FileName = lstFSSEG[afref].Name;
-                    rObj.Comment = lstFSSEG[afref].Comment;
+                    rObj.FolderPath = lstFSSEG[afref].FolderPath;
                     rObj.Number = afref;
                     dlen = dlen - 7;
                     bt.ReadByte();

@@ -389,13 +389,13 @@ namespace BraviBex.Formats {
                     FolderEntry2 folder = new FolderEntry2();
 
                     // kind is 1 for a track and 2 for a folder. The parent index, -1 for a root,
-                    // is stored in Duration for the hierarchy walk below.
+                    // is stored in ParentIndex for the hierarchy walk below.
                     byte kind = reader.ReadByte();
                     int parent = reader.ReadInt32();
                     if (bigEndian)
                         parent = IPAddress.NetworkToHostOrder(parent);
 
-                    folder.Duration = parent;
+                    folder.ParentIndex = parent;
 
                     int nameLength = reader.ReadInt32();
                     if (bigEndian)
@@ -411,7 +411,7 @@ namespace BraviBex.Formats {
 
                     if (parent == -1) {
                         // Name is made up of only one segment
-                        folder.Comment = folder.Name;
+                        folder.FolderPath = folder.Name;
                         folder.Type = 0; // We dont know what type this is.
                     } else {
                         if (kind == 1)
@@ -424,12 +424,12 @@ namespace BraviBex.Formats {
                 }
 
                 // For folders of type 2, walks the parent chain and puts each ancestor's name in
-                // front of Comment, separated by the platform directory separator.
+                // front of FolderPath, separated by the platform directory separator.
                 for (int index = 0; index < folders.Count; index++) {
                     FolderEntry2 entry = folders[index];
 
                     if (entry.Type == 2) {
-                        int parentIndex = entry.Duration;
+                        int parentIndex = entry.ParentIndex;
                         int depth = 0;
 
                         while (parentIndex != -1) {
@@ -439,12 +439,12 @@ namespace BraviBex.Formats {
                             if (parentIndex < 0 || parentIndex >= folders.Count || ++depth > folders.Count)
                                 throw new InvalidDataException("Invalid folder hierarchy.");
 
-                            entry.Comment = folders[parentIndex].Name + Path.DirectorySeparatorChar + entry.Comment;
-                            parentIndex = folders[parentIndex].Duration;
+                            entry.FolderPath = folders[parentIndex].Name + Path.DirectorySeparatorChar + entry.FolderPath;
+                            parentIndex = folders[parentIndex].ParentIndex;
                         }
                     }
 
-                    // The entry is written back after its Comment has been extended.
+                    // The entry is written back after its FolderPath has been extended.
                     folders[index] = entry;
                 }
 
@@ -476,7 +476,7 @@ namespace BraviBex.Formats {
                     // folderIndex is a position in the folders list. An index outside the list
                     // throws, and the catch ends the region loop.
                     region.FileName = folders[folderIndex].Name;
-                    region.Comment = folders[folderIndex].Comment;
+                    region.FolderPath = folders[folderIndex].FolderPath;
                     region.Number = folderIndex;
                     region.Color = 0;
                     region.Duration = 0;
