@@ -597,7 +597,7 @@ namespace BraviBex.Formats
         {
             try
             {
-                List<FolderEntry2> lstFSSEG = new List<FolderEntry2>();
+                List<FolderEntry2> folderEntries = new List<FolderEntry2>();
                 bt.BaseStream.Position = offseta;
                 bt.ReadByte();
                 bt.ReadInt16();
@@ -646,25 +646,25 @@ namespace BraviBex.Formats
                             obj.Type = 2;
                         }
                     }
-                    lstFSSEG.Add(obj);
+                    folderEntries.Add(obj);
                 }
                 //Find each region's full folder path
-                for (i = 0; i < lstFSSEG.Count; i++)
+                for (i = 0; i < folderEntries.Count; i++)
                 {
-                    FolderEntry2 objFSSEG = lstFSSEG[i];
-                    if (objFSSEG.Type == 2)
+                    FolderEntry2 entry = folderEntries[i];
+                    if (entry.Type == 2)
                     {
-                        int p = objFSSEG.ParentIndex;
+                        int p = entry.ParentIndex;
                         int depth = 0;
                         while (p != -1)
                         {
-                            if (++depth > lstFSSEG.Count)
+                            if (++depth > folderEntries.Count)
                                 throw new InvalidDataException("Folder hierarchy contains a cycle.");
-                            objFSSEG.FolderPath = lstFSSEG[p].Name + Path.DirectorySeparatorChar + objFSSEG.FolderPath;
-                            p = lstFSSEG[p].ParentIndex;
+                            entry.FolderPath = folderEntries[p].Name + Path.DirectorySeparatorChar + entry.FolderPath;
+                            p = folderEntries[p].ParentIndex;
                         }
                     }
-                    lstFSSEG[i] = objFSSEG;   // userereferenced struct therefore reassign the modified object back to list at same index
+                    folderEntries[i] = entry;   // userereferenced struct therefore reassign the modified object back to list at same index
                 }
                 #region "Start of List of objects to get region details"
                 for (i = 0; i < idCnt; i++)
@@ -681,8 +681,8 @@ namespace BraviBex.Formats
                     dlen -= 6;
                     AudioFile2 rObj = new AudioFile2();
                     rObj.Channel = i;
-                    rObj.FileName = lstFSSEG[afref].Name;
-                    rObj.FolderPath = lstFSSEG[afref].FolderPath;
+                    rObj.FileName = folderEntries[afref].Name;
+                    rObj.FolderPath = folderEntries[afref].FolderPath;
                     rObj.Number = afref;
                     dlen = dlen - 7;
                     bt.ReadByte();
