@@ -73,14 +73,14 @@ namespace BraviBex.Formats
                         // For example, EditInSamples 1000, FadeIn 200, previous FadeIn 300 and
                         // previous FadeOut 100 give 1000 + 200 - (300 - 100) = 1000.
                         fadeIn.StartTime = (int)(clip.EditInSamples + clip.FadeIn.Samples - (previousClip.FadeIn.Samples - previousClip.FadeOut.Samples));
-                        // FadeLength codes: 1 marks an overlapped fade-in, 3 a plain fade-in and 2
+                        // FadeKind codes: 1 marks an overlapped fade-in, 3 a plain fade-in and 2
                         // a fade-out.
-                        fadeIn.FadeLength = 1;
+                        fadeIn.FadeKind = 1;
                     }
                     else
                     {
                         fadeIn.StartTime = (int)clip.FadeIn.Samples;
-                        fadeIn.FadeLength = 3;
+                        fadeIn.FadeKind = 3;
                     }
                     markers.Add(fadeIn);
                 }
@@ -94,7 +94,7 @@ namespace BraviBex.Formats
                     fadeOut.FadeType = bitType;
                     fadeOut.StartTime = (int)clip.FadeOut.Samples;
                     fadeOut.ClipId = clip.Nr;
-                    fadeOut.FadeLength = 2;
+                    fadeOut.FadeKind = 2;
                     markers.Add(fadeOut);
                 }
             }
@@ -351,9 +351,9 @@ namespace BraviBex.Formats
                                 fadeEntry.ParentIndex = parentIndex;
                                 tsoList.Add(fadeEntry);
                                 // Records each fade's table position. For example, with 3 audio
-                                // files the first fade gets Curve 4, and the FADES block writes
-                                // Curve + 1 = 5.
-                                markers[j].Curve = AudioFileList.Count + j + 1;
+                                // files the first fade gets FileNr 4, and the FADES block writes
+                                // FileNr + 1 = 5.
+                                markers[j].FileNr = AudioFileList.Count + j + 1;
                             }
                         }
                     }
@@ -620,9 +620,9 @@ namespace BraviBex.Formats
                     tShort = 4099;
                     if (isMac) tShort = (System.Net.IPAddress.HostToNetworkOrder(tShort));
                     swFile.Write(tShort);
-                    // Curve + 1 is the fade's reference, one past the index stored when the folder
+                    // FileNr + 1 is the fade's reference, one past the index stored when the folder
                     // table was built.
-                    tInt32 = iFade.Curve + 1;
+                    tInt32 = iFade.FileNr + 1;
                     if (isMac) tInt32 = (System.Net.IPAddress.HostToNetworkOrder(tInt32));
                     swFile.Write(tInt32);
 

@@ -657,8 +657,8 @@ namespace BraviBex.Formats
 			public byte FadeType;
 			public int StartTime;
 			public int ClipId;
-			public int FadeLength;
-			public int Curve;
+			public int FadeKind;
+			public int FileNr;
 		}
 		private struct AudioFile2
 		{

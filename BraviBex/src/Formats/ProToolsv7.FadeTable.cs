@@ -347,7 +347,7 @@ namespace BraviBex.Formats
 
 		/// <summary>
 		/// Writes a parent record and a child record, then one fade record for each entry in
-		/// fadeFiles. The size fields of both records are patched after the loop. FadeLength
+		/// fadeFiles. The size fields of both records are patched after the loop. FadeKind
 		/// selects one of three layouts; a value of 1 adds a third sub-record.
 		/// </summary>
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -435,9 +435,9 @@ namespace BraviBex.Formats
 					shortValue = (short)2;
 					if (bigEndian) shortValue = IPAddress.HostToNetworkOrder(shortValue);
 					writer.Write(shortValue);
-					// This declared record length depends on the layout. It is 135 when FadeLength
+					// This declared record length depends on the layout. It is 135 when FadeKind
 					// is 1, because that layout writes an extra sub-record, and 94 otherwise.
-					if (context.fadeFile.FadeLength == 1) intValue = 135;
+					if (context.fadeFile.FadeKind == 1) intValue = 135;
 					else intValue = 94;
 					if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
 					writer.Write(intValue);
@@ -453,8 +453,8 @@ namespace BraviBex.Formats
 					writer.Write(intValue);
 					writer.Write(label.ToCharArray());
 					// Here 3 or 2 is written, which matches the number of sub-records this fade
-					// writes: three for FadeLength 1 and two for the others.
-					if (context.fadeFile.FadeLength == 1) intValue = 3;
+					// writes: three for FadeKind 1 and two for the others.
+					if (context.fadeFile.FadeKind == 1) intValue = 3;
 					else intValue = 2;
 					if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
 					writer.Write(intValue);
@@ -481,12 +481,12 @@ namespace BraviBex.Formats
 					shortValue = (short)0;
 					if (bigEndian) shortValue = IPAddress.HostToNetworkOrder(shortValue);
 					writer.Write(shortValue);
-					switch (context.fadeFile.FadeLength)
+					switch (context.fadeFile.FadeKind)
 					{
 						case 1:
 						{
-							// The clip reference depends on the layout. FadeLength 1 uses ClipId -
-							// 2, FadeLength 2 uses ClipId - 1, and FadeLength 3 uses the loop
+							// The clip reference depends on the layout. FadeKind 1 uses ClipId -
+							// 2, FadeKind 2 uses ClipId - 1, and FadeKind 3 uses the loop
 							// index.
 							intValue = context.fadeFile.ClipId - 2;
 							break;
@@ -513,9 +513,9 @@ namespace BraviBex.Formats
 					intValue = 0;
 					if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
 					writer.Write(intValue);
-					// For a FadeLength not handled here, the value written is the 0 set on line
+					// For a FadeKind not handled here, the value written is the 0 set on line
 					// 471.
-					switch (context.fadeFile.FadeLength)
+					switch (context.fadeFile.FadeKind)
 					{
 						case 1:
 						{
@@ -542,7 +542,7 @@ namespace BraviBex.Formats
 								if (otherClip != null) intValue = Convert.ToInt32(otherClip.EditInSamples);
 							}
 							// The flag byte written after each sample position depends on the
-							// layout. It is 3 for FadeLength 1 and 2 and 1 for FadeLength 3 in the
+							// layout. It is 3 for FadeKind 1 and 2 and 1 for FadeKind 3 in the
 							// first sub-record, and the reverse in the second.
 							flag = (byte)3;
 							break;
@@ -581,7 +581,7 @@ namespace BraviBex.Formats
 					writer.Write(flag);
 					flag = (byte)0;
 					writer.Write(flag);
-					switch (context.fadeFile.FadeLength)
+					switch (context.fadeFile.FadeKind)
 					{
 						case 1:
 						{
@@ -627,12 +627,12 @@ namespace BraviBex.Formats
 					shortValue = (short)0;
 					if (bigEndian) shortValue = IPAddress.HostToNetworkOrder(shortValue);
 					writer.Write(shortValue);
-					switch (context.fadeFile.FadeLength)
+					switch (context.fadeFile.FadeKind)
 					{
 						case 1:
 						{
 							// The second sub-record swaps the references used by the first.
-							// FadeLength 1 and 2 use the loop index here, and FadeLength 3 uses
+							// FadeKind 1 and 2 use the loop index here, and FadeKind 3 uses
 							// ClipId - 1.
 							intValue = index;
 							break;
@@ -659,9 +659,9 @@ namespace BraviBex.Formats
 					intValue = (int)0;
 					if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
 					writer.Write(intValue);
-					// For a FadeLength not handled here, the value written is the 0 set on line
+					// For a FadeKind not handled here, the value written is the 0 set on line
 					// 597.
-					switch (context.fadeFile.FadeLength)
+					switch (context.fadeFile.FadeKind)
 					{
 						case 1:
 						{
@@ -715,7 +715,7 @@ namespace BraviBex.Formats
 					writer.Write(flag);
 					flag = (byte)0;
 					writer.Write(flag);
-					switch (context.fadeFile.FadeLength)
+					switch (context.fadeFile.FadeKind)
 					{
 						case 1:
 						{
@@ -738,9 +738,9 @@ namespace BraviBex.Formats
 						}
 					}
 					writer.Write(flag);
-					// Only FadeLength 1 writes this third sub-record, which points at ClipId
+					// Only FadeKind 1 writes this third sub-record, which points at ClipId
 					// itself. This is why its record length and sub-record count are larger.
-					if (context.fadeFile.FadeLength == 1)
+					if (context.fadeFile.FadeKind == 1)
 					{
 						writer.Write(marker);
 						shortValue = (short)1;

@@ -396,7 +396,7 @@ namespace BraviBex.Formats
                             fadeIndex = -1;
                             for(fadeSearch=0;fadeSearch < fadeFiles.Count;fadeSearch++)
                             {
-                                if (fadeFiles[fadeSearch].ClipId == clip.Id && fadeFiles[fadeSearch].FadeLength == 1)
+                                if (fadeFiles[fadeSearch].ClipId == clip.Id && fadeFiles[fadeSearch].FadeKind == 1)
                                 {
                                     fadeIndex = fadeSearch;
                                     break;
@@ -510,7 +510,7 @@ namespace BraviBex.Formats
                             fadeIndex = -1;
                             for (fadeSearch = 0; fadeSearch < fadeFiles.Count; fadeSearch++)
                             {
-                                if (fadeFiles[fadeSearch].ClipId == clip.Id && fadeFiles[fadeSearch].FadeLength == 3)
+                                if (fadeFiles[fadeSearch].ClipId == clip.Id && fadeFiles[fadeSearch].FadeKind == 3)
                                 {
                                     fadeIndex = fadeSearch;
                                     break;
@@ -688,7 +688,7 @@ namespace BraviBex.Formats
                             fadeIndex = -1;
                             for (fadeSearch = 0; fadeSearch < fadeFiles.Count; fadeSearch++)
                             {
-                                if (fadeFiles[fadeSearch].ClipId == clip.Id && fadeFiles[fadeSearch].FadeLength == 2)
+                                if (fadeFiles[fadeSearch].ClipId == clip.Id && fadeFiles[fadeSearch].FadeKind == 2)
                                 {
                                     fadeIndex = fadeSearch;
                                     break;
