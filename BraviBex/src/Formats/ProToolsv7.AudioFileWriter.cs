@@ -82,7 +82,7 @@ namespace BraviBex.Formats
                         fadeIn.StartTime = (int)clip.FadeIn.Samples;
                         fadeIn.FadeKind = 3;
                     }
-                    markers.Add(fadeIn);
+                    renderedFadeFiles.Add(fadeIn);
                 }
 
                 // A fade-out file is made only when the clip does not overlap the next one.
@@ -95,7 +95,7 @@ namespace BraviBex.Formats
                     fadeOut.StartTime = (int)clip.FadeOut.Samples;
                     fadeOut.ClipId = clip.Nr;
                     fadeOut.FadeKind = 2;
-                    markers.Add(fadeOut);
+                    renderedFadeFiles.Add(fadeOut);
                 }
             }
         }
@@ -157,8 +157,8 @@ namespace BraviBex.Formats
                 if (isMac) tShort = (System.Net.IPAddress.HostToNetworkOrder(tShort));
                 swFile.Write(tShort);
                 // The count includes fades, so BuildRenderedFiles must run before this line. It is
-                // what fills markers.
-                objRefCount = this.AudioFileList.Count + this.markers.Count;
+                // what fills renderedFadeFiles.
+                objRefCount = this.AudioFileList.Count + this.renderedFadeFiles.Count;
                 if (isMac) tInt32 = (System.Net.IPAddress.HostToNetworkOrder(objRefCount));
                 else tInt32 = objRefCount;
                 swFile.Write(tInt32);
@@ -328,10 +328,10 @@ namespace BraviBex.Formats
                         // folder.
                         if (i == diList.Count - 1)
                         {
-                            for (int j = 0; j < markers.Count; j++)
+                            for (int j = 0; j < renderedFadeFiles.Count; j++)
                             {
-                                FolderEntry fadeEntry = new FolderEntry() { Title = string.Empty, Folder = markers[j].TargetName };
-                                switch (markers[j].FadeType)
+                                FolderEntry fadeEntry = new FolderEntry() { Title = string.Empty, Folder = renderedFadeFiles[j].TargetName };
+                                switch (renderedFadeFiles[j].FadeType)
                                 {
                                     case 1:
                                     case 2:
@@ -353,7 +353,7 @@ namespace BraviBex.Formats
                                 // Records each fade's table position. For example, with 3 audio
                                 // files the first fade gets FileNr 4, and the FADES block writes
                                 // FileNr + 1 = 5.
-                                markers[j].FileNr = AudioFileList.Count + j + 1;
+                                renderedFadeFiles[j].FileNr = AudioFileList.Count + j + 1;
                             }
                         }
                     }
@@ -606,9 +606,9 @@ namespace BraviBex.Formats
 
                 #region FADES
 
-                for (int i = 0; i < markers.Count; i++)
+                for (int i = 0; i < renderedFadeFiles.Count; i++)
                 {
-                    FadeFile iFade = markers[i];
+                    FadeFile iFade = renderedFadeFiles[i];
 
                     swFile.Write(hexValue);
                     tShort = 6;

@@ -39,7 +39,7 @@ namespace BraviBex.Formats
                 blocks = new List<ChunkEntry>();
                 ExtraChunkHeaders = new List<ChunkEntry>();
                 blockCount = 0;
-                markers = new List<FadeFile>();
+                renderedFadeFiles = new List<FadeFile>();
                 fadeFiles = new List<FadeFile>();
 
                 Fire_WriteLog(this, StringTable.Strings.Lookup(34094) + Folder + aFileName, false);

@@ -19,7 +19,7 @@ namespace BraviBex.Formats
         private List<Track> midiTracks = null;
         private List<ChunkEntry> blocks = null;
         private List<ChunkEntry> ExtraChunkHeaders = null;
-        private List<FadeFile> markers = null;
+        private List<FadeFile> renderedFadeFiles = null;
         private List<FadeFile> fadeFiles = null;
         private Int32 blockCount = 0;
 
@@ -40,7 +40,7 @@ namespace BraviBex.Formats
             auxTracks = new List<Track>();
             videoTracks = new List<Track>();
             midiTracks = new List<Track>();
-            markers = new List<FadeFile>();
+            renderedFadeFiles = new List<FadeFile>();
             fadeFiles = new List<FadeFile>();
             blockCount = 0;
         }
@@ -66,7 +66,7 @@ namespace BraviBex.Formats
             auxTracks = new List<Track>();
             videoTracks = new List<Track>();
             midiTracks = new List<Track>();
-            markers = new List<FadeFile>();
+            renderedFadeFiles = new List<FadeFile>();
             fadeFiles = new List<FadeFile>();
             blockCount = 0;
         }
