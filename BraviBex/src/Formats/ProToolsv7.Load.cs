@@ -311,9 +311,8 @@ namespace BraviBex.Formats
                 // Blocks are read in directory order. The readers fill shared lists (auxTracks,
                 // automationLanes, clipFades, audioFiles, videoTracks and others), and the code
                 // after this loop only uses them once they are all filled.
-                foreach (ChunkEntry wInfo in lFiles)
+                foreach (ChunkEntry wV in lFiles)
                 {
-                    ChunkEntry wV = wInfo;
                     // Progress grows by 5 per directory entry, so a session with many blocks
                     // reports values above 100.
                     p += 5;
@@ -461,10 +460,8 @@ namespace BraviBex.Formats
                     }
                 }
 
-                foreach (Track tempT in altTracks)
+                foreach (Track aTrack in altTracks)
                 {
-                    Track aTrack = tempT;
-
                     // The Nr given in the first pass is replaced here with the next free position
                     // in TrackList. For example, with 5 tracks already added, the first
                     // alternative track becomes number 6.
