@@ -311,7 +311,7 @@ namespace BraviBex.Formats
                 // Blocks are read in directory order. The readers fill shared lists (auxTracks,
                 // automationLanes, clipFades, audioFiles, videoTracks and others), and the code
                 // after this loop only uses them once they are all filled.
-                foreach (ChunkEntry wV in lFiles)
+                foreach (ChunkEntry block in lFiles)
                 {
                     // Progress grows by 5 per directory entry, so a session with many blocks
                     // reports values above 100.
@@ -322,11 +322,11 @@ namespace BraviBex.Formats
                     // branch below matches as well.
                     if (FormatID == "Pro Tools 7.X")
                     {
-                        if (wV.EventCode == 4114 || wV.Name.Equals("Audio Files"))
+                        if (block.EventCode == 4114 || block.Name.Equals("Audio Files"))
                         {
                             if (!bNamedFilesRead)
                             {
-                                ReadRegions3(bin, wV.Position, lIsBigEndian);
+                                ReadRegions3(bin, block.Position, lIsBigEndian);
                                 Fire_ProjectProgress(this, p);
                                 bNamedFilesRead = true;
                             }
@@ -335,78 +335,78 @@ namespace BraviBex.Formats
 
                     // Each code is sent to one reader, and codes not listed here are ignored.
                     // Every reader gets the absolute block position and does its own seeking.
-                    if (wV.EventCode == 3)
+                    if (block.EventCode == 3)
                     {
-                        ReadFormatId(bin, wV.Position, lIsBigEndian);
+                        ReadFormatId(bin, block.Position, lIsBigEndian);
                     }
-                    else if (wV.Name.Equals("Mtrx"))
+                    else if (block.Name.Equals("Mtrx"))
                     {
                         // Blocks with this name are skipped whatever their code is.
                         continue;
                     }
-                    else if (wV.EventCode == 8269)
+                    else if (block.EventCode == 8269)
                     {
-                        ReadFrameRate(bin, wV.Position, lIsBigEndian);
+                        ReadFrameRate(bin, block.Position, lIsBigEndian);
                         Fire_ProjectProgress(this, p);
                     }
-                    else if (wV.EventCode == 4136)
+                    else if (block.EventCode == 4136)
                     {
-                        ReadAudioInfo(bin, wV.Position, lIsBigEndian);
+                        ReadAudioInfo(bin, block.Position, lIsBigEndian);
                         Fire_ProjectProgress(this, p);
                     }
-                    else if (wV.EventCode == 4100)
+                    else if (block.EventCode == 4100)
                     {
-                        ReadAudioFiles(bin, wV.Position, lIsBigEndian);
+                        ReadAudioFiles(bin, block.Position, lIsBigEndian);
                         Fire_ProjectProgress(this, p);
                     }
-                    else if (wV.EventCode == 4107)
+                    else if (block.EventCode == 4107)
                     {
-                        ReadTracks(bin, wV.Position, lIsBigEndian);
+                        ReadTracks(bin, block.Position, lIsBigEndian);
                         Fire_ProjectProgress(this, p);
                     }
-                    else if (wV.EventCode == 4109)
+                    else if (block.EventCode == 4109)
                     {
-                        ReadRegions2(bin, wV.Position, lIsBigEndian);
+                        ReadRegions2(bin, block.Position, lIsBigEndian);
                         Fire_ProjectProgress(this, p);
                     }
 
-                    else if (wV.EventCode == 4180)
+                    else if (block.EventCode == 4180)
                     {
                         // This reader runs at most once per load, whichever of its two routes
                         // reaches it first.
                         if (!bNamedFilesRead)
                         {
-                            ReadRegions3(bin, wV.Position, lIsBigEndian);
+                            ReadRegions3(bin, block.Position, lIsBigEndian);
                             Fire_ProjectProgress(this, p);
                             bNamedFilesRead = true;
                         }
                     }
-                    else if (wV.EventCode == 8201)
+                    else if (block.EventCode == 8201)
                     {
-                        ReadTracks3(bin, wV.Position, lIsBigEndian);
+                        ReadTracks3(bin, block.Position, lIsBigEndian);
                         Fire_ProjectProgress(this, p);
                     }
       
-                    else if (wV.EventCode == 8240)
+                    else if (block.EventCode == 8240)
                     {
-                        ReadMarkers(bin, wV.Position, lIsBigEndian);
+                        ReadMarkers(bin, block.Position, lIsBigEndian);
                         Fire_ProjectProgress(this, p);
                     }
-                    else if (wV.EventCode == 8242)
+                    else if (block.EventCode == 8242)
                     {
-                        SkipUnusedBlock(bin, wV.Position, lIsBigEndian);
+                        SkipUnusedBlock(bin, block.Position, lIsBigEndian);
                     }
-                    else if (wV.EventCode == 4102)
+                    else if (block.EventCode == 4102)
                     {
-                        ReadRegions(bin, wV.Position, lIsBigEndian);
+                        ReadRegions(bin, block.Position, lIsBigEndian);
                     }
-                    else if (wV.EventCode == 4108)
+                    else if (block.EventCode == 4108)
                     {
-                        ReadEnvelopes(bin, wV.Position, lIsBigEndian);
+                        ReadEnvelopes(bin, block.Position, lIsBigEndian);
                     }
-                    else if (wV.EventCode == 4181)
+                    else if (block.EventCode == 4181)
                     {
-                        ReadTracks2(bin, wV.Position, lIsBigEndian);
+                        ReadTracks2(bin, block.Position, lIsBigEndian);
                     }
                 }
 
