@@ -426,7 +426,7 @@ namespace BraviBex.Formats
                     FolderEntry tso = tsoList[i];
                     // Flags: 0 is a root folder, 1 a nested folder and 2 a file. Only the value is
                     // a single byte.
-                    tByte = (byte)tso.Flags;
+                    tByte = tso.Flags;
                     swFile.Write(tByte);
 
                     tInt32 = tso.ParentIndex;

@@ -249,7 +249,7 @@ namespace BraviBex.Formats
 				writer.Write(shortValue);
 				// This fixed size covers the nested record that follows. In the clip table the
 				// same kind of value is a placeholder that gets patched afterwards.
-				intValue = (int)15;
+				intValue = 15;
 				if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
 				writer.Write(intValue);
 				shortValue = chunk.EventCode;
@@ -270,13 +270,13 @@ namespace BraviBex.Formats
 				shortValue = (short)1;
 				if (bigEndian) shortValue = IPAddress.HostToNetworkOrder(shortValue);
 				writer.Write(shortValue);
-				intValue = (int)6;
+				intValue = 6;
 				if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
 				writer.Write(intValue);
 				shortValue = childChunk.EventCode;
 				if (bigEndian) shortValue = IPAddress.HostToNetworkOrder(shortValue);
 				writer.Write(shortValue);
-				intValue = (int)0;
+				intValue = 0;
 				if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
 				writer.Write(intValue);
 			}
@@ -309,7 +309,7 @@ namespace BraviBex.Formats
 				shortValue = (short)1;
 				if (bigEndian) shortValue = IPAddress.HostToNetworkOrder(shortValue);
 				writer.Write(shortValue);
-				intValue = (int)15;
+				intValue = 15;
 				if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
 				writer.Write(intValue);
 				shortValue = chunk.EventCode;
@@ -328,13 +328,13 @@ namespace BraviBex.Formats
 				shortValue = (short)1;
 				if (bigEndian) shortValue = IPAddress.HostToNetworkOrder(shortValue);
 				writer.Write(shortValue);
-				intValue = (int)6;
+				intValue = 6;
 				if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
 				writer.Write(intValue);
 				shortValue = childChunk.EventCode;
 				if (bigEndian) shortValue = IPAddress.HostToNetworkOrder(shortValue);
 				writer.Write(shortValue);
-				intValue = (int)0;
+				intValue = 0;
 				if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
 				writer.Write(intValue);
 			}
@@ -384,7 +384,7 @@ namespace BraviBex.Formats
 				// the real length is known.
 				sizePosition = writer.BaseStream.Position;
 				// This value is a placeholder. Lines 741 to 744 replace it.
-				intValue = (int)15;
+				intValue = 15;
 				if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
 				writer.Write(intValue);
 				shortValue = chunk.EventCode;
@@ -406,7 +406,7 @@ namespace BraviBex.Formats
 				// This saves the offset of the child's size field. The field is patched at the end
 				// in the same way as the parent's.
 				childSizePosition = writer.BaseStream.Position;
-				intValue = (int)6;
+				intValue = 6;
 				if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
 				writer.Write(intValue);
 				shortValue = (short)4180;
@@ -656,7 +656,7 @@ namespace BraviBex.Formats
 					writer.Write(intValue);
 					flag = (byte)0;
 					writer.Write(flag);
-					intValue = (int)0;
+					intValue = 0;
 					if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
 					writer.Write(intValue);
 					// For a FadeKind not handled here, the value written is the 0 set on line

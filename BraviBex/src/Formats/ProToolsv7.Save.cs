@@ -423,7 +423,7 @@ namespace BraviBex.Formats
                 // lStart marks the length field itself. The value written next is only a
                 // placeholder until the patch at the end of this method.
                 lStart = binWriter.BaseStream.Position;
-                i = unchecked((int)0xE7);
+                i = 0xE7;
                 if (reversedBytes) i = IPAddress.HostToNetworkOrder(i);
                 binWriter.Write(i);
 
@@ -664,7 +664,7 @@ namespace BraviBex.Formats
                 // or a null first entry all give 3.
                 if ((AudioFileList != null) && (AudioFileList.Count > 0))
                 {
-                    AudioFile aFile = (AudioFile)AudioFileList[0];
+                    AudioFile aFile = AudioFileList[0];
 
                     if (aFile != null)
                     {

@@ -437,7 +437,7 @@ namespace BraviBex.Formats
                 panPoint = new PanPoint();
                 panPoint.MixPositionInSamples = pointPosition;
                 panPoint.MixPositionInMsec = panPoint.MixPositionInSamples / this.SampleRate * 1000.0;
-                panPoint.Value = (double) this.ToGainRatio(pointValue);
+                panPoint.Value = this.ToGainRatio(pointValue);
                 track.PanPointList.Add(panPoint);
               }
             }
@@ -470,7 +470,7 @@ namespace BraviBex.Formats
               ++audioIndex;
               rightTrack.TmpNr = audioIndex;
               rightTrack.Name = baseName + " - Right";
-              reader.BaseStream.Position = trackSize + (long) blockStart;
+              reader.BaseStream.Position = trackSize + blockStart;
               this.auxTracks.Add(rightTrack);
             }
             else
@@ -902,7 +902,7 @@ namespace BraviBex.Formats
           }
           if (remaining > 0)
           {
-            track.TimeBase = (byte) reader.ReadByte();
+            track.TimeBase = reader.ReadByte();
             if (track.TimeBase == 2)
               this.TimeBase = 2;
             --remaining;
