@@ -610,7 +610,7 @@ namespace BraviBex.Formats
 			{
 				// A TimeBase of 2 marks a sample-based track; one such track is enough to report
 				// the signature.
-				if (track.TimeBase == 2)
+				if (track.TimeBase == (int)TimeBaseType.Samples)
 				{
 					hasSampleTrack = true;
 					break;

@@ -903,8 +903,8 @@ namespace BraviBex.Formats
           if (remaining > 0)
           {
             track.TimeBase = reader.ReadByte();
-            if (track.TimeBase == 2)
-              this.TimeBase = 2;
+            if (track.TimeBase == (int)TimeBaseType.Samples)
+              this.TimeBase = (byte)TimeBaseType.Samples;
             --remaining;
           }
           else
