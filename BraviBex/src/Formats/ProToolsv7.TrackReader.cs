@@ -211,7 +211,7 @@ namespace BraviBex.Formats
             tag = reader.ReadByte();
             reader.ReadInt16();
             track.TmpNr = audioIndex + 1;
-            track.TrackType = 0;
+            track.TrackType = (byte)TrackType.Audio;
             track.Mute = false;
             trackSize = reader.ReadInt32();
             if (bigEndian)
