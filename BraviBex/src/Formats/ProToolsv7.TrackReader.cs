@@ -89,8 +89,8 @@ namespace BraviBex.Formats
           }
           if (addMarkers)
           {
-            marker.TypeRead = 0;
-            marker.TypeWrite = 0;
+            marker.TypeRead = Marker.EnumMarkerRead.MARKER;
+            marker.TypeWrite = Marker.EnumMarkerWrite.MARKER;
             marker.MarkerData = true;
             marker.PQData = false;
             marker.Locked = false;
@@ -99,12 +99,12 @@ namespace BraviBex.Formats
             marker.ISRC = string.Empty;
             if (!(marker.TimeRead == marker.TimeWrite))
             {
-              marker.TypeRead = (byte) 7;
-              marker.TypeWrite = (byte) 0;
+              marker.TypeRead = Marker.EnumMarkerRead.CLIP_START_MARK;
+              marker.TypeWrite = Marker.EnumMarkerWrite.MARKER;
               this.AddMarker(marker);
               Marker endMarker = new Marker();
-              endMarker.TypeRead = (byte) 8;
-              endMarker.TypeWrite = (byte) 0;
+              endMarker.TypeRead = Marker.EnumMarkerRead.CLIP_END_MARK;
+              endMarker.TypeWrite = Marker.EnumMarkerWrite.MARKER;
               endMarker.TimeRead = marker.TimeWrite;
               endMarker.TimeWrite = endMarker.TimeRead;
               endMarker.Name = marker.Name;
