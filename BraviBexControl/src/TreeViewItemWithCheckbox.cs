@@ -11,7 +11,7 @@ namespace BraviBexControl
     public class TreeViewItemWithCheckbox : TreeViewItem
     {
         private CheckBox check;
-        private TextBlock textBox;
+        private TextBlock textBlock;
         private StackPanel panel;
         private BraviBex.Model.Track containedTrack;
         private bool isMuted = false;
@@ -26,8 +26,8 @@ namespace BraviBexControl
     
         public string HeaderText
         {
-            get { return (string)textBox.Text; }
-            set { textBox.Text = value; }
+            get { return (string)textBlock.Text; }
+            set { textBlock.Text = value; }
         }
 
         public bool IsChecked
@@ -60,7 +60,7 @@ namespace BraviBexControl
                 {
                     // Muting only greys the text; setting it back to false leaves the grey
                     // foreground in place.
-                    textBox.Foreground = new SolidColorBrush(Colors.Gray);
+                    textBlock.Foreground = new SolidColorBrush(Colors.Gray);
                 }
             }
         }
@@ -68,7 +68,7 @@ namespace BraviBexControl
         public TreeViewItemWithCheckbox()
         {
             check = new CheckBox();
-            textBox = new TextBlock();
+            textBlock = new TextBlock();
             panel = new StackPanel();
             panel.Orientation = Orientation.Horizontal;
 
@@ -82,7 +82,7 @@ namespace BraviBexControl
 
             // add header 
             //
-            panel.Children.Add(textBox);
+            panel.Children.Add(textBlock);
 
             // assigned panel as a header
             this.Header = panel;
