@@ -237,7 +237,7 @@ namespace BraviBexControl {
                         // An XmlDataProvider with inline XData may not have loaded its document
                         // yet when this is read, in which case null is cached and the fallbacks
                         // return empty strings.
-                        aboutBoxXmlDocument = (XmlDocument)dataProvider.Document;
+                        aboutBoxXmlDocument = dataProvider.Document;
                     }
                 }
                 return aboutBoxXmlDocument;

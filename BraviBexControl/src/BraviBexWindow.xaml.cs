@@ -2140,7 +2140,7 @@ namespace BraviBexControl
                             List<Clip> submittedClipList = new List<Clip>();
                             foreach (Track track in this.oProject.TrackList)
                             {
-                                Track tempTrack = (Track)track;
+                                Track tempTrack = track;
                                 submittedClipList.AddRange(tempTrack.ClipList);
 
                             }
@@ -2152,7 +2152,7 @@ namespace BraviBexControl
                             List<Clip> submittedClipList = new List<Clip>();
                             foreach (Track track in this.oProject.VideoTrackList)
                             {
-                                Track tempTrack = (Track)track;
+                                Track tempTrack = track;
                                 submittedClipList.AddRange(tempTrack.ClipList);
 
                             }

@@ -26,7 +26,7 @@ namespace BraviBexControl
     
         public string HeaderText
         {
-            get { return (string)textBlock.Text; }
+            get { return textBlock.Text; }
             set { textBlock.Text = value; }
         }
 
