@@ -598,14 +598,11 @@ namespace BraviBexControl
                 audioconverter.WriteLog += new WriteLogEventHandler(WriteLog);
                 WriteLog(this, "Converting audio files...", false);
 
-                int ratetoconvert = _audioType;
-                int bittoconvert = _bitRate;
-
                 //First handle dummies
                 _conversion.HandleDummyFiles();
 
                 //Convert
-                var convertedfiles = audioconverter.ConvertAll(_conversion.TargetProject, ratetoconvert, bittoconvert, mediaFolder, worker, e, _conversion.UserSettings);
+                var convertedfiles = audioconverter.ConvertAll(_conversion.TargetProject, _audioType, _bitRate, mediaFolder, worker, e, _conversion.UserSettings);
 
                 if (worker.CancellationPending)
                 {
