@@ -169,7 +169,6 @@ namespace BraviBexControl
             this.btnDone.IsEnabled = false;
             this.btnCancel.IsEnabled = true;
             this.Show();
-            var targetProjectPath = aTargetProjectPath;
             _loadWorker = new BackgroundWorker();
             InitializeLoadBackgroundWorker(_loadWorker);
             StartLoad(aSourceProjectPath, _loadWorker);
@@ -362,7 +361,7 @@ namespace BraviBexControl
             // formats fall back to the fixed defaults in CheckConversionSettings.
             CheckConversionSettings(adjustAudioProperties);
 
-            StartConvert(targetProjectPath);
+            StartConvert(aTargetProjectPath);
 
             // _isFinishedOk reflects every error logged during load, conversion and save, plus a
             // worker error or cancellation.
