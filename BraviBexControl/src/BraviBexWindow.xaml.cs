@@ -681,15 +681,14 @@ namespace BraviBexControl
                 cmbAudioSourceBitRate.Items.Clear();
                 foreach (int bitRateSupported in this.oProject.SupportedBitRates)
                 {
-                    int availableBitRateInt = bitRateSupported;
                     ComboBoxItem bitRateSourceItem = new ComboBoxItem();
                     // A value of 33 is shown with the FortyEightBit label instead of "33 Bit". The
                     // Tag still holds 33.
-                    if (availableBitRateInt == 33)
+                    if (bitRateSupported == 33)
                         bitRateSourceItem.Content = FormatInfo.FortyEightBit;
                     else
-                        bitRateSourceItem.Content = availableBitRateInt + " Bit";
-                    bitRateSourceItem.Tag = availableBitRateInt;
+                        bitRateSourceItem.Content = bitRateSupported + " Bit";
+                    bitRateSourceItem.Tag = bitRateSupported;
                     this.cmbAudioSourceBitRate.Items.Add(bitRateSourceItem);
                 }
 
@@ -709,13 +708,12 @@ namespace BraviBexControl
                 cmbAudioTargetBitRate.Items.Clear();
                 foreach (int availableBitRate in this.newProject.SupportedBitRates)
                 {
-                    int availableBitRateInt = availableBitRate;
                     ComboBoxItem bitRateItem = new ComboBoxItem();
-                    if (availableBitRateInt == 33)
+                    if (availableBitRate == 33)
                         bitRateItem.Content = FormatInfo.FortyEightBit;
                     else
-                        bitRateItem.Content = availableBitRateInt + " Bit";
-                    bitRateItem.Tag = availableBitRateInt;
+                        bitRateItem.Content = availableBitRate + " Bit";
+                    bitRateItem.Tag = availableBitRate;
                     this.cmbAudioTargetBitRate.Items.Add(bitRateItem);
                 }
 
