@@ -26,37 +26,31 @@ namespace BraviBexWrapperSpace {
         }
         
         public string GetKnownExtension(int index) {
-            string ret = null;
             // Indexes outside the list give null instead of throwing.
             if (((index < 0) 
                         || (index >= FormatInfo.GetKnownExtensions().Length))) {
                 return null;
             }
             try {
-                ret = FormatInfo.GetKnownExtensions()[index];
-                return ret;
+                return FormatInfo.GetKnownExtensions()[index];
             }
             catch (Exception ex) {
                 System.Diagnostics.Debug.WriteLine("Exception on GetKnownExtension: " + ex);
-                ret = null;
-                return ret;
+                return null;
             }
         }
         
         public string GetTargetExtension(int index) {
-            string ret = null;
             if (((index < 0) 
                         || (index >= FormatInfo.GetTargetExtensions().Length))) {
                 return null;
             }
             try {
-                ret = FormatInfo.GetTargetExtensions()[index];
-                return ret;
+                return FormatInfo.GetTargetExtensions()[index];
             }
             catch (Exception ex) {
                 System.Diagnostics.Debug.WriteLine("Exception on GetTargetExtension: " + ex);
-                ret = null;
-                return ret;
+                return null;
             }
         }
         
@@ -68,32 +62,26 @@ namespace BraviBexWrapperSpace {
         /// Returns -1 both when the lookup fails and when it throws.
         /// </summary>
         public int GetKnownFileFormatIndex(string aFilePath) {
-            int ret = -1;
             try {
-                ret = FormatInfo.GetFileFormatDescriptionIndex(aFilePath);
-                return ret;
+                return FormatInfo.GetFileFormatDescriptionIndex(aFilePath);
             }
             catch (Exception ex) {
                 System.Diagnostics.Debug.WriteLine("Exception on GetKnownFileFormatIndex" + ex);
-                ret = -1;
-                return ret;
+                return -1;
             }
         }
         
         public string GetKnownFileFormatDescription(int index) {
-            string ret = null;
             if (((index < 0) 
                         || (index >= FormatInfo.GetKnownFileFormatDescriptions().Count))) {
                 return null;
             }
             try {
-                ret = FormatInfo.GetKnownFileFormatDescriptions()[index];
-                return ret;
+                return FormatInfo.GetKnownFileFormatDescriptions()[index];
             }
             catch (Exception ex) {
                 System.Diagnostics.Debug.WriteLine("Exception on GetKnownFileFormatDescription: " + ex);
-                ret = null;
-                return ret;
+                return null;
             }
         }
         
@@ -102,19 +90,16 @@ namespace BraviBexWrapperSpace {
         /// icon to show; only an exception yields null.
         /// </summary>
         public string GetKnownFileFormatIconFile(int index) {
-            string ret = null;
             if (((index < 0) 
                         || (index >= FormatInfo.GetKnowFileFormatIcons().Length))) {
                 return FormatInfo.GetDefaultBraviBexIcon();
             }
             try {
-                ret = FormatInfo.GetKnowFileFormatIcons()[index];
-                return ret;
+                return FormatInfo.GetKnowFileFormatIcons()[index];
             }
             catch (Exception ex) {
                 System.Diagnostics.Debug.WriteLine("Exception on GetKnownFileFormatIconFile: " + ex);
-                ret = null;
-                return ret;
+                return null;
             }
         }
         
@@ -123,19 +108,16 @@ namespace BraviBexWrapperSpace {
         }
         
         public string GetTargetFormatDescription(int index) {
-            string ret = null;
             if (((index < 0) 
                         || (index >= FormatInfo.GetConversionTargetFormats().Length))) {
                 return null;
             }
             try {
-                ret = FormatInfo.GetConversionTargetFormats()[index];
-                return ret;
+                return FormatInfo.GetConversionTargetFormats()[index];
             }
             catch (Exception ex) {
                 System.Diagnostics.Debug.WriteLine("Exception on GetTargetFormatDescription: " + ex);
-                ret = null;
-                return ret;
+                return null;
             }
         }
         
