@@ -821,7 +821,7 @@ namespace BraviBexControl
                 cmbAudioTargetBitRate.IsEnabled = true;
                 // For this target the audio format is fixed to Tag 12, and the user cannot change
                 // it.
-                cmbAudioTargetFormat.SelectedValue = 12;
+                cmbAudioTargetFormat.SelectedValue = (int)FileTypes.TFFV;
                 cmbAudioTargetFormat.IsEnabled = false;
                 if (bittedness >= 2)
                 {

@@ -846,8 +846,8 @@ namespace BraviBexControl
                     // case, even when the requested format was supported.
                     if (testType == typeof(Soundscape))
                     {
-                            _conversion.UserSettings.TargetAudioFormat = 12;
-                            TargetAudioType = 12;
+                            _conversion.UserSettings.TargetAudioFormat = (int)FileTypes.TFFV;
+                            TargetAudioType = (int)FileTypes.TFFV;
                     }
                 }
             }
