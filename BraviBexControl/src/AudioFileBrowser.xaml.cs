@@ -554,9 +554,9 @@ namespace BraviBexControl
         /// <summary>
         /// Rebuilds the audio file list of the target project from the source project.
         /// </summary>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        /// <param name="o"></param>
-        void TestReplacement_Click(object e, RoutedEventArgs o)
+        void TestReplacement_Click(object sender, RoutedEventArgs e)
         {
             // The target list is cleared first so SetTargetProjectAudio fills an empty list rather
             // than adding to the old entries.
