@@ -63,7 +63,7 @@ namespace WaveFileFormats
                     // end minus one, and the increment below puts it exactly at the end.
                     if (shortID == "LIST" || shortID == "PEAK" || shortID == "ID3 ")
                     {
-                        Temp = (int)br.ReadInt32();
+                        Temp = br.ReadInt32();
                         // A negative length would move backwards and could loop forever, so
                         // parsing stops.
                         if (Temp < 0)
@@ -89,7 +89,7 @@ namespace WaveFileFormats
                 byte[] buffer;
                 if (shortID == "PEAK")
                 {
-                    Temp = (Int32)br.ReadInt32();
+                    Temp = br.ReadInt32();
                     // These lengths are big-endian, unlike the little-endian LIST length above, so
                     // they are byte-swapped.
                     Temp = IPAddress.NetworkToHostOrder(Temp);
@@ -112,8 +112,8 @@ namespace WaveFileFormats
                         this.BWFDate = Encoding.UTF8.GetString(buffer);
                         buffer = br.ReadBytes(8);
                         this.BWFTime = Encoding.UTF8.GetString(buffer);
-                        this.BWFTimeRefHig = (Int32)br.ReadInt32();
-                        this.BWFTimeRefLow = (Int32)br.ReadInt32();
+                        this.BWFTimeRefHig = br.ReadInt32();
+                        this.BWFTimeRefLow = br.ReadInt32();
                         this.BWFSMPTE = br.ReadBytes(63);
                         br.ReadBytes(189);
                     }
@@ -123,7 +123,7 @@ namespace WaveFileFormats
                         shortID = Encoding.UTF8.GetString(TempID).ToUpper();
                         if (shortID == "FMTD")
                         {
-                            Temp = (Int32)br.ReadInt32();
+                            Temp = br.ReadInt32();
                             Temp = IPAddress.NetworkToHostOrder(Temp);
                             LIST_Position = br.BaseStream.Position + Temp;
                         }
@@ -135,7 +135,7 @@ namespace WaveFileFormats
                 }
                 if (shortID == "PEAK")
                 {
-                    Temp = (Int32)br.ReadInt32();
+                    Temp = br.ReadInt32();
                     Temp = IPAddress.NetworkToHostOrder(Temp);
                     LIST_Position = br.BaseStream.Position + Temp;
                     buffer = br.ReadBytes(64);
@@ -150,8 +150,8 @@ namespace WaveFileFormats
                     this.BWFDate = Encoding.UTF8.GetString(buffer);
                     buffer = br.ReadBytes(8);
                     this.BWFTime = Encoding.UTF8.GetString(buffer);
-                    this.BWFTimeRefHig = (Int32)br.ReadInt32();
-                    this.BWFTimeRefLow = (Int32)br.ReadInt32();
+                    this.BWFTimeRefHig = br.ReadInt32();
+                    this.BWFTimeRefLow = br.ReadInt32();
                     this.BWFSMPTE = br.ReadBytes(63);
                     br.ReadBytes(189);
                     if (LIST_Position > Position)
@@ -159,10 +159,10 @@ namespace WaveFileFormats
                 }
                 if (shortID == ".SFC")
                 {
-                    Temp = (Int32)br.ReadInt32();
+                    Temp = br.ReadInt32();
                     Temp = IPAddress.NetworkToHostOrder(Temp);
                     LIST_Position = br.BaseStream.Position + Temp;
-                    Temp = (Int32)br.ReadInt32();
+                    Temp = br.ReadInt32();
                     if (LIST_Position > Position)
                         this.GetInfo(br, LIST_Position);
                 }
@@ -170,11 +170,11 @@ namespace WaveFileFormats
                 // exponent byte and a 16-bit mantissa.
                 if (shortID == "DATA")
                 {
-                    this.DataSize = IPAddress.NetworkToHostOrder((Int32)br.ReadInt32());
+                    this.DataSize = IPAddress.NetworkToHostOrder(br.ReadInt32());
                     LIST_Position = br.BaseStream.Position + this.DataSize;
                     tShort = br.ReadInt16();
 
-                    sampleFrameCount = (Int32)br.ReadInt32();
+                    sampleFrameCount = br.ReadInt32();
                     tShort = br.ReadInt16();
 
                     var bits = br.ReadByte();
@@ -225,9 +225,9 @@ namespace WaveFileFormats
                 {
                     LIST_Position = br.BaseStream.Position;
                     t = br.ReadInt32();
-                    this.DataOffset = IPAddress.NetworkToHostOrder((Int32)br.ReadInt32());
+                    this.DataOffset = IPAddress.NetworkToHostOrder(br.ReadInt32());
                     var blockSize = br.ReadInt32();
-                    this.BlockSize = (UInt32)IPAddress.NetworkToHostOrder((Int32)blockSize);
+                    this.BlockSize = (UInt32)IPAddress.NetworkToHostOrder(blockSize);
                     this.DataStart = br.BaseStream.Position;
                     // The stored length counts the 8 bytes of offset and block size read above, so
                     // they are subtracted to leave only the sample data.
@@ -237,11 +237,11 @@ namespace WaveFileFormats
                     // sampleFrameCount is read raw in the data chunk and swapped here. This
                     // assumes the data chunk came first, otherwise it is still 0. Example: 1000
                     // frames × 2 channels = 2000.
-                    this.SampleCount = IPAddress.NetworkToHostOrder((Int32)sampleFrameCount) * this.Channels;
+                    this.SampleCount = IPAddress.NetworkToHostOrder(sampleFrameCount) * this.Channels;
                 }
                 if (shortID == "LGWV")
                 {
-                    Temp = (Int32)br.ReadInt32();
+                    Temp = br.ReadInt32();
                     Temp = IPAddress.NetworkToHostOrder(Temp);
                     LIST_Position = br.BaseStream.Position + Temp;
                     if (LIST_Position > Position)
@@ -249,13 +249,13 @@ namespace WaveFileFormats
                 }
                 if (shortID == "JUNK")
                 {
-                    Temp = (Int32)br.ReadInt32();
+                    Temp = br.ReadInt32();
                     Temp = IPAddress.NetworkToHostOrder(Temp);
                     LIST_Position = br.BaseStream.Position + Temp;
-                    tShort = (Int16)br.ReadInt16();
+                    tShort = br.ReadInt16();
                     // The codec flags are taken from the first big-endian short after the JUNK
                     // length.
-                    this.SetCodecFlags((Int16)IPAddress.NetworkToHostOrder(tShort));
+                    this.SetCodecFlags(IPAddress.NetworkToHostOrder(tShort));
                     if (LIST_Position > Position)
                         this.GetInfo(br, LIST_Position);
                 }
