@@ -193,7 +193,7 @@ namespace BraviBex.Audio_Formats
                     value16 = IPAddress.NetworkToHostOrder(value16);
                     // The channel count is cut to a byte, so values above 255 wrap.
                     Channels = (byte)value16;
-                    _NumSampleFrames = (uint)aReader.ReadUInt32();
+                    _NumSampleFrames = aReader.ReadUInt32();
                     _NumSampleFrames = (uint)IPAddress.NetworkToHostOrder((int)_NumSampleFrames);
                     ushort uvalue16 = aReader.ReadUInt16();
                     uvalue16 = (ushort)IPAddress.NetworkToHostOrder((short)uvalue16);

@@ -1129,7 +1129,7 @@ namespace BraviBex.Audio_Formats
             LibsndfileWrapper.SF_INFO oldLibSNDFileStruct = new LibsndfileWrapper.SF_INFO();
             LibsndfileWrapper.SF_BROADCAST_INFO soundFileInfo = new LibsndfileWrapper.SF_BROADCAST_INFO();
             
-            Int32 soundFileFormatType = (Int32)libSndfile.GetSoundFileType(aSourceAudio.FilePath, ref oldLibSNDFileStruct, ref soundFileInfo);
+            Int32 soundFileFormatType = libSndfile.GetSoundFileType(aSourceAudio.FilePath, ref oldLibSNDFileStruct, ref soundFileInfo);
 
             //calculate the sample length of the file
             Int64 bytesPerSecond = (Int64)((Double)oldLibSNDFileStruct.frames * 2);

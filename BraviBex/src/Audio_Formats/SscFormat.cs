@@ -64,7 +64,7 @@ namespace BraviBex.Audio_Formats
 
             aReader.ReadInt64();
             SSCProcId = aReader.ReadInt32();
-            SampleRate = (uint)aReader.ReadUInt32();
+            SampleRate = aReader.ReadUInt32();
             // The stored rate is mapped to an index from 0 to 5. Any other value leaves
             // FrameRateId at its previous value.
             switch (aReader.ReadInt32())

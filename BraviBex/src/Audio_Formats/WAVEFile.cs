@@ -628,7 +628,7 @@ namespace BraviBex.Audio_Formats
                 Tag = 1;
                 // Example: 2 channels at 24 bits give a 6-byte block, and at 48000 Hz that is
                 // 288000 bytes per second.
-                int DataBlockSize = (int)(Channels * (int)BitRate / 8);
+                int DataBlockSize = Channels * (int)BitRate / 8;
                 int DataSecondSize = (int)(SampleRate * DataBlockSize);
 
                 if ((DataSize % 2) > 0)
@@ -714,7 +714,7 @@ namespace BraviBex.Audio_Formats
                             // Samples go out in batches of at most 524288. Once the count is
                             // clamped to the remainder, it stays clamped for the final pass.
                             if (nSampleLength > Length)
-                                nSampleLength = (int)Length;
+                                nSampleLength = Length;
 
                             for (int i = 0; i < nSampleLength; i++)
                             {
@@ -751,7 +751,7 @@ namespace BraviBex.Audio_Formats
                                 Byte2 = 0
                             };
                             if (nSampleLength > Length)
-                                nSampleLength = (int)Length;
+                                nSampleLength = Length;
 
                             for (int i = 0; i < nSampleLength; i++)
                             {
@@ -790,7 +790,7 @@ namespace BraviBex.Audio_Formats
                                 Byte3 = 0
                             };
                             if (nSampleLength > Length)
-                                nSampleLength = (int)Length;
+                                nSampleLength = Length;
 
                             for (int i = 0; i < nSampleLength; i++)
                             {
@@ -831,7 +831,7 @@ namespace BraviBex.Audio_Formats
                                 Byte4 = 0
                             };
                             if (nSampleLength > Length)
-                                nSampleLength = (int)Length;
+                                nSampleLength = Length;
 
                             for (int i = 0; i < nSampleLength; i++)
                             {
@@ -925,7 +925,7 @@ namespace BraviBex.Audio_Formats
             // / 8 = 6 bytes per block, and 6 x 48000 = 288000 bytes per second.
             ChunkSize = 16;
             BlockAlign = (ushort)(Channels * BitRate / 8);
-            BytesPerSecond = (uint)(SampleRate * BlockAlign);
+            BytesPerSecond = SampleRate * BlockAlign;
 
             // Setting IsBWF here means SetHeader always fills bext fields and CreateDummy then
             // always writes the bext and fact chunks.
