@@ -1080,9 +1080,9 @@ namespace BraviBex.Audio_Formats
             }
 
             LibsndfileWrapper.SF_INFO sfInfo = new LibsndfileWrapper.SF_INFO();
-            LibsndfileWrapper.SF_BROADCAST_INFO soundFileInfo = new LibsndfileWrapper.SF_BROADCAST_INFO();
+            LibsndfileWrapper.SF_BROADCAST_INFO broadcastInfo = new LibsndfileWrapper.SF_BROADCAST_INFO();
 
-            System.Int32 result = libSndfile.GetSoundFileType(inputFile, ref sfInfo,ref soundFileInfo);
+            System.Int32 result = libSndfile.GetSoundFileType(inputFile, ref sfInfo,ref broadcastInfo);
 
             if (sfInfo.format != 0) { 
                 return sfInfo.format;
@@ -1126,13 +1126,13 @@ namespace BraviBex.Audio_Formats
 
             //read all necessary file properties
             if (libSndfile == null) libSndfile = new LibsndfileWrapper();
-            LibsndfileWrapper.SF_INFO oldLibSNDFileStruct = new LibsndfileWrapper.SF_INFO();
-            LibsndfileWrapper.SF_BROADCAST_INFO soundFileInfo = new LibsndfileWrapper.SF_BROADCAST_INFO();
+            LibsndfileWrapper.SF_INFO soundInfo = new LibsndfileWrapper.SF_INFO();
+            LibsndfileWrapper.SF_BROADCAST_INFO broadcastInfo = new LibsndfileWrapper.SF_BROADCAST_INFO();
             
-            Int32 soundFileFormatType = libSndfile.GetSoundFileType(aSourceAudio.FilePath, ref oldLibSNDFileStruct, ref soundFileInfo);
+            Int32 soundFileFormatType = libSndfile.GetSoundFileType(aSourceAudio.FilePath, ref soundInfo, ref broadcastInfo);
 
             //calculate the sample length of the file
-            Int64 bytesPerSecond = (Int64)((Double)oldLibSNDFileStruct.frames * 2);
+            Int64 bytesPerSecond = (Int64)((Double)soundInfo.frames * 2);
             
             //use the libsndfile now and initialize reading and writing
             libSndfile.Initialize(aSourceAudio.FilePath, aTargetAudio.FilePath, (LibsndfileWrapper.soundFormat)convertTo);
@@ -1146,7 +1146,7 @@ namespace BraviBex.Audio_Formats
                 {
                     // A null origination_time means the source had no broadcast chunk. Defaults
                     // are filled in and padded to the fixed field widths 64, 192 and 32.
-                    if (soundFileInfo.origination_time == null)
+                    if (broadcastInfo.origination_time == null)
                     {
                         //if description is not set, change myself
                         if (aSourceAudio.BWFDescriptionPart1 == null || aSourceAudio.BWFDescriptionPart1 == string.Empty) {
@@ -1181,19 +1181,19 @@ namespace BraviBex.Audio_Formats
                         aTargetAudio.BWFTimeRefLow = 0;
 
                         //create broadcast-information, if not set... FALLBACK
-                        soundFileInfo.description = aTargetAudio.BWFDescriptionPart2.PadRight(256, '\0').ToCharArray();
-                        soundFileInfo.originator = aTargetAudio.BWFOriginator.ToCharArray();
-                        soundFileInfo.originator_reference = aTargetAudio.BWFOriginatorReference.ToCharArray();
-                        soundFileInfo.origination_date = aTargetAudio.BWFDate.ToCharArray();
-                        soundFileInfo.origination_time = aTargetAudio.BWFTime.ToCharArray();
+                        broadcastInfo.description = aTargetAudio.BWFDescriptionPart2.PadRight(256, '\0').ToCharArray();
+                        broadcastInfo.originator = aTargetAudio.BWFOriginator.ToCharArray();
+                        broadcastInfo.originator_reference = aTargetAudio.BWFOriginatorReference.ToCharArray();
+                        broadcastInfo.origination_date = aTargetAudio.BWFDate.ToCharArray();
+                        broadcastInfo.origination_time = aTargetAudio.BWFTime.ToCharArray();
                         
                         // Writes the generated broadcast information back into the source file,
                         // not only the target.
-                        libSndfile.SetBroadCastInformation(aSourceAudio.FilePath, soundFileInfo);
+                        libSndfile.SetBroadCastInformation(aSourceAudio.FilePath, broadcastInfo);
                     }
 
                     //copy new information into header ALWAYS
-                    libSndfile.SetBroadCastInformation(aTargetAudio.FilePath, soundFileInfo);
+                    libSndfile.SetBroadCastInformation(aTargetAudio.FilePath, broadcastInfo);
                 }
 
                 //PRE BWF EXISTING END
