@@ -345,7 +345,7 @@ namespace BraviBex.Audio_Formats
 
             // Take-file sources (type 12, SscFormat) take a separate path that reads the raw sample
             // bytes itself, and it returns here. The library branches below never see them.
-            if (aSourceAudio.TypeId == 12) //.tff
+            if (aSourceAudio.TypeId == (int)FormatType.TFF) //.tff
             {
                 this.convertFromBWF(aSourceAudio, ref aTargetAudioFile, aTargetAudioFile.TypeId, overwriteExisting);
                 return;
@@ -355,7 +355,7 @@ namespace BraviBex.Audio_Formats
             //IRCAM (Berkeley) | W64 (Sonic Foundry) | MAT4 (Matlab) | MAT5 (Matlab) | PVF (PormatbleVoice) | XI (FastTracker 2) | HTK (HMM ToolKit)
             //| NWAV (SDSMIDI) | AVR (Audio Visual R.) | MPC2000 | RF64
 
-            if (aTargetAudioFile.TypeId == 12) //.tff
+            if (aTargetAudioFile.TypeId == (int)FormatType.TFF) //.tff
             {
                 if (m_TargetFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
                     aTargetAudioFile.FilePath = m_TargetFolder + aTargetAudioFile.FileBaseName + ".tff";
@@ -370,7 +370,7 @@ namespace BraviBex.Audio_Formats
                                   " already exists. Skipped over...", false);
                 }                    
             }
-            else if (aTargetAudioFile.TypeId == 1 || aTargetAudioFile.TypeId == 2 || aTargetAudioFile.TypeId == 4 || aTargetAudioFile.TypeId == 5)
+            else if (aTargetAudioFile.TypeId == (int)FormatType.WAV || aTargetAudioFile.TypeId == (int)FormatType.BWF || aTargetAudioFile.TypeId == (int)FormatType.AIFF || aTargetAudioFile.TypeId == (int)FormatType.AIFC)
             {                
                            
                 //check sound-format
@@ -407,27 +407,27 @@ namespace BraviBex.Audio_Formats
 
             // Type ids 1 and 2 both produce WAV. 2 differs only in the broadcast information that
             // DoConversionWithLibrary adds.
-            if (aTargetAudioFile.TypeId == 1)
+            if (aTargetAudioFile.TypeId == (int)FormatType.WAV)
             {
                 formatFile = formatFile | soundFormat.WAV ;
                 aTargetAudioFile.FilePath = Path.Combine(m_TargetFolder, aSourceAudio.FileBaseName + ".wav");
             }
-            else if (aTargetAudioFile.TypeId == 2)
+            else if (aTargetAudioFile.TypeId == (int)FormatType.BWF)
             {
                 formatFile = formatFile | soundFormat.WAV;
                 aTargetAudioFile.FilePath = Path.Combine(m_TargetFolder, aSourceAudio.FileBaseName + ".wav");
             }
-            else if (aTargetAudioFile.TypeId == 3)
+            else if (aTargetAudioFile.TypeId == (int)FormatType.RAWL)
             {
                 formatFile = formatFile | soundFormat.RAW;
                 aTargetAudioFile.FilePath = Path.Combine(m_TargetFolder, aSourceAudio.FileBaseName + ".raw");
             }
-            else if (aTargetAudioFile.TypeId == 4)
+            else if (aTargetAudioFile.TypeId == (int)FormatType.AIFF)
             {
                 formatFile = formatFile | soundFormat.AIFF;
                 aTargetAudioFile.FilePath = Path.Combine(m_TargetFolder, aSourceAudio.FileBaseName + ".aif");
             }
-            else if (aTargetAudioFile.TypeId == 5)
+            else if (aTargetAudioFile.TypeId == (int)FormatType.AIFC)
             {
                 // ULAW is a subtype, so it replaces whatever PCM subtype the bit rate already
                 // set.
@@ -1142,7 +1142,7 @@ namespace BraviBex.Audio_Formats
 
                 //if an audiofile already has BWF values, copy them on new file
                 //PRE BWF EXISTING BEGIN
-                if (aTargetAudio.TypeId == 2)
+                if (aTargetAudio.TypeId == (int)FormatType.BWF)
                 {
                     // A null origination_time means the source had no broadcast chunk. Defaults
                     // are filled in and padded to the fixed field widths 64, 192 and 32.
