@@ -152,35 +152,35 @@ namespace BraviBex.Model
 						bool isCompressed = false;
 						ushort bitRate = 0;
 						uint formatTag = 0U;
-						// The top mask picks the container type (65536 is handled as WAV, 131072
-						// as AIFF) and the low 16 bits pick the sample encoding.
-						int majorFormat = 268369920 & sf_INFO.format;
-						int subFormat = 65535 & sf_INFO.format;
+						// The type mask picks the container type (only WAV and AIFF are handled
+						// below) and the subtype mask (the low 16 bits) picks the sample encoding.
+						int majorFormat = (int)LibsndfileWrapper.soundFormat.SF_FORMAT_TYPEMASK & sf_INFO.format;
+						int subFormat = (int)LibsndfileWrapper.soundFormat.SF_FORMAT_SUBMASK & sf_INFO.format;
 						switch (subFormat)
 						{
-						case 5:
+						case (int)LibsndfileWrapper.soundFormat.SF_FORMAT_PCM_U8:
 							bitRate = 8;
 							break;
-						case 1:
+						case (int)LibsndfileWrapper.soundFormat.SF_FORMAT_PCM_S8:
 							bitRate = 8;
 							break;
-						case 2:
+						case (int)LibsndfileWrapper.soundFormat.SF_FORMAT_PCM_16:
 							bitRate = 16;
 							break;
-						case 3:
+						case (int)LibsndfileWrapper.soundFormat.SF_FORMAT_PCM_24:
 							bitRate = 24;
 							break;
-						case 4:
+						case (int)LibsndfileWrapper.soundFormat.SF_FORMAT_PCM_32:
 							bitRate = 32;
 							break;
-						case 6:
+						case (int)LibsndfileWrapper.soundFormat.SF_FORMAT_FLOAT:
 							bitRate = 32;
 							formatTag = 3U;
 							break;
 						// Unlisted encodings leave bitRate at 0, so DataSize stays unset below;
 						// inside an AIFF container they mark the file as compressed.
 						default:
-							if (majorFormat == 131072)
+							if (majorFormat == (int)LibsndfileWrapper.soundFormat.SF_FORMAT_AIFF)
 							{
 								isCompressed = true;
 							}
@@ -188,7 +188,7 @@ namespace BraviBex.Model
 						}
 						switch (majorFormat)
 						{
-						case 65536:
+						case (int)LibsndfileWrapper.soundFormat.SF_FORMAT_WAV:
 						{
 							WAVEFile waveFile = new WAVEFile();
 							waveFile.SampleCount = sf_INFO.frames;
@@ -235,7 +235,7 @@ namespace BraviBex.Model
 							base.StatusId = 1;
 							break;
 						}
-						case 131072:
+						case (int)LibsndfileWrapper.soundFormat.SF_FORMAT_AIFF:
 						{
 							AIFF aiff = new AIFF();
 							aiff.SampleCount = sf_INFO.frames;
@@ -264,19 +264,19 @@ namespace BraviBex.Model
 							}
 							if (isCompressed)
 							{
-								if (subFormat == 16)
+								if (subFormat == (int)LibsndfileWrapper.soundFormat.SF_FORMAT_ULAW)
 								{
 									aiff.CompressionCode = 7;
 								}
-								else if (subFormat == 17)
+								else if (subFormat == (int)LibsndfileWrapper.soundFormat.SF_FORMAT_ALAW)
 								{
 									aiff.CompressionCode = 6;
 								}
-								else if (subFormat == 18)
+								else if (subFormat == (int)LibsndfileWrapper.soundFormat.SF_FORMAT_IMA_ADPCM)
 								{
 									aiff.CompressionCode = 17;
 								}
-								else if (subFormat == 19)
+								else if (subFormat == (int)LibsndfileWrapper.soundFormat.SF_FORMAT_MS_ADPCM)
 								{
 									aiff.CompressionCode = 2;
 								}
