@@ -132,7 +132,7 @@ namespace BraviBex.Model
 							base.SSCFileStamp = sscFormat.SSCFileStamp;
 							if (sscFormat.TakeType == 3)
 							{
-								base.TypeId = 12;
+								base.TypeId = (int)FormatType.TFF;
 								base.FileType = "SSFF";
 								base.MediaType = "Stillstore framestore";
 								base.ByteOrder = 0;
@@ -222,14 +222,14 @@ namespace BraviBex.Model
 								this.BWFDate = new string(sf_BROADCAST_INFO.origination_date);
 								this.BWFDescriptionPart1 = new string(sf_BROADCAST_INFO.description);
 								waveFile.IsBWF = true;
-								waveFile.Tag = 2U;
-								base.TypeId = 2;
+								waveFile.Tag = WAVEFile.FORMAT_BWFTAG;
+								base.TypeId = (int)FormatType.BWF;
 							}
 							else
 							{
 								waveFile.IsBWF = false;
-								base.TypeId = 1;
-								waveFile.Tag = 1U;
+								base.TypeId = (int)FormatType.WAV;
+								waveFile.Tag = WAVEFile.FORMAT_WAVETAG;
 							}
 							this.Format = waveFile;
 							base.StatusId = 1;
@@ -281,13 +281,13 @@ namespace BraviBex.Model
 									aiff.CompressionCode = 2;
 								}
 								this.Format = aiff;
-								base.TypeId = 5;
+								base.TypeId = (int)FormatType.AIFC;
 							}
 							else
 							{
 								aiff.CompressionCode = 1;
 								this.Format = aiff;
-								base.TypeId = 4;
+								base.TypeId = (int)FormatType.AIFF;
 							}
 							base.StatusId = 1;
 							break;
@@ -405,7 +405,7 @@ namespace BraviBex.Model
 			default:
 				return false;
 			}
-			if (base.TypeId == 4 || base.TypeId == 5)
+			if (base.TypeId == (int)FormatType.AIFF || base.TypeId == (int)FormatType.AIFC)
 			{
 				// For types 4 and 5 the size comes from SampleCount times bytes per frame rather
 				// than DataSize, e.g. 48000 mono samples at 24 bits give 144000 bytes.
