@@ -139,7 +139,7 @@ namespace BraviBex.Model
 							}
 							// DataStart is counted from the reader position after GetInfo, so it
 							// depends on how many bytes GetInfo consumed.
-							base.DataStart = (long)sscFormat.DataOffset + binaryReader.BaseStream.Position;
+							base.DataStart = sscFormat.DataOffset + binaryReader.BaseStream.Position;
 							base.DataOffSet = sscFormat.DataOffset;
 							base.DataSize = sscFormat.DataSize;
 							base.SampleCount = sscFormat.SampleCount;
