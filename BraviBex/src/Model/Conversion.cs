@@ -142,8 +142,7 @@ namespace BraviBex.Model
 				//--> check if we have tracks to convert
 				foreach (Track aTrack in InputProject.TrackList)
 				{
-					Track inTrack = aTrack;
-					if (inTrack.Checked)
+					if (aTrack.Checked)
 					{
 						iNrOfTracksToCopy++;
 					}
@@ -168,8 +167,7 @@ namespace BraviBex.Model
 				{
 					foreach (Track aTrack in outPutProject.TrackList)
 					{
-						Track auxTrack = aTrack;
-						auxTrack.ClipList.Clear();
+						aTrack.ClipList.Clear();
 					}
 
 					outPutProject.TrackList.Clear();
