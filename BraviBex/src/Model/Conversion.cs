@@ -2296,7 +2296,7 @@ namespace BraviBex.Model
 							if (outPutProject.BitRate > 0)
 								outFile.BitRate = outPutProject.BitRate;
 							else
-								outFile.BitRate = (int)16;
+								outFile.BitRate = 16;
 						}
 						
 						if (outFile.SampleRate <= 0)
