@@ -1680,68 +1680,68 @@ namespace BraviBex.Model
 
 					switch (auxMarker.TypeRead)
 					{
-						case 0:
-							auxMarker.TypeWrite = 0;
+						case (byte)MarkerType.Generic:
+							auxMarker.TypeWrite = (byte)MarkerType.Generic;
 							if (auxMarker.Name == String.Empty)
 								auxMarker.Name = MarkerTypes.GetMarkerString(MarkerType.Generic);
 							break;
-						case 1:
-							auxMarker.TypeWrite = 1;
+						case (byte)MarkerType.TrackStart:
+							auxMarker.TypeWrite = (byte)MarkerType.TrackStart;
 							if (auxMarker.Name == String.Empty)
 								auxMarker.Name = MarkerTypes.GetMarkerString(MarkerType.TrackStart);
 							break;
-						case 2:
-							auxMarker.TypeWrite = 2;
+						case (byte)MarkerType.SubIndex:
+							auxMarker.TypeWrite = (byte)MarkerType.SubIndex;
 							if (auxMarker.Name == String.Empty)
 								auxMarker.Name = MarkerTypes.GetMarkerString(MarkerType.SubIndex);
 							break;
-						case 3:
-							auxMarker.TypeWrite = 3;
+						case (byte)MarkerType.TrackEnd:
+							auxMarker.TypeWrite = (byte)MarkerType.TrackEnd;
 							if (auxMarker.Name == String.Empty)
 								auxMarker.Name = MarkerTypes.GetMarkerString(MarkerType.TrackEnd);
 							break;
-						case 4:
-							auxMarker.TypeWrite = 4;
+						case (byte)MarkerType.EndOfCD:
+							auxMarker.TypeWrite = (byte)MarkerType.EndOfCD;
 							if (auxMarker.Name == String.Empty)
 								auxMarker.Name = MarkerTypes.GetMarkerString(MarkerType.EndOfCD);
 							break;
-						case 5:
-							auxMarker.TypeWrite = 5;
+						case (byte)MarkerType.SourceIn:
+							auxMarker.TypeWrite = (byte)MarkerType.SourceIn;
 							if (auxMarker.Name == String.Empty)
 								auxMarker.Name = MarkerTypes.GetMarkerString(MarkerType.SourceIn);
 							break;
-						case 6:
-							auxMarker.TypeWrite = 6;
+						case (byte)MarkerType.SourceOut:
+							auxMarker.TypeWrite = (byte)MarkerType.SourceOut;
 							if (auxMarker.Name == String.Empty)
 								auxMarker.Name = MarkerTypes.GetMarkerString(MarkerType.SourceOut);
 							break;
-						case 7:
-							auxMarker.TypeWrite = 7;
+						case (byte)MarkerType.DestinationIn:
+							auxMarker.TypeWrite = (byte)MarkerType.DestinationIn;
 							if (auxMarker.Name == String.Empty)
 								auxMarker.Name = MarkerTypes.GetMarkerString(MarkerType.DestinationIn);
 							break;
-						case 8:
-							auxMarker.TypeWrite = 8;
+						case (byte)MarkerType.DestinationOut:
+							auxMarker.TypeWrite = (byte)MarkerType.DestinationOut;
 							if (auxMarker.Name == String.Empty)
 								auxMarker.Name = MarkerTypes.GetMarkerString(MarkerType.DestinationOut);
 							break;
-						case 9:
-							auxMarker.TypeWrite = 9;
+						case (byte)MarkerType.PlaybackStarter:
+							auxMarker.TypeWrite = (byte)MarkerType.PlaybackStarter;
 							if (auxMarker.Name == String.Empty)
 								auxMarker.Name = MarkerTypes.GetMarkerString(MarkerType.PlaybackStarter);
 							break;
-						case 10:
-							auxMarker.TypeWrite = 10;
+						case (byte)MarkerType.LoopStart:
+							auxMarker.TypeWrite = (byte)MarkerType.LoopStart;
 							if (auxMarker.Name == String.Empty)
 								auxMarker.Name = MarkerTypes.GetMarkerString(MarkerType.LoopStart);
 							break;
-						case 11:
-							auxMarker.TypeWrite = 11;
+						case (byte)MarkerType.LoopEnd:
+							auxMarker.TypeWrite = (byte)MarkerType.LoopEnd;
 							if (auxMarker.Name == String.Empty)
 								auxMarker.Name = MarkerTypes.GetMarkerString(MarkerType.LoopEnd);
 							break;
 						default:
-							auxMarker.TypeWrite = 0;
+							auxMarker.TypeWrite = (byte)MarkerType.Generic;
 							if (auxMarker.Name == String.Empty)
 								auxMarker.Name = "Generic (fixed)";
 							break;
