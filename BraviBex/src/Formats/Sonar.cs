@@ -222,9 +222,9 @@ namespace BraviBex.Formats
 										  if (SampleRate > 0)
 											  lFade1.Millis = (long)AudioCalculations.GetMillisFromSamples(lFade1.Samples, SampleRate);
 
-										  if (lFade.Type == 0)
+										  if (lFade.Type == FADE_IN)
 											  lClip.FadeIn = lFade1;
-										  else if (lFade.Type == 1)
+										  else if (lFade.Type == FADE_OUT)
 											  lClip.FadeOut = lFade1;
 									  }
 								  }
@@ -375,7 +375,7 @@ namespace BraviBex.Formats
 
 								  // PointRef selects where automation comes from: 0 takes clip
 								  // points, 1 takes track points, 2 takes both.
-								  if (PointRef == 0 || PointRef == 2)
+								  if (PointRef == POINTREF_CLIP || PointRef == POINTREF_BOTH)
 								  {
 									  // Fill Automation list for clip automation
 									  if (lClip.VolumePointList.Count > 0 || lClip.PanPointList.Count > 0)
@@ -386,7 +386,7 @@ namespace BraviBex.Formats
 											  AutomationPointStruct lP = new AutomationPointStruct();
 											  lP.ClipNumber = lClip.Nr;
 											  lP.TrackNumber = lTrack.Nr;
-											  lP.Type = 0;
+											  lP.Type = POINT_VOLUME;
 											  lP.Position = lVol.MixPositionInSamples;
 											  // Automation values are truncated to whole numbers
 											  // on the way out.
@@ -399,7 +399,7 @@ namespace BraviBex.Formats
 											  AutomationPointStruct lP = new AutomationPointStruct();
 											  lP.ClipNumber = lClip.Nr;
 											  lP.TrackNumber = lTrack.Nr;
-											  lP.Type = 1;
+											  lP.Type = POINT_PAN;
 											  lP.Position = lVol.MixPositionInSamples;
 											  lP.Value = (long)lVol.Value;
 											  lPoints.Add(lP);
@@ -417,7 +417,7 @@ namespace BraviBex.Formats
 				          // Track automation is gathered only when the track itself was written;
 				          // points from all tracks are collected into one list and sent in a
 				          // single call after the loop.
-				          if (PointRef == 1 || PointRef == 2)
+				          if (PointRef == POINTREF_TRACK || PointRef == POINTREF_BOTH)
 						  {
 							  // Fill Automation list for track automation
 							  if (lTrack.VolumePointList.Count > 0 || lTrack.PanPointList.Count > 0)
@@ -429,7 +429,7 @@ namespace BraviBex.Formats
 									  // Track-level points leave ClipNumber at its default, which
 									  // is what separates them from clip points.
 									  lP.TrackNumber = lTrack.Nr;
-									  lP.Type = 0;
+									  lP.Type = POINT_VOLUME;
 									  lP.Position = lVol.MixPositionInSamples;
 									  lP.Value = (long)lVol.Value;
 									  lPoints.Add(lP);
@@ -439,7 +439,7 @@ namespace BraviBex.Formats
 									  PanPoint lVol = lTrack.PanPointList[j];
 									  AutomationPointStruct lP = new AutomationPointStruct();
 									  lP.TrackNumber = lTrack.Nr;
-									  lP.Type = 1;
+									  lP.Type = POINT_PAN;
 									  lP.Position = lVol.MixPositionInSamples;
 									  lP.Value = (long)lVol.Value;
 									  lPoints.Add(lP);
@@ -616,7 +616,7 @@ namespace BraviBex.Formats
 			Allow32BitFiles = false;
 			// Track-level automation is the default for this format; see the PointRef values used
 			// in Save.
-			PointRef = 1;
+			PointRef = POINTREF_TRACK;
 			FormatID = FormatInfo.FormatIDSonar;
 			Format = FormatInfo.FormatStringSonar;
 		}
