@@ -287,17 +287,17 @@ namespace BraviBex.Formats
 
                                             // Type 0 is a fade in and type 1 is a fade out. Type 2
                                             // is recognised but produces no change on the clip.
-                                            if (f.Type == 0)
+                                            if (f.Type == FADE_IN)
                                             {
                                                 c.FadeIn = internalfade;
 
                                             }
-                                            else if (f.Type == 1)
+                                            else if (f.Type == FADE_OUT)
                                             {
                                                 c.FadeOut = internalfade;
 
                                             }
-                                            else if (f.Type == 2)
+                                            else if (f.Type == FADE_X)
                                             {
                                                 //Fade Both
 
@@ -476,7 +476,7 @@ namespace BraviBex.Formats
                                     // Clip-level points are sent only when PointRef is 0 (mix) or
                                     // 2 (blended). With the value 1 set in
                                     // SetFormatSpecifications, this block is skipped.
-                                    if ((PointRef == 0 || PointRef == 2) && (c.VolumePointList.Count > 0 || c.PanPointList.Count > 0))
+                                    if ((PointRef == POINTREF_CLIP || PointRef == POINTREF_BOTH) && (c.VolumePointList.Count > 0 || c.PanPointList.Count > 0))
                                     {
                                         //Automation Points
                                         //Here we add automation module points to the list of points
@@ -486,7 +486,7 @@ namespace BraviBex.Formats
                                             AutomationPointStruct vps = new AutomationPointStruct();
                                             vps.ClipNumber = c.Nr;
                                             vps.TrackNumber = t.Nr;
-                                            vps.Type = 0; //Vol
+                                            vps.Type = POINT_VOLUME; //Vol
                                             vps.Position = vp.MixPositionInSamples;
                                             // The point value is truncated to a whole number,
                                             // because the struct field is an integer.
@@ -499,7 +499,7 @@ namespace BraviBex.Formats
                                             AutomationPointStruct vps = new AutomationPointStruct();
                                             vps.ClipNumber = c.Nr;
                                             vps.TrackNumber = t.Nr;
-                                            vps.Type = 1; //Pan
+                                            vps.Type = POINT_PAN; //Pan
                                             vps.Position = vp.MixPositionInSamples;
                                             vps.Value = (long)vp.Value;
                                             pl.Add(vps);
@@ -515,7 +515,7 @@ namespace BraviBex.Formats
                             // Track-level points are sent when PointRef is 1 (material) or 2.
                             // These points carry no clip number, so they keep the struct's default
                             // value.
-                            if ((PointRef == 1 || PointRef == 2) && (t.VolumePointList.Count > 0 || t.PanPointList.Count > 0))
+                            if ((PointRef == POINTREF_TRACK || PointRef == POINTREF_BOTH) && (t.VolumePointList.Count > 0 || t.PanPointList.Count > 0))
                             {
                                 //Automation Points
                                 //Here we add automation module points to the list of points
@@ -524,7 +524,7 @@ namespace BraviBex.Formats
                                     VolumePoint vp = t.VolumePointList[k];
                                     AutomationPointStruct vps = new AutomationPointStruct();
                                     vps.TrackNumber = t.Nr;
-                                    vps.Type = 0; //Vol
+                                    vps.Type = POINT_VOLUME; //Vol
                                     vps.Position = vp.MixPositionInSamples;
                                     vps.Value = (long)vp.Value;
                                     pl.Add(vps);
@@ -534,7 +534,7 @@ namespace BraviBex.Formats
                                     PanPoint vp = t.PanPointList[k];
                                     AutomationPointStruct vps = new AutomationPointStruct();
                                     vps.TrackNumber = t.Nr;
-                                    vps.Type = 1; //Pan
+                                    vps.Type = POINT_PAN; //Pan
                                     vps.Position = vp.MixPositionInSamples;
                                     vps.Value = (long)vp.Value;
                                     pl.Add(vps);
@@ -735,7 +735,7 @@ namespace BraviBex.Formats
             //0 = Mix
             //1 = Material
             //2 = Blended (0+1)
-            PointRef = 1;
+            PointRef = POINTREF_TRACK;
             // PointRef decides which automation lists Save exports. Value 1 sends only track-level
             // points.
             FormatID = "NUENDO_1_0";
