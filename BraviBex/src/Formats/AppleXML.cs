@@ -109,9 +109,9 @@ namespace BraviBex.Formats
 			get
 			{
 				List<int> supportedAudioFormats = new List<int>();
-				supportedAudioFormats.Add(4);
-				supportedAudioFormats.Add(1);
-				supportedAudioFormats.Add(2);
+				supportedAudioFormats.Add((int)FileTypes.AIFF);
+				supportedAudioFormats.Add((int)FileTypes.WAVE);
+				supportedAudioFormats.Add((int)FileTypes.BWFWAVE);
 				return supportedAudioFormats;
 			}
 		}

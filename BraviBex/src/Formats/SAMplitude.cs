@@ -80,9 +80,9 @@ namespace BraviBex.Formats
             get
             {
                 List<int> ll = new List<int>();
-                ll.Add(4);  // 32Bit Float
-                ll.Add(1);  // 16Bit Integer
-                ll.Add(2);  // 24Bit Integer
+                ll.Add((int)FileTypes.AIFF);
+                ll.Add((int)FileTypes.WAVE);
+                ll.Add((int)FileTypes.BWFWAVE);
                 return ll;
             }
         }

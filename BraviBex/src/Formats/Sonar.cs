@@ -15,9 +15,9 @@ namespace BraviBex.Formats
 			{
 				// Audio file type codes accepted by this format, in the base class numbering.
 				List<int> lOut = new List<int>();
-				lOut.Add(4);
-				lOut.Add(1);
-				lOut.Add(2);
+				lOut.Add((int)FileTypes.AIFF);
+				lOut.Add((int)FileTypes.WAVE);
+				lOut.Add((int)FileTypes.BWFWAVE);
 
 				return lOut;
 			}

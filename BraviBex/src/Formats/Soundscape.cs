@@ -71,7 +71,7 @@ namespace BraviBex.Formats {
             get {
                 List<int> AudioFormats = new List<int>();
                 // The only audio format id this handler offers to the shared model.
-                AudioFormats.Add(12);
+                AudioFormats.Add((int)FileTypes.TFFV);
                 return AudioFormats;
             }
         }

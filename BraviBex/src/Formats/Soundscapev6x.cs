@@ -43,7 +43,7 @@ namespace BraviBex.Formats
 		{
 			// Audio type ids accepted for source files. Type 12 is the one Load reads extra take
 			// information from.
-			get { return new List<int> { 12, 1, 2 }; }
+			get { return new List<int> { (int)FileTypes.TFFV, (int)FileTypes.WAVE, (int)FileTypes.BWFWAVE }; }
 		}
 		
 		public byte UnitSize

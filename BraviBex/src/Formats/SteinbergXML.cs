@@ -26,9 +26,9 @@ namespace BraviBex.Formats
             {
                 List<int> sampleRates = new List<int>();
 
-                sampleRates.Add(4);
-                sampleRates.Add(1);
-                sampleRates.Add(2);
+                sampleRates.Add((int)FileTypes.AIFF);
+                sampleRates.Add((int)FileTypes.WAVE);
+                sampleRates.Add((int)FileTypes.BWFWAVE);
                 return sampleRates;
             }
         }
