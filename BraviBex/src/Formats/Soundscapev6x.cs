@@ -83,7 +83,7 @@ namespace BraviBex.Formats
 		{
 			this.effectFiles = null;
 			this.stringPool = string.Empty;
-			this.layouting = 0;
+			this.layouting = LayoutAudio;
 			this.ignoreUnassignedParts = false;
 			this.ignoreMutedParts = false;
 			this.nrUnassignedParts = 0;
@@ -105,7 +105,7 @@ namespace BraviBex.Formats
 			this.Bit32 = aBit32;
 			this.effectFiles = null;
 			this.stringPool = string.Empty;
-			this.layouting = 0;
+			this.layouting = LayoutAudio;
 			this.ignoreUnassignedParts = false;
 			this.ignoreMutedParts = false;
 			this.nrUnassignedParts = 0;
@@ -263,11 +263,11 @@ namespace BraviBex.Formats
 					this.trackSlotCount = 1024;
 					this.muteTrackOffset = 512;
 				}
-				if (this.Layouting == 0)
+				if (this.Layouting == LayoutAudio)
 				{
 					this.Fire_WriteLog(this, "Translating Music tracks as part of Audio tracks:" , false);
 				}
-				else if (this.Layouting == 1)
+				else if (this.Layouting == LayoutVocal)
 				{
 					this.Fire_WriteLog(this, "Translating Music tracks as part of Vocal tracks:", false);
 				}
@@ -651,11 +651,11 @@ namespace BraviBex.Formats
 									// Layouting 0 keeps the track stored in the part. Layouts 1
 									// and 2 place the part on the slot whose chain is being walked
 									// (1-based).
-									if (this.Layouting == 0)
+									if (this.Layouting == LayoutAudio)
 										num14 = cursor.part.TrackNumber - this.muteTrackOffset;
-									else if (this.Layouting == 1)
+									else if (this.Layouting == LayoutVocal)
 										num14 = trackNr + 1;
-									else if (this.Layouting == 2)
+									else if (this.Layouting == LayoutSeparate)
 										num14 = trackNr + 1;
 								}
 								else if (cursor.part.TrackNumber == 0)
@@ -674,7 +674,7 @@ namespace BraviBex.Formats
 									// Under the audio layout, a part with no track assignment has
 									// nowhere to go. It is skipped but is still counted as
 									// unassigned.
-									if (this.Layouting == 0)
+									if (this.Layouting == LayoutAudio)
 									{
 										if (cursor.part.NextIndex >= 0)
 										{
@@ -684,9 +684,9 @@ namespace BraviBex.Formats
 										else
 											break;
 									}
-									else if (this.Layouting == 1)
+									else if (this.Layouting == LayoutVocal)
 										num14 = trackNr + 1;
-									else if (this.Layouting == 2)
+									else if (this.Layouting == LayoutSeparate)
 										num14 = trackNr + 1;
 
 								}
@@ -702,11 +702,11 @@ namespace BraviBex.Formats
 										else
 											break;
 									}
-									if (this.Layouting == 0)
+									if (this.Layouting == LayoutAudio)
 										num14 = cursor.part.TrackNumber;
-									else if (this.Layouting == 1)
+									else if (this.Layouting == LayoutVocal)
 										num14 = trackNr + 1;
-									else if (this.Layouting == 2)
+									else if (this.Layouting == LayoutSeparate)
 										num14 = trackNr + 1;
 								}
 								Track aTrack = this.FindTrackByNr(num14);
@@ -893,17 +893,17 @@ namespace BraviBex.Formats
 										else
 											break;
 									}
-									if (this.Layouting == 0)
+									if (this.Layouting == LayoutAudio)
 									{
 										item.TrackNr = cursor.part.TrackNumber - this.muteTrackOffset;
 										item.Mute = true;
 									}
-									else if (this.Layouting == 1)
+									else if (this.Layouting == LayoutVocal)
 									{
 										item.TrackNr = trackNr + 1;
 										item.Mute = true;
 									}
-									else if (this.Layouting == 2)
+									else if (this.Layouting == LayoutSeparate)
 									{
 										item.TrackNr = trackNr + 1;
 										item.Mute = true;
@@ -921,7 +921,7 @@ namespace BraviBex.Formats
 										else
 											break;
 									}
-									if (this.Layouting == 0)
+									if (this.Layouting == LayoutAudio)
 									{
 										if (cursor.part.NextIndex >= 0)
 										{
@@ -931,12 +931,12 @@ namespace BraviBex.Formats
 										else
 											break;
 									}
-									else if (this.Layouting == 1)
+									else if (this.Layouting == LayoutVocal)
 									{
 										item.TrackNr = trackNr + 1;
 										item.Mute = true;
 									}
-									else if (this.Layouting == 2)
+									else if (this.Layouting == LayoutSeparate)
 									{
 										item.TrackNr = trackNr + 1;
 										item.Mute = false;
@@ -956,15 +956,15 @@ namespace BraviBex.Formats
 											break;
 									}
 									item.Mute = false;
-									if (this.Layouting == 0)
+									if (this.Layouting == LayoutAudio)
 									{
 										item.TrackNr = cursor.part.TrackNumber;
 									}
-									else if (this.Layouting == 1)
+									else if (this.Layouting == LayoutVocal)
 									{
 										item.TrackNr = trackNr + 1;
 									}
-									else if (this.Layouting == 2)
+									else if (this.Layouting == LayoutSeparate)
 									{
 										item.TrackNr = trackNr + 1;
 									}
