@@ -124,8 +124,8 @@ namespace BraviBex.Formats
 			this.MaxClipNameLength = 63;
 			this.MaxFileNameLength = 63;
 			this.MaxSourceFileLength = 439;
-			this.SplitLeftFormat = FileTypesHelper.WavFile;
-			this.SplitRightFormat = FileTypesHelper.AiffFile;
+			this.SplitLeftFormat = FileTypesHelper.SplitLeftSuffix;
+			this.SplitRightFormat = FileTypesHelper.SplitRightSuffix;
 			this.Allow32BitFiles = false;
             // The track limit follows trackSlotCount, and Load changes it for version-6 files.
             this.MaxNrOfTracks = this.trackSlotCount;

@@ -8,8 +8,8 @@ namespace BraviBex.Interface
     /// </summary>
     public static class FileTypesHelper
     {
-        public const string WavFile = " L.wav";
-        public const string AiffFile = " R.wav";
+        public const string SplitLeftSuffix = " L.wav";
+        public const string SplitRightSuffix = " R.wav";
         public const string VASOFormatInfoV3 = "Soundscape v3";
         public const string VASOFormatInfoV6 = "Soundscape v6.6";
         public const string VasoFormatIdV3 = ProFormatIds.Soundscape;
