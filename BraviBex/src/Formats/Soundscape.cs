@@ -1343,20 +1343,20 @@ namespace BraviBex.Formats {
         }
         
         /// <summary>
-        /// Reads one automation file and adds volume and pan points for track ClipNr, but only if
-        /// the file's stamp equals tmpOrig. Positions are moved from source time to timeline time.
+        /// Reads one automation file and adds volume and pan points for track aTrackNr, but only if
+        /// the file's stamp equals aFileStamp. Positions are moved from source time to timeline time.
         /// Errors are logged and the points added so far are kept.
         /// </summary>
-        private void LoadAutomationFile(string aFileName, SSCStamp tmpOrig, int ClipNr, long EditIn, long SourceIn, bool addTwo) {
+        private void LoadAutomationFile(string aFileName, SSCStamp aFileStamp, int aTrackNr, long EditIn, long SourceIn, bool addTwo) {
             string sscid = string.Empty;
-            int imp1stl = 0;
+            int value = 0;
             double dblRate = 0;
-            int i4 = 0;
-            int i2 = 0;
+            int pointCount = 0;
+            int curveCount = 0;
             int partKind = 0;
 
-            int eqNr = -1;
-            int lpNr = -1;
+            int volumeCurve = -1;
+            int panCurve = -1;
             try {
                 char[] tmpe;
                 System.IO.FileInfo fileInfo = new System.IO.FileInfo(aFileName);
@@ -1377,14 +1377,14 @@ namespace BraviBex.Formats {
                     stamp.tick  = reader.ReadByte();
                     stamp.xtra  = reader.ReadByte();
 
-                    int iOrigDay = tmpOrig.day;
-                    int iOrigMonth = tmpOrig.month;
-                    int iOrigYear = tmpOrig.year;
-                    int iOrigHour = tmpOrig.hour;
-                    int iOrigMin = tmpOrig.min;
-                    int iOrigSec = tmpOrig.sec;
-                    int iOrigTick = tmpOrig.tick;
-                    int iOrigXtra = tmpOrig.xtra;
+                    int iOrigDay = aFileStamp.day;
+                    int iOrigMonth = aFileStamp.month;
+                    int iOrigYear = aFileStamp.year;
+                    int iOrigHour = aFileStamp.hour;
+                    int iOrigMin = aFileStamp.min;
+                    int iOrigSec = aFileStamp.sec;
+                    int iOrigTick = aFileStamp.tick;
+                    int iOrigXtra = aFileStamp.xtra;
 
                     int iStmpDay = stamp.day;
                     int iStmpMonth = stamp.month;
@@ -1398,7 +1398,7 @@ namespace BraviBex.Formats {
                     if (iStmpDay == iOrigDay && iStmpMonth == iOrigMonth && iStmpYear == iOrigYear && iStmpHour == iOrigHour && 
                         iStmpMin == iOrigMin && iStmpSec == iOrigSec && iStmpTick == iOrigTick && iStmpXtra == iOrigXtra) {
                         // Skips the name, the comment, two doubles, two 8-byte blocks and more
-                        // header fields. Only the curve count (i2) and point count (i4) are used.
+                        // header fields. Only the curve count and the point count are used.
                         reader.BaseStream.Position = 8;
 
                         tmpe = Encoding.UTF8.GetChars(reader.ReadBytes(64));
@@ -1409,77 +1409,77 @@ namespace BraviBex.Formats {
 
                         reader.ReadBytes(8);
                         reader.ReadBytes(8);
-                        imp1stl = reader.ReadInt32();
-                        imp1stl = reader.ReadInt32();
-                        imp1stl = reader.ReadInt32();
+                        value = reader.ReadInt32();
+                        value = reader.ReadInt32();
+                        value = reader.ReadInt32();
                         reader.ReadBytes(6);
 
-                        imp1stl = reader.ReadInt32();
-                        imp1stl = reader.ReadInt32();
-                        imp1stl = reader.ReadInt32();
-                        i2 = reader.ReadInt32();                     //  aantal entries
-                        i4 = reader.ReadInt32();                     //  aantal punten
+                        value = reader.ReadInt32();
+                        value = reader.ReadInt32();
+                        value = reader.ReadInt32();
+                        curveCount = reader.ReadInt32();                     //  aantal entries
+                        pointCount = reader.ReadInt32();                     //  aantal punten
                         reader.ReadBytes(248);
                         reader.ReadInt32();
 
-                        int impr;
-                        int ispart;
+                        int index;
+                        int typeCode;
                         // Each curve record is read whole, whether it is used or not. Its type
                         // code is grouped by hundreds (900-999 gives 9 and so on), and its second
                         // name says whether it carries START or STOP. Those give the curve indices
                         // used for volume and pan.
-                        for(impr=0;impr<i2;impr++)
+                        for(index=0;index<curveCount;index++)
                         {                            
                             reader.ReadInt32();
                             reader.ReadInt32();
                             reader.ReadInt32();
-                            ispart = reader.ReadInt32();
+                            typeCode = reader.ReadInt32();
                             
                             // The type codes are grouped by hundreds. For example, 901, the code
                             // WriteAutomationFile writes for every curve, gives 9.
-                            if( ispart >= 900){
+                            if( typeCode >= 900){
                                 partKind = 9;
                             }
-                            else if(ispart >= 800){
+                            else if(typeCode >= 800){
                                 partKind = 8;
                             }
-                            else if(ispart >= 700){
+                            else if(typeCode >= 700){
                                 partKind = 7;
                             }
-                            else if(ispart >= 600){
+                            else if(typeCode >= 600){
                                 partKind = 6;
                             }
-                            else if(ispart >= 500){
+                            else if(typeCode >= 500){
                                 partKind = 5;
                             }
-                            else if(ispart >= 400){
+                            else if(typeCode >= 400){
                                 partKind = 4;
                             }
-                            else if(ispart >= 300){
+                            else if(typeCode >= 300){
                                 partKind = 3;
                             }
-                            else if(ispart >= 200){
+                            else if(typeCode >= 200){
                                 partKind = 2;
                             }
-                            else if(ispart >= 100){
+                            else if(typeCode >= 100){
                                 partKind = 1;
                             }
-                            imp1stl = reader.ReadInt32();
+                            value = reader.ReadInt32();
                             tmpe = Encoding.UTF8.GetChars(reader.ReadBytes(64));
-                            imp1stl = reader.ReadInt32();
-                            imp1stl = reader.ReadInt32();
-                            imp1stl = reader.ReadInt32();
+                            value = reader.ReadInt32();
+                            value = reader.ReadInt32();
+                            value = reader.ReadInt32();
                             tmpe = Encoding.UTF8.GetChars(reader.ReadBytes(64));
-                            string tmpspans = new String(tmpe);
+                            string secondName = new String(tmpe);
                             // Kind 6 takes only the first START curve. Kind 9 can replace it each
                             // time. A curve named with STOP becomes the pan curve.
-                            if ((partKind == 6 && eqNr == -1) || partKind == 9) {
-                                if (tmpspans.ToUpper().Contains("START")) eqNr = (int)impr;
-                                else if (tmpspans.ToUpper().Contains("STOP")) lpNr = (int)impr;
+                            if ((partKind == 6 && volumeCurve == -1) || partKind == 9) {
+                                if (secondName.ToUpper().Contains("START")) volumeCurve = (int)index;
+                                else if (secondName.ToUpper().Contains("STOP")) panCurve = (int)index;
                             }
-                            imp1stl = reader.ReadInt32();
-                            imp1stl = reader.ReadInt32();
-                            imp1stl = reader.ReadInt32();
+                            value = reader.ReadInt32();
+                            value = reader.ReadInt32();
+                            value = reader.ReadInt32();
                             reader.ReadBytes(36);
                             reader.ReadBytes(48);
                         }
@@ -1487,69 +1487,69 @@ namespace BraviBex.Formats {
                         // Each point record is 16 bytes: curve index, position, value and one more
                         // int. Every branch must read all four fields so the next record starts
                         // aligned.
-                        for(impr=0;impr<i4;impr++)
+                        for(index=0;index<pointCount;index++)
                         {
-                            imp1stl  = reader.ReadInt32();
-                            if (imp1stl == eqNr)
+                            value  = reader.ReadInt32();
+                            if (value == volumeCurve)
                             {
-                                imp1stl = reader.ReadInt32();
+                                value = reader.ReadInt32();
                                 // Points before the part's source start are skipped, but their
                                 // value is still read to keep alignment.
-                                if (imp1stl >= SourceIn)
+                                if (value >= SourceIn)
                                 {
                                     AutomationPoint volumePoint;
                                     volumePoint = new AutomationPoint();
                                     volumePoint.MixType = 1;
-                                    volumePoint.TrackNr = ClipNr;
+                                    volumePoint.TrackNr = aTrackNr;
                                     // Moves the point from source time to timeline time. For
                                     // example, a point at 48000 with EditIn 96000 and SourceIn
                                     // 24000 lands at 120000.
-                                    volumePoint.PositionSamples = imp1stl + EditIn - SourceIn;
-                                    imp1stl = reader.ReadInt32();
+                                    volumePoint.PositionSamples = value + EditIn - SourceIn;
+                                    value = reader.ReadInt32();
                                     // Volume is stored with 32768 as unity, so 16384 gives 0.5.
-                                    volumePoint.Value = (double)imp1stl / 32768;
+                                    volumePoint.Value = (double)value / 32768;
                                     this.automationPoints.Add(volumePoint);
                                     // For a paired fader the same point is copied to the next
                                     // track number, the right side of the pair.
                                     if (addTwo) {
-                                        AutomationPoint tmpCa;
-                                        tmpCa = new AutomationPoint();
-                                        tmpCa.Value = volumePoint.Value;
-                                        tmpCa.MixType = volumePoint.MixType;
-                                        tmpCa.PositionSamples = volumePoint.PositionSamples;
-                                        tmpCa.TrackNr = volumePoint.TrackNr + 1;
-                                        this.automationPoints.Add(tmpCa);
+                                        AutomationPoint pairedVolumePoint;
+                                        pairedVolumePoint = new AutomationPoint();
+                                        pairedVolumePoint.Value = volumePoint.Value;
+                                        pairedVolumePoint.MixType = volumePoint.MixType;
+                                        pairedVolumePoint.PositionSamples = volumePoint.PositionSamples;
+                                        pairedVolumePoint.TrackNr = volumePoint.TrackNr + 1;
+                                        this.automationPoints.Add(pairedVolumePoint);
                                     }
                                 }
                                 else
                                 {
-                                    imp1stl = reader.ReadInt32();
+                                    value = reader.ReadInt32();
                                 }
-                                imp1stl   = reader.ReadInt32();
-                            } else if(imp1stl == lpNr) {                               
-                                imp1stl = reader.ReadInt32();
-                                if (imp1stl >= SourceIn)
+                                value   = reader.ReadInt32();
+                            } else if(value == panCurve) {                               
+                                value = reader.ReadInt32();
+                                if (value >= SourceIn)
                                 {
                                     AutomationPoint panPoint;
                                     panPoint = new AutomationPoint();
                                     panPoint.MixType = 2;
-                                    panPoint.TrackNr = ClipNr;
-                                    panPoint.PositionSamples = imp1stl + EditIn - SourceIn;
-                                    imp1stl = reader.ReadInt32();
+                                    panPoint.TrackNr = aTrackNr;
+                                    panPoint.PositionSamples = value + EditIn - SourceIn;
+                                    value = reader.ReadInt32();
                                     // Raw pan runs from 0 to 128 with 64 as center. It maps to the
                                     // model scale of 0 to 2 with 1 as center. For example, raw 32
                                     // gives 1.5 and raw 96 gives 0.5. MapInternalPanIdToPan
                                     // reverses this.
-                                    if (imp1stl < 64)
+                                    if (value < 64)
                                     {
-                                        dblRate = 2 - ((double)imp1stl) / 64;
+                                        dblRate = 2 - ((double)value) / 64;
                                         if (dblRate > 2) {
                                             dblRate = 2;
                                         }
                                     }
-                                    else if (imp1stl > 64)
+                                    else if (value > 64)
                                     {
-                                        dblRate = 1 - (((double)imp1stl) - 64) / 64;
+                                        dblRate = 1 - (((double)value) - 64) / 64;
                                         if (dblRate < 0) {
                                             dblRate = 0;
                                         }
@@ -1561,26 +1561,26 @@ namespace BraviBex.Formats {
                                     panPoint.Value = dblRate;
                                     this.automationPoints.Add(panPoint);
                                     if (addTwo) {
-                                        AutomationPoint tmpG3;
-                                        tmpG3 = new AutomationPoint();
-                                        tmpG3.Value = panPoint.Value;
-                                        tmpG3.MixType = panPoint.MixType;
-                                        tmpG3.PositionSamples = panPoint.PositionSamples;
-                                        tmpG3.TrackNr = panPoint.TrackNr + 1;
-                                        this.automationPoints.Add(tmpG3);
+                                        AutomationPoint pairedPanPoint;
+                                        pairedPanPoint = new AutomationPoint();
+                                        pairedPanPoint.Value = panPoint.Value;
+                                        pairedPanPoint.MixType = panPoint.MixType;
+                                        pairedPanPoint.PositionSamples = panPoint.PositionSamples;
+                                        pairedPanPoint.TrackNr = panPoint.TrackNr + 1;
+                                        this.automationPoints.Add(pairedPanPoint);
                                     }
                                 }
                                 else
                                 {
-                                    imp1stl = reader.ReadInt32();
+                                    value = reader.ReadInt32();
                                 }
-                                imp1stl = reader.ReadInt32();
+                                value = reader.ReadInt32();
                             }
                             else
                             {
-                                imp1stl = reader.ReadInt32();
-                                imp1stl = reader.ReadInt32();
-                                imp1stl = reader.ReadInt32();
+                                value = reader.ReadInt32();
+                                value = reader.ReadInt32();
+                                value = reader.ReadInt32();
                             }
                         }
                     }
