@@ -19,97 +19,97 @@ namespace BraviBex.Formats
             double EventLength = 0d;
             try
             {
-                XPathNodeIterator @member1 = PTChildren.Current.SelectChildren(XPathNodeType.Element);
-                while ((@member1.MoveNext()))
+                XPathNodeIterator childNodes = PTChildren.Current.SelectChildren(XPathNodeType.Element);
+                while ((childNodes.MoveNext()))
                 {
-                    string CurrName;
-                    string MemberID;
-                    string CurrText;
-                    string MmbrCommaSprtDttPrpty2;
-                    string Value;
+                    string elementName;
+                    string firstKey;
+                    string value;
+                    string secondKey;
+                    string id;
                     // Elements without attributes get empty keys, so they never match any of the
                     // branches below.
-                    if (@member1.Current.HasAttributes)
+                    if (childNodes.Current.HasAttributes)
                     {
-                        CurrName = @member1.Current.Name.ToLower();
-                        MemberID = @member1.Current.GetAttribute(StringTable.Strings.Lookup(138188), "").ToUpper();
-                        CurrText = @member1.Current.GetAttribute(StringTable.Strings.Lookup(138200), "");
-                        MmbrCommaSprtDttPrpty2 = @member1.Current.GetAttribute(StringTable.Strings.Lookup(138214), "").ToUpper();
-                        Value = @member1.Current.GetAttribute(StringTable.Strings.Lookup(138228), "");
+                        elementName = childNodes.Current.Name.ToLower();
+                        firstKey = childNodes.Current.GetAttribute(StringTable.Strings.Lookup(138188), "").ToUpper();
+                        value = childNodes.Current.GetAttribute(StringTable.Strings.Lookup(138200), "");
+                        secondKey = childNodes.Current.GetAttribute(StringTable.Strings.Lookup(138214), "").ToUpper();
+                        id = childNodes.Current.GetAttribute(StringTable.Strings.Lookup(138228), "");
                     }
                     else
                     {
-                        CurrName = string.Empty;
-                        MemberID = string.Empty;
-                        CurrText = string.Empty;
-                        MmbrCommaSprtDttPrpty2 = string.Empty;
-                        Value = string.Empty;
+                        elementName = string.Empty;
+                        firstKey = string.Empty;
+                        value = string.Empty;
+                        secondKey = string.Empty;
+                        id = string.Empty;
                     }
 
-                    if (CurrName == StringTable.Strings.Lookup(138236) && MemberID == StringTable.Strings.Lookup(138250))
+                    if (elementName == StringTable.Strings.Lookup(138236) && firstKey == StringTable.Strings.Lookup(138250))
                     {
-                        EventStart = HelperMethods.ConvertStringToDouble(CurrText);
+                        EventStart = HelperMethods.ConvertStringToDouble(value);
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(138264) && MemberID == StringTable.Strings.Lookup(138278))
+                    else if (elementName == StringTable.Strings.Lookup(138264) && firstKey == StringTable.Strings.Lookup(138278))
                     {
-                        EventLength = HelperMethods.ConvertStringToDouble(CurrText);
+                        EventLength = HelperMethods.ConvertStringToDouble(value);
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(138294) && MmbrCommaSprtDttPrpty2 == StringTable.Strings.Lookup(138304))
+                    else if (elementName == StringTable.Strings.Lookup(138294) && secondKey == StringTable.Strings.Lookup(138304))
                     {
-                        string mCrnt2AttrbName, mCrnt5InrTxtNm, mCrnt6MmbrCS1strg_BeforeComma, mCrnt7IDltrlType_MmmbrSpprtdTyps, mCrnt8MmbrCmmSprtID2;
-                        XPathNodeIterator mCrnt1XPthNdLocalNode = @member1.Current.SelectChildren(XPathNodeType.Element);
-                        while ((mCrnt1XPthNdLocalNode.MoveNext()))
+                        string innerElementName, innerFirstKey, innerValue, innerSecondKey, innerId;
+                        XPathNodeIterator innerNodes = childNodes.Current.SelectChildren(XPathNodeType.Element);
+                        while ((innerNodes.MoveNext()))
                         {
-                            mCrnt2AttrbName = mCrnt1XPthNdLocalNode.Current.Name.ToLower();
-                            if ((mCrnt1XPthNdLocalNode.Current.HasAttributes))
+                            innerElementName = innerNodes.Current.Name.ToLower();
+                            if ((innerNodes.Current.HasAttributes))
                             {
-                                mCrnt5InrTxtNm = mCrnt1XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138328), "").ToUpper();
-                                mCrnt6MmbrCS1strg_BeforeComma = mCrnt1XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138340), "");
-                                mCrnt7IDltrlType_MmmbrSpprtdTyps = mCrnt1XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138354), "").ToUpper();
-                                mCrnt8MmbrCmmSprtID2 = mCrnt1XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138368), "");
+                                innerFirstKey = innerNodes.Current.GetAttribute(StringTable.Strings.Lookup(138328), "").ToUpper();
+                                innerValue = innerNodes.Current.GetAttribute(StringTable.Strings.Lookup(138340), "");
+                                innerSecondKey = innerNodes.Current.GetAttribute(StringTable.Strings.Lookup(138354), "").ToUpper();
+                                innerId = innerNodes.Current.GetAttribute(StringTable.Strings.Lookup(138368), "");
                             }
                             else
                             {
-                                mCrnt2AttrbName = string.Empty;
-                                mCrnt5InrTxtNm = string.Empty;
-                                mCrnt6MmbrCS1strg_BeforeComma = string.Empty;
-                                mCrnt7IDltrlType_MmmbrSpprtdTyps = string.Empty;
-                                mCrnt8MmbrCmmSprtID2 = string.Empty;
+                                innerElementName = string.Empty;
+                                innerFirstKey = string.Empty;
+                                innerValue = string.Empty;
+                                innerSecondKey = string.Empty;
+                                innerId = string.Empty;
                             }
-                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(138376) && mCrnt5InrTxtNm == StringTable.Strings.Lookup(138392))
+                            if (innerElementName == StringTable.Strings.Lookup(138376) && innerFirstKey == StringTable.Strings.Lookup(138392))
                             {
-                                Track_XML_Type.FilePath = mCrnt6MmbrCS1strg_BeforeComma;
+                                Track_XML_Type.FilePath = innerValue;
                             }
-                            else if (mCrnt2AttrbName == StringTable.Strings.Lookup(138404) && mCrnt5InrTxtNm == StringTable.Strings.Lookup(138416))
+                            else if (innerElementName == StringTable.Strings.Lookup(138404) && innerFirstKey == StringTable.Strings.Lookup(138416))
                             {
-                                XPathNodeIterator mCrnt9XPthNdLocalNode = mCrnt1XPthNdLocalNode.Current.SelectChildren(XPathNodeType.Element);
-                                string mCrnt10AttrbName = string.Empty;
-                                while ((mCrnt9XPthNdLocalNode.MoveNext()))
+                                XPathNodeIterator eventNodes = innerNodes.Current.SelectChildren(XPathNodeType.Element);
+                                string eventElementName = string.Empty;
+                                while ((eventNodes.MoveNext()))
                                 {
-                                    mCrnt10AttrbName = mCrnt9XPthNdLocalNode.Current.Name.ToLower();
-                                    string mCrnt11MmbNxtCmmSprtID1, mCrnt12MmbrCSt2_BfrCmm, mCrnt13MmbNxtCmaText2, mCrnt14MmbrCmaSep1_AftrCmma;
-                                    if ((mCrnt9XPthNdLocalNode.Current.HasAttributes))
+                                    eventElementName = eventNodes.Current.Name.ToLower();
+                                    string eventFirstKey, eventValue, eventSecondKey, eventId;
+                                    if ((eventNodes.Current.HasAttributes))
                                     {
-                                        mCrnt11MmbNxtCmmSprtID1 = mCrnt9XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138432), "").ToUpper();
-                                        mCrnt12MmbrCSt2_BfrCmm = mCrnt9XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138444), "");
-                                        mCrnt13MmbNxtCmaText2 = mCrnt9XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138458), "").ToUpper();
-                                        mCrnt14MmbrCmaSep1_AftrCmma = mCrnt9XPthNdLocalNode.Current.GetAttribute(StringTable.Strings.Lookup(138472), "");
+                                        eventFirstKey = eventNodes.Current.GetAttribute(StringTable.Strings.Lookup(138432), "").ToUpper();
+                                        eventValue = eventNodes.Current.GetAttribute(StringTable.Strings.Lookup(138444), "");
+                                        eventSecondKey = eventNodes.Current.GetAttribute(StringTable.Strings.Lookup(138458), "").ToUpper();
+                                        eventId = eventNodes.Current.GetAttribute(StringTable.Strings.Lookup(138472), "");
                                     }
                                     else
                                     {
-                                        mCrnt10AttrbName = string.Empty;
-                                        mCrnt11MmbNxtCmmSprtID1 = string.Empty;
-                                        mCrnt12MmbrCSt2_BfrCmm = string.Empty;
-                                        mCrnt13MmbNxtCmaText2 = string.Empty;
-                                        mCrnt14MmbrCmaSep1_AftrCmma = string.Empty;
+                                        eventElementName = string.Empty;
+                                        eventFirstKey = string.Empty;
+                                        eventValue = string.Empty;
+                                        eventSecondKey = string.Empty;
+                                        eventId = string.Empty;
                                     }
 
-                                    if (mCrnt10AttrbName == StringTable.Strings.Lookup(138480) && mCrnt13MmbNxtCmaText2 == StringTable.Strings.Lookup(138490))
+                                    if (eventElementName == StringTable.Strings.Lookup(138480) && eventSecondKey == StringTable.Strings.Lookup(138490))
                                     {
                                         // Track_XML_Type is replaced for every event found, so the
                                         // instance created at the top of the method keeps only a
                                         // file path that no later event uses.
-                                        Track_XML_Type = ParseTrackEvent(mCrnt9XPthNdLocalNode);
+                                        Track_XML_Type = ParseTrackEvent(eventNodes);
                                         if (Track_XML_Type != null)
                                         {
                                             // Start is added to EventStart from sibling elements
@@ -128,7 +128,7 @@ namespace BraviBex.Formats
                                             // The event Id comes from the wrapper element's
                                             // attribute, replacing the one read inside
                                             // ParseTrackEvent.
-                                            Track_XML_Type.Id = HelperMethods.ConvertStringToLong(mCrnt14MmbrCmaSep1_AftrCmma);
+                                            Track_XML_Type.Id = HelperMethods.ConvertStringToLong(eventId);
                                             audioEventInfos.Add(Track_XML_Type);
                                         }
                                     }
