@@ -152,11 +152,11 @@ namespace BraviBex.Formats
         /// </summary>
         private SteinbergXML.AudioEventInfo ParseTrackEvent(XPathNodeIterator PTChildren)
         {
-            string CurrName = string.Empty;
-            string Name = string.Empty;
-            string Text = string.Empty;
-            string Mmbr_Cma_Spr_Dtt_Properties2 = string.Empty;
-            string iMmbr_Cma_Spr_Dtt_VALUE2 = string.Empty;
+            string elementName = string.Empty;
+            string firstKey = string.Empty;
+            string value = string.Empty;
+            string secondKey = string.Empty;
+            string id = string.Empty;
             try
             {
                 SteinbergXML.AudioEventInfo Track_XML_Type = new SteinbergXML.AudioEventInfo();
@@ -164,77 +164,77 @@ namespace BraviBex.Formats
                 // any nested parts below are added. Nested parts and the parent event therefore
                 // get their indexes in creation order, not list order.
                 Track_XML_Type.Index = audioEventInfos.Count + 1;
-                XPathNodeIterator i_member1 = PTChildren.Current.SelectChildren(XPathNodeType.Element);
-                while ((i_member1.MoveNext()))
+                XPathNodeIterator childNodes = PTChildren.Current.SelectChildren(XPathNodeType.Element);
+                while ((childNodes.MoveNext()))
                 {
-                    Name = string.Empty;
-                    Text = string.Empty;
-                    CurrName = i_member1.Current.Name.ToLower();
-                    if ((i_member1.Current.HasAttributes))
+                    firstKey = string.Empty;
+                    value = string.Empty;
+                    elementName = childNodes.Current.Name.ToLower();
+                    if ((childNodes.Current.HasAttributes))
                     {
-                        Name = i_member1.Current.GetAttribute(StringTable.Strings.Lookup(138590), "").ToUpper();
-                        Text = i_member1.Current.GetAttribute(StringTable.Strings.Lookup(138602), "");
-                        Mmbr_Cma_Spr_Dtt_Properties2 = i_member1.Current.GetAttribute(StringTable.Strings.Lookup(138616), "").ToUpper();
-                        iMmbr_Cma_Spr_Dtt_VALUE2 = i_member1.Current.GetAttribute(StringTable.Strings.Lookup(138630), "");
+                        firstKey = childNodes.Current.GetAttribute(StringTable.Strings.Lookup(138590), "").ToUpper();
+                        value = childNodes.Current.GetAttribute(StringTable.Strings.Lookup(138602), "");
+                        secondKey = childNodes.Current.GetAttribute(StringTable.Strings.Lookup(138616), "").ToUpper();
+                        id = childNodes.Current.GetAttribute(StringTable.Strings.Lookup(138630), "");
                     }
                     else
                     {
-                        Name = string.Empty;
-                        Text = string.Empty;
-                        Mmbr_Cma_Spr_Dtt_Properties2 = string.Empty;
-                        iMmbr_Cma_Spr_Dtt_VALUE2 = string.Empty;
+                        firstKey = string.Empty;
+                        value = string.Empty;
+                        secondKey = string.Empty;
+                        id = string.Empty;
                     }
 
-                    Track_XML_Type.Id = HelperMethods.ConvertStringToLong(iMmbr_Cma_Spr_Dtt_VALUE2);
+                    Track_XML_Type.Id = HelperMethods.ConvertStringToLong(id);
 
-                    if (CurrName == StringTable.Strings.Lookup(138638) && Name == StringTable.Strings.Lookup(138652))
+                    if (elementName == StringTable.Strings.Lookup(138638) && firstKey == StringTable.Strings.Lookup(138652))
                     {
                         // The sign is dropped before scaling, so a negative stored start ends up
                         // positive. For example, "-1.25" becomes 1250. Rounding to 9 decimals
                         // removes floating-point noise added by the multiply.
-                        Track_XML_Type.Start = Math.Abs(HelperMethods.ConvertStringToDouble(Text));
+                        Track_XML_Type.Start = Math.Abs(HelperMethods.ConvertStringToDouble(value));
                         Track_XML_Type.Start *= 1000;
                         Track_XML_Type.Start = Math.Round(Track_XML_Type.Start, 9);
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(138666) && Name == StringTable.Strings.Lookup(138680))
+                    else if (elementName == StringTable.Strings.Lookup(138666) && firstKey == StringTable.Strings.Lookup(138680))
                     {
-                        Track_XML_Type.Length = HelperMethods.ConvertStringToDouble(Text);
+                        Track_XML_Type.Length = HelperMethods.ConvertStringToDouble(value);
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(138696) && Name == StringTable.Strings.Lookup(138710))
+                    else if (elementName == StringTable.Strings.Lookup(138696) && firstKey == StringTable.Strings.Lookup(138710))
                     {
-                        Track_XML_Type.Offset = HelperMethods.ConvertStringToDouble(Text);
+                        Track_XML_Type.Offset = HelperMethods.ConvertStringToDouble(value);
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(138726) && Name == StringTable.Strings.Lookup(138740))
+                    else if (elementName == StringTable.Strings.Lookup(138726) && firstKey == StringTable.Strings.Lookup(138740))
                     {
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(138762) && Name == StringTable.Strings.Lookup(138772))
+                    else if (elementName == StringTable.Strings.Lookup(138762) && firstKey == StringTable.Strings.Lookup(138772))
                     {
                         // Channel and priority use Convert. A malformed value therefore discards
                         // the entire event through the catch block instead of leaving a default.
-                        Track_XML_Type.Channel = Convert.ToInt32(Text);
+                        Track_XML_Type.Channel = Convert.ToInt32(value);
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(138792) && Name == StringTable.Strings.Lookup(138802))
+                    else if (elementName == StringTable.Strings.Lookup(138792) && firstKey == StringTable.Strings.Lookup(138802))
                     {
-                        Track_XML_Type.Mode = Convert.ToInt16(Text);
+                        Track_XML_Type.Mode = Convert.ToInt16(value);
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(138822) && Name == StringTable.Strings.Lookup(138836))
+                    else if (elementName == StringTable.Strings.Lookup(138822) && firstKey == StringTable.Strings.Lookup(138836))
                     {
-                        Track_XML_Type.Gain = HelperMethods.ConvertStringToDouble(Text);
+                        Track_XML_Type.Gain = HelperMethods.ConvertStringToDouble(value);
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(138852) && Name == StringTable.Strings.Lookup(138868))
+                    else if (elementName == StringTable.Strings.Lookup(138852) && firstKey == StringTable.Strings.Lookup(138868))
                     {
                         // The decodeHtml switch chooses whether entity-encoded text is decoded
                         // before it is stored. The same switch governs the clip name, path and
                         // format in ParseAudioClip.
-                        if (!decodeHtml) Track_XML_Type.FilePath = Text;
-                        else Track_XML_Type.FilePath = WebUtility.HtmlDecode(Text);
+                        if (!decodeHtml) Track_XML_Type.FilePath = value;
+                        else Track_XML_Type.FilePath = WebUtility.HtmlDecode(value);
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(138894) && Name == StringTable.Strings.Lookup(138904))
+                    else if (elementName == StringTable.Strings.Lookup(138894) && firstKey == StringTable.Strings.Lookup(138904))
                     {
-                        Track_XML_Type.AudioFileId = HelperMethods.ConvertStringToLong(iMmbr_Cma_Spr_Dtt_VALUE2);
-                        if ((i_member1.Current.HasChildren))
+                        Track_XML_Type.AudioFileId = HelperMethods.ConvertStringToLong(id);
+                        if ((childNodes.Current.HasChildren))
                         {
-                            SteinbergXML.AudioClip CurrAudioClip = ParseAudioClip(i_member1);
+                            SteinbergXML.AudioClip CurrAudioClip = ParseAudioClip(childNodes);
                             if (CurrAudioClip != null)
                             {
                                 // The clip is tied to this event through AudioFileId, which is
@@ -251,13 +251,13 @@ namespace BraviBex.Formats
                             }
                         }
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(138926) && Name == StringTable.Strings.Lookup(138936))
+                    else if (elementName == StringTable.Strings.Lookup(138926) && firstKey == StringTable.Strings.Lookup(138936))
                     {
                         // The flags are parsed as a double and tested bit by bit through a
                         // conversion to long. A missing attribute gives the
                         // same result as whatever ConvertStringToDouble returns for an empty
                         // string.
-                        double FlagValue = HelperMethods.ConvertStringToDouble(Text);
+                        double FlagValue = HelperMethods.ConvertStringToDouble(value);
 
                         // The flag value is tested for the mute bits 16384, 64 and 8. Each one
                         // found is subtracted, leaving the other bits. For example,
@@ -287,15 +287,15 @@ namespace BraviBex.Formats
                             Track_XML_Type.IsLocked = true;
                         }
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(138950) && Name == StringTable.Strings.Lookup(138960))
+                    else if (elementName == StringTable.Strings.Lookup(138950) && firstKey == StringTable.Strings.Lookup(138960))
                     {
-                        Track_XML_Type.FadeInId = HelperMethods.ConvertStringToLong(iMmbr_Cma_Spr_Dtt_VALUE2);
-                        if ((i_member1.Current.HasChildren))
+                        Track_XML_Type.FadeInId = HelperMethods.ConvertStringToLong(id);
+                        if ((childNodes.Current.HasChildren))
                         {
                             // The fade-in and fade-out automation lanes are stored in the shared
                             // list under the id taken from this element, so the event's FadeInId
                             // and FadeOutId can be matched back to them later.
-                            SteinbergXML.AutomationEvent CurrFadeIn = ReadAutomationLane(i_member1);
+                            SteinbergXML.AutomationEvent CurrFadeIn = ReadAutomationLane(childNodes);
                             if (CurrFadeIn != null)
                             {
                                 CurrFadeIn.Id = Track_XML_Type.FadeInId;
@@ -303,12 +303,12 @@ namespace BraviBex.Formats
                             }
                         }
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(138976) && Name == StringTable.Strings.Lookup(138986))
+                    else if (elementName == StringTable.Strings.Lookup(138976) && firstKey == StringTable.Strings.Lookup(138986))
                     {
-                        Track_XML_Type.FadeOutId = HelperMethods.ConvertStringToLong(iMmbr_Cma_Spr_Dtt_VALUE2);
-                        if ((i_member1.Current.HasChildren))
+                        Track_XML_Type.FadeOutId = HelperMethods.ConvertStringToLong(id);
+                        if ((childNodes.Current.HasChildren))
                         {
-                            SteinbergXML.AutomationEvent CurrFadeOut = ReadAutomationLane(i_member1);
+                            SteinbergXML.AutomationEvent CurrFadeOut = ReadAutomationLane(childNodes);
                             if (CurrFadeOut != null)
                             {
                                 CurrFadeOut.Id = Track_XML_Type.FadeOutId;
@@ -316,50 +316,50 @@ namespace BraviBex.Formats
                             }
                         }
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(139004) && Name == StringTable.Strings.Lookup(139014))
+                    else if (elementName == StringTable.Strings.Lookup(139004) && firstKey == StringTable.Strings.Lookup(139014))
                     {
                         // Convert.ToInt32 throws on empty or non-numeric text. That exception is
                         // caught below, the whole event is dropped and null is returned.
-                        int FlagValue = Convert.ToInt32(Text);
+                        int FlagValue = Convert.ToInt32(value);
                         if (FlagValue == 2)
                             Track_XML_Type.IsEnabled = false;
                     }
-                    else if (CurrName == StringTable.Strings.Lookup(139048) && Name == StringTable.Strings.Lookup(139064))
+                    else if (elementName == StringTable.Strings.Lookup(139048) && firstKey == StringTable.Strings.Lookup(139064))
                     {
-                        XPathNodeIterator i1_member1 = i_member1.Current.SelectChildren(XPathNodeType.Element);
-                        while ((i1_member1.MoveNext()))
+                        XPathNodeIterator partNodes = childNodes.Current.SelectChildren(XPathNodeType.Element);
+                        while ((partNodes.MoveNext()))
                         {
-                            CurrName = i1_member1.Current.Name.ToLower();
-                            if (i1_member1.Current.HasAttributes)
+                            elementName = partNodes.Current.Name.ToLower();
+                            if (partNodes.Current.HasAttributes)
                             {
-                                Name = i1_member1.Current.GetAttribute(StringTable.Strings.Lookup(139110), "").ToUpper();
-                                Text = i1_member1.Current.GetAttribute(StringTable.Strings.Lookup(139122), "");
-                                Mmbr_Cma_Spr_Dtt_Properties2 = i1_member1.Current.GetAttribute(StringTable.Strings.Lookup(139136), "").ToUpper();
-                                iMmbr_Cma_Spr_Dtt_VALUE2 = i1_member1.Current.GetAttribute(StringTable.Strings.Lookup(139150), "");
+                                firstKey = partNodes.Current.GetAttribute(StringTable.Strings.Lookup(139110), "").ToUpper();
+                                value = partNodes.Current.GetAttribute(StringTable.Strings.Lookup(139122), "");
+                                secondKey = partNodes.Current.GetAttribute(StringTable.Strings.Lookup(139136), "").ToUpper();
+                                id = partNodes.Current.GetAttribute(StringTable.Strings.Lookup(139150), "");
                             }
                             else
                             {
-                                Name = string.Empty;
-                                Text = string.Empty;
-                                Mmbr_Cma_Spr_Dtt_Properties2 = string.Empty;
-                                iMmbr_Cma_Spr_Dtt_VALUE2 = string.Empty;
+                                firstKey = string.Empty;
+                                value = string.Empty;
+                                secondKey = string.Empty;
+                                id = string.Empty;
                             }
-                            if (CurrName == StringTable.Strings.Lookup(139158) && Mmbr_Cma_Spr_Dtt_Properties2 == StringTable.Strings.Lookup(139168) && Name == StringTable.Strings.Lookup(139194))
+                            if (elementName == StringTable.Strings.Lookup(139158) && secondKey == StringTable.Strings.Lookup(139168) && firstKey == StringTable.Strings.Lookup(139194))
                             {
-                                Track_XML_Type.Reference = HelperMethods.ConvertStringToLong(iMmbr_Cma_Spr_Dtt_VALUE2);
-                                if ((i1_member1.Current.HasChildren))
+                                Track_XML_Type.Reference = HelperMethods.ConvertStringToLong(id);
+                                if ((partNodes.Current.HasChildren))
                                 {
                                     // This is a recursive call: a nested part is parsed by the
                                     // same method and added to audioEventInfos directly. Its
                                     // parent is returned to the caller separately, so nested parts
                                     // enter the list before their parent.
-                                    SteinbergXML.AudioEventInfo CurrPart = ParseTrackEvent(i1_member1);
+                                    SteinbergXML.AudioEventInfo CurrPart = ParseTrackEvent(partNodes);
                                     if (CurrPart != null)
                                     {
                                         // The nested part's Id is overwritten with the value from
                                         // its wrapper element, replacing the Id the recursive call
                                         // set from its own children.
-                                        CurrPart.Id = HelperMethods.ConvertStringToLong(iMmbr_Cma_Spr_Dtt_VALUE2);
+                                        CurrPart.Id = HelperMethods.ConvertStringToLong(id);
                                         audioEventInfos.Add(CurrPart);
                                     }
                                 }
