@@ -384,173 +384,173 @@ namespace BraviBex.Formats
         /// Builds one clip from the name, file, and audio-format subtrees. It returns null on any
         /// exception, so the caller does not add a partial clip.
         /// </summary>
-        private SteinbergXML.AudioClip ParseAudioClip(XPathNodeIterator mCrnt1XPthNdLocalNode)
+        private SteinbergXML.AudioClip ParseAudioClip(XPathNodeIterator clipNode)
         {
-            string mCrnt2AttrbName = string.Empty;
-            string MP_comma_separated_Text2 = string.Empty;
-            string mCrnt6MmbrCS1strg_BeforeComma = string.Empty;
-            string mCrnt8MmbrCmmSprtID2 = string.Empty;
-            string mCrnt9DltDtSpprtdTypesHEnumProprty1 = string.Empty;
+            string elementName = string.Empty;
+            string firstKey = string.Empty;
+            string value = string.Empty;
+            string secondKey = string.Empty;
+            string secondValue = string.Empty;
             try
             {
                 SteinbergXML.AudioClip AudioClip_Type_XML_Type = new SteinbergXML.AudioClip();
-                XPathNodeIterator mCrnt3LocalNode = mCrnt1XPthNdLocalNode.Current.SelectChildren(XPathNodeType.Element);
-                while ((mCrnt3LocalNode.MoveNext()))
+                XPathNodeIterator childNodes = clipNode.Current.SelectChildren(XPathNodeType.Element);
+                while ((childNodes.MoveNext()))
                 {
-                    mCrnt2AttrbName = mCrnt3LocalNode.Current.Name.ToLower();
-                    if (mCrnt3LocalNode.Current.HasAttributes)
+                    elementName = childNodes.Current.Name.ToLower();
+                    if (childNodes.Current.HasAttributes)
                     {
-                        MP_comma_separated_Text2 = mCrnt3LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139272), "").ToUpper();
-                        mCrnt6MmbrCS1strg_BeforeComma = mCrnt3LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139284), "");
+                        firstKey = childNodes.Current.GetAttribute(StringTable.Strings.Lookup(139272), "").ToUpper();
+                        value = childNodes.Current.GetAttribute(StringTable.Strings.Lookup(139284), "");
                     }
                     else
                     {
-                        MP_comma_separated_Text2 = string.Empty;
-                        mCrnt6MmbrCS1strg_BeforeComma = string.Empty;
+                        firstKey = string.Empty;
+                        value = string.Empty;
                     }
-                    if (mCrnt2AttrbName == StringTable.Strings.Lookup(139298) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139314))
+                    if (elementName == StringTable.Strings.Lookup(139298) && firstKey == StringTable.Strings.Lookup(139314))
                     {
-                        if (!decodeHtml) AudioClip_Type_XML_Type.Name = mCrnt6MmbrCS1strg_BeforeComma;
-                        else AudioClip_Type_XML_Type.Name = WebUtility.HtmlDecode(mCrnt6MmbrCS1strg_BeforeComma);
+                        if (!decodeHtml) AudioClip_Type_XML_Type.Name = value;
+                        else AudioClip_Type_XML_Type.Name = WebUtility.HtmlDecode(value);
                     }
-                    else if (mCrnt2AttrbName == StringTable.Strings.Lookup(139326) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139336))
+                    else if (elementName == StringTable.Strings.Lookup(139326) && firstKey == StringTable.Strings.Lookup(139336))
                     {
-                        XPathNodeIterator mCrnt10LocalNode = mCrnt3LocalNode.Current.SelectChildren(XPathNodeType.Element);
+                        XPathNodeIterator fileChildNodes = childNodes.Current.SelectChildren(XPathNodeType.Element);
                         // A size attribute on the file element is read first. The nested size
                         // found further down is used only while Size is still 0.
-                        if (mCrnt3LocalNode.Current.HasAttributes)
+                        if (childNodes.Current.HasAttributes)
                         {
-                            string mCrnt11FileSize = mCrnt3LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139348), "");
+                            string fileSize = childNodes.Current.GetAttribute(StringTable.Strings.Lookup(139348), "");
                             // The empty-attribute check keeps Convert.ToInt64 from throwing when
                             // there is no size. Non-numeric text would still throw and drop the
                             // whole clip.
-                            if (mCrnt11FileSize != string.Empty)
+                            if (fileSize != string.Empty)
                             {
-                                AudioClip_Type_XML_Type.Size = Convert.ToInt64(mCrnt11FileSize);
+                                AudioClip_Type_XML_Type.Size = Convert.ToInt64(fileSize);
                             }
                         }
-                        while ((mCrnt10LocalNode.MoveNext()))
+                        while ((fileChildNodes.MoveNext()))
                         {
-                            mCrnt2AttrbName = mCrnt10LocalNode.Current.Name.ToLower();
-                            if ((mCrnt10LocalNode.Current.HasAttributes))
+                            elementName = fileChildNodes.Current.Name.ToLower();
+                            if ((fileChildNodes.Current.HasAttributes))
                             {
-                                MP_comma_separated_Text2 = mCrnt10LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139356), "").ToUpper();
-                                mCrnt6MmbrCS1strg_BeforeComma = mCrnt10LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139368), "");
+                                firstKey = fileChildNodes.Current.GetAttribute(StringTable.Strings.Lookup(139356), "").ToUpper();
+                                value = fileChildNodes.Current.GetAttribute(StringTable.Strings.Lookup(139368), "");
                             }
                             else
                             {
-                                MP_comma_separated_Text2 = string.Empty;
-                                mCrnt6MmbrCS1strg_BeforeComma = string.Empty;
+                                firstKey = string.Empty;
+                                value = string.Empty;
                             }
 
-                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(139382) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139398))
+                            if (elementName == StringTable.Strings.Lookup(139382) && firstKey == StringTable.Strings.Lookup(139398))
                             {
-                                if (!decodeHtml) AudioClip_Type_XML_Type.Path = mCrnt6MmbrCS1strg_BeforeComma;
-                                else AudioClip_Type_XML_Type.Path = WebUtility.HtmlDecode(mCrnt6MmbrCS1strg_BeforeComma);
+                                if (!decodeHtml) AudioClip_Type_XML_Type.Path = value;
+                                else AudioClip_Type_XML_Type.Path = WebUtility.HtmlDecode(value);
                             }
-                            else if (mCrnt2AttrbName == StringTable.Strings.Lookup(139410) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139426))
+                            else if (elementName == StringTable.Strings.Lookup(139410) && firstKey == StringTable.Strings.Lookup(139426))
                             {
-                                if (!decodeHtml) AudioClip_Type_XML_Type.Format = mCrnt6MmbrCS1strg_BeforeComma;
-                                else AudioClip_Type_XML_Type.Format = WebUtility.HtmlDecode(mCrnt6MmbrCS1strg_BeforeComma);
+                                if (!decodeHtml) AudioClip_Type_XML_Type.Format = value;
+                                else AudioClip_Type_XML_Type.Format = WebUtility.HtmlDecode(value);
                             }
                         }
                     }
-                    else if (mCrnt2AttrbName == StringTable.Strings.Lookup(139438) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139448))
+                    else if (elementName == StringTable.Strings.Lookup(139438) && firstKey == StringTable.Strings.Lookup(139448))
                     {
-                        XPathNodeIterator mCrnt12LocalNode = mCrnt3LocalNode.Current.SelectChildren(XPathNodeType.Element);
-                        while ((mCrnt12LocalNode.MoveNext()))
+                        XPathNodeIterator formatNodes = childNodes.Current.SelectChildren(XPathNodeType.Element);
+                        while ((formatNodes.MoveNext()))
                         {
-                            mCrnt2AttrbName = mCrnt12LocalNode.Current.Name.ToLower();
-                            if (mCrnt12LocalNode.Current.HasAttributes)
+                            elementName = formatNodes.Current.Name.ToLower();
+                            if (formatNodes.Current.HasAttributes)
                             {
-                                MP_comma_separated_Text2 = mCrnt12LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139466), "").ToUpper();
+                                firstKey = formatNodes.Current.GetAttribute(StringTable.Strings.Lookup(139466), "").ToUpper();
                             }
                             else
                             {
-                                MP_comma_separated_Text2 = string.Empty;
+                                firstKey = string.Empty;
                             }
 
-                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(139478) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139490))
+                            if (elementName == StringTable.Strings.Lookup(139478) && firstKey == StringTable.Strings.Lookup(139490))
                             {
-                                XPathNodeIterator mCrnt13LocalNode = mCrnt12LocalNode.Current.SelectChildren(XPathNodeType.Element);
-                                while ((mCrnt13LocalNode.MoveNext()))
+                                XPathNodeIterator formatInnerNodes = formatNodes.Current.SelectChildren(XPathNodeType.Element);
+                                while ((formatInnerNodes.MoveNext()))
                                 {
-                                    mCrnt2AttrbName = mCrnt13LocalNode.Current.Name.ToLower();
+                                    elementName = formatInnerNodes.Current.Name.ToLower();
                                     // Only elements matching this name supply the key and value.
                                     // Any other element resets them to empty, so the duration
                                     // branch below is skipped for it.
-                                    if (mCrnt2AttrbName == StringTable.Strings.Lookup(139514))
+                                    if (elementName == StringTable.Strings.Lookup(139514))
                                     {
-                                        mCrnt8MmbrCmmSprtID2 = mCrnt13LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139524), "").ToUpper();
-                                        mCrnt9DltDtSpprtdTypesHEnumProprty1 = mCrnt13LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139538), "");
+                                        secondKey = formatInnerNodes.Current.GetAttribute(StringTable.Strings.Lookup(139524), "").ToUpper();
+                                        secondValue = formatInnerNodes.Current.GetAttribute(StringTable.Strings.Lookup(139538), "");
                                     }
                                     else
                                     {
-                                        mCrnt8MmbrCmmSprtID2 = string.Empty;
-                                        mCrnt9DltDtSpprtdTypesHEnumProprty1 = string.Empty;
+                                        secondKey = string.Empty;
+                                        secondValue = string.Empty;
                                     }
 
-                                    if (mCrnt8MmbrCmmSprtID2 == StringTable.Strings.Lookup(139546))
+                                    if (secondKey == StringTable.Strings.Lookup(139546))
                                     {
                                         // Duration is read from the same element whose children
                                         // hold the size, sample rate, bit depth and channel count.
-                                        AudioClip_Type_XML_Type.Duration = HelperMethods.ConvertStringToLong(mCrnt9DltDtSpprtdTypesHEnumProprty1);
-                                        XPathNodeIterator mCrnt14LocalNode = mCrnt13LocalNode.Current.SelectChildren(XPathNodeType.Element);
-                                        while ((mCrnt14LocalNode.MoveNext()))
+                                        AudioClip_Type_XML_Type.Duration = HelperMethods.ConvertStringToLong(secondValue);
+                                        XPathNodeIterator propertyNodes = formatInnerNodes.Current.SelectChildren(XPathNodeType.Element);
+                                        while ((propertyNodes.MoveNext()))
                                         {
-                                            mCrnt2AttrbName = mCrnt14LocalNode.Current.Name.ToLower();
-                                            if (mCrnt14LocalNode.Current.HasAttributes)
+                                            elementName = propertyNodes.Current.Name.ToLower();
+                                            if (propertyNodes.Current.HasAttributes)
                                             {
-                                                MP_comma_separated_Text2 = mCrnt14LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139568), "").ToUpper();
-                                                mCrnt6MmbrCS1strg_BeforeComma = mCrnt14LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139580), "");
-                                                mCrnt8MmbrCmmSprtID2 = mCrnt14LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139594), "").ToUpper();
-                                                mCrnt9DltDtSpprtdTypesHEnumProprty1 = mCrnt14LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139608), "");
+                                                firstKey = propertyNodes.Current.GetAttribute(StringTable.Strings.Lookup(139568), "").ToUpper();
+                                                value = propertyNodes.Current.GetAttribute(StringTable.Strings.Lookup(139580), "");
+                                                secondKey = propertyNodes.Current.GetAttribute(StringTable.Strings.Lookup(139594), "").ToUpper();
+                                                secondValue = propertyNodes.Current.GetAttribute(StringTable.Strings.Lookup(139608), "");
                                             }
                                             else
                                             {
-                                                mCrnt6MmbrCS1strg_BeforeComma = string.Empty;
-                                                MP_comma_separated_Text2 = string.Empty;
-                                                mCrnt8MmbrCmmSprtID2 = string.Empty;
-                                                mCrnt9DltDtSpprtdTypesHEnumProprty1 = string.Empty;
+                                                value = string.Empty;
+                                                firstKey = string.Empty;
+                                                secondKey = string.Empty;
+                                                secondValue = string.Empty;
                                             }
 
-                                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(139616) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139626))
+                                            if (elementName == StringTable.Strings.Lookup(139616) && firstKey == StringTable.Strings.Lookup(139626))
                                             {
                                                 // A size already taken from the file element's
                                                 // attribute wins. This value fills in only when that
                                                 // attribute was missing or gave 0.
                                                 if (AudioClip_Type_XML_Type.Size == 0L)
                                                 {
-                                                    AudioClip_Type_XML_Type.Size = HelperMethods.ConvertStringToLong(mCrnt9DltDtSpprtdTypesHEnumProprty1);
+                                                    AudioClip_Type_XML_Type.Size = HelperMethods.ConvertStringToLong(secondValue);
                                                 }
                                                 // This rescans the children of the outer file
                                                 // element for path and format. Any values found here
                                                 // replace the decoded ones set above, and are stored
                                                 // without HTML decoding.
-                                                if (mCrnt3LocalNode.Current.HasChildren)
+                                                if (childNodes.Current.HasChildren)
                                                 {
-                                                    XPathNodeIterator mCrnt15LocalNode = mCrnt3LocalNode.Current.SelectChildren(XPathNodeType.Element);
-                                                    while ((mCrnt15LocalNode.MoveNext()))
+                                                    XPathNodeIterator rescanNodes = childNodes.Current.SelectChildren(XPathNodeType.Element);
+                                                    while ((rescanNodes.MoveNext()))
                                                     {
-                                                        mCrnt2AttrbName = mCrnt15LocalNode.Current.Name.ToLower();
-                                                        if (mCrnt15LocalNode.Current.HasAttributes)
+                                                        elementName = rescanNodes.Current.Name.ToLower();
+                                                        if (rescanNodes.Current.HasAttributes)
                                                         {
-                                                            MP_comma_separated_Text2 = mCrnt15LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139640), "").ToUpper();
-                                                            mCrnt6MmbrCS1strg_BeforeComma = mCrnt15LocalNode.Current.GetAttribute(StringTable.Strings.Lookup(139652), "");
+                                                            firstKey = rescanNodes.Current.GetAttribute(StringTable.Strings.Lookup(139640), "").ToUpper();
+                                                            value = rescanNodes.Current.GetAttribute(StringTable.Strings.Lookup(139652), "");
                                                         }
                                                         else
                                                         {
-                                                            MP_comma_separated_Text2 = string.Empty;
-                                                            mCrnt6MmbrCS1strg_BeforeComma = string.Empty;
+                                                            firstKey = string.Empty;
+                                                            value = string.Empty;
                                                         }
 
-                                                        if (mCrnt2AttrbName == StringTable.Strings.Lookup(139666) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139682))
+                                                        if (elementName == StringTable.Strings.Lookup(139666) && firstKey == StringTable.Strings.Lookup(139682))
                                                         {
-                                                            AudioClip_Type_XML_Type.Path = mCrnt6MmbrCS1strg_BeforeComma;
+                                                            AudioClip_Type_XML_Type.Path = value;
                                                         }
-                                                        else if (mCrnt2AttrbName == StringTable.Strings.Lookup(139694) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139710))
+                                                        else if (elementName == StringTable.Strings.Lookup(139694) && firstKey == StringTable.Strings.Lookup(139710))
                                                         {
-                                                            AudioClip_Type_XML_Type.Format = mCrnt6MmbrCS1strg_BeforeComma;
+                                                            AudioClip_Type_XML_Type.Format = value;
                                                         }
                                                     }
                                                 }
@@ -558,24 +558,24 @@ namespace BraviBex.Formats
                                             // These are separate ifs, not an else chain. Each
                                             // child is tested against every field, so a child
                                             // matching nothing simply falls through.
-                                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(139722) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139732))
+                                            if (elementName == StringTable.Strings.Lookup(139722) && firstKey == StringTable.Strings.Lookup(139732))
                                             {
-                                                AudioClip_Type_XML_Type.SampleRate = HelperMethods.ConvertStringToDouble(mCrnt6MmbrCS1strg_BeforeComma);
+                                                AudioClip_Type_XML_Type.SampleRate = HelperMethods.ConvertStringToDouble(value);
                                             }
-                                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(139756) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139766))
+                                            if (elementName == StringTable.Strings.Lookup(139756) && firstKey == StringTable.Strings.Lookup(139766))
                                             {
                                                 // SampleType, BitDepth and Channels use
                                                 // Convert.ToInt32, so empty or non-numeric text
                                                 // throws and the whole clip is discarded.
-                                                AudioClip_Type_XML_Type.Kind = Convert.ToInt32(mCrnt6MmbrCS1strg_BeforeComma);
+                                                AudioClip_Type_XML_Type.Kind = Convert.ToInt32(value);
                                             }
-                                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(139826) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139836))
+                                            if (elementName == StringTable.Strings.Lookup(139826) && firstKey == StringTable.Strings.Lookup(139836))
                                             {
-                                                AudioClip_Type_XML_Type.BitDepth = Convert.ToInt32(mCrnt6MmbrCS1strg_BeforeComma);
+                                                AudioClip_Type_XML_Type.BitDepth = Convert.ToInt32(value);
                                             }
-                                            if (mCrnt2AttrbName == StringTable.Strings.Lookup(139856) && MP_comma_separated_Text2 == StringTable.Strings.Lookup(139870))
+                                            if (elementName == StringTable.Strings.Lookup(139856) && firstKey == StringTable.Strings.Lookup(139870))
                                             {
-                                                AudioClip_Type_XML_Type.Channels = Convert.ToInt32(mCrnt6MmbrCS1strg_BeforeComma);
+                                                AudioClip_Type_XML_Type.Channels = Convert.ToInt32(value);
                                             }
                                         }
                                     }
