@@ -14,7 +14,7 @@ namespace BraviBex.Formats
         /// </summary>
         private void ParseTrackEvents(XPathNodeIterator PTChildren, SteinbergXML.AudioTrackInfo CurrTrack)
         {
-            SteinbergXML.AudioEventInfo Track_XML_Type = new SteinbergXML.AudioEventInfo();
+            SteinbergXML.AudioEventInfo eventInfo = new SteinbergXML.AudioEventInfo();
             double EventStart = 0d;
             double EventLength = 0d;
             try
@@ -78,7 +78,7 @@ namespace BraviBex.Formats
                             }
                             if (innerElementName == StringTable.Strings.Lookup(138376) && innerFirstKey == StringTable.Strings.Lookup(138392))
                             {
-                                Track_XML_Type.FilePath = innerValue;
+                                eventInfo.FilePath = innerValue;
                             }
                             else if (innerElementName == StringTable.Strings.Lookup(138404) && innerFirstKey == StringTable.Strings.Lookup(138416))
                             {
@@ -106,30 +106,30 @@ namespace BraviBex.Formats
 
                                     if (eventElementName == StringTable.Strings.Lookup(138480) && eventSecondKey == StringTable.Strings.Lookup(138490))
                                     {
-                                        // Track_XML_Type is replaced for every event found, so the
+                                        // eventInfo is replaced for every event found, so the
                                         // instance created at the top of the method keeps only a
                                         // file path that no later event uses.
-                                        Track_XML_Type = ParseTrackEvent(eventNodes);
-                                        if (Track_XML_Type != null)
+                                        eventInfo = ParseTrackEvent(eventNodes);
+                                        if (eventInfo != null)
                                         {
                                             // Start is added to EventStart from sibling elements
                                             // already read in this loop, so only a start element
                                             // that comes before the event node is applied; one
                                             // that comes after leaves the offset at its earlier
                                             // value, 0 at first.
-                                            Track_XML_Type.Start += EventStart;
+                                            eventInfo.Start += EventStart;
                                             // Length from the enclosing element replaces whatever
                                             // ParseTrackEvent read from the event itself. Like
                                             // EventStart, it must appear earlier among the
                                             // siblings to take effect.
-                                            Track_XML_Type.Length = EventLength;
-                                            Track_XML_Type.Name = CurrTrack.Name;
-                                            Track_XML_Type.TrackNr = CurrTrack.Index;
+                                            eventInfo.Length = EventLength;
+                                            eventInfo.Name = CurrTrack.Name;
+                                            eventInfo.TrackNr = CurrTrack.Index;
                                             // The event Id comes from the wrapper element's
                                             // attribute, replacing the one read inside
                                             // ParseTrackEvent.
-                                            Track_XML_Type.Id = HelperMethods.ConvertStringToLong(eventId);
-                                            audioEventInfos.Add(Track_XML_Type);
+                                            eventInfo.Id = HelperMethods.ConvertStringToLong(eventId);
+                                            audioEventInfos.Add(eventInfo);
                                         }
                                     }
                                 }
@@ -159,11 +159,11 @@ namespace BraviBex.Formats
             string id = string.Empty;
             try
             {
-                SteinbergXML.AudioEventInfo Track_XML_Type = new SteinbergXML.AudioEventInfo();
+                SteinbergXML.AudioEventInfo eventInfo = new SteinbergXML.AudioEventInfo();
                 // Index is taken from the shared list's count when the event is created, before
                 // any nested parts below are added. Nested parts and the parent event therefore
                 // get their indexes in creation order, not list order.
-                Track_XML_Type.Index = audioEventInfos.Count + 1;
+                eventInfo.Index = audioEventInfos.Count + 1;
                 XPathNodeIterator childNodes = PTChildren.Current.SelectChildren(XPathNodeType.Element);
                 while ((childNodes.MoveNext()))
                 {
@@ -185,24 +185,24 @@ namespace BraviBex.Formats
                         id = string.Empty;
                     }
 
-                    Track_XML_Type.Id = HelperMethods.ConvertStringToLong(id);
+                    eventInfo.Id = HelperMethods.ConvertStringToLong(id);
 
                     if (elementName == StringTable.Strings.Lookup(138638) && firstKey == StringTable.Strings.Lookup(138652))
                     {
                         // The sign is dropped before scaling, so a negative stored start ends up
                         // positive. For example, "-1.25" becomes 1250. Rounding to 9 decimals
                         // removes floating-point noise added by the multiply.
-                        Track_XML_Type.Start = Math.Abs(HelperMethods.ConvertStringToDouble(value));
-                        Track_XML_Type.Start *= 1000;
-                        Track_XML_Type.Start = Math.Round(Track_XML_Type.Start, 9);
+                        eventInfo.Start = Math.Abs(HelperMethods.ConvertStringToDouble(value));
+                        eventInfo.Start *= 1000;
+                        eventInfo.Start = Math.Round(eventInfo.Start, 9);
                     }
                     else if (elementName == StringTable.Strings.Lookup(138666) && firstKey == StringTable.Strings.Lookup(138680))
                     {
-                        Track_XML_Type.Length = HelperMethods.ConvertStringToDouble(value);
+                        eventInfo.Length = HelperMethods.ConvertStringToDouble(value);
                     }
                     else if (elementName == StringTable.Strings.Lookup(138696) && firstKey == StringTable.Strings.Lookup(138710))
                     {
-                        Track_XML_Type.Offset = HelperMethods.ConvertStringToDouble(value);
+                        eventInfo.Offset = HelperMethods.ConvertStringToDouble(value);
                     }
                     else if (elementName == StringTable.Strings.Lookup(138726) && firstKey == StringTable.Strings.Lookup(138740))
                     {
@@ -211,27 +211,27 @@ namespace BraviBex.Formats
                     {
                         // Channel and priority use Convert. A malformed value therefore discards
                         // the entire event through the catch block instead of leaving a default.
-                        Track_XML_Type.Channel = Convert.ToInt32(value);
+                        eventInfo.Channel = Convert.ToInt32(value);
                     }
                     else if (elementName == StringTable.Strings.Lookup(138792) && firstKey == StringTable.Strings.Lookup(138802))
                     {
-                        Track_XML_Type.Mode = Convert.ToInt16(value);
+                        eventInfo.Mode = Convert.ToInt16(value);
                     }
                     else if (elementName == StringTable.Strings.Lookup(138822) && firstKey == StringTable.Strings.Lookup(138836))
                     {
-                        Track_XML_Type.Gain = HelperMethods.ConvertStringToDouble(value);
+                        eventInfo.Gain = HelperMethods.ConvertStringToDouble(value);
                     }
                     else if (elementName == StringTable.Strings.Lookup(138852) && firstKey == StringTable.Strings.Lookup(138868))
                     {
                         // The decodeHtml switch chooses whether entity-encoded text is decoded
                         // before it is stored. The same switch governs the clip name, path and
                         // format in ParseAudioClip.
-                        if (!decodeHtml) Track_XML_Type.FilePath = value;
-                        else Track_XML_Type.FilePath = WebUtility.HtmlDecode(value);
+                        if (!decodeHtml) eventInfo.FilePath = value;
+                        else eventInfo.FilePath = WebUtility.HtmlDecode(value);
                     }
                     else if (elementName == StringTable.Strings.Lookup(138894) && firstKey == StringTable.Strings.Lookup(138904))
                     {
-                        Track_XML_Type.AudioFileId = HelperMethods.ConvertStringToLong(id);
+                        eventInfo.AudioFileId = HelperMethods.ConvertStringToLong(id);
                         if ((childNodes.Current.HasChildren))
                         {
                             SteinbergXML.AudioClip CurrAudioClip = ParseAudioClip(childNodes);
@@ -239,13 +239,13 @@ namespace BraviBex.Formats
                             {
                                 // The clip is tied to this event through AudioFileId, which is
                                 // read from the same element just before the clip is parsed.
-                                CurrAudioClip.Id = Track_XML_Type.AudioFileId;
+                                CurrAudioClip.Id = eventInfo.AudioFileId;
 
                                 // An event with no file path of its own takes the clip name. This
                                 // works only if the path element comes before the clip element; a
                                 // path appearing later overwrites the clip name.
-                                if (Track_XML_Type.FilePath == null || Track_XML_Type.FilePath == string.Empty)
-                                    Track_XML_Type.FilePath = CurrAudioClip.Name;
+                                if (eventInfo.FilePath == null || eventInfo.FilePath == string.Empty)
+                                    eventInfo.FilePath = CurrAudioClip.Name;
 
                                 audioClips.Add(CurrAudioClip);
                             }
@@ -264,19 +264,19 @@ namespace BraviBex.Formats
                         // 16456 = 16384 + 64 + 8 sets IsMuted and leaves 0.
                         if (((long)FlagValue & 16384) != 0)
                         {
-                            Track_XML_Type.IsMuted = true;
+                            eventInfo.IsMuted = true;
                             FlagValue -= 16384;
                         }
 
                         if (((long)FlagValue & 64) != 0)
                         {
-                            Track_XML_Type.IsMuted = true;
+                            eventInfo.IsMuted = true;
                             FlagValue -= 64;
                         }
 
                         if (((long)FlagValue & 8) != 0)
                         {
-                            Track_XML_Type.IsMuted = true;
+                            eventInfo.IsMuted = true;
                             FlagValue -= 8;
                         }
 
@@ -284,12 +284,12 @@ namespace BraviBex.Formats
                         // locked.
                         if (((long)FlagValue & 2) != 0)
                         {
-                            Track_XML_Type.IsLocked = true;
+                            eventInfo.IsLocked = true;
                         }
                     }
                     else if (elementName == StringTable.Strings.Lookup(138950) && firstKey == StringTable.Strings.Lookup(138960))
                     {
-                        Track_XML_Type.FadeInId = HelperMethods.ConvertStringToLong(id);
+                        eventInfo.FadeInId = HelperMethods.ConvertStringToLong(id);
                         if ((childNodes.Current.HasChildren))
                         {
                             // The fade-in and fade-out automation lanes are stored in the shared
@@ -298,20 +298,20 @@ namespace BraviBex.Formats
                             SteinbergXML.AutomationEvent CurrFadeIn = ReadAutomationLane(childNodes);
                             if (CurrFadeIn != null)
                             {
-                                CurrFadeIn.Id = Track_XML_Type.FadeInId;
+                                CurrFadeIn.Id = eventInfo.FadeInId;
                                 automationEvents.Add(CurrFadeIn);
                             }
                         }
                     }
                     else if (elementName == StringTable.Strings.Lookup(138976) && firstKey == StringTable.Strings.Lookup(138986))
                     {
-                        Track_XML_Type.FadeOutId = HelperMethods.ConvertStringToLong(id);
+                        eventInfo.FadeOutId = HelperMethods.ConvertStringToLong(id);
                         if ((childNodes.Current.HasChildren))
                         {
                             SteinbergXML.AutomationEvent CurrFadeOut = ReadAutomationLane(childNodes);
                             if (CurrFadeOut != null)
                             {
-                                CurrFadeOut.Id = Track_XML_Type.FadeOutId;
+                                CurrFadeOut.Id = eventInfo.FadeOutId;
                                 automationEvents.Add(CurrFadeOut);
                             }
                         }
@@ -322,7 +322,7 @@ namespace BraviBex.Formats
                         // caught below, the whole event is dropped and null is returned.
                         int FlagValue = Convert.ToInt32(value);
                         if (FlagValue == 2)
-                            Track_XML_Type.IsEnabled = false;
+                            eventInfo.IsEnabled = false;
                     }
                     else if (elementName == StringTable.Strings.Lookup(139048) && firstKey == StringTable.Strings.Lookup(139064))
                     {
@@ -346,7 +346,7 @@ namespace BraviBex.Formats
                             }
                             if (elementName == StringTable.Strings.Lookup(139158) && secondKey == StringTable.Strings.Lookup(139168) && firstKey == StringTable.Strings.Lookup(139194))
                             {
-                                Track_XML_Type.Reference = HelperMethods.ConvertStringToLong(id);
+                                eventInfo.Reference = HelperMethods.ConvertStringToLong(id);
                                 if ((partNodes.Current.HasChildren))
                                 {
                                     // This is a recursive call: a nested part is parsed by the
@@ -370,7 +370,7 @@ namespace BraviBex.Formats
 
                 // The event is returned even if none of the expected child elements was found. In
                 // that case its fields keep their constructor defaults.
-                return Track_XML_Type;
+                return eventInfo;
             }
             catch (Exception ex)
             {
@@ -393,7 +393,7 @@ namespace BraviBex.Formats
             string secondValue = string.Empty;
             try
             {
-                SteinbergXML.AudioClip AudioClip_Type_XML_Type = new SteinbergXML.AudioClip();
+                SteinbergXML.AudioClip clip = new SteinbergXML.AudioClip();
                 XPathNodeIterator childNodes = clipNode.Current.SelectChildren(XPathNodeType.Element);
                 while ((childNodes.MoveNext()))
                 {
@@ -410,8 +410,8 @@ namespace BraviBex.Formats
                     }
                     if (elementName == StringTable.Strings.Lookup(139298) && firstKey == StringTable.Strings.Lookup(139314))
                     {
-                        if (!decodeHtml) AudioClip_Type_XML_Type.Name = value;
-                        else AudioClip_Type_XML_Type.Name = WebUtility.HtmlDecode(value);
+                        if (!decodeHtml) clip.Name = value;
+                        else clip.Name = WebUtility.HtmlDecode(value);
                     }
                     else if (elementName == StringTable.Strings.Lookup(139326) && firstKey == StringTable.Strings.Lookup(139336))
                     {
@@ -426,7 +426,7 @@ namespace BraviBex.Formats
                             // whole clip.
                             if (fileSize != string.Empty)
                             {
-                                AudioClip_Type_XML_Type.Size = Convert.ToInt64(fileSize);
+                                clip.Size = Convert.ToInt64(fileSize);
                             }
                         }
                         while ((fileChildNodes.MoveNext()))
@@ -445,13 +445,13 @@ namespace BraviBex.Formats
 
                             if (elementName == StringTable.Strings.Lookup(139382) && firstKey == StringTable.Strings.Lookup(139398))
                             {
-                                if (!decodeHtml) AudioClip_Type_XML_Type.Path = value;
-                                else AudioClip_Type_XML_Type.Path = WebUtility.HtmlDecode(value);
+                                if (!decodeHtml) clip.Path = value;
+                                else clip.Path = WebUtility.HtmlDecode(value);
                             }
                             else if (elementName == StringTable.Strings.Lookup(139410) && firstKey == StringTable.Strings.Lookup(139426))
                             {
-                                if (!decodeHtml) AudioClip_Type_XML_Type.Format = value;
-                                else AudioClip_Type_XML_Type.Format = WebUtility.HtmlDecode(value);
+                                if (!decodeHtml) clip.Format = value;
+                                else clip.Format = WebUtility.HtmlDecode(value);
                             }
                         }
                     }
@@ -494,7 +494,7 @@ namespace BraviBex.Formats
                                     {
                                         // Duration is read from the same element whose children
                                         // hold the size, sample rate, bit depth and channel count.
-                                        AudioClip_Type_XML_Type.Duration = HelperMethods.ConvertStringToLong(secondValue);
+                                        clip.Duration = HelperMethods.ConvertStringToLong(secondValue);
                                         XPathNodeIterator propertyNodes = formatInnerNodes.Current.SelectChildren(XPathNodeType.Element);
                                         while ((propertyNodes.MoveNext()))
                                         {
@@ -519,9 +519,9 @@ namespace BraviBex.Formats
                                                 // A size already taken from the file element's
                                                 // attribute wins. This value fills in only when that
                                                 // attribute was missing or gave 0.
-                                                if (AudioClip_Type_XML_Type.Size == 0L)
+                                                if (clip.Size == 0L)
                                                 {
-                                                    AudioClip_Type_XML_Type.Size = HelperMethods.ConvertStringToLong(secondValue);
+                                                    clip.Size = HelperMethods.ConvertStringToLong(secondValue);
                                                 }
                                                 // This rescans the children of the outer file
                                                 // element for path and format. Any values found here
@@ -546,11 +546,11 @@ namespace BraviBex.Formats
 
                                                         if (elementName == StringTable.Strings.Lookup(139666) && firstKey == StringTable.Strings.Lookup(139682))
                                                         {
-                                                            AudioClip_Type_XML_Type.Path = value;
+                                                            clip.Path = value;
                                                         }
                                                         else if (elementName == StringTable.Strings.Lookup(139694) && firstKey == StringTable.Strings.Lookup(139710))
                                                         {
-                                                            AudioClip_Type_XML_Type.Format = value;
+                                                            clip.Format = value;
                                                         }
                                                     }
                                                 }
@@ -560,22 +560,22 @@ namespace BraviBex.Formats
                                             // matching nothing simply falls through.
                                             if (elementName == StringTable.Strings.Lookup(139722) && firstKey == StringTable.Strings.Lookup(139732))
                                             {
-                                                AudioClip_Type_XML_Type.SampleRate = HelperMethods.ConvertStringToDouble(value);
+                                                clip.SampleRate = HelperMethods.ConvertStringToDouble(value);
                                             }
                                             if (elementName == StringTable.Strings.Lookup(139756) && firstKey == StringTable.Strings.Lookup(139766))
                                             {
                                                 // SampleType, BitDepth and Channels use
                                                 // Convert.ToInt32, so empty or non-numeric text
                                                 // throws and the whole clip is discarded.
-                                                AudioClip_Type_XML_Type.Kind = Convert.ToInt32(value);
+                                                clip.Kind = Convert.ToInt32(value);
                                             }
                                             if (elementName == StringTable.Strings.Lookup(139826) && firstKey == StringTable.Strings.Lookup(139836))
                                             {
-                                                AudioClip_Type_XML_Type.BitDepth = Convert.ToInt32(value);
+                                                clip.BitDepth = Convert.ToInt32(value);
                                             }
                                             if (elementName == StringTable.Strings.Lookup(139856) && firstKey == StringTable.Strings.Lookup(139870))
                                             {
-                                                AudioClip_Type_XML_Type.Channels = Convert.ToInt32(value);
+                                                clip.Channels = Convert.ToInt32(value);
                                             }
                                         }
                                     }
@@ -586,7 +586,7 @@ namespace BraviBex.Formats
                 }
                 // A clip with no recognised children is still returned, with default fields. The
                 // caller adds it anyway.
-                return AudioClip_Type_XML_Type;
+                return clip;
             }
             catch (Exception ex)
             {
