@@ -24,12 +24,12 @@ namespace BraviBex.Formats
         {
             get
             {
-                List<int> sampleRates = new List<int>();
+                List<int> audioFormats = new List<int>();
 
-                sampleRates.Add((int)FileTypes.AIFF);
-                sampleRates.Add((int)FileTypes.WAVE);
-                sampleRates.Add((int)FileTypes.BWFWAVE);
-                return sampleRates;
+                audioFormats.Add((int)FileTypes.AIFF);
+                audioFormats.Add((int)FileTypes.WAVE);
+                audioFormats.Add((int)FileTypes.BWFWAVE);
+                return audioFormats;
             }
         }
 
