@@ -798,7 +798,7 @@ namespace BraviBex.Formats
 									if ((cursor.part.LevelRight <= 3 && cursor.part.LevelLeft > cursor.part.LevelRight))
 									{
 										Fade aFade = new Fade();
-										aFade.Id = AudioCalculations.GetInternalFadeId((byte)cursor.part.FadeInCurve);
+										aFade.Id = AudioCalculations.GetInternalFadeId(cursor.part.FadeInCurve);
 										aFade.Samples = (long)AudioCalculations.GetUsgLong(cursor.part.DurationSamples);
 										aFade.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(aFade.Samples, SampleRate);
 										aFade.Millis = aFade.Samples / SampleRate * 1000d;
@@ -980,7 +980,7 @@ namespace BraviBex.Formats
 								{
 									aTrack = this.FindTrackByNr(item.TrackNr);
 								}
-								AudioFile audioFile = this.FindAudioFileByIdOldInList((int)cursor.part.SourceFileId);
+								AudioFile audioFile = this.FindAudioFileByIdOldInList(cursor.part.SourceFileId);
 								if (audioFile == null)
 								{
 									audioFile = new AudioFile();
@@ -1541,9 +1541,9 @@ namespace BraviBex.Formats
 			if (fileNodes == null || anIndex >= fileNodes.Count || anIndex < 0)
 				return null;
 
-			string str = this.stringPool.Substring(this.fileNodes[((int)anIndex)].Offset);
+			string str = this.stringPool.Substring(this.fileNodes[anIndex].Offset);
 			string path = str.Remove(str.IndexOf('\0'));
-			int num = this.fileNodes[((int)anIndex)].NextIndex;
+			int num = this.fileNodes[anIndex].NextIndex;
 			int depth = 0;
 			// depth bounds the climb to the folder count, so a cyclic chain still ends.
 			while (num != -1 && depth++ < this.folderNodes.Count)
@@ -2991,28 +2991,28 @@ namespace BraviBex.Formats
 					}
 					writer.Write((uint)aPart.Flags);
 					writer.Write((uint)aPart.TrackNumber);
-					writer.Write((byte)aPart.FadeInCurve);
-					writer.Write((byte)aPart.FadeInLength);
-					writer.Write((byte)aPart.FadeOutCurve);
-					writer.Write((byte)aPart.FadeOutLength);
-					writer.Write((int)aPart.LevelLeft);
-					writer.Write((int)aPart.LevelRight);
-					writer.Write((int)aPart.SourceFileId);
-					writer.Write((int)aPart.SourceInSamples);
-					writer.Write((int)aPart.DurationSamples);
-					writer.Write((short)aPart.Kind);
-					writer.Write((short)aPart.Subtype);
-					writer.Write((short)aPart.GroupId);
-					writer.Write((short)aPart.Layer);
-					writer.Write((short)aPart.FadeInFlag);
-					writer.Write((byte)aPart.FadeInCut);
-					writer.Write((byte)aPart.FadeInFrames);
-					writer.Write((short)aPart.FadeOutFlag);
-					writer.Write((byte)aPart.FadeOutCut);
-					writer.Write((byte)aPart.FadeOutFrames);
-					writer.Write((int)aPart.ReservedA);
-					writer.Write((int)aPart.ReservedB);
-					writer.Write((int)aPart.NextIndex);
+					writer.Write(aPart.FadeInCurve);
+					writer.Write(aPart.FadeInLength);
+					writer.Write(aPart.FadeOutCurve);
+					writer.Write(aPart.FadeOutLength);
+					writer.Write(aPart.LevelLeft);
+					writer.Write(aPart.LevelRight);
+					writer.Write(aPart.SourceFileId);
+					writer.Write(aPart.SourceInSamples);
+					writer.Write(aPart.DurationSamples);
+					writer.Write(aPart.Kind);
+					writer.Write(aPart.Subtype);
+					writer.Write(aPart.GroupId);
+					writer.Write(aPart.Layer);
+					writer.Write(aPart.FadeInFlag);
+					writer.Write(aPart.FadeInCut);
+					writer.Write(aPart.FadeInFrames);
+					writer.Write(aPart.FadeOutFlag);
+					writer.Write(aPart.FadeOutCut);
+					writer.Write(aPart.FadeOutFrames);
+					writer.Write(aPart.ReservedA);
+					writer.Write(aPart.ReservedB);
+					writer.Write(aPart.NextIndex);
 					trackCounter++;
 				}
 
