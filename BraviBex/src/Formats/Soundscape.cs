@@ -1474,8 +1474,8 @@ namespace BraviBex.Formats {
                             // Kind 6 takes only the first START curve. Kind 9 can replace it each
                             // time. A curve named with STOP becomes the pan curve.
                             if ((partKind == 6 && volumeCurve == -1) || partKind == 9) {
-                                if (secondName.ToUpper().Contains("START")) volumeCurve = (int)index;
-                                else if (secondName.ToUpper().Contains("STOP")) panCurve = (int)index;
+                                if (secondName.ToUpper().Contains("START")) volumeCurve = index;
+                                else if (secondName.ToUpper().Contains("STOP")) panCurve = index;
                             }
                             value = reader.ReadInt32();
                             value = reader.ReadInt32();
@@ -2773,7 +2773,7 @@ namespace BraviBex.Formats {
                 lengthPosition = writer.BaseStream.Position;
 
                 tmpInt = Convert.ToInt32(EditOutLast / 1000 * SampleRate);
-                writer.Write((int)tmpInt);
+                writer.Write(tmpInt);
                 tmpInt = 0;
                 writer.Write(tmpInt);
 
@@ -2796,7 +2796,7 @@ namespace BraviBex.Formats {
 
                 if (withVolumePoints) pointCount = pointCount + aTrack.VolumePointCount;
                 if (withPanPoints) pointCount = pointCount + aTrack.PanPointCount;
-                writer.Write((int)pointCount);
+                writer.Write(pointCount);
 
                 emptyByte = 0;
                 for (int n = 0; n < 248; n++)
