@@ -58,7 +58,7 @@ namespace BraviBex.Formats
                                     // Milliseconds become samples at the project rate, rounded to
                                     // nearest. For example, 1500 ms at 48000 Hz gives 72000
                                     // samples.
-                                    volumePoint.MixPositionInSamples = Math.Round(volumePoint.MixPositionInMsec / 1000.0 * (double)this.SampleRate);
+                                    volumePoint.MixPositionInSamples = Math.Round(volumePoint.MixPositionInMsec / 1000.0 * this.SampleRate);
                                     // The lane's normalised Y is reshaped through the piecewise
                                     // fader curve. For example, 0.5 gives about 0.384, and 1.0
                                     // gives 2.0.
@@ -73,7 +73,7 @@ namespace BraviBex.Formats
                                     SteinbergXML.AutomationPoint point2 = autoTrackInfo.Events[l];
                                     BraviBex.Model.PanPoint panPoint = new BraviBex.Model.PanPoint();
                                     panPoint.MixPositionInMsec = point2.X;
-                                    panPoint.MixPositionInSamples = Math.Round(panPoint.MixPositionInMsec / 1000.0 * (double)this.SampleRate);
+                                    panPoint.MixPositionInSamples = Math.Round(panPoint.MixPositionInMsec / 1000.0 * this.SampleRate);
                                     // The lane runs 0 to 1, and the model's pan runs 2 down to 0.
                                     // The three exact cases give the same results as the general
                                     // formula. For example, Y = 0.25 gives 1.5.
@@ -253,7 +253,7 @@ namespace BraviBex.Formats
                             }
                             else
                             {
-                                clip.EditInSamples = Convert.ToInt64(clip.EditInMillis / 1000.0 * (double)this.SampleRate);
+                                clip.EditInSamples = Convert.ToInt64(clip.EditInMillis / 1000.0 * this.SampleRate);
                             }
                             clip.EditInFrames = "";
                             // An EditInFirst of 0.0 is treated as not yet set, so the first clip
@@ -282,11 +282,11 @@ namespace BraviBex.Formats
                             clip.SourceInSamples = (long)eventContext.audioEvent.Offset;
                             if (clip.FileSampleRate > 0.0)
                             {
-                                clip.SourceInMillis = (double)clip.SourceInSamples / (double)clip.FileSampleRate * 1000.0;
+                                clip.SourceInMillis = (double)clip.SourceInSamples / clip.FileSampleRate * 1000.0;
                             }
                             else
                             {
-                                clip.SourceInMillis = (double)clip.SourceInSamples / (double)this.SampleRate * 1000.0;
+                                clip.SourceInMillis = (double)clip.SourceInSamples / this.SampleRate * 1000.0;
                             }
                             clip.SourceInTime = AudioCalculations.GetTimeMsecFromSamples(clip.SourceInSamples, this.SampleRate);
                             clip.SourceInFrames = "";
@@ -298,7 +298,7 @@ namespace BraviBex.Formats
                             // Duration is always converted at the project rate, even when the file
                             // has its own rate. For example, 96000 samples at 48000 Hz gives 2000
                             // ms.
-                            clip.DurationMillis = (double)eventContext.audioEvent.Length / (double)this.SampleRate * 1000.0;
+                            clip.DurationMillis = eventContext.audioEvent.Length / this.SampleRate * 1000.0;
                             clip.DurationTime = AudioCalculations.GetTimeMsecFromSamples(clip.DurationSamples, this.SampleRate);
                             clip.DurationFrames = "";
                             // Edit out is edit in plus duration. For example, 1000 ms plus 2000 ms
@@ -307,11 +307,11 @@ namespace BraviBex.Formats
                             clip.EditOutTime = AudioCalculations.GetTimeMsecFromMillis(clip.EditOutMillis);
                             if (clip.FileSampleRate > 0.0)
                             {
-                                clip.EditOutSamples = Convert.ToInt64(clip.EditOutMillis / 1000.0 * (double)clip.FileSampleRate);
+                                clip.EditOutSamples = Convert.ToInt64(clip.EditOutMillis / 1000.0 * clip.FileSampleRate);
                             }
                             else
                             {
-                                clip.EditOutSamples = Convert.ToInt64(clip.EditOutMillis / 1000.0 * (double)this.SampleRate);
+                                clip.EditOutSamples = Convert.ToInt64(clip.EditOutMillis / 1000.0 * this.SampleRate);
                             }
                             clip.EditOutFrames = "";
                             // EditOutLast holds the latest end, compared in samples, across all
@@ -328,7 +328,7 @@ namespace BraviBex.Formats
                             // Source out is source in plus duration in samples. It is converted
                             // back at the project rate.
                             clip.SourceOutSamples = clip.SourceInSamples + clip.DurationSamples;
-                            clip.SourceOutMillis = (double)clip.SourceOutSamples / (double)this.SampleRate * 1000.0;
+                            clip.SourceOutMillis = (double)clip.SourceOutSamples / this.SampleRate * 1000.0;
                             clip.SourceOutTime = AudioCalculations.GetTimeMsecFromSamples(clip.SourceOutSamples, this.SampleRate);
                             clip.SourceOutFrames = "";
                             if (clip.SourceOutMillis > AudioCalculations.CrossingMidnightCheck)
@@ -349,7 +349,7 @@ namespace BraviBex.Formats
                                     BraviBex.Model.Fade fade = new BraviBex.Model.Fade();
                                     fade.Id = this.MapFadeCurveCode(fadeEvent);
                                     fade.Samples = (long)Math.Ceiling(fadeEvent.Gain);
-                                    fade.Millis = (double)fade.Samples / (double)this.SampleRate * 1000.0;
+                                    fade.Millis = (double)fade.Samples / this.SampleRate * 1000.0;
                                     fade.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(fade.Samples, this.SampleRate);
                                     fade.TimeInFrames = "";
                                     fade.FrameCount = 0L;
@@ -368,7 +368,7 @@ namespace BraviBex.Formats
                                     BraviBex.Model.Fade fade2 = new BraviBex.Model.Fade();
                                     fade2.Id = this.MapFadeCurveCode(fadeEvent2);
                                     fade2.Samples = (long)Math.Ceiling(fadeEvent2.Gain);
-                                    fade2.Millis = (double)fade2.Samples / (double)this.SampleRate * 1000.0;
+                                    fade2.Millis = (double)fade2.Samples / this.SampleRate * 1000.0;
                                     fade2.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(fade2.Samples, this.SampleRate);
                                     fade2.TimeInFrames = "";
                                     fade2.FrameCount = 0L;
@@ -575,7 +575,7 @@ namespace BraviBex.Formats
                             // Source out is source in plus duration in samples. It is converted
                             // back at the project rate.
                             clip2.SourceOutSamples = clip2.SourceInSamples + clip2.DurationSamples;
-                            clip2.SourceOutMillis = (double)clip2.SourceOutSamples / (double)this.SampleRate * 1000.0;
+                            clip2.SourceOutMillis = (double)clip2.SourceOutSamples / this.SampleRate * 1000.0;
                             clip2.SourceOutTime = AudioCalculations.GetTimeMsecFromSamples(clip2.SourceOutSamples, this.SampleRate);
                             clip2.SourceOutFrames = AudioCalculations.GetTimeInFramesFromSamples(clip2.SourceOutSamples, this.SampleRate, this.FrameRateId);
                             if (clip2.SourceOutMillis > AudioCalculations.CrossingMidnightCheck)
