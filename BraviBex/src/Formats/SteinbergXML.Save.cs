@@ -111,7 +111,7 @@ namespace BraviBex.Formats
 				// is ADR plus track.Nr.
 				foreach (Track t in this.TrackList)
 				{
-					Track track = (Track)t;
+					Track track = t;
 					xmlWriter.WriteStartElement("AudioStream");
 					xmlWriter.WriteAttributeString("LongID", "true");
 					xmlWriter.WriteAttributeString("ID", Convert.ToString(ADR + track.Nr));
@@ -608,7 +608,7 @@ namespace BraviBex.Formats
 					// are ignored.
 					for (int i = 0; i < 1; i++)
 					{
-						Track track = (Track)VideoTrackList[i];
+						Track track = VideoTrackList[i];
 
 						xmlWriter.WriteStartElement("VideoStream");
 						xmlWriter.WriteAttributeString("LongID", "true");
