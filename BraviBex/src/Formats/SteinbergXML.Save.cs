@@ -109,9 +109,8 @@ namespace BraviBex.Formats
 
 				// Each track produces one AudioStream, written in the order of TrackList. Its ID
 				// is ADR plus track.Nr.
-				foreach (Track t in this.TrackList)
+				foreach (Track track in this.TrackList)
 				{
-					Track track = t;
 					xmlWriter.WriteStartElement("AudioStream");
 					xmlWriter.WriteAttributeString("LongID", "true");
 					xmlWriter.WriteAttributeString("ID", Convert.ToString(ADR + track.Nr));
