@@ -1650,7 +1650,7 @@ namespace BraviBex.Formats
                         // it will not conform to originally stated track-length
                         if (m.PQData && m.TypeWrite == 3 && i < MarkerCount - 1)
                         {
-                            if (m.TimeWrite > ((double)MarkerList[i + 1].TimeWrite - 1176.0) && MarkerList[i + 1].TypeWrite == 1)
+                            if (m.TimeWrite > (MarkerList[i + 1].TimeWrite - 1176.0) && MarkerList[i + 1].TypeWrite == 1)
                             {
                                 continue;
                             }
