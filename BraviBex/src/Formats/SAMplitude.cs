@@ -1405,9 +1405,8 @@ namespace BraviBex.Formats
                         LN = LN.PadLeft(11, ' ');
                         SB.Append(LN + " ^");
 
-                        System.Globalization.CultureInfo cr = Usc;
                         // Formatted with en-US so a decimal gain keeps '.' as its separator.
-                        LN = string.Format(cr, "{0}", new object[] { c.LeveldbL });
+                        LN = string.Format(Usc, "{0}", new object[] { c.LeveldbL });
 
                         LN = LN.PadLeft(8, ' ');
                         SB.Append(LN);
@@ -1574,10 +1573,9 @@ namespace BraviBex.Formats
                             LN = LN.PadLeft(12, ' ');
                             SB.Append(LN + " ^");
 
-                            System.Globalization.CultureInfo cr = Usc;
                             // Converts the stored volume back to dB. Load converts the other way
                             // with GetGainFc.
-                            LN = string.Format(cr, "{0}", new object[] { AudioCalculations.GetGaindB(v.Value) });
+                            LN = string.Format(Usc, "{0}", new object[] { AudioCalculations.GetGaindB(v.Value) });
                             LN = LN.PadLeft(8, ' ');
                             SB.Append(LN + " ");
 
@@ -1601,8 +1599,7 @@ namespace BraviBex.Formats
                             LN = LN.PadLeft(12, ' ');
                             SB.Append(LN + " ^");
 
-                            System.Globalization.CultureInfo cr = Usc;
-                            LN = string.Format(cr, "{0}", new object[] { p.Value });
+                            LN = string.Format(Usc, "{0}", new object[] { p.Value });
                             LN = LN.PadLeft(8, ' ');
                             SB.Append(LN + " ");
 
