@@ -3215,10 +3215,9 @@ namespace BraviBex.Formats
 					writer.Write(this.folderNodes.Count);
 					foreach (StringNode folderNode in this.folderNodes)
 					{
-						StringNode node = folderNode;
-						writer.Write(node.Kind);
-						writer.Write(node.NextIndex);
-						writer.Write(node.Offset);
+						writer.Write(folderNode.Kind);
+						writer.Write(folderNode.NextIndex);
+						writer.Write(folderNode.Offset);
 					}
 				}
 				if (this.fileNodes != null)
@@ -3226,10 +3225,9 @@ namespace BraviBex.Formats
 					writer.Write(this.fileNodes.Count);
 					foreach (StringNode fileNode in this.fileNodes)
 					{
-						StringNode node = fileNode;
-						writer.Write(node.Kind);
-						writer.Write(node.NextIndex);
-						writer.Write(node.Offset);
+						writer.Write(fileNode.Kind);
+						writer.Write(fileNode.NextIndex);
+						writer.Write(fileNode.Offset);
 					}
 				}
 				if (stringPool != null)
@@ -3587,7 +3585,6 @@ namespace BraviBex.Formats
 		private int AddFolderNode(int a, int b, String aPath)
 		{
 			String tmpString = string.Empty;
-			String path = this.stringPool;
 			int tmpInt = 0;
 			// A folder node is reused when a node with the same parent has the same name, compared
 			// case-insensitively. Shared folders are therefore stored once.
