@@ -139,9 +139,9 @@ namespace BraviBexControl
         /// <summary>
         /// Searches the audio files in a selected folder.
         /// </summary>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        /// <param name="o"></param>
-        void btnSearch_Click(object e, RoutedEventArgs o)
+        void btnSearch_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -398,9 +398,9 @@ namespace BraviBexControl
         /// <summary>
         /// Replaces the selected audio file.
         /// </summary>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        /// <param name="o"></param>
-        void btnReplaceFile_Click(object e, RoutedEventArgs o)
+        void btnReplaceFile_Click(object sender, RoutedEventArgs e)
         {
             if (lstAudioFiles.SelectedIndex >= 0)
             {
@@ -569,9 +569,9 @@ namespace BraviBexControl
         /// <summary>
         /// Cancels the audio file browser.
         /// </summary>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        /// <param name="o"></param>
-        void btnCancel_Click(object e, RoutedEventArgs o)
+        void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             // Cancel resets the target list from the source project, so any search or replacement
             // done in the dialog is discarded.
@@ -582,9 +582,9 @@ namespace BraviBexControl
         /// <summary>
         /// Closes the audio file browser.
         /// </summary>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        /// <param name="o"></param>
-        void btnOk_Click(object e, RoutedEventArgs o)
+        void btnOk_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
             // The project takes the list shown in the view, which holds clones made by the
@@ -611,9 +611,9 @@ namespace BraviBexControl
         /// <summary>
         /// Creates dummies for the missing files when the checkbox Create Dummies is checked.
         /// </summary>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        /// <param name="o"></param>
-        void chkCreateDummies_Checked(object e, RoutedEventArgs o)
+        void chkCreateDummies_Checked(object sender, RoutedEventArgs e)
         {
             // The flag is stored in the settings before the conversion creates the dummies, and
             // the settings are handed to the conversion first.
@@ -638,9 +638,9 @@ namespace BraviBexControl
         /// <summary>
         /// Resets the dummy files when the checkbox Create Dummies is unchecked.
         /// </summary>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        /// <param name="o"></param>
-        void chkCreateDummies_Unchecked(object e, RoutedEventArgs o)
+        void chkCreateDummies_Unchecked(object sender, RoutedEventArgs e)
         {
             try
             {

@@ -88,11 +88,11 @@ namespace BraviBexControl
             this.Header = panel;
         }
 
-        void check_Click(object e, RoutedEventArgs o)
+        void check_Click(object sender, RoutedEventArgs e)
         {
             // Walks CheckBox -> StackPanel header -> owning item, which relies on the constructor
             // putting the checkbox directly inside the panel used as Header.
-            TreeViewItemWithCheckbox tViewItem = (TreeViewItemWithCheckbox)((StackPanel)((CheckBox)e).Parent).Parent;
+            TreeViewItemWithCheckbox tViewItem = (TreeViewItemWithCheckbox)((StackPanel)((CheckBox)sender).Parent).Parent;
             if (tViewItem != null)
             {
                 if (tViewItem.Items.Count > 0)
