@@ -42,7 +42,7 @@ namespace BraviBex.Formats
 
                 Fire_ProjectProgress(this, 5);
 
-                BinaryReader RddBr = new BinaryReader((Stream)ReadMemoryStream);
+                BinaryReader RddBr = new BinaryReader(ReadMemoryStream);
                 int endSepPos = aFileName.LastIndexOf(Path.DirectorySeparatorChar);
                 if (endSepPos > -1)
                     Title = aFileName.Substring(endSepPos + 1);
@@ -67,7 +67,7 @@ namespace BraviBex.Formats
                 int VarL0 = RddBr.ReadInt32();
                 // Only values whose sizes or offsets are used get swapped. Fields that are read
                 // and thrown away are left in file order, because they only advance the position.
-                if (bigEngian) VarL0 = IPAddress.NetworkToHostOrder((Int32)VarL0);
+                if (bigEngian) VarL0 = IPAddress.NetworkToHostOrder(VarL0);
                 uk1 = RddBr.ReadByte();
                 RddBr.ReadInt16();
                 RddBr.ReadInt32();
@@ -77,7 +77,7 @@ namespace BraviBex.Formats
                 // followed by that many bytes. Each prefix must be swapped before ReadBytes, or a
                 // big-endian file would make the reader skip a wrong and usually huge count.
                 int VarD1 = RddBr.ReadInt32();
-                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder((Int32)VarD1);
+                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder(VarD1);
                 RddBr.ReadBytes(VarD1);					// Product name
                 // This count of 32-bit values has to be consumed, even though the values are
                 // unused, so that the version string after it is read from the right place. A zero
@@ -92,19 +92,19 @@ namespace BraviBex.Formats
                     }
                 }
                 VarD1 = RddBr.ReadInt32();						// Version length
-                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder((Int32)VarD1);
+                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder(VarD1);
                 // The version text is decoded as UTF-8. It is kept in Version only until the
                 // version byte below replaces it with a fixed label.
                 Version = Encoding.UTF8.GetString(RddBr.ReadBytes(VarD1));		// Version
                 RddBr.ReadByte();
                 Fire_WriteLog(this, AOUI.PTVersion + Version, false);
                 VarD1 = RddBr.ReadInt32();
-                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder((Int32)VarD1);
+                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder(VarD1);
                 RddBr.ReadBytes(VarD1);
 
                 RddBr.ReadByte();
                 VarD1 = RddBr.ReadInt32();
-                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder((Int32)VarD1);
+                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder(VarD1);
                 RddBr.ReadBytes(VarD1);
                 // This byte selects the format family. Values above 1 mean the 9 or 10 layout,
                 // told apart by the prefix of the version string read above. Values of 0 or 1 fall
@@ -135,7 +135,7 @@ namespace BraviBex.Formats
 
                 RddBr.ReadByte();
                 VarD1 = RddBr.ReadInt32();
-                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder((Int32)VarD1);
+                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder(VarD1);
                 RddBr.ReadBytes(VarD1);
 
                 Fire_ProjectProgress(this, 10);
@@ -149,7 +149,7 @@ namespace BraviBex.Formats
                 // str is the number of directory groups. Each group holds two lists: entries of 11
                 // bytes each, carrying the block type code, and then named entries.
                 int str = RddBr.ReadInt32();
-                if (bigEngian) str = IPAddress.NetworkToHostOrder((Int32)str);
+                if (bigEngian) str = IPAddress.NetworkToHostOrder(str);
                 // Var01 is cleared before the groups are walked. A named entry with no offset
                 // values then records position 0, not a leftover field value.
                 Var01 = 0x00;
@@ -157,7 +157,7 @@ namespace BraviBex.Formats
                 for (int x = 0; x < str; x++)
                 {
                     int OB1 = RddBr.ReadInt32();
-                    if (bigEngian) OB1 = IPAddress.NetworkToHostOrder((Int32)OB1);
+                    if (bigEngian) OB1 = IPAddress.NetworkToHostOrder(OB1);
                     for (j = 0; j < OB1; j++)
                     {
                         // VarC1 keeps the type code of the last 11-byte entry in the group. That
@@ -165,13 +165,13 @@ namespace BraviBex.Formats
                         // group has no such entries, the code carried over from the previous group
                         // is used.
                         VarC1 = RddBr.ReadInt16();
-                        if (bigEngian) VarC1 = IPAddress.NetworkToHostOrder((Int16)VarC1);
+                        if (bigEngian) VarC1 = IPAddress.NetworkToHostOrder(VarC1);
                         int VarC2 = RddBr.ReadInt32();
                         byte VarC3 = RddBr.ReadByte();
                         int VarC4 = RddBr.ReadInt32();
                     }
                     OB1 = RddBr.ReadInt32();
-                    if (bigEngian) OB1 = IPAddress.NetworkToHostOrder((Int32)OB1);
+                    if (bigEngian) OB1 = IPAddress.NetworkToHostOrder(OB1);
                     for (j = 0; j < OB1; j++)
                     {
                         RddBr.ReadByte();
@@ -185,7 +185,7 @@ namespace BraviBex.Formats
                         for (int y = 0; y < VarC3; y++)
                         {
                             int VarC4 = RddBr.ReadInt32();
-                            if (bigEngian) VarC4 = IPAddress.NetworkToHostOrder((Int32)VarC4);
+                            if (bigEngian) VarC4 = IPAddress.NetworkToHostOrder(VarC4);
                             if (y == 0)
                             {
                                 Var01 = VarC4;
@@ -200,7 +200,7 @@ namespace BraviBex.Formats
                         if (!FormatID.Equals(AOUI.PTF70))
                         {
                             int w = RddBr.ReadInt32();
-                            if (bigEngian) w = IPAddress.NetworkToHostOrder((Int32)w);
+                            if (bigEngian) w = IPAddress.NetworkToHostOrder(w);
                             byte[] wname = RddBr.ReadBytes(w);
 
                             Varname = Encoding.UTF8.GetString(wname);
