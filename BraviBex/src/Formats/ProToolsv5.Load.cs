@@ -231,83 +231,82 @@ namespace BraviBex.Formats
                 // readers and the clip builder use. Count rises by 5 for every entry, skipped ones
                 // included. Progress can therefore pass 100 when there are more than about 17
                 // entries.
-                foreach (ChunkEntry NyVarOD in aoDataList)
+                foreach (ChunkEntry block in aoDataList)
                 {
-                    ChunkEntry OD = NyVarOD;
                     Count += 5;
                     // Type 0x0003 blocks, and blocks named like the selection constant, are
                     // skipped without being read.
-                    if (OD.TrackType == 0x0003)
+                    if (block.TrackType == 0x0003)
                     {
                         continue;
                     }
-                    else if (OD.Name.Equals(AOUI.PTSel))
+                    else if (block.Name.Equals(AOUI.PTSel))
                     {
                         continue;
                     }
-                    else if (OD.TrackType == 0x204D)
+                    else if (block.TrackType == 0x204D)
                     {
-                        ReadFrameRate(RddBr, OD.StartPosition, bigEngian);
+                        ReadFrameRate(RddBr, block.StartPosition, bigEngian);
                         Fire_ProjectProgress(this, Count);
                     }
-                    else if (OD.TrackType == 0x1028)
+                    else if (block.TrackType == 0x1028)
                     {
-                        ReadAudioHeader(RddBr, OD.StartPosition, bigEngian);
+                        ReadAudioHeader(RddBr, block.StartPosition, bigEngian);
                         Fire_ProjectProgress(this, Count);
                     }
-                    else if (OD.TrackType == 0x1004)
+                    else if (block.TrackType == 0x1004)
                     {
-                        ReadFileTable(RddBr, OD.StartPosition, bigEngian);
+                        ReadFileTable(RddBr, block.StartPosition, bigEngian);
                         Fire_ProjectProgress(this, Count);
                     }
-                    else if (OD.TrackType == 0x100B)
+                    else if (block.TrackType == 0x100B)
                     {
-                        ReadMemoryLocations(RddBr, OD.StartPosition, bigEngian);
+                        ReadMemoryLocations(RddBr, block.StartPosition, bigEngian);
                         Fire_ProjectProgress(this, Count);
                     }
-                    else if (OD.TrackType == 0x100D)
+                    else if (block.TrackType == 0x100D)
                     {
-                        ReadRegions(RddBr, OD.StartPosition, bigEngian);
+                        ReadRegions(RddBr, block.StartPosition, bigEngian);
                         Fire_ProjectProgress(this, Count);
                     }
-                    else if (OD.TrackType == 0x1054)
+                    else if (block.TrackType == 0x1054)
                     {
                         // Only the first 0x1054 block is read. Later blocks of the same type are
                         // ignored, so the track regions are filled once.
                         if (!OnlyOneHeader)
                         {
-                            ReadTrackRegions(RddBr, OD.StartPosition, bigEngian);
+                            ReadTrackRegions(RddBr, block.StartPosition, bigEngian);
                             Fire_ProjectProgress(this, Count);
                             OnlyOneHeader = true;
                         }
                     }
-                    else if (OD.TrackType == 0x2009)
+                    else if (block.TrackType == 0x2009)
                     {
-                        ReadTrackAutomation(RddBr, OD.StartPosition, bigEngian);
+                        ReadTrackAutomation(RddBr, block.StartPosition, bigEngian);
                         Fire_ProjectProgress(this, Count);
                     }
-                    else if (OD.TrackType == 0x2030)
+                    else if (block.TrackType == 0x2030)
                     {
-                        ReadMarkers(RddBr, OD.StartPosition, bigEngian);
+                        ReadMarkers(RddBr, block.StartPosition, bigEngian);
                         Fire_ProjectProgress(this, Count);
                     }
-                    else if (OD.TrackType == 0x2032)
+                    else if (block.TrackType == 0x2032)
                     {
                         // Some block types are read without a progress update. This block is
                         // passed over by its own reader.
-                        SkipUnknownBlock(RddBr, OD.StartPosition, bigEngian);
+                        SkipUnknownBlock(RddBr, block.StartPosition, bigEngian);
                     }
-                    else if (OD.TrackType == 0x1006)
+                    else if (block.TrackType == 0x1006)
                     {
-                        ReadFileEntries(RddBr, OD.StartPosition, bigEngian);
+                        ReadFileEntries(RddBr, block.StartPosition, bigEngian);
                     }
-                    else if (OD.TrackType == 0x100C)
+                    else if (block.TrackType == 0x100C)
                     {
-                        ReadRegions2(RddBr, OD.StartPosition, bigEngian);
+                        ReadRegions2(RddBr, block.StartPosition, bigEngian);
                     }
-                    else if (OD.TrackType == 0x1055)
+                    else if (block.TrackType == 0x1055)
                     {
-                        ReadTracks(RddBr, OD.StartPosition, bigEngian);
+                        ReadTracks(RddBr, block.StartPosition, bigEngian);
                     }
                 }
 
