@@ -25,8 +25,8 @@ namespace BraviBex.Formats
         /// </summary>
         public override bool Load(string aFileName, string aSequence)
         {
-            bool bigEngian = false;
-            List<ChunkEntry> aoDataList = new List<ChunkEntry>();
+            bool bigEndian = false;
+            List<ChunkEntry> blockDirectory = new List<ChunkEntry>();
             // PointRef is set back to 1 on every call. Each Load therefore starts from the same
             // reference point, whatever an earlier load left behind.
             PointRef = 1;
@@ -37,12 +37,13 @@ namespace BraviBex.Formats
                 Fire_WriteLog(this, AOUI.PTProject + aFileName, false);
                 FileName = aFileName;
                 // Everything below reads from this decoded in-memory copy, not from the file on
-                // disk. Absolute positions such as 20 and VarL0 are offsets into this stream.
+                // disk. Absolute positions such as 20 and directoryOffset are offsets into this
+                // stream.
                 MemoryStream ReadMemoryStream = DecodeProjectFile(aFileName);
 
                 Fire_ProjectProgress(this, 5);
 
-                BinaryReader RddBr = new BinaryReader(ReadMemoryStream);
+                BinaryReader reader = new BinaryReader(ReadMemoryStream);
                 int endSepPos = aFileName.LastIndexOf(Path.DirectorySeparatorChar);
                 if (endSepPos > -1)
                     Title = aFileName.Substring(endSepPos + 1);
@@ -53,65 +54,65 @@ namespace BraviBex.Formats
 
                 // The header fields start at byte 20. The first value read there decides the byte
                 // order for every later multi-byte value.
-                RddBr.BaseStream.Position = 20;
-                byte uk1 = RddBr.ReadByte();
-                int VarL7b2 = RddBr.ReadInt16();
+                reader.BaseStream.Position = 20;
+                byte uk1 = reader.ReadByte();
+                int byteOrderMark = reader.ReadInt16();
                 // A 16-bit value of 256 read little-endian means the bytes on disk were 00 01. The
                 // file is then taken as big-endian, and every later integer that matters is
                 // swapped with NetworkToHostOrder.
-                if (VarL7b2 == 256) bigEngian = true;
-                else bigEngian = false;
-                int uk2 = RddBr.ReadInt32();
-                // VarL0 is the absolute offset of the block directory. The reader jumps to it once
-                // the header strings have been read.
-                int VarL0 = RddBr.ReadInt32();
+                if (byteOrderMark == 256) bigEndian = true;
+                else bigEndian = false;
+                int uk2 = reader.ReadInt32();
+                // directoryOffset is the absolute offset of the block directory. The reader jumps
+                // to it once the header strings have been read.
+                int directoryOffset = reader.ReadInt32();
                 // Only values whose sizes or offsets are used get swapped. Fields that are read
                 // and thrown away are left in file order, because they only advance the position.
-                if (bigEngian) VarL0 = IPAddress.NetworkToHostOrder(VarL0);
-                uk1 = RddBr.ReadByte();
-                RddBr.ReadInt16();
-                RddBr.ReadInt32();
-                RddBr.ReadInt16();
-                RddBr.ReadByte();
+                if (bigEndian) directoryOffset = IPAddress.NetworkToHostOrder(directoryOffset);
+                uk1 = reader.ReadByte();
+                reader.ReadInt16();
+                reader.ReadInt32();
+                reader.ReadInt16();
+                reader.ReadByte();
                 // Each string in the header has an Int32 length prefix in file byte order,
                 // followed by that many bytes. Each prefix must be swapped before ReadBytes, or a
                 // big-endian file would make the reader skip a wrong and usually huge count.
-                int VarD1 = RddBr.ReadInt32();
-                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder(VarD1);
-                RddBr.ReadBytes(VarD1);					// Product name
+                int stringLength = reader.ReadInt32();
+                if (bigEndian) stringLength = IPAddress.NetworkToHostOrder(stringLength);
+                reader.ReadBytes(stringLength);					// Product name
                 // This count of 32-bit values has to be consumed, even though the values are
                 // unused, so that the version string after it is read from the right place. A zero
                 // or negative count skips nothing.
-                long noVAB = RddBr.ReadInt32();
-                if (bigEngian) noVAB = IPAddress.NetworkToHostOrder((Int32)noVAB);
-                if (noVAB > 0)
+                long skipCount = reader.ReadInt32();
+                if (bigEndian) skipCount = IPAddress.NetworkToHostOrder((Int32)skipCount);
+                if (skipCount > 0)
                 {
-                    for (int x = 0; x < noVAB; x++)
+                    for (int x = 0; x < skipCount; x++)
                     {
-                        RddBr.ReadInt32();
+                        reader.ReadInt32();
                     }
                 }
-                VarD1 = RddBr.ReadInt32();						// Version length
-                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder(VarD1);
+                stringLength = reader.ReadInt32();						// Version length
+                if (bigEndian) stringLength = IPAddress.NetworkToHostOrder(stringLength);
                 // The version text is decoded as UTF-8. It is kept in Version only until the
                 // version byte below replaces it with a fixed label.
-                Version = Encoding.UTF8.GetString(RddBr.ReadBytes(VarD1));		// Version
-                RddBr.ReadByte();
+                Version = Encoding.UTF8.GetString(reader.ReadBytes(stringLength));		// Version
+                reader.ReadByte();
                 Fire_WriteLog(this, AOUI.PTVersion + Version, false);
-                VarD1 = RddBr.ReadInt32();
-                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder(VarD1);
-                RddBr.ReadBytes(VarD1);
+                stringLength = reader.ReadInt32();
+                if (bigEndian) stringLength = IPAddress.NetworkToHostOrder(stringLength);
+                reader.ReadBytes(stringLength);
 
-                RddBr.ReadByte();
-                VarD1 = RddBr.ReadInt32();
-                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder(VarD1);
-                RddBr.ReadBytes(VarD1);
+                reader.ReadByte();
+                stringLength = reader.ReadInt32();
+                if (bigEndian) stringLength = IPAddress.NetworkToHostOrder(stringLength);
+                reader.ReadBytes(stringLength);
                 // This byte selects the format family. Values above 1 mean the 9 or 10 layout,
                 // told apart by the prefix of the version string read above. Values of 0 or 1 fall
                 // back to the 6 layout.
-                byte VarXXX = RddBr.ReadByte();
+                byte formatFamily = reader.ReadByte();
 
-                if (VarXXX > 1)
+                if (formatFamily > 1)
                 {
                     if (Version.StartsWith(AOUI.PTVer9))
                     {
@@ -133,107 +134,107 @@ namespace BraviBex.Formats
                     FormatID = AOUI.PTF601;
                 }
 
-                RddBr.ReadByte();
-                VarD1 = RddBr.ReadInt32();
-                if (bigEngian) VarD1 = IPAddress.NetworkToHostOrder(VarD1);
-                RddBr.ReadBytes(VarD1);
+                reader.ReadByte();
+                stringLength = reader.ReadInt32();
+                if (bigEndian) stringLength = IPAddress.NetworkToHostOrder(stringLength);
+                reader.ReadBytes(stringLength);
 
                 Fire_ProjectProgress(this, 10);
                 // The header is done, so the reader jumps to the block directory. Everything from
-                // here on is read relative to VarL0, not to the current position.
-                RddBr.BaseStream.Position = VarL0;
-                byte VarO2 = RddBr.ReadByte();
-                int VarO3 = RddBr.ReadInt16();
-                int Var01 = RddBr.ReadInt32();
-                int Var02 = RddBr.ReadInt16();
-                // str is the number of directory groups. Each group holds two lists: entries of 11
-                // bytes each, carrying the block type code, and then named entries.
-                int str = RddBr.ReadInt32();
-                if (bigEngian) str = IPAddress.NetworkToHostOrder(str);
-                // Var01 is cleared before the groups are walked. A named entry with no offset
+                // here on is read relative to directoryOffset, not to the current position.
+                reader.BaseStream.Position = directoryOffset;
+                byte VarO2 = reader.ReadByte();
+                int VarO3 = reader.ReadInt16();
+                int blockStart = reader.ReadInt32();
+                int Var02 = reader.ReadInt16();
+                // groupCount is the number of directory groups. Each group holds two lists: entries
+                // of 11 bytes each, carrying the block type code, and then named entries.
+                int groupCount = reader.ReadInt32();
+                if (bigEndian) groupCount = IPAddress.NetworkToHostOrder(groupCount);
+                // blockStart is cleared before the groups are walked. A named entry with no offset
                 // values then records position 0, not a leftover field value.
-                Var01 = 0x00;
-                short VarC1 = 0;
-                for (int x = 0; x < str; x++)
+                blockStart = 0x00;
+                short blockType = 0;
+                for (int x = 0; x < groupCount; x++)
                 {
-                    int OB1 = RddBr.ReadInt32();
-                    if (bigEngian) OB1 = IPAddress.NetworkToHostOrder(OB1);
-                    for (j = 0; j < OB1; j++)
+                    int entryCount = reader.ReadInt32();
+                    if (bigEndian) entryCount = IPAddress.NetworkToHostOrder(entryCount);
+                    for (j = 0; j < entryCount; j++)
                     {
-                        // VarC1 keeps the type code of the last 11-byte entry in the group. That
-                        // value is used as the block type for the named entry saved below. If a
-                        // group has no such entries, the code carried over from the previous group
-                        // is used.
-                        VarC1 = RddBr.ReadInt16();
-                        if (bigEngian) VarC1 = IPAddress.NetworkToHostOrder(VarC1);
-                        int VarC2 = RddBr.ReadInt32();
-                        byte VarC3 = RddBr.ReadByte();
-                        int VarC4 = RddBr.ReadInt32();
+                        // blockType keeps the type code of the last 11-byte entry in the group.
+                        // That value is used as the block type for the named entry saved below. If
+                        // a group has no such entries, the code carried over from the previous
+                        // group is used.
+                        blockType = reader.ReadInt16();
+                        if (bigEndian) blockType = IPAddress.NetworkToHostOrder(blockType);
+                        int VarC2 = reader.ReadInt32();
+                        byte VarC3 = reader.ReadByte();
+                        int VarC4 = reader.ReadInt32();
                     }
-                    OB1 = RddBr.ReadInt32();
-                    if (bigEngian) OB1 = IPAddress.NetworkToHostOrder(OB1);
-                    for (j = 0; j < OB1; j++)
+                    entryCount = reader.ReadInt32();
+                    if (bigEndian) entryCount = IPAddress.NetworkToHostOrder(entryCount);
+                    for (j = 0; j < entryCount; j++)
                     {
-                        RddBr.ReadByte();
-                        int VarC2 = RddBr.ReadInt16();
-                        if (bigEngian) VarC2 = IPAddress.NetworkToHostOrder((Int16)VarC2);
-                        int VarC3 = RddBr.ReadInt16();
-                        if (bigEngian) VarC3 = IPAddress.NetworkToHostOrder((Int16)VarC3);
+                        reader.ReadByte();
+                        int VarC2 = reader.ReadInt16();
+                        if (bigEndian) VarC2 = IPAddress.NetworkToHostOrder((Int16)VarC2);
+                        int offsetCount = reader.ReadInt16();
+                        if (bigEndian) offsetCount = IPAddress.NetworkToHostOrder((Int16)offsetCount);
 
-                        // Only the first of the VarC3 offsets is kept as the block start. The rest
-                        // are read just to move the stream past them.
-                        for (int y = 0; y < VarC3; y++)
+                        // Of the offsetCount offsets, only the first is kept as the block start.
+                        // The rest are read just to move the stream past them.
+                        for (int y = 0; y < offsetCount; y++)
                         {
-                            int VarC4 = RddBr.ReadInt32();
-                            if (bigEngian) VarC4 = IPAddress.NetworkToHostOrder(VarC4);
+                            int offset = reader.ReadInt32();
+                            if (bigEndian) offset = IPAddress.NetworkToHostOrder(offset);
                             if (y == 0)
                             {
-                                Var01 = VarC4;
+                                blockStart = offset;
                             }
                         }
 
-                        byte VarC5 = RddBr.ReadByte();
-                        RddBr.ReadInt16();
-                        string Varname = "";
-                        // Format 7.0 entries carry no name field. For that format Varname stays
+                        byte VarC5 = reader.ReadByte();
+                        reader.ReadInt16();
+                        string blockName = "";
+                        // Format 7.0 entries carry no name field. For that format blockName stays
                         // empty, and such blocks can never match the name check used below.
                         if (!FormatID.Equals(AOUI.PTF70))
                         {
-                            int w = RddBr.ReadInt32();
-                            if (bigEngian) w = IPAddress.NetworkToHostOrder(w);
-                            byte[] wname = RddBr.ReadBytes(w);
+                            int nameLength = reader.ReadInt32();
+                            if (bigEndian) nameLength = IPAddress.NetworkToHostOrder(nameLength);
+                            byte[] nameBytes = reader.ReadBytes(nameLength);
 
-                            Varname = Encoding.UTF8.GetString(wname);
+                            blockName = Encoding.UTF8.GetString(nameBytes);
                         }
-                        RddBr.ReadByte();
-                        RddBr.ReadByte();
-                        RddBr.ReadByte();
+                        reader.ReadByte();
+                        reader.ReadByte();
+                        reader.ReadByte();
                         // Only the first named entry of each group becomes a ChunkEntry. Level is
                         // the position in the list, so entries stay numbered 0, 1, 2 in the order
                         // they were found.
                         if (j == 0)
                         {
-                            ChunkEntry odl = new ChunkEntry();
-                            odl.Level = aoDataList.Count;
-                            odl.StartPosition = Var01;
-                            odl.Name = Varname;
-                            odl.TrackType = VarC1;
-                            aoDataList.Add(odl);
+                            ChunkEntry entry = new ChunkEntry();
+                            entry.Level = blockDirectory.Count;
+                            entry.StartPosition = blockStart;
+                            entry.Name = blockName;
+                            entry.TrackType = blockType;
+                            blockDirectory.Add(entry);
                         }
                     }
                 }
                 Fire_ProjectProgress(this, 15);
 
-                int Count = 0;
-                bool OnlyOneHeader = false;
+                int progress = 0;
+                bool trackRegionsRead = false;
 
                 // Blocks are handled in directory order, and some readers fill lists that later
-                // readers and the clip builder use. Count rises by 5 for every entry, skipped ones
-                // included. Progress can therefore pass 100 when there are more than about 17
+                // readers and the clip builder use. progress rises by 5 for every entry, skipped
+                // ones included. Progress can therefore pass 100 when there are more than about 17
                 // entries.
-                foreach (ChunkEntry block in aoDataList)
+                foreach (ChunkEntry block in blockDirectory)
                 {
-                    Count += 5;
+                    progress += 5;
                     // Type 0x0003 blocks, and blocks named like the selection constant, are
                     // skipped without being read.
                     if (block.TrackType == 0x0003)
@@ -246,72 +247,72 @@ namespace BraviBex.Formats
                     }
                     else if (block.TrackType == 0x204D)
                     {
-                        ReadFrameRate(RddBr, block.StartPosition, bigEngian);
-                        Fire_ProjectProgress(this, Count);
+                        ReadFrameRate(reader, block.StartPosition, bigEndian);
+                        Fire_ProjectProgress(this, progress);
                     }
                     else if (block.TrackType == 0x1028)
                     {
-                        ReadAudioHeader(RddBr, block.StartPosition, bigEngian);
-                        Fire_ProjectProgress(this, Count);
+                        ReadAudioHeader(reader, block.StartPosition, bigEndian);
+                        Fire_ProjectProgress(this, progress);
                     }
                     else if (block.TrackType == 0x1004)
                     {
-                        ReadFileTable(RddBr, block.StartPosition, bigEngian);
-                        Fire_ProjectProgress(this, Count);
+                        ReadFileTable(reader, block.StartPosition, bigEndian);
+                        Fire_ProjectProgress(this, progress);
                     }
                     else if (block.TrackType == 0x100B)
                     {
-                        ReadMemoryLocations(RddBr, block.StartPosition, bigEngian);
-                        Fire_ProjectProgress(this, Count);
+                        ReadMemoryLocations(reader, block.StartPosition, bigEndian);
+                        Fire_ProjectProgress(this, progress);
                     }
                     else if (block.TrackType == 0x100D)
                     {
-                        ReadRegions(RddBr, block.StartPosition, bigEngian);
-                        Fire_ProjectProgress(this, Count);
+                        ReadRegions(reader, block.StartPosition, bigEndian);
+                        Fire_ProjectProgress(this, progress);
                     }
                     else if (block.TrackType == 0x1054)
                     {
                         // Only the first 0x1054 block is read. Later blocks of the same type are
                         // ignored, so the track regions are filled once.
-                        if (!OnlyOneHeader)
+                        if (!trackRegionsRead)
                         {
-                            ReadTrackRegions(RddBr, block.StartPosition, bigEngian);
-                            Fire_ProjectProgress(this, Count);
-                            OnlyOneHeader = true;
+                            ReadTrackRegions(reader, block.StartPosition, bigEndian);
+                            Fire_ProjectProgress(this, progress);
+                            trackRegionsRead = true;
                         }
                     }
                     else if (block.TrackType == 0x2009)
                     {
-                        ReadTrackAutomation(RddBr, block.StartPosition, bigEngian);
-                        Fire_ProjectProgress(this, Count);
+                        ReadTrackAutomation(reader, block.StartPosition, bigEndian);
+                        Fire_ProjectProgress(this, progress);
                     }
                     else if (block.TrackType == 0x2030)
                     {
-                        ReadMarkers(RddBr, block.StartPosition, bigEngian);
-                        Fire_ProjectProgress(this, Count);
+                        ReadMarkers(reader, block.StartPosition, bigEndian);
+                        Fire_ProjectProgress(this, progress);
                     }
                     else if (block.TrackType == 0x2032)
                     {
                         // Some block types are read without a progress update. This block is
                         // passed over by its own reader.
-                        SkipUnknownBlock(RddBr, block.StartPosition, bigEngian);
+                        SkipUnknownBlock(reader, block.StartPosition, bigEndian);
                     }
                     else if (block.TrackType == 0x1006)
                     {
-                        ReadFileEntries(RddBr, block.StartPosition, bigEngian);
+                        ReadFileEntries(reader, block.StartPosition, bigEndian);
                     }
                     else if (block.TrackType == 0x100C)
                     {
-                        ReadRegions2(RddBr, block.StartPosition, bigEngian);
+                        ReadRegions2(reader, block.StartPosition, bigEndian);
                     }
                     else if (block.TrackType == 0x1055)
                     {
-                        ReadTracks(RddBr, block.StartPosition, bigEngian);
+                        ReadTracks(reader, block.StartPosition, bigEndian);
                     }
                 }
 
                 Fire_WriteLog(this, AOUI.PTProCount, false);
-                int VcX1 = 0;
+                int trackNr = 0;
 
                 // Tracks are renumbered 1..n in the order of TrackOrder. A track whose TmpNr is
                 // still 0 got no marking while the blocks were read, so it is muted. TmpNr is then
@@ -319,9 +320,9 @@ namespace BraviBex.Formats
                 for (int v = 0; v < TrackOrder.Count; v++)
                 {
                     Track track1 = TrackOrder[v];
-                    VcX1++;
+                    trackNr++;
 
-                    track1.Nr = VcX1;
+                    track1.Nr = trackNr;
                     track1.Checked = true;
                     if (track1.TmpNr == 0) track1.Mute = true;
                     track1.TmpNr = 0;
@@ -341,50 +342,50 @@ namespace BraviBex.Formats
                 // Reordering this list would attach fades to the wrong clips.
                 for (int v = 0; v < automations.Count; v++)
                 {
-                    AudioClipSettings ATN1 = automations[v];
-                    if (ATN1.ClipKind == 0)
+                    AudioClipSettings region = automations[v];
+                    if (region.ClipKind == 0)
                     {
                         // The track is looked up by its new number first, then by its original
                         // number, because ClipIndex may hold either one. If both lookups fail, no
                         // clip is made.
-                        Track track1 = FindTrackByNr(ATN1.ClipIndex);
+                        Track track1 = FindTrackByNr(region.ClipIndex);
                         if (track1 == null)
                         {
-                            track1 = FindTrackByNrOrig(ATN1.ClipIndex);
+                            track1 = FindTrackByNrOrig(region.ClipIndex);
                         }
                         if (track1 != null)
                         {
-                            Clip editClip1 = new Clip();
-                            editClip1.Nr = ClipCount + 1;
-                            editClip1.TrackNr = track1.Nr;
-                            editClip1.TrackNrOld = track1.NrOld;
-                            editClip1.TrackRight = track1.Nr;
-                            editClip1.TrackLeft = track1.Nr;
-                            editClip1.TrackName = track1.Name;
+                            Clip newClip = new Clip();
+                            newClip.Nr = ClipCount + 1;
+                            newClip.TrackNr = track1.Nr;
+                            newClip.TrackNrOld = track1.NrOld;
+                            newClip.TrackRight = track1.Nr;
+                            newClip.TrackLeft = track1.Nr;
+                            newClip.TrackName = track1.Name;
 
                             // The audio file is found by its original id first, then by its
                             // expected path in the session files folder. A new AudioFile is made
                             // only if neither finds one, so clips share one entry for the same
                             // source.
-                            AudioFile af1 = FindAudioFileByIdOldInList(ATN1.AudioFileId);
-                            if (af1 == null)
+                            AudioFile audioFile = FindAudioFileByIdOldInList(region.AudioFileId);
+                            if (audioFile == null)
                             {
-                                af1 = FindAudioFileByPathInList(Folder + Path.DirectorySeparatorChar + AOUI.PTFiles + Path.DirectorySeparatorChar + ATN1.ClipName);
+                                audioFile = FindAudioFileByPathInList(Folder + Path.DirectorySeparatorChar + AOUI.PTFiles + Path.DirectorySeparatorChar + region.ClipName);
                             }
-                            if (af1 == null)
+                            if (audioFile == null)
                             {
-                                af1 = new AudioFile();
+                                audioFile = new AudioFile();
                                 string file = "";
                                 // The file table is used only when the id is a valid index into
                                 // clips2. Otherwise the path is built from the session folder and
                                 // the clip name.
-                                if (ATN1.AudioFileId >= 0 && clips2.Count > 0 && ATN1.AudioFileId < clips2.Count)
+                                if (region.AudioFileId >= 0 && clips2.Count > 0 && region.AudioFileId < clips2.Count)
                                 {
-                                    file = clips2[ATN1.AudioFileId].TrackPath + clips2[ATN1.AudioFileId].TrackName;
+                                    file = clips2[region.AudioFileId].TrackPath + clips2[region.AudioFileId].TrackName;
                                 }
                                 else
                                 {
-                                    file = Folder + Path.DirectorySeparatorChar + ATN1.ClipName;
+                                    file = Folder + Path.DirectorySeparatorChar + region.ClipName;
                                 }
                                 if (file != string.Empty)
                                 {
@@ -405,85 +406,85 @@ namespace BraviBex.Formats
                                 // Nr and FileId are both 1-based and follow the list order.
                                 // FileIdOld keeps the id from the session, so later clips can find
                                 // this file again through FindAudioFileByIdOldInList.
-                                af1.Nr = AudioFileList.Count + 1;
-                                af1.FileId = AudioFileList.Count + 1;
-                                af1.FileIdOld = ATN1.AudioFileId;
-                                af1.FileRealName = AOUI.No;
-                                if (ATN1.AudioFileId >= 0 && clips2.Count > 0 && ATN1.AudioFileId < clips2.Count)
+                                audioFile.Nr = AudioFileList.Count + 1;
+                                audioFile.FileId = AudioFileList.Count + 1;
+                                audioFile.FileIdOld = region.AudioFileId;
+                                audioFile.FileRealName = AOUI.No;
+                                if (region.AudioFileId >= 0 && clips2.Count > 0 && region.AudioFileId < clips2.Count)
                                 {
-                                    af1.GetHeader(file);
-                                    af1.FilePathOriginal = clips2[ATN1.AudioFileId].TrackPath;
+                                    audioFile.GetHeader(file);
+                                    audioFile.FilePathOriginal = clips2[region.AudioFileId].TrackPath;
                                     // A StatusId of -1 is taken to mean the header read gave
                                     // nothing useful. The values then come from the session's file
                                     // table, and the project sample rate is used when the table
                                     // holds none.
-                                    if (af1.StatusId == -1)
+                                    if (audioFile.StatusId == -1)
                                     {
-                                        af1.SampleRate = clips2[ATN1.AudioFileId].DataOffset;
-                                        if (af1.SampleRate < 1) af1.SampleRate = SampleRate;
-                                        af1.BitRate = clips2[ATN1.AudioFileId].BitDepth;
-                                        af1.Channels = clips2[ATN1.AudioFileId].ChannelCount;
-                                        af1.DataSize = clips2[ATN1.AudioFileId].Pan;
-                                        af1.FileName = clips2[ATN1.AudioFileId].TrackName;
-                                        af1.FilePath = clips2[ATN1.AudioFileId].TrackPath;
+                                        audioFile.SampleRate = clips2[region.AudioFileId].DataOffset;
+                                        if (audioFile.SampleRate < 1) audioFile.SampleRate = SampleRate;
+                                        audioFile.BitRate = clips2[region.AudioFileId].BitDepth;
+                                        audioFile.Channels = clips2[region.AudioFileId].ChannelCount;
+                                        audioFile.DataSize = clips2[region.AudioFileId].Pan;
+                                        audioFile.FileName = clips2[region.AudioFileId].TrackName;
+                                        audioFile.FilePath = clips2[region.AudioFileId].TrackPath;
                                     }
                                     // The file type is taken from the table's flags only when the
                                     // header left it unset. Flag 2 becomes type 8, 3 becomes 1,
                                     // and 4 becomes 4; any other flag leaves it unset.
-                                    if (af1.TypeId < 0)
+                                    if (audioFile.TypeId < 0)
                                     {
-                                        if (clips2[ATN1.AudioFileId].TrackFlags == 2)
+                                        if (clips2[region.AudioFileId].TrackFlags == 2)
                                         {
-                                            af1.TypeId = 8;
+                                            audioFile.TypeId = 8;
                                         }
-                                        else if (clips2[ATN1.AudioFileId].TrackFlags == 3)
+                                        else if (clips2[region.AudioFileId].TrackFlags == 3)
                                         {
-                                            af1.TypeId = 1;
+                                            audioFile.TypeId = 1;
                                         }
-                                        else if (clips2[ATN1.AudioFileId].TrackFlags == 4)
+                                        else if (clips2[region.AudioFileId].TrackFlags == 4)
                                         {
-                                            af1.TypeId = 4;
+                                            audioFile.TypeId = 4;
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    af1.GetHeader(file);
-                                    af1.FilePathOriginal = file;
+                                    audioFile.GetHeader(file);
+                                    audioFile.FilePathOriginal = file;
                                 }
                                 // These flags record each bit depth found among the files. A
                                 // project can set several of them at once.
-                                if (af1.BitRate == 8) Bit8 = true;
-                                else if (af1.BitRate == 16) Bit16 = true;
-                                else if (af1.BitRate == 24) Bit24 = true;
-                                else if (af1.BitRate == 32) Bit32 = true;
-                                if (af1.DataSize > 0) ProjectSize += af1.DataSize;
-                                AudioFileList.Add(af1);
+                                if (audioFile.BitRate == 8) Bit8 = true;
+                                else if (audioFile.BitRate == 16) Bit16 = true;
+                                else if (audioFile.BitRate == 24) Bit24 = true;
+                                else if (audioFile.BitRate == 32) Bit32 = true;
+                                if (audioFile.DataSize > 0) ProjectSize += audioFile.DataSize;
+                                AudioFileList.Add(audioFile);
                             }
-                            editClip1.File = af1;
-                            if (af1.Channels == 2)
+                            newClip.File = audioFile;
+                            if (audioFile.Channels == 2)
                             {
-                                editClip1.FileChannel = 'S';
-                                editClip1.TrackChannel = 2;
+                                newClip.FileChannel = 'S';
+                                newClip.TrackChannel = 2;
                             }
-                            else if (af1.Channels == 1)
+                            else if (audioFile.Channels == 1)
                             {
-                                editClip1.FileChannel = 'M';
-                                editClip1.TrackChannel = 1;
+                                newClip.FileChannel = 'M';
+                                newClip.TrackChannel = 1;
                             }
                             else
                             {
-                                editClip1.FileChannel = '?';
-                                editClip1.TrackChannel = -1;
+                                newClip.FileChannel = '?';
+                                newClip.TrackChannel = -1;
                             }
-                            editClip1.Name = ATN1.ClipName;
-                            editClip1.TempNr = 0;
+                            newClip.Name = region.ClipName;
+                            newClip.TempNr = 0;
                             // Clips with the same name get sequence numbers. The first existing
                             // clip with that name is given 1 and the new one 2. After that, the
                             // new clip takes the largest TempNr it finds. For example, if two
                             // earlier clips already hold 1 and 2, the new clip ends with 2,
                             // because there is no increment here.
-                            List<Clip> hits = FindClipsWithName(editClip1.Name);
+                            List<Clip> hits = FindClipsWithName(newClip.Name);
                             if (hits != null && hits.Count > 0)
                             {
                                 foreach (Clip clip in hits)
@@ -491,28 +492,28 @@ namespace BraviBex.Formats
                                     if (clip.TempNr == 0)
                                     {
                                         clip.TempNr = 1;
-                                        editClip1.TempNr = 2;
+                                        newClip.TempNr = 2;
                                     }
                                     else
                                     {
-                                        if (clip.TempNr <= editClip1.TempNr) continue;
-                                        editClip1.TempNr = clip.TempNr;
+                                        if (clip.TempNr <= newClip.TempNr) continue;
+                                        newClip.TempNr = clip.TempNr;
                                     }
                                 }
                             }
 
-                            editClip1.Mute = ATN1.IsMuted;
-                            editClip1.Locked = ATN1.IsLocked;
+                            newClip.Mute = region.IsMuted;
+                            newClip.Locked = region.IsLocked;
 
                             // Clip gain is fixed at unity: a factor of 1 and 0 dB on both sides.
-                            editClip1.LevelFcL = 1;
-                            editClip1.LevelFcR = 1;
-                            editClip1.LeveldbL = 0;
-                            editClip1.LeveldbR = 0;
-                            if (editClip1.LeveldbL > MaxClipGain) MaxClipGain = editClip1.LeveldbL;
+                            newClip.LevelFcL = 1;
+                            newClip.LevelFcR = 1;
+                            newClip.LeveldbL = 0;
+                            newClip.LeveldbR = 0;
+                            if (newClip.LeveldbL > MaxClipGain) MaxClipGain = newClip.LeveldbL;
 
-                            editClip1.OverlapInMillis = 0;
-                            editClip1.OverlapOutMillis = 0;
+                            newClip.OverlapInMillis = 0;
+                            newClip.OverlapOutMillis = 0;
 
                             // Both branches use the same source field, so TimeBase does not change
                             // the result here. The automation fields are reused as raw sample
@@ -520,77 +521,77 @@ namespace BraviBex.Formats
                             // the source start, and Pan the source end.
                             if (track1.TimeBase == 2)
                             {
-                                editClip1.EditInSamples = (long)ATN1.Gain;
+                                newClip.EditInSamples = (long)region.Gain;
                             }
                             else
                             {
-                                editClip1.EditInSamples = (long)ATN1.Gain;
+                                newClip.EditInSamples = (long)region.Gain;
                             }
-                            editClip1.EditInTime = AudioCalculations.GetTimeMsecFromSamples(editClip1.EditInSamples, SampleRate);
+                            newClip.EditInTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditInSamples, SampleRate);
                             // The milliseconds are worked out in the operand types. If they are
                             // integers, the division truncates before the multiply. For example,
                             // 22050 samples at 44100 gives 0 ms, not 500.
-                            editClip1.EditInMillis = editClip1.EditInSamples / SampleRate * 1000;
-                            editClip1.EditInFrames = AOUI.PT0;
+                            newClip.EditInMillis = newClip.EditInSamples / SampleRate * 1000;
+                            newClip.EditInFrames = AOUI.PT0;
 
                             // EditInFirstSamples starts at the first clip's edit-in, and after
                             // that keeps the smallest edit-in seen.
-                            if (ClipCount == 0) EditInFirstSamples = editClip1.EditInSamples;
-                            else if (EditInFirstSamples > editClip1.EditInSamples) EditInFirstSamples = editClip1.EditInSamples;
-                            if (editClip1.EditInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
+                            if (ClipCount == 0) EditInFirstSamples = newClip.EditInSamples;
+                            else if (EditInFirstSamples > newClip.EditInSamples) EditInFirstSamples = newClip.EditInSamples;
+                            if (newClip.EditInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
 
                             if (track1.TimeBase == 2)
                             {
-                                editClip1.EditOutSamples = (long)ATN1.FadeIn;
+                                newClip.EditOutSamples = (long)region.FadeIn;
                             }
                             else
                             {
-                                editClip1.EditOutSamples = (long)ATN1.FadeIn;
+                                newClip.EditOutSamples = (long)region.FadeIn;
                             }
-                            editClip1.EditOutTime = AudioCalculations.GetTimeMsecFromSamples(editClip1.EditOutSamples, SampleRate);
-                            editClip1.EditOutMillis = editClip1.EditOutSamples / SampleRate * 1000;
-                            editClip1.EditOutFrames = AOUI.PT0;
-                            if (editClip1.EditOutSamples > EditOutLastSamples) EditOutLastSamples = editClip1.EditOutSamples;
+                            newClip.EditOutTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditOutSamples, SampleRate);
+                            newClip.EditOutMillis = newClip.EditOutSamples / SampleRate * 1000;
+                            newClip.EditOutFrames = AOUI.PT0;
+                            if (newClip.EditOutSamples > EditOutLastSamples) EditOutLastSamples = newClip.EditOutSamples;
                             // This test uses EditInMillis, not EditOutMillis. For this clip the
                             // edit-in is counted twice.
-                            if (editClip1.EditInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
+                            if (newClip.EditInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
 
                             if (track1.TimeBase == 2)
                             {
-                                editClip1.SourceInSamples = (long)ATN1.StretchRatio;
+                                newClip.SourceInSamples = (long)region.StretchRatio;
                             }
                             else
                             {
-                                editClip1.SourceInSamples = (long)ATN1.StretchRatio;
+                                newClip.SourceInSamples = (long)region.StretchRatio;
                             }
-                            editClip1.SourceInTime = AudioCalculations.GetTimeMsecFromSamples(editClip1.SourceInSamples, SampleRate);
+                            newClip.SourceInTime = AudioCalculations.GetTimeMsecFromSamples(newClip.SourceInSamples, SampleRate);
                             // The source-side milliseconds are divided by the clip's
                             // FileSampleRate, not the project rate. On this path there is no check
                             // for zero, unlike the fade paths below.
-                            editClip1.SourceInMillis = editClip1.SourceInSamples / editClip1.FileSampleRate * 1000;
-                            editClip1.SourceInFrames = AOUI.PT0;
-                            editClip1.SourceInOMillis = editClip1.SourceInMillis;
-                            if (editClip1.SourceInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
+                            newClip.SourceInMillis = newClip.SourceInSamples / newClip.FileSampleRate * 1000;
+                            newClip.SourceInFrames = AOUI.PT0;
+                            newClip.SourceInOMillis = newClip.SourceInMillis;
+                            if (newClip.SourceInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
 
                             if (track1.TimeBase == 2)
                             {
-                                editClip1.SourceOutSamples = (long)ATN1.Pan;
+                                newClip.SourceOutSamples = (long)region.Pan;
                             }
                             else
                             {
-                                editClip1.SourceOutSamples = (long)ATN1.Pan;
+                                newClip.SourceOutSamples = (long)region.Pan;
                             }
-                            editClip1.SourceOutTime = AudioCalculations.GetTimeMsecFromSamples(editClip1.SourceOutSamples, SampleRate);
-                            editClip1.SourceOutMillis = editClip1.SourceOutSamples / editClip1.FileSampleRate * 1000;
-                            editClip1.SourceOutFrames = AOUI.PT0;
-                            if (editClip1.SourceOutMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
+                            newClip.SourceOutTime = AudioCalculations.GetTimeMsecFromSamples(newClip.SourceOutSamples, SampleRate);
+                            newClip.SourceOutMillis = newClip.SourceOutSamples / newClip.FileSampleRate * 1000;
+                            newClip.SourceOutFrames = AOUI.PT0;
+                            if (newClip.SourceOutMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
 
                             // The duration is edit-out minus edit-in. If the edit-in moves in the
                             // fade-in code below, the duration is computed again.
-                            editClip1.DurationSamples = editClip1.EditOutSamples - editClip1.EditInSamples;
-                            editClip1.DurationTime = AudioCalculations.GetTimeMsecFromSamples(editClip1.DurationSamples, SampleRate);
-                            editClip1.DurationMillis = editClip1.DurationSamples / SampleRate * 1000;
-                            editClip1.DurationFrames = AOUI.PT0;
+                            newClip.DurationSamples = newClip.EditOutSamples - newClip.EditInSamples;
+                            newClip.DurationTime = AudioCalculations.GetTimeMsecFromSamples(newClip.DurationSamples, SampleRate);
+                            newClip.DurationMillis = newClip.DurationSamples / SampleRate * 1000;
+                            newClip.DurationFrames = AOUI.PT0;
 
                             // The entry before this clip gives its fade-in, but only if that entry
                             // is kind 1. Its SourceLength is used as an index into clips, and
@@ -625,7 +626,7 @@ namespace BraviBex.Formats
                                                 fd.Id = clips[automations[v - 1].SourceLength].Height;
                                             }
                                         }
-                                        editClip1.FadeIn = fd;
+                                        newClip.FadeIn = fd;
                                     }
                                     else if (clips[automations[v - 1].SourceLength].Width == 1)
                                     {
@@ -672,34 +673,34 @@ namespace BraviBex.Formats
                                             fd.CutMillis = 0;
                                             fd.Id = clips[automations[v - 1].SourceLength].Height;
 
-                                            editClip1.EditInSamples = (long)(editClip1.EditInSamples - xcf);
-                                            editClip1.EditInTime = AudioCalculations.GetTimeMsecFromSamples(editClip1.EditInSamples, SampleRate);
-                                            editClip1.EditInMillis = editClip1.EditInSamples / SampleRate * 1000;
-                                            editClip1.EditInFrames = AOUI.PT0;
-                                            if (editClip1.EditInSamples < EditInFirstSamples)
-                                                EditInFirstSamples = editClip1.EditInSamples;
-                                            if (editClip1.EditInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
+                                            newClip.EditInSamples = (long)(newClip.EditInSamples - xcf);
+                                            newClip.EditInTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditInSamples, SampleRate);
+                                            newClip.EditInMillis = newClip.EditInSamples / SampleRate * 1000;
+                                            newClip.EditInFrames = AOUI.PT0;
+                                            if (newClip.EditInSamples < EditInFirstSamples)
+                                                EditInFirstSamples = newClip.EditInSamples;
+                                            if (newClip.EditInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
 
-                                            editClip1.SourceInSamples = (long)(editClip1.SourceInSamples - xcf);
-                                            editClip1.SourceInTime = AudioCalculations.GetTimeMsecFromSamples(editClip1.SourceInSamples, SampleRate);
+                                            newClip.SourceInSamples = (long)(newClip.SourceInSamples - xcf);
+                                            newClip.SourceInTime = AudioCalculations.GetTimeMsecFromSamples(newClip.SourceInSamples, SampleRate);
                                             // On the fade paths, a FileSampleRate of zero or less
                                             // falls back to the project sample rate, so the
                                             // division cannot hit zero.
-                                            if (editClip1.FileSampleRate > 0)
-                                                editClip1.SourceInMillis = editClip1.SourceInSamples / editClip1.FileSampleRate * 1000;
+                                            if (newClip.FileSampleRate > 0)
+                                                newClip.SourceInMillis = newClip.SourceInSamples / newClip.FileSampleRate * 1000;
                                             else
-                                                editClip1.SourceInMillis = editClip1.SourceInSamples / SampleRate * 1000;
+                                                newClip.SourceInMillis = newClip.SourceInSamples / SampleRate * 1000;
 
-                                            editClip1.SourceInFrames = AOUI.PT0;
-                                            editClip1.SourceInOMillis = editClip1.SourceInMillis;
-                                            if (editClip1.SourceInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
+                                            newClip.SourceInFrames = AOUI.PT0;
+                                            newClip.SourceInOMillis = newClip.SourceInMillis;
+                                            if (newClip.SourceInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
 
-                                            editClip1.DurationSamples = editClip1.EditOutSamples - editClip1.EditInSamples;
-                                            editClip1.DurationTime = AudioCalculations.GetTimeMsecFromSamples(editClip1.DurationSamples, SampleRate);
-                                            editClip1.DurationMillis = editClip1.DurationSamples / SampleRate * 1000;
-                                            editClip1.DurationFrames = AOUI.PT0;
+                                            newClip.DurationSamples = newClip.EditOutSamples - newClip.EditInSamples;
+                                            newClip.DurationTime = AudioCalculations.GetTimeMsecFromSamples(newClip.DurationSamples, SampleRate);
+                                            newClip.DurationMillis = newClip.DurationSamples / SampleRate * 1000;
+                                            newClip.DurationFrames = AOUI.PT0;
                                         }
-                                        editClip1.FadeIn = fd;
+                                        newClip.FadeIn = fd;
                                     }
                                 }
                             }
@@ -733,7 +734,7 @@ namespace BraviBex.Formats
                                                 fd.Id = clips[automations[v + 1].SourceLength].Layer;
                                             }
                                         }
-                                        editClip1.FadeOut = fd;
+                                        newClip.FadeOut = fd;
                                     }
                                     else if (clips[automations[v + 1].SourceLength].Width == 1)
                                     {
@@ -780,33 +781,33 @@ namespace BraviBex.Formats
                                             fd.CutMillis = 0;
                                             fd.Id = clips[automations[v + 1].SourceLength].Layer;
 
-                                            editClip1.EditOutSamples = (long)(editClip1.EditOutSamples + xcf);
-                                            editClip1.EditOutTime = AudioCalculations.GetTimeMsecFromSamples(editClip1.EditOutSamples, SampleRate);
-                                            editClip1.EditOutMillis = editClip1.EditOutSamples / SampleRate * 1000;
-                                            editClip1.EditOutFrames = AOUI.PT0;
-                                            if (editClip1.EditOutSamples > EditOutLastSamples)
-                                                EditOutLastSamples = editClip1.EditOutSamples;
-                                            if (editClip1.EditOutMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
+                                            newClip.EditOutSamples = (long)(newClip.EditOutSamples + xcf);
+                                            newClip.EditOutTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditOutSamples, SampleRate);
+                                            newClip.EditOutMillis = newClip.EditOutSamples / SampleRate * 1000;
+                                            newClip.EditOutFrames = AOUI.PT0;
+                                            if (newClip.EditOutSamples > EditOutLastSamples)
+                                                EditOutLastSamples = newClip.EditOutSamples;
+                                            if (newClip.EditOutMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
 
-                                            editClip1.SourceOutSamples = (long)(editClip1.SourceOutSamples + xcf);
-                                            editClip1.SourceOutTime = AudioCalculations.GetTimeMsecFromSamples(editClip1.SourceOutSamples, SampleRate);
-                                            if (editClip1.FileSampleRate > 0)
-                                                editClip1.SourceOutMillis = editClip1.SourceOutSamples / editClip1.FileSampleRate * 1000;
+                                            newClip.SourceOutSamples = (long)(newClip.SourceOutSamples + xcf);
+                                            newClip.SourceOutTime = AudioCalculations.GetTimeMsecFromSamples(newClip.SourceOutSamples, SampleRate);
+                                            if (newClip.FileSampleRate > 0)
+                                                newClip.SourceOutMillis = newClip.SourceOutSamples / newClip.FileSampleRate * 1000;
                                             else
-                                                editClip1.SourceOutMillis = editClip1.SourceOutSamples / SampleRate * 1000;
-                                            editClip1.SourceOutFrames = AOUI.PT0;
-                                            if (editClip1.SourceInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
+                                                newClip.SourceOutMillis = newClip.SourceOutSamples / SampleRate * 1000;
+                                            newClip.SourceOutFrames = AOUI.PT0;
+                                            if (newClip.SourceInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
 
-                                            editClip1.DurationSamples = editClip1.EditOutSamples - editClip1.EditInSamples;
-                                            editClip1.DurationTime = AudioCalculations.GetTimeMsecFromSamples(editClip1.DurationSamples, SampleRate);
-                                            editClip1.DurationMillis = editClip1.DurationSamples / SampleRate * 1000;
-                                            editClip1.DurationFrames = AOUI.PT0;
+                                            newClip.DurationSamples = newClip.EditOutSamples - newClip.EditInSamples;
+                                            newClip.DurationTime = AudioCalculations.GetTimeMsecFromSamples(newClip.DurationSamples, SampleRate);
+                                            newClip.DurationMillis = newClip.DurationSamples / SampleRate * 1000;
+                                            newClip.DurationFrames = AOUI.PT0;
                                         }
-                                        editClip1.FadeOut = fd;
+                                        newClip.FadeOut = fd;
                                     }
                                 }
                             }
-                            track1.AddClip(editClip1);
+                            track1.AddClip(newClip);
                         }
                     }
                 }
@@ -814,7 +815,7 @@ namespace BraviBex.Formats
                 // its track. The readers are then closed. On the error paths they are left to the
                 // garbage collector.
                 CalculateFirstAndLastEvent();
-                RddBr.Close();
+                reader.Close();
                 ReadMemoryStream.Close();
                 Fire_WriteLog(this, AOUI.PTPro + ProjectLength + AOUI.PTSamples + EditInFirst + AOUI.PTSamples + EditOutLast, false);
 
