@@ -36,7 +36,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = position;
                 ChunkEntry entry = new ChunkEntry();
                 entry.Level = 44;
-                entry.TrackType = 0x2032;
+                entry.BlockType = 0x2032;
                 entry.Name = StringTable.Strings.Lookup(88920);
                 entry.StartPosition = position;
                 entry.ChildCount = 1;
@@ -60,7 +60,7 @@ namespace BraviBex.Formats
                 if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
                 writer.Write(intValue);
 
-                shortValue = entry.TrackType;   // Version
+                shortValue = entry.BlockType;   // Version
                 if (bigEndian) shortValue = IPAddress.HostToNetworkOrder(shortValue);
                 writer.Write(shortValue);
 
@@ -227,7 +227,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = position;
                 ChunkEntry entry = new ChunkEntry();
                 entry.Level = 2;
-                entry.TrackType = 0x1004;
+                entry.BlockType = 0x1004;
                 entry.Name = StringTable.Strings.Lookup(89148);
                 entry.StartPosition = position;
                 entry.ChildCount = 1;
@@ -248,7 +248,7 @@ namespace BraviBex.Formats
                 if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
                 writer.Write(intValue);
 
-                shortValue = entry.TrackType;           // Block id
+                shortValue = entry.BlockType;           // Block id
                 if (bigEndian) shortValue = IPAddress.HostToNetworkOrder(shortValue);
                 writer.Write(shortValue);
 
@@ -862,7 +862,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = position;
                 ChunkEntry entry = new ChunkEntry();
                 entry.Level = 75;
-                entry.TrackType = 0x2096;
+                entry.BlockType = 0x2096;
                 entry.Name = StringTable.Strings.Lookup(89304);
                 entry.StartPosition = position;
                 entry.ChildCount = 1;

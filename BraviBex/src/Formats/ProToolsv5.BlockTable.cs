@@ -79,17 +79,17 @@ namespace BraviBex.Formats
                         ChunkEntry bk = blocks[i];
                         if (bk.Level == j)
                         {
-                            // A block with Level 0x59 and TrackType 0x2429 gets a two-entry header
+                            // A block with Level 0x59 and BlockType 0x2429 gets a two-entry header
                             // with an extra 4180 record that points at the block's own start
                             // position; all other blocks get the one-entry form below.
-                            if (bk.Level == 0x59 && bk.TrackType == 0x2429)
+                            if (bk.Level == 0x59 && bk.BlockType == 0x2429)
                             {
                                 //New-Style Block Header
                                 tmpLength = 2;
                                 if (swabApplied)
                                     tmpLength = IPAddress.HostToNetworkOrder(tmpLength);
                                 bw.Write(tmpLength);
-                                blockType = bk.TrackType;
+                                blockType = bk.BlockType;
                                 if (swabApplied)
                                     blockType = IPAddress.HostToNetworkOrder(blockType);
                                 bw.Write(blockType);
@@ -128,7 +128,7 @@ namespace BraviBex.Formats
                                 if (swabApplied)
                                     tmpLength = IPAddress.HostToNetworkOrder(tmpLength);
                                 bw.Write(tmpLength);
-                                blockType = bk.TrackType;
+                                blockType = bk.BlockType;
                                 if (swabApplied)
                                     blockType = IPAddress.HostToNetworkOrder(blockType);
                                 bw.Write(blockType);
@@ -138,8 +138,8 @@ namespace BraviBex.Formats
                                 bw.Write(tmpLength);
                                 // Only these track types have the flag byte set to 1 in their
                                 // header; all other types have it set to 0.
-                                if (bk.TrackType == 0x1015 || bk.TrackType == 0x1054 || bk.TrackType == 0x1055 || bk.TrackType == 0x1058 ||
-                                    bk.TrackType == 0x2009 || bk.TrackType == 0x2424 || bk.TrackType == 0x2426 || bk.TrackType == 0x242a)
+                                if (bk.BlockType == 0x1015 || bk.BlockType == 0x1054 || bk.BlockType == 0x1055 || bk.BlockType == 0x1058 ||
+                                    bk.BlockType == 0x2009 || bk.BlockType == 0x2424 || bk.BlockType == 0x2426 || bk.BlockType == 0x242a)
                                 {
                                     isFullPath = 0x01;
                                 }
@@ -213,7 +213,7 @@ namespace BraviBex.Formats
                             }
 
                             bk = blocks[k];
-                            if (bk.TrackType == 0x2009)
+                            if (bk.BlockType == 0x2009)
                             {
                                 if (m > 1)
                                 {
@@ -470,7 +470,7 @@ namespace BraviBex.Formats
         /// </summary>
         class ChunkEntry : IComparable<ChunkEntry>
         {
-            public short TrackType;
+            public short BlockType;
             public int Level;
             public long StartPosition;
             public string Name;

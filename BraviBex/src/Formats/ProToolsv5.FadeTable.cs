@@ -21,7 +21,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = pos;
                 ChunkEntry block = new ChunkEntry();
                 block.Level = 79;
-                block.TrackType = 8354;
+                block.BlockType = 8354;
                 block.Name = StringTable.Strings.Lookup(129180);
                 block.StartPosition = pos;
                 block.ChildCount = 1;
@@ -58,7 +58,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = pos;
                 ChunkEntry block = new ChunkEntry();
                 block.Level = 93;
-                block.TrackType = 9473;
+                block.BlockType = 9473;
                 block.Name = StringTable.Strings.Lookup(129512);
                 block.StartPosition = pos;
                 block.ChildCount = 1;
@@ -91,7 +91,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = pos;
                 ChunkEntry trackBlock = new ChunkEntry();
                 trackBlock.Level = 86;
-                trackBlock.TrackType = 9256;
+                trackBlock.BlockType = 9256;
                 trackBlock.Name = StringTable.Strings.Lookup(130140);
                 trackBlock.StartPosition = pos;
                 trackBlock.ChildCount = 1;
@@ -112,12 +112,12 @@ namespace BraviBex.Formats
                 writer.Write(intValue);
                 // The type written into the header is the same value recorded in the block list,
                 // so the two stay in step.
-                shortValue = trackBlock.TrackType;
+                shortValue = trackBlock.BlockType;
                 if (bigEndian) shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                 writer.Write(shortValue);
                 ChunkEntry listBlock = new ChunkEntry();
                 listBlock.Level = 87;
-                listBlock.TrackType = 4180;
+                listBlock.BlockType = 4180;
                 listBlock.Name = StringTable.Strings.Lookup(130200);
                 // The nested list chunk starts right after the outer header, so its position is
                 // taken from the stream and not from pos.
@@ -133,7 +133,7 @@ namespace BraviBex.Formats
                 intValue = 0x06;
                 if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
                 writer.Write(intValue);
-                shortValue = listBlock.TrackType;
+                shortValue = listBlock.BlockType;
                 if (bigEndian) shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                 writer.Write(shortValue);
                 // A zero entry count ends this list chunk with no children.
@@ -162,7 +162,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = pos;
                 ChunkEntry trackBlock = new ChunkEntry();
                 trackBlock.Level = 91;
-                trackBlock.TrackType = 9262;
+                trackBlock.BlockType = 9262;
                 trackBlock.Name = StringTable.Strings.Lookup(130334);
                 trackBlock.StartPosition = pos;
                 trackBlock.ChildCount = 1;
@@ -177,12 +177,12 @@ namespace BraviBex.Formats
                 intValue = 0x0f;
                 if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
                 writer.Write(intValue);
-                shortValue = trackBlock.TrackType;
+                shortValue = trackBlock.BlockType;
                 if (bigEndian) shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                 writer.Write(shortValue);
                 ChunkEntry listBlock = new ChunkEntry();
                 listBlock.Level = 92;
-                listBlock.TrackType = 4184;
+                listBlock.BlockType = 4184;
                 listBlock.Name = StringTable.Strings.Lookup(130392);
                 listBlock.StartPosition = writer.BaseStream.Position;
                 listBlock.ChildCount = 1;
@@ -196,7 +196,7 @@ namespace BraviBex.Formats
                 intValue = 0x06;
                 if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
                 writer.Write(intValue);
-                shortValue = listBlock.TrackType;
+                shortValue = listBlock.BlockType;
                 if (bigEndian) shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                 writer.Write(shortValue);
                 intValue = 0x0;
@@ -234,7 +234,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = pos;
                 ChunkEntry trackBlock = new ChunkEntry();
                 trackBlock.Level = 88;
-                trackBlock.TrackType = 9257;
+                trackBlock.BlockType = 9257;
                 trackBlock.Name = StringTable.Strings.Lookup(130522);
                 trackBlock.StartPosition = pos;
                 trackBlock.ChildCount = 1;
@@ -251,12 +251,12 @@ namespace BraviBex.Formats
                 intValue = 0x0f;
                 if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
                 writer.Write(intValue);
-                shortValue = trackBlock.TrackType;
+                shortValue = trackBlock.BlockType;
                 if (bigEndian) shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                 writer.Write(shortValue);
                 ChunkEntry listBlock = new ChunkEntry();
                 listBlock.Level = 89;
-                listBlock.TrackType = 9257;
+                listBlock.BlockType = 9257;
                 listBlock.Name = StringTable.Strings.Lookup(130578);
                 listBlock.StartPosition = writer.BaseStream.Position;
                 listBlock.ChildCount = 1;
@@ -289,7 +289,7 @@ namespace BraviBex.Formats
                     finder.fadeFile = fadeFiles[index];
                     ChunkEntry fadeBlock = new ChunkEntry();
                     fadeBlock.Level = 89;
-                    fadeBlock.TrackType = 4180;
+                    fadeBlock.BlockType = 4180;
                     fadeBlock.Name = StringTable.Strings.Lookup(130612);
                     fadeBlock.StartPosition = writer.BaseStream.Position;
                     fadeBlock.ChildCount = 1;
@@ -617,7 +617,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = pos;
                 ChunkEntry block = new ChunkEntry();
                 block.Level = 84;
-                block.TrackType = 9252;
+                block.BlockType = 9252;
                 block.Name = StringTable.Strings.Lookup(130714);
                 block.StartPosition = pos;
                 block.ChildCount = 1;
@@ -633,7 +633,7 @@ namespace BraviBex.Formats
                 intValue = 0x06;
                 if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
                 writer.Write(intValue);
-                shortValue = block.TrackType;
+                shortValue = block.BlockType;
                 if (bigEndian) shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                 writer.Write(shortValue);
                 intValue = 0x0;
@@ -660,7 +660,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = pos;
                 ChunkEntry block = new ChunkEntry();
                 block.Level = 85;
-                block.TrackType = 9254;
+                block.BlockType = 9254;
                 block.Name = StringTable.Strings.Lookup(130858);
                 block.StartPosition = pos;
                 block.ChildCount = 1;
@@ -674,7 +674,7 @@ namespace BraviBex.Formats
                 intValue = 0x06;
                 if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
                 writer.Write(intValue);
-                shortValue = block.TrackType;
+                shortValue = block.BlockType;
                 if (bigEndian) shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                 writer.Write(shortValue);
                 intValue = 0x0;
@@ -701,7 +701,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = pos;
                 ChunkEntry block = new ChunkEntry();
                 block.Level = 90;
-                block.TrackType = 9258;
+                block.BlockType = 9258;
                 block.Name = StringTable.Strings.Lookup(130994);
                 block.StartPosition = pos;
                 block.ChildCount = 1;
@@ -715,7 +715,7 @@ namespace BraviBex.Formats
                 intValue = 0x06;
                 if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
                 writer.Write(intValue);
-                shortValue = block.TrackType;
+                shortValue = block.BlockType;
                 if (bigEndian) shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                 writer.Write(shortValue);
                 intValue = 0x0;

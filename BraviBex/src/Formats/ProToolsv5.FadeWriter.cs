@@ -37,7 +37,7 @@ namespace BraviBex.Formats {
         // is loc, the first byte of this block.
         ptoc = new ChunkEntry();
         ptoc.Level = 6;
-        ptoc.TrackType = 0x100d;
+        ptoc.BlockType = 0x100d;
         ptoc.Name = "";
         ptoc.StartPosition = loc;
         ptoc.ChildCount = 0x1;
@@ -57,7 +57,7 @@ namespace BraviBex.Formats {
         length = 6;
         if (converse) length = IPAddress.HostToNetworkOrder(length);
         stream.Write(length);	//store total length of blocks
-        val = ptoc.TrackType;
+        val = ptoc.BlockType;
         if (converse) val = IPAddress.HostToNetworkOrder(val);
         stream.Write(val);
         // original points at the fade-count field. It is patched at the end with fadeFiles.Count.

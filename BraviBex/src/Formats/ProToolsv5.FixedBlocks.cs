@@ -36,7 +36,7 @@ namespace BraviBex.Formats
                 // blocks and blockCount still list this block at offset.
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 21;
-                cRow.TrackType = 8211;
+                cRow.BlockType = 8211;
                 cRow.Name = StringTable.Strings.Lookup(110326);
                 // StartPosition records where the block begins, which is the offset given by the
                 // caller, not where the writer was before.
@@ -78,7 +78,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps as WriteBlockType21, with Level 51 and TrackType 8272.
+        /// This method has the same steps as WriteBlockType21, with Level 51 and BlockType 8272.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType51(BinaryWriter bw, long offset, bool changed)
@@ -93,7 +93,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 51;
-                cRow.TrackType = 8272;
+                cRow.BlockType = 8272;
                 cRow.Name = StringTable.Strings.Lookup(110676);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -120,7 +120,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 49 and TrackType 8267.
+        /// This method has the same steps, with Level 49 and BlockType 8267.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType49(BinaryWriter bw, long offset, bool changed)
@@ -135,7 +135,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 49;
-                cRow.TrackType = 8267;
+                cRow.BlockType = 8267;
                 cRow.Name = StringTable.Strings.Lookup(111104);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -161,7 +161,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 70 and TrackType 8315.
+        /// This method has the same steps, with Level 70 and BlockType 8315.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType70(BinaryWriter bw, long offset, bool changed)
@@ -174,7 +174,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 70;
-                cRow.TrackType = 8315;
+                cRow.BlockType = 8315;
                 cRow.Name = StringTable.Strings.Lookup(111308);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -200,7 +200,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 22 and TrackType 8214.
+        /// This method has the same steps, with Level 22 and BlockType 8214.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType22(BinaryWriter bw, long offset, bool changed)
@@ -213,7 +213,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 22;
-                cRow.TrackType = 8214;
+                cRow.BlockType = 8214;
                 cRow.Name = StringTable.Strings.Lookup(111512);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -239,7 +239,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 23 and TrackType 8215.
+        /// This method has the same steps, with Level 23 and BlockType 8215.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType23(BinaryWriter bw, long offset, bool changed)
@@ -252,7 +252,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 23;
-                cRow.TrackType = 8215;
+                cRow.BlockType = 8215;
                 cRow.Name = StringTable.Strings.Lookup(112380);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -278,7 +278,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 25 and TrackType 8217.
+        /// This method has the same steps, with Level 25 and BlockType 8217.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType25(BinaryWriter bw, long offset, bool changed)
@@ -291,7 +291,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 25;
-                cRow.TrackType = 8217;
+                cRow.BlockType = 8217;
                 cRow.Name = StringTable.Strings.Lookup(112760);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -317,7 +317,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 24 and TrackType 8216.
+        /// This method has the same steps, with Level 24 and BlockType 8216.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType24(BinaryWriter bw, long offset, bool changed)
@@ -330,7 +330,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 24;
-                cRow.TrackType = 8216;
+                cRow.BlockType = 8216;
                 cRow.Name = StringTable.Strings.Lookup(113060);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -357,7 +357,7 @@ namespace BraviBex.Formats
 
         /// <summary>
         /// This is the only method here with a choice of contents. isStereo picks which of two
-        /// stored hex patterns is written, while the index entry (Level 26, TrackType 8218) is the
+        /// stored hex patterns is written, while the index entry (Level 26, BlockType 8218) is the
         /// same either way.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -371,7 +371,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 26;
-                cRow.TrackType = 8218;
+                cRow.BlockType = 8218;
                 cRow.Name = StringTable.Strings.Lookup(113264);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -403,7 +403,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 27 and TrackType 8219.
+        /// This method has the same steps, with Level 27 and BlockType 8219.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType27(BinaryWriter bw, long offset, bool changed)
@@ -416,7 +416,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 27;
-                cRow.TrackType = 8219;
+                cRow.BlockType = 8219;
                 cRow.Name = StringTable.Strings.Lookup(113700);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -442,7 +442,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 28 and TrackType 8220.
+        /// This method has the same steps, with Level 28 and BlockType 8220.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType28(BinaryWriter bw, long offset, bool changed)
@@ -455,7 +455,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 28;
-                cRow.TrackType = 8220;
+                cRow.BlockType = 8220;
                 cRow.Name = StringTable.Strings.Lookup(114000);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -481,7 +481,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 29 and TrackType 8221.
+        /// This method has the same steps, with Level 29 and BlockType 8221.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType29(BinaryWriter bw, long offset, bool changed)
@@ -494,7 +494,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 29;
-                cRow.TrackType = 8221;
+                cRow.BlockType = 8221;
                 cRow.Name = StringTable.Strings.Lookup(114276);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -520,7 +520,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 30 and TrackType 8222.
+        /// This method has the same steps, with Level 30 and BlockType 8222.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType30(BinaryWriter bw, long offset, bool changed)
@@ -533,7 +533,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 30;
-                cRow.TrackType = 8222;
+                cRow.BlockType = 8222;
                 cRow.Name = StringTable.Strings.Lookup(114604);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -559,7 +559,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 31 and TrackType 8223.
+        /// This method has the same steps, with Level 31 and BlockType 8223.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType31(BinaryWriter bw, long offset, bool changed)
@@ -572,7 +572,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 31;
-                cRow.TrackType = 8223;
+                cRow.BlockType = 8223;
                 cRow.Name = StringTable.Strings.Lookup(114908);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -598,7 +598,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 55 and TrackType 8286.
+        /// This method has the same steps, with Level 55 and BlockType 8286.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType55(BinaryWriter bw, long offset, bool changed)
@@ -611,7 +611,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 55;
-                cRow.TrackType = 8286;
+                cRow.BlockType = 8286;
                 cRow.Name = StringTable.Strings.Lookup(115288);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -637,7 +637,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 56 and TrackType 8287.
+        /// This method has the same steps, with Level 56 and BlockType 8287.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType56(BinaryWriter bw, long offset, bool changed)
@@ -650,7 +650,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 56;
-                cRow.TrackType = 8287;
+                cRow.BlockType = 8287;
                 cRow.Name = StringTable.Strings.Lookup(115580);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -676,7 +676,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 63 and TrackType 8298.
+        /// This method has the same steps, with Level 63 and BlockType 8298.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType63(BinaryWriter bw, long offset, bool changed)
@@ -689,7 +689,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 63;
-                cRow.TrackType = 8298;
+                cRow.BlockType = 8298;
                 cRow.Name = StringTable.Strings.Lookup(115896);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -715,7 +715,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 64 and TrackType 8308.
+        /// This method has the same steps, with Level 64 and BlockType 8308.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType64(BinaryWriter bw, long offset, bool changed)
@@ -728,7 +728,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 64;
-                cRow.TrackType = 8308;
+                cRow.BlockType = 8308;
                 cRow.Name = StringTable.Strings.Lookup(116252);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -754,7 +754,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 77 and TrackType 8351.
+        /// This method has the same steps, with Level 77 and BlockType 8351.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType77(BinaryWriter bw, long offset, bool changed)
@@ -767,7 +767,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 77;
-                cRow.TrackType = 8351;
+                cRow.BlockType = 8351;
                 cRow.Name = StringTable.Strings.Lookup(117152);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -793,7 +793,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 66 and TrackType 8300.
+        /// This method has the same steps, with Level 66 and BlockType 8300.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType66(BinaryWriter bw, long offset, bool changed)
@@ -806,7 +806,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 66;
-                cRow.TrackType = 8300;
+                cRow.BlockType = 8300;
                 cRow.Name = StringTable.Strings.Lookup(117448);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;
@@ -832,7 +832,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// This method has the same steps, with Level 65 and TrackType 8299.
+        /// This method has the same steps, with Level 65 and BlockType 8299.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteBlockType65(BinaryWriter bw, long offset, bool changed)
@@ -845,7 +845,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry cRow = new ChunkEntry();
                 cRow.Level = 65;
-                cRow.TrackType = 8299;
+                cRow.BlockType = 8299;
                 cRow.Name = StringTable.Strings.Lookup(117760);
                 cRow.StartPosition = offset;
                 cRow.ChildCount = 1;

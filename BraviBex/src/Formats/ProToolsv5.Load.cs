@@ -218,7 +218,7 @@ namespace BraviBex.Formats
                             entry.Level = blockDirectory.Count;
                             entry.StartPosition = blockStart;
                             entry.Name = blockName;
-                            entry.TrackType = blockType;
+                            entry.BlockType = blockType;
                             blockDirectory.Add(entry);
                         }
                     }
@@ -237,7 +237,7 @@ namespace BraviBex.Formats
                     progress += 5;
                     // Type 0x0003 blocks, and blocks named like the selection constant, are
                     // skipped without being read.
-                    if (block.TrackType == 0x0003)
+                    if (block.BlockType == 0x0003)
                     {
                         continue;
                     }
@@ -245,32 +245,32 @@ namespace BraviBex.Formats
                     {
                         continue;
                     }
-                    else if (block.TrackType == 0x204D)
+                    else if (block.BlockType == 0x204D)
                     {
                         ReadFrameRate(reader, block.StartPosition, bigEndian);
                         Fire_ProjectProgress(this, progress);
                     }
-                    else if (block.TrackType == 0x1028)
+                    else if (block.BlockType == 0x1028)
                     {
                         ReadAudioHeader(reader, block.StartPosition, bigEndian);
                         Fire_ProjectProgress(this, progress);
                     }
-                    else if (block.TrackType == 0x1004)
+                    else if (block.BlockType == 0x1004)
                     {
                         ReadFileTable(reader, block.StartPosition, bigEndian);
                         Fire_ProjectProgress(this, progress);
                     }
-                    else if (block.TrackType == 0x100B)
+                    else if (block.BlockType == 0x100B)
                     {
                         ReadMemoryLocations(reader, block.StartPosition, bigEndian);
                         Fire_ProjectProgress(this, progress);
                     }
-                    else if (block.TrackType == 0x100D)
+                    else if (block.BlockType == 0x100D)
                     {
                         ReadRegions(reader, block.StartPosition, bigEndian);
                         Fire_ProjectProgress(this, progress);
                     }
-                    else if (block.TrackType == 0x1054)
+                    else if (block.BlockType == 0x1054)
                     {
                         // Only the first 0x1054 block is read. Later blocks of the same type are
                         // ignored, so the track regions are filled once.
@@ -281,31 +281,31 @@ namespace BraviBex.Formats
                             trackRegionsRead = true;
                         }
                     }
-                    else if (block.TrackType == 0x2009)
+                    else if (block.BlockType == 0x2009)
                     {
                         ReadTrackAutomation(reader, block.StartPosition, bigEndian);
                         Fire_ProjectProgress(this, progress);
                     }
-                    else if (block.TrackType == 0x2030)
+                    else if (block.BlockType == 0x2030)
                     {
                         ReadMarkers(reader, block.StartPosition, bigEndian);
                         Fire_ProjectProgress(this, progress);
                     }
-                    else if (block.TrackType == 0x2032)
+                    else if (block.BlockType == 0x2032)
                     {
                         // Some block types are read without a progress update. This block is
                         // passed over by its own reader.
                         SkipUnknownBlock(reader, block.StartPosition, bigEndian);
                     }
-                    else if (block.TrackType == 0x1006)
+                    else if (block.BlockType == 0x1006)
                     {
                         ReadFileEntries(reader, block.StartPosition, bigEndian);
                     }
-                    else if (block.TrackType == 0x100C)
+                    else if (block.BlockType == 0x100C)
                     {
                         ReadRegions2(reader, block.StartPosition, bigEndian);
                     }
-                    else if (block.TrackType == 0x1055)
+                    else if (block.BlockType == 0x1055)
                     {
                         ReadTracks(reader, block.StartPosition, bigEndian);
                     }

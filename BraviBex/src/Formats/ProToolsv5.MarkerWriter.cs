@@ -25,7 +25,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 61;
-                at2.TrackType = 0x2068;
+                at2.BlockType = 0x2068;
                 at2.Name = StringTable.Strings.Lookup(118068);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -72,7 +72,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 62;
-                at2.TrackType = 0x2069;
+                at2.BlockType = 0x2069;
                 at2.Name = StringTable.Strings.Lookup(118382);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -108,7 +108,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 59;
-                at2.TrackType = 0x2066;
+                at2.BlockType = 0x2066;
                 at2.Name = StringTable.Strings.Lookup(118694);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -144,7 +144,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 68;
-                at2.TrackType = 0x2071;
+                at2.BlockType = 0x2071;
                 at2.Name = StringTable.Strings.Lookup(120008);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -181,7 +181,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 69;
-                at2.TrackType = 0x2072;
+                at2.BlockType = 0x2072;
                 at2.Name = StringTable.Strings.Lookup(120888);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -225,7 +225,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 40;
-                at2.TrackType = 0x202D;
+                at2.BlockType = 0x202D;
                 at2.Name = StringTable.Strings.Lookup(121764);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -252,7 +252,7 @@ namespace BraviBex.Formats
                 f.Write(b);
 
                 //identfier
-                b2 = at2.TrackType;
+                b2 = at2.BlockType;
                 if (isConvert) b2 = System.Net.IPAddress.HostToNetworkOrder(b2);
                 f.Write(b2);
 
@@ -272,7 +272,7 @@ namespace BraviBex.Formats
         }
 
         /// <summary>
-        /// Same 13-byte layout as WriteHeaderRecord40. Only the level, TrackType and log strings
+        /// Same 13-byte layout as WriteHeaderRecord40. Only the level, BlockType and log strings
         /// differ.
         /// </summary>
         void WriteHeaderRecord41(BinaryWriter f, long size, bool isConvert)
@@ -289,7 +289,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 41;
-                at2.TrackType = 0x202E;
+                at2.BlockType = 0x202E;
                 at2.Name = StringTable.Strings.Lookup(121876);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -311,7 +311,7 @@ namespace BraviBex.Formats
                 f.Write(b);
 
                 //identfier
-                b2 = at2.TrackType;
+                b2 = at2.BlockType;
                 if (isConvert) b2 = System.Net.IPAddress.HostToNetworkOrder(b2);
                 f.Write(b2);
 
@@ -366,7 +366,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 42;
-                at2.TrackType = 0x2030;
+                at2.BlockType = 0x2030;
                 at2.Name = StringTable.Strings.Lookup(121982);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -390,7 +390,7 @@ namespace BraviBex.Formats
                 f.Write(nBytes);
 
                 //identfier
-                b2 = at2.TrackType;
+                b2 = at2.BlockType;
                 if (isConvert) b2 = System.Net.IPAddress.HostToNetworkOrder(b2);
                 f.Write(b2);
 
@@ -715,7 +715,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 67;
-                at2.TrackType = 0x206D;
+                at2.BlockType = 0x206D;
                 at2.Name = StringTable.Strings.Lookup(122354);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -752,7 +752,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 73;
-                at2.TrackType = 0x2083;
+                at2.BlockType = 0x2083;
                 at2.Name = StringTable.Strings.Lookup(122846);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -788,7 +788,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 74;
-                at2.TrackType = 0x208F;
+                at2.BlockType = 0x208F;
                 at2.Name = StringTable.Strings.Lookup(123142);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -824,7 +824,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 76;
-                at2.TrackType = 0x209E;
+                at2.BlockType = 0x209E;
                 at2.Name = StringTable.Strings.Lookup(123390);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -860,7 +860,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 80;
-                at2.TrackType = 0x2302;
+                at2.BlockType = 0x2302;
                 at2.Name = StringTable.Strings.Lookup(123578);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -896,7 +896,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 82;
-                at2.TrackType = 0x230A;
+                at2.BlockType = 0x230A;
                 at2.Name = StringTable.Strings.Lookup(123794);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -932,7 +932,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 81;
-                at2.TrackType = 0x2305;
+                at2.BlockType = 0x2305;
                 at2.Name = StringTable.Strings.Lookup(128558);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;
@@ -968,7 +968,7 @@ namespace BraviBex.Formats
 
                 ChunkEntry at2 = new ChunkEntry();
                 at2.Level = 78;
-                at2.TrackType = 0x20A0;
+                at2.BlockType = 0x20A0;
                 at2.Name = StringTable.Strings.Lookup(128718);
                 at2.StartPosition = size;
                 at2.ChildCount = 1;

@@ -57,7 +57,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = position;
                 ChunkEntry header = new ChunkEntry();
                 header.Level = 20;
-                header.TrackType = 0x2009;
+                header.BlockType = 0x2009;
                 header.Name = StringTable.Strings.Lookup(0x19BF8);
                 header.StartPosition = position;
                 header.ChildCount = 1;
@@ -83,7 +83,7 @@ namespace BraviBex.Formats
                     intValue = IPAddress.HostToNetworkOrder(intValue);
                 }
                 writer.Write(intValue);
-                shortValue = header.TrackType;
+                shortValue = header.BlockType;
                 if (bigEndian)
                 {
                     shortValue = IPAddress.HostToNetworkOrder(shortValue);
@@ -108,7 +108,7 @@ namespace BraviBex.Formats
                     Track track = base.TrackList[trackIndex];
                     ChunkEntry trackEntry = new ChunkEntry();
                     trackEntry.Level = 20;
-                    trackEntry.TrackType = 0x2009;
+                    trackEntry.BlockType = 0x2009;
                     // The block list holds the sanitized name, but the name chunk below writes the
                     // raw track name.
                     trackEntry.Name = this.SanitizeName(track.Name);
@@ -312,7 +312,7 @@ namespace BraviBex.Formats
                     // counts toward blockCount. Its five slot entries below do not.
                     ChunkEntry groupEntry = new ChunkEntry();
                     groupEntry.Level = 20;
-                    groupEntry.TrackType = 0x101a;
+                    groupEntry.BlockType = 0x101a;
                     groupEntry.Name = StringTable.Strings.Lookup(0x19CDC);
                     groupEntry.StartPosition = writer.BaseStream.Position;
                     groupEntry.ChildCount = 1;
@@ -352,7 +352,7 @@ namespace BraviBex.Formats
                     {
                         ChunkEntry slotEntry = new ChunkEntry();
                         slotEntry.Level = 20;
-                        slotEntry.TrackType = 0x101a;
+                        slotEntry.BlockType = 0x101a;
                         slotEntry.Name = StringTable.Strings.Lookup(0x19CEE);
                         slotEntry.StartPosition = writer.BaseStream.Position;
                         slotEntry.ChildCount = 1;
@@ -1181,7 +1181,7 @@ namespace BraviBex.Formats
                 // bad, the entry stays listed even though the write stops partway.
                 ChunkEntry item = new ChunkEntry();
                 item.Level = 0x34;
-                item.TrackType = 0x2055;
+                item.BlockType = 0x2055;
                 item.Name = StringTable.Strings.Lookup(0x1A694);
                 item.StartPosition = position;
                 item.ChildCount = 1;
@@ -1219,7 +1219,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = position;
                 ChunkEntry item = new ChunkEntry();
                 item.Level = 0x39;
-                item.TrackType = 0x2062;
+                item.BlockType = 0x2062;
                 item.Name = StringTable.Strings.Lookup(0x1A7BC);
                 item.StartPosition = position;
                 item.ChildCount = 1;
@@ -1257,7 +1257,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = position;
                 ChunkEntry item = new ChunkEntry();
                 item.Level = 0x20;
-                item.TrackType = 0x2023;
+                item.BlockType = 0x2023;
                 item.Name = StringTable.Strings.Lookup(0x1AB9E);
                 item.StartPosition = position;
                 item.ChildCount = 1;
@@ -1294,7 +1294,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = position;
                 ChunkEntry item = new ChunkEntry();
                 item.Level = 0x27;
-                item.TrackType = 0x202b;
+                item.BlockType = 0x202b;
                 item.Name = StringTable.Strings.Lookup(0x1ADD2);
                 item.StartPosition = position;
                 item.ChildCount = 1;

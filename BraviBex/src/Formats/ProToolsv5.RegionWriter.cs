@@ -27,7 +27,7 @@ namespace BraviBex.Formats
                 ChunkEntry pt5i = new ChunkEntry();
 
                 pt5i.Level = 0x35;
-                pt5i.TrackType = 0x2056;
+                pt5i.BlockType = 0x2056;
                 pt5i.Name = StringTable.Strings.Lookup(94280);
                 pt5i.StartPosition = start;
                 pt5i.ChildCount = 0x01;
@@ -72,7 +72,7 @@ namespace BraviBex.Formats
                 ChunkEntry pt5i = new ChunkEntry();
 
                 pt5i.Level = 0x21;
-                pt5i.TrackType = 0x2024;
+                pt5i.BlockType = 0x2024;
                 pt5i.Name = StringTable.Strings.Lookup(94560);
                 pt5i.StartPosition = start;
                 pt5i.ChildCount = 0x01;
@@ -115,7 +115,7 @@ namespace BraviBex.Formats
                 bw.BaseStream.Position = start;
                 pt5i = new ChunkEntry();
                 pt5i.Level = 0x3A;
-                pt5i.TrackType = 0x2063;
+                pt5i.BlockType = 0x2063;
                 pt5i.Name = StringTable.Strings.Lookup(94720);
                 pt5i.StartPosition = start;
                 pt5i.ChildCount = 0x01;
@@ -139,7 +139,7 @@ namespace BraviBex.Formats
 
                 // The record's type code is written from the same value stored in the block list,
                 // so the two always agree.
-                i16 = pt5i.TrackType;
+                i16 = pt5i.BlockType;
                 if (msb) i16 = IPAddress.HostToNetworkOrder(i16);
                 bw.Write(i16);
 
@@ -210,7 +210,7 @@ namespace BraviBex.Formats
                 ChunkEntry pt5i = new ChunkEntry();
 
                 pt5i.Level = 0x2B;
-                pt5i.TrackType = 0x2031;
+                pt5i.BlockType = 0x2031;
                 pt5i.Name = StringTable.Strings.Lookup(94824);
                 pt5i.StartPosition = start;
                 pt5i.ChildCount = 0x01;
@@ -252,7 +252,7 @@ namespace BraviBex.Formats
                 ChunkEntry pt5i = new ChunkEntry();
 
                 pt5i.Level = 71;
-                pt5i.TrackType = 0x207D;
+                pt5i.BlockType = 0x207D;
                 pt5i.Name = StringTable.Strings.Lookup(95122);
                 pt5i.StartPosition = start;
                 pt5i.ChildCount = 0x01;
@@ -295,7 +295,7 @@ namespace BraviBex.Formats
                 bw.BaseStream.Position = start;
                 pt5i = new ChunkEntry();
                 pt5i.Level = 0x32;
-                pt5i.TrackType = 0x204D;
+                pt5i.BlockType = 0x204D;
                 pt5i.Name = StringTable.Strings.Lookup(95308);
                 pt5i.StartPosition = start;
                 pt5i.ChildCount = 0x01;
@@ -315,7 +315,7 @@ namespace BraviBex.Formats
                 if (msb) i32 = IPAddress.HostToNetworkOrder(i32);
                 bw.Write(i32);
 
-                i16 = pt5i.TrackType;
+                i16 = pt5i.BlockType;
                 if (msb) i16 = IPAddress.HostToNetworkOrder(i16);
                 bw.Write(i16);
 
@@ -397,7 +397,7 @@ namespace BraviBex.Formats
 
                 pt5i = new ChunkEntry();
                 pt5i.Level = 0x04;
-                pt5i.TrackType = 0x100B;
+                pt5i.BlockType = 0x100B;
                 pt5i.Name = StringTable.Strings.Lookup(95424);
                 pt5i.StartPosition = start;
                 pt5i.ChildCount = 0x01;
@@ -418,7 +418,7 @@ namespace BraviBex.Formats
                 if (msb) i32 = IPAddress.HostToNetworkOrder(i32);
                 bw.Write(i32);
 
-                i16 = pt5i.TrackType;
+                i16 = pt5i.BlockType;
                 if (msb) i16 = IPAddress.HostToNetworkOrder(i16);
                 bw.Write(i16);
 
@@ -758,7 +758,7 @@ namespace BraviBex.Formats
                 bw.BaseStream.Position = start;
                 pt5i = new ChunkEntry();
                 pt5i.Level = 0x5E;
-                pt5i.TrackType = 0x2504;
+                pt5i.BlockType = 0x2504;
                 pt5i.Name = StringTable.Strings.Lookup(95610);
                 pt5i.StartPosition = start;
                 pt5i.ChildCount = 0x01;
@@ -777,7 +777,7 @@ namespace BraviBex.Formats
                 if (msb) i32 = IPAddress.HostToNetworkOrder(i32);
                 bw.Write(i32);
 
-                i16 = pt5i.TrackType;
+                i16 = pt5i.BlockType;
                 if (msb) i16 = IPAddress.HostToNetworkOrder(i16);
                 bw.Write(i16);
 
@@ -808,7 +808,7 @@ namespace BraviBex.Formats
                 bw.BaseStream.Position = start;
                 pt5i = new ChunkEntry();
                 pt5i.Level = 0x53;
-                pt5i.TrackType = 0x2422;
+                pt5i.BlockType = 0x2422;
                 pt5i.Name = StringTable.Strings.Lookup(95738);
                 pt5i.StartPosition = start;
                 pt5i.ChildCount = 0x01;
@@ -827,7 +827,7 @@ namespace BraviBex.Formats
                 if (msb) i32 = IPAddress.HostToNetworkOrder(i32);
                 bw.Write(i32);
 
-                i16 = pt5i.TrackType;
+                i16 = pt5i.BlockType;
                 if (msb) i16 = IPAddress.HostToNetworkOrder(i16);
                 bw.Write(i16);
 

@@ -411,7 +411,7 @@ namespace BraviBex.Formats
 				// only because Save passes the current position.
 				ChunkEntry ih = new ChunkEntry();
 				ih.Level = 0x01;
-				ih.TrackType = 0x03;
+				ih.BlockType = 0x03;
 				ih.Name = "Movie";
 				ih.StartPosition = bw.BaseStream.Position;
 				ih.ChildCount = 1;
@@ -429,7 +429,7 @@ namespace BraviBex.Formats
 				if (littleEndian) num = IPAddress.HostToNetworkOrder(num);
 				bw.Write(num);
 
-				num2 = ih.TrackType;
+				num2 = ih.BlockType;
 				if (littleEndian) num2 = IPAddress.HostToNetworkOrder(num2);
 				bw.Write(num2);
 
@@ -581,7 +581,7 @@ namespace BraviBex.Formats
 
 				ChunkEntry ih = new ChunkEntry();
 				ih.Level = 0x3c;
-				ih.TrackType = 0x2067;
+				ih.BlockType = 0x2067;
 				ih.Name = "MetaFrame";
 				ih.StartPosition = bPos;
 				ih.ChildCount = 1;
@@ -603,7 +603,7 @@ namespace BraviBex.Formats
 				if (littleEndian) num = IPAddress.HostToNetworkOrder(num);
 				bw.Write(num);
 
-				num2 = ih.TrackType;
+				num2 = ih.BlockType;
 				if (littleEndian) num2 = IPAddress.HostToNetworkOrder(num2);
 				bw.Write(num2);
 
@@ -793,7 +793,7 @@ namespace BraviBex.Formats
 
 				ChunkEntry ih = new ChunkEntry();
 				ih.Level = 0x0a;
-				ih.TrackType = 0x1028;
+				ih.BlockType = 0x1028;
 				ih.Name = string.Empty;
 				ih.StartPosition = bPos;
 				ih.ChildCount = 1;
@@ -815,7 +815,7 @@ namespace BraviBex.Formats
 				if (littleEndian) num = IPAddress.HostToNetworkOrder(num);
 				bw.Write(num);
 
-				num2 = ih.TrackType;
+				num2 = ih.BlockType;
 				if (littleEndian) num2 = IPAddress.HostToNetworkOrder(num2);
 				bw.Write(num2);
 
@@ -963,7 +963,7 @@ namespace BraviBex.Formats
 		}
 
 		/// <summary>
-		/// This writes a fixed-size block with no length patching. Only the TrackType field comes
+		/// This writes a fixed-size block with no length patching. Only the BlockType field comes
 		/// from the block entry.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -983,7 +983,7 @@ namespace BraviBex.Formats
 
 				ChunkEntry ih = new ChunkEntry();
 				ih.Level = 35;
-				ih.TrackType = 8230;
+				ih.BlockType = 8230;
 				ih.Name = "MIDI Track";
 				ih.StartPosition = bPos;
 				ih.ChildCount = 1;
@@ -1001,7 +1001,7 @@ namespace BraviBex.Formats
 				if (littleEndian) num = IPAddress.HostToNetworkOrder(num);
 				bw.Write(num);
 
-				num2 = ih.TrackType;
+				num2 = ih.BlockType;
 				if (littleEndian) num2 = IPAddress.HostToNetworkOrder(num2);
 				bw.Write(num2);
 

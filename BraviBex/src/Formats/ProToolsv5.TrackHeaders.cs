@@ -23,7 +23,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = position;
                 ChunkEntry entry = new ChunkEntry();
                 entry.Level = 16;
-                entry.TrackType = 4184;
+                entry.BlockType = 4184;
                 entry.Name = StringTable.Strings.Lookup(104520);
                 entry.StartPosition = position;
                 entry.ChildCount = 1;
@@ -45,9 +45,9 @@ namespace BraviBex.Formats
                 if (bigEndian)
                     intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
                 writer.Write(intValue);
-                // TrackType is written as the header's type field, so the listed block and the
+                // BlockType is written as the header's type field, so the listed block and the
                 // bytes on disk carry the same value.
-                shortValue = entry.TrackType;
+                shortValue = entry.BlockType;
                 if (bigEndian)
                     shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                 writer.Write(shortValue);
@@ -75,7 +75,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = position;
                 ChunkEntry entry = new ChunkEntry();
                 entry.Level = 19;
-                entry.TrackType = 8196;
+                entry.BlockType = 8196;
                 entry.Name = StringTable.Strings.Lookup(104624);
                 entry.StartPosition = position;
                 entry.ChildCount = 1;
@@ -93,7 +93,7 @@ namespace BraviBex.Formats
                 writer.Write(intValue);
                 // The layout is the same as WriteTrackHeader, and only the level, type and name
                 // differ.
-                shortValue = entry.TrackType;
+                shortValue = entry.BlockType;
                 if (bigEndian)
                     shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                 writer.Write(shortValue);
@@ -120,7 +120,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = position;
                 ChunkEntry entry = new ChunkEntry();
                 entry.Level = 37;
-                entry.TrackType = 8232;
+                entry.BlockType = 8232;
                 entry.Name = StringTable.Strings.Lookup(104752);
                 entry.StartPosition = position;
                 entry.ChildCount = 1;
@@ -160,7 +160,7 @@ namespace BraviBex.Formats
                 writer.BaseStream.Position = position;
                 ChunkEntry entry = new ChunkEntry();
                 entry.Level = 38;
-                entry.TrackType = 8233;
+                entry.BlockType = 8233;
                 entry.Name = StringTable.Strings.Lookup(105248);
                 entry.StartPosition = position;
                 entry.ChildCount = 1;

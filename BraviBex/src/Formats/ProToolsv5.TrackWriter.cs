@@ -22,7 +22,7 @@ namespace BraviBex.Formats {
                 //List element
                 ChunkEntry v = new ChunkEntry();
                 v.Level = 5;
-                v.TrackType = 0x100c;
+                v.BlockType = 0x100c;
                 v.Name = "Input/OutputRouting";
                 v.StartPosition = c;
                 v.ChildCount = 1;
@@ -37,7 +37,7 @@ namespace BraviBex.Formats {
                 t = a.BaseStream.Position;
                 m = 6; if (e) m = IPAddress.HostToNetworkOrder(m);
                 a.Write(m);
-                o = v.TrackType; if (e) o = IPAddress.HostToNetworkOrder(o);
+                o = v.BlockType; if (e) o = IPAddress.HostToNetworkOrder(o);
                 a.Write(o);
                 // The count is written only when f is set and there are video clips. Otherwise it
                 // is 0, which still keeps the block at its fixed size.
@@ -77,7 +77,7 @@ namespace BraviBex.Formats {
                 //List element
                 ChunkEntry gf = new ChunkEntry();
                 gf.Level = 14;
-                gf.TrackType = 0x1054;
+                gf.BlockType = 0x1054;
                 gf.Name = "AudioTrackList";
                 gf.StartPosition = a.BaseStream.Position;
                 gf.ChildCount = 1;
@@ -93,7 +93,7 @@ namespace BraviBex.Formats {
                 // Placeholder length covering type 2 + count 4; it is rewritten after all tracks.
                 i = 6; if (e) i = IPAddress.HostToNetworkOrder(i);
                 a.Write(i);
-                m = gf.TrackType; if (e) m = IPAddress.HostToNetworkOrder(m);
+                m = gf.BlockType; if (e) m = IPAddress.HostToNetworkOrder(m);
                 a.Write(m);
                 // The number of tracks written here must match the loop below, which writes
                 // exactly one record per TrackList entry.
@@ -106,7 +106,7 @@ namespace BraviBex.Formats {
                     //List element
                     ChunkEntry gi = new ChunkEntry();
                     gi.Level = 14;
-                    gi.TrackType = 0x1054;
+                    gi.BlockType = 0x1054;
                     gi.Name = SanitizeName(gh.Name);
                     gi.StartPosition = a.BaseStream.Position;
                     gi.ChildCount = 1;
@@ -470,7 +470,7 @@ namespace BraviBex.Formats {
                 //List element
                 ChunkEntry fd = new ChunkEntry();
                 fd.Level = 7;
-                fd.TrackType = 0x1015;
+                fd.BlockType = 0x1015;
                 fd.Name = "AudioTrackGroupList";
                 fd.StartPosition = c;
                 fd.ChildCount = 1;
@@ -488,7 +488,7 @@ namespace BraviBex.Formats {
                 // that follow the length field.
                 m = 6; if (e) m = IPAddress.HostToNetworkOrder(m);
                 a.Write(m);
-                o = fd.TrackType; if (e) o = IPAddress.HostToNetworkOrder(o);
+                o = fd.BlockType; if (e) o = IPAddress.HostToNetworkOrder(o);
                 a.Write(o);
                 m = TrackList.Count; if (e) m = IPAddress.HostToNetworkOrder(m);
                 a.Write(m);
@@ -502,7 +502,7 @@ namespace BraviBex.Formats {
                     //List element
                     ChunkEntry ge = new ChunkEntry();
                     ge.Level = 7;
-                    ge.TrackType = 0x2009;
+                    ge.BlockType = 0x2009;
                     ge.Name = SanitizeName(gd.Name);
                     ge.StartPosition = a.BaseStream.Position;
                     ge.ChildCount = 1;
@@ -583,7 +583,7 @@ namespace BraviBex.Formats {
                 //List element
                 ChunkEntry v = new ChunkEntry();
                 v.Level = 15;
-                v.TrackType = 0x1055;
+                v.BlockType = 0x1055;
                 v.Name = "DiskAudioTrackSourceList";
                 v.StartPosition = c;
                 v.ChildCount = 1;
@@ -598,7 +598,7 @@ namespace BraviBex.Formats {
                 t = a.BaseStream.Position;
                 m = 6; if (e) m = IPAddress.HostToNetworkOrder(m);
                 a.Write(m);
-                o = v.TrackType; if (e) o = IPAddress.HostToNetworkOrder(o);
+                o = v.BlockType; if (e) o = IPAddress.HostToNetworkOrder(o);
                 a.Write(o);
                 if (f && this.VideoClipCount > 0) {
                     m = this.VideoClipCount; if (e) m = IPAddress.HostToNetworkOrder(m);
@@ -628,7 +628,7 @@ namespace BraviBex.Formats {
                 //List element
                 ChunkEntry t = new ChunkEntry();
                 t.Level = 8;
-                t.TrackType = 0x1018;
+                t.BlockType = 0x1018;
                 t.Name = "StaticRecorderSettingsBlock";
                 t.StartPosition = c;
                 t.ChildCount = 1;
@@ -643,7 +643,7 @@ namespace BraviBex.Formats {
                 p = a.BaseStream.Position;
                 i = 6; if (e) i = IPAddress.HostToNetworkOrder(i);
                 a.Write(i);
-                m = t.TrackType; if (e) m = IPAddress.HostToNetworkOrder(m);
+                m = t.BlockType; if (e) m = IPAddress.HostToNetworkOrder(m);
                 a.Write(m);
                 i = 0; if (e) i = IPAddress.HostToNetworkOrder(i);
                 a.Write(i);
@@ -664,7 +664,7 @@ namespace BraviBex.Formats {
                 //List element
                 ChunkEntry m = new ChunkEntry();
                 m.Level = 9;
-                m.TrackType = 0x1022;
+                m.BlockType = 0x1022;
                 m.Name = "RecentMediaSourcesBlock";
                 m.StartPosition = c;
                 m.ChildCount = 1;
@@ -701,7 +701,7 @@ namespace BraviBex.Formats {
                 //List element
                 ChunkEntry m = new ChunkEntry();
                 m.Level = 45;
-                m.TrackType = 0x2033;
+                m.BlockType = 0x2033;
                 m.Name = "GlobalRecentMediaSourcesBlock";
                 m.StartPosition = c;
                 m.ChildCount = 1;
@@ -737,7 +737,7 @@ namespace BraviBex.Formats {
                 //List element
                 ChunkEntry t = new ChunkEntry();
                 t.Level = 17;
-                t.TrackType = 0x2000;
+                t.BlockType = 0x2000;
                 t.Name = "LastLocalWorkingFolderBlock";
                 t.StartPosition = c;
                 t.ChildCount = 1;
@@ -752,7 +752,7 @@ namespace BraviBex.Formats {
                 p = a.BaseStream.Position;
                 i = 6; if (e) i = IPAddress.HostToNetworkOrder(i);
                 a.Write(i);
-                m = t.TrackType; if (e) m = IPAddress.HostToNetworkOrder(m);
+                m = t.BlockType; if (e) m = IPAddress.HostToNetworkOrder(m);
                 a.Write(m);
                 i = 0; if (e) i = IPAddress.HostToNetworkOrder(i);
                 a.Write(i);
@@ -776,7 +776,7 @@ namespace BraviBex.Formats {
                 //List element
                 ChunkEntry t = new ChunkEntry();
                 t.Level = 18;
-                t.TrackType = 0x2002;
+                t.BlockType = 0x2002;
                 t.Name = "CurrentLocalWorkingFolderBlock";
                 t.StartPosition = c;
                 t.ChildCount = 1;
@@ -791,7 +791,7 @@ namespace BraviBex.Formats {
                 p = a.BaseStream.Position;
                 i = 6; if (e) i = IPAddress.HostToNetworkOrder(i);
                 a.Write(i);
-                m = t.TrackType; if (e) m = IPAddress.HostToNetworkOrder(m);
+                m = t.BlockType; if (e) m = IPAddress.HostToNetworkOrder(m);
                 a.Write(m);
                 i = 0; if (e) i = IPAddress.HostToNetworkOrder(i);
                 a.Write(i);

@@ -75,7 +75,7 @@ namespace BraviBex.Formats {
 
 				hashRec = new ChunkEntry();
 				hashRec.Level = 3;
-				hashRec.TrackType = 4102; // Hash Pool
+				hashRec.BlockType = 4102; // Hash Pool
 				hashRec.Name = StringTable.Strings.Lookup(89548);
 				hashRec.StartPosition = position;
 				hashRec.ChildCount = 1;
@@ -107,7 +107,7 @@ namespace BraviBex.Formats {
 				}
 				writer.Write(bodySizeLoc);
 
-				tshort = hashRec.TrackType;
+				tshort = hashRec.BlockType;
 				if (bigEndian) {
 					tshort = IPAddress.HostToNetworkOrder(tshort);
 				}
@@ -509,7 +509,7 @@ namespace BraviBex.Formats {
 
 				ChunkEntry hashRec = new ChunkEntry();
 				hashRec.Level = 36;
-				hashRec.TrackType = 8231;
+				hashRec.BlockType = 8231;
 				hashRec.Name = StringTable.Strings.Lookup(89670);
 				hashRec.StartPosition = position;
 				hashRec.ChildCount = 1;
@@ -532,7 +532,7 @@ namespace BraviBex.Formats {
 				}
 				writer.Write(bodysize);
 
-				tshort = hashRec.TrackType;
+				tshort = hashRec.BlockType;
 				if (bigEndian) {
 					tshort = IPAddress.HostToNetworkOrder(tshort);
 				}
@@ -570,7 +570,7 @@ namespace BraviBex.Formats {
 
 				ChunkEntry hashRec = new ChunkEntry();
 				hashRec.Level = 34;
-				hashRec.TrackType = 8229;
+				hashRec.BlockType = 8229;
 				hashRec.Name = StringTable.Strings.Lookup(89810);
 				hashRec.StartPosition = position;
 				hashRec.ChildCount = 1;
@@ -593,7 +593,7 @@ namespace BraviBex.Formats {
 				}
 				writer.Write(bodysize);
 
-				tshort = hashRec.TrackType;
+				tshort = hashRec.BlockType;
 				if (bigEndian) {
 					tshort = IPAddress.HostToNetworkOrder(tshort);
 				}
@@ -653,7 +653,7 @@ namespace BraviBex.Formats {
 
 				ChunkEntry hashRec = new ChunkEntry();
 				hashRec.Level = 54;
-				hashRec.TrackType = 8280;
+				hashRec.BlockType = 8280;
 				hashRec.Name = StringTable.Strings.Lookup(89960);
 				hashRec.StartPosition = position;
 				hashRec.ChildCount = 1;
@@ -675,7 +675,7 @@ namespace BraviBex.Formats {
 				}
 				writer.Write(bodysize);
 
-				tshort = hashRec.TrackType;
+				tshort = hashRec.BlockType;
 				if (bigEndian) {
 					tshort = IPAddress.HostToNetworkOrder(tshort);
 				}
@@ -843,7 +843,7 @@ namespace BraviBex.Formats {
 			try {
 				ChunkEntry hashRec = new ChunkEntry();
 				hashRec.Level = 11;
-				hashRec.TrackType = 4160;
+				hashRec.BlockType = 4160;
 				hashRec.Name = StringTable.Strings.Lookup(90080);
 				hashRec.StartPosition = position;
 				hashRec.ChildCount = 1;
@@ -853,7 +853,7 @@ namespace BraviBex.Formats {
 
 				hashRec = new ChunkEntry();
 				hashRec.Level = 12;
-				hashRec.TrackType = 4162;
+				hashRec.BlockType = 4162;
 				hashRec.Name = StringTable.Strings.Lookup(90122);
 				// The second block is registered at a fixed offset of 459 bytes inside the same
 				// byte run written below. The template must keep that layout.
@@ -890,7 +890,7 @@ namespace BraviBex.Formats {
 
 				ChunkEntry hashRec = new ChunkEntry();
 				hashRec.Level = 13;
-				hashRec.TrackType = 4173;
+				hashRec.BlockType = 4173;
 				hashRec.Name = StringTable.Strings.Lookup(92988);
 				hashRec.StartPosition = position;
 				hashRec.ChildCount = 1;
@@ -926,7 +926,7 @@ namespace BraviBex.Formats {
 
 				ChunkEntry hashRec = new ChunkEntry();
 				hashRec.Level = 72;
-				hashRec.TrackType = 8318;
+				hashRec.BlockType = 8318;
 				hashRec.Name = StringTable.Strings.Lookup(93292);
 				hashRec.StartPosition = position;
 				hashRec.ChildCount = 1;
@@ -961,7 +961,7 @@ namespace BraviBex.Formats {
 
 				ChunkEntry hashRec = new ChunkEntry();
 				hashRec.Level = 46;
-				hashRec.TrackType = 8263;
+				hashRec.BlockType = 8263;
 				hashRec.Name = StringTable.Strings.Lookup(93476);
 				hashRec.StartPosition = position;
 				hashRec.ChildCount = 1;
@@ -997,7 +997,7 @@ namespace BraviBex.Formats {
 
 				ChunkEntry hashRec = new ChunkEntry();
 				hashRec.Level = 47;
-				hashRec.TrackType = 8265;
+				hashRec.BlockType = 8265;
 				hashRec.Name = StringTable.Strings.Lookup(93692);
 				hashRec.StartPosition = position;
 				hashRec.ChildCount = 1;
@@ -1032,7 +1032,7 @@ namespace BraviBex.Formats {
 
 				ChunkEntry hashRec = new ChunkEntry();
 				hashRec.Level = 48;
-				hashRec.TrackType = 8266;
+				hashRec.BlockType = 8266;
 				hashRec.Name = StringTable.Strings.Lookup(93948);
 				hashRec.StartPosition = position;
 				hashRec.ChildCount = 1;
