@@ -457,11 +457,11 @@ namespace BraviBex.Formats
         //Inner data structs
         private struct FolderEntry
         {
-            public byte MarkerType;
+            public byte Kind;
             public int MarkerTime;
-            public int MarkerColor;
-            public string MarkerTitle;
-            public string MarkerNote;
+            public int ParentIndex;
+            public string Name;
+            public string FolderPath;
         }
 
         /// <summary>

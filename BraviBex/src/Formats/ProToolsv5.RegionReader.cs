@@ -708,7 +708,7 @@ namespace BraviBex.Formats
                     {
                         parentIndex = IPAddress.NetworkToHostOrder(parentIndex);
                     }
-                    item.MarkerColor = parentIndex;
+                    item.ParentIndex = parentIndex;
                     int nameLength = reader.ReadInt32();
                     if (bigEndian)
                     {
@@ -716,22 +716,22 @@ namespace BraviBex.Formats
                     }
                     byte[] bytes = reader.ReadBytes(nameLength);
                     string name = Encoding.UTF8.GetString(bytes);
-                    item.MarkerTitle = name;
+                    item.Name = name;
                     reader.ReadInt32();
                     // Roots keep their own name as the path and are typed 0, whatever their kind.
                     // A non-root of any kind other than 1 or 2 keeps type 0 and an empty path.
                     if (parentIndex == -1)
                     {
-                        item.MarkerNote = item.MarkerTitle;
-                        item.MarkerType = 0;
+                        item.FolderPath = item.Name;
+                        item.Kind = 0;
                     }
                     else if (kind == 1)
                     {
-                        item.MarkerType = 1;
+                        item.Kind = 1;
                     }
                     else if (kind == 2)
                     {
-                        item.MarkerType = 2;
+                        item.Kind = 2;
                     }
                     folders.Add(item);
                 }
@@ -741,9 +741,9 @@ namespace BraviBex.Formats
                 for (int i = 0; i < folders.Count; i++)
                 {
                     FolderEntry entry = folders[i];
-                    if (entry.MarkerType == 2)
+                    if (entry.Kind == 2)
                     {
-                        int parent = entry.MarkerColor;
+                        int parent = entry.ParentIndex;
                         int depth = 0;
                         while (parent != -1)
                         {
@@ -754,8 +754,8 @@ namespace BraviBex.Formats
                             // An index of a non-existent parent throws
                             // ArgumentOutOfRangeException, which is caught below and stops the
                             // whole table.
-                            entry.MarkerNote = folders[parent].MarkerTitle + Path.DirectorySeparatorChar + entry.MarkerNote;
-                            parent = folders[parent].MarkerColor;
+                            entry.FolderPath = folders[parent].Name + Path.DirectorySeparatorChar + entry.FolderPath;
+                            parent = folders[parent].ParentIndex;
                         }
                     }
                     folders[i] = entry;
@@ -780,8 +780,8 @@ namespace BraviBex.Formats
                     file.TrackIndex = i;
                     // folderIndex must name an entry in the folder list, or the exception ends
                     // reading of all remaining files.
-                    file.TrackName = folders[folderIndex].MarkerTitle;
-                    file.TrackPath = folders[folderIndex].MarkerNote;
+                    file.TrackName = folders[folderIndex].Name;
+                    file.TrackPath = folders[folderIndex].FolderPath;
                     file.TrackCount = folderIndex;
                     blockLength -= 7;
                     Fire_WriteLog(this, "File Element Tag = " + file.TrackName, false);

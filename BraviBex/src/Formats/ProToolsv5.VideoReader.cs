@@ -321,28 +321,28 @@ namespace BraviBex.Formats
                     byte VarLen = file.ReadByte();
                     int LowLevelKey = file.ReadInt32();
                     if (Reverse) LowLevelKey = IPAddress.NetworkToHostOrder(LowLevelKey);
-                    // MarkerColor holds the parent key, and -1 marks a root entry. MarkerTitle
-                    // holds the name, and MarkerNote builds up the full path.
-                    SourceTemp.MarkerColor = LowLevelKey;
+                    // ParentIndex holds the parent key, and -1 marks a root entry. Name holds the
+                    // name, and FolderPath builds up the path of the folders above it.
+                    SourceTemp.ParentIndex = LowLevelKey;
                     int FileLength = file.ReadInt32();
                     if (Reverse) FileLength = IPAddress.NetworkToHostOrder(FileLength);
                     byte[] fn = file.ReadBytes(FileLength);
                     String Filename = System.Text.Encoding.UTF8.GetString(fn);
-                    SourceTemp.MarkerTitle = Filename;
+                    SourceTemp.Name = Filename;
                     int HighLevelKey = file.ReadInt32();
                     // Root entries use their own name as their path. For non-roots, a VarLen of 1
                     // or 2 sets the type, and only type 2 gets its path resolved below.
                     if (LowLevelKey == -1)
                     {
-                        SourceTemp.MarkerNote = SourceTemp.MarkerTitle;
-                        SourceTemp.MarkerType = 0;
+                        SourceTemp.FolderPath = SourceTemp.Name;
+                        SourceTemp.Kind = 0;
                     }
                     else
                     {
                         if (VarLen == 1)
-                            SourceTemp.MarkerType = 1;
+                            SourceTemp.Kind = 1;
                         else if (VarLen == 2)
-                            SourceTemp.MarkerType = 2;
+                            SourceTemp.Kind = 2;
                     }
                     TempList.Add(SourceTemp);
                 }
@@ -351,9 +351,9 @@ namespace BraviBex.Formats
                 for (int i = 0; i < TempList.Count; i++)
                 {
                     FolderEntry TempFile = TempList[i];
-                    if (TempFile.MarkerType == 2)
+                    if (TempFile.Kind == 2)
                     {
-                        int ParentKey = TempFile.MarkerColor;
+                        int ParentKey = TempFile.ParentIndex;
                         int Depth = 0;
                         while (ParentKey != -1)
                         {
@@ -363,10 +363,10 @@ namespace BraviBex.Formats
                             if (++Depth > TempList.Count)
                                 throw new InvalidDataException("Folder entry " + i + " has a circular parent chain");
                             // Each step puts the parent name in front. For example, a chain root,
-                            // then sub, then file, ending at a note of "clip" gives
+                            // then sub, then file, ending at a FolderPath of "clip" gives
                             // "root\sub\clip" on Windows.
-                            TempFile.MarkerNote = TempList[ParentKey].MarkerTitle + Path.DirectorySeparatorChar + TempFile.MarkerNote;
-                            ParentKey = TempList[ParentKey].MarkerColor;
+                            TempFile.FolderPath = TempList[ParentKey].Name + Path.DirectorySeparatorChar + TempFile.FolderPath;
+                            ParentKey = TempList[ParentKey].ParentIndex;
                         }
                     }
                     // FolderEntry is copied out of the list by value, so the changed copy has to
@@ -391,8 +391,8 @@ namespace BraviBex.Formats
                     SourceFile.TrackIndex = i;
                     // TempKey indexes the folder table. A key out of range throws, and the catch
                     // stops reading the remaining sources.
-                    SourceFile.TrackName = TempList[TempKey].MarkerTitle;
-                    SourceFile.TrackPath = TempList[TempKey].MarkerNote;
+                    SourceFile.TrackName = TempList[TempKey].Name;
+                    SourceFile.TrackPath = TempList[TempKey].FolderPath;
                     SourceFile.TrackCount = TempKey;
                     Fire_WriteLog(this, "Media Source " + SourceFile.TrackName, false);
 
