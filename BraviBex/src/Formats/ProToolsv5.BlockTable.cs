@@ -539,16 +539,16 @@ namespace BraviBex.Formats
 
         struct FileEntry
         {
-            public int TrackIndex;
-            public int TrackCount;
-            public string TrackName;
-            public string TrackPath;
+            public int FileIndex;
+            public int FolderIndex;
+            public string FileName;
+            public string FolderPath;
             public long DataOffset;
             public byte ChannelCount;
             public byte BitDepth;
             public double Volume;
             public double Pan;
-            public byte TrackFlags;
+            public byte FormatCode;
         }
 
         struct ClipGeometry

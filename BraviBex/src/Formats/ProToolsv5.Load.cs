@@ -381,7 +381,7 @@ namespace BraviBex.Formats
                                 // the clip name.
                                 if (region.AudioFileId >= 0 && clips2.Count > 0 && region.AudioFileId < clips2.Count)
                                 {
-                                    file = clips2[region.AudioFileId].TrackPath + clips2[region.AudioFileId].TrackName;
+                                    file = clips2[region.AudioFileId].FolderPath + clips2[region.AudioFileId].FileName;
                                 }
                                 else
                                 {
@@ -413,7 +413,7 @@ namespace BraviBex.Formats
                                 if (region.AudioFileId >= 0 && clips2.Count > 0 && region.AudioFileId < clips2.Count)
                                 {
                                     audioFile.GetHeader(file);
-                                    audioFile.FilePathOriginal = clips2[region.AudioFileId].TrackPath;
+                                    audioFile.FilePathOriginal = clips2[region.AudioFileId].FolderPath;
                                     // A StatusId of -1 is taken to mean the header read gave
                                     // nothing useful. The values then come from the session's file
                                     // table, and the project sample rate is used when the table
@@ -425,23 +425,23 @@ namespace BraviBex.Formats
                                         audioFile.BitRate = clips2[region.AudioFileId].BitDepth;
                                         audioFile.Channels = clips2[region.AudioFileId].ChannelCount;
                                         audioFile.DataSize = clips2[region.AudioFileId].Pan;
-                                        audioFile.FileName = clips2[region.AudioFileId].TrackName;
-                                        audioFile.FilePath = clips2[region.AudioFileId].TrackPath;
+                                        audioFile.FileName = clips2[region.AudioFileId].FileName;
+                                        audioFile.FilePath = clips2[region.AudioFileId].FolderPath;
                                     }
-                                    // The file type is taken from the table's flags only when the
-                                    // header left it unset. Flag 2 becomes type 8, 3 becomes 1,
-                                    // and 4 becomes 4; any other flag leaves it unset.
+                                    // The file type is taken from the table's format code only
+                                    // when the header left it unset. Code 2 becomes type 8, 3
+                                    // becomes 1, and 4 becomes 4; any other code leaves it unset.
                                     if (audioFile.TypeId < 0)
                                     {
-                                        if (clips2[region.AudioFileId].TrackFlags == 2)
+                                        if (clips2[region.AudioFileId].FormatCode == 2)
                                         {
                                             audioFile.TypeId = 8;
                                         }
-                                        else if (clips2[region.AudioFileId].TrackFlags == 3)
+                                        else if (clips2[region.AudioFileId].FormatCode == 3)
                                         {
                                             audioFile.TypeId = 1;
                                         }
-                                        else if (clips2[region.AudioFileId].TrackFlags == 4)
+                                        else if (clips2[region.AudioFileId].FormatCode == 4)
                                         {
                                             audioFile.TypeId = 4;
                                         }

@@ -777,14 +777,14 @@ namespace BraviBex.Formats
                     }
                     blockLength -= 6;
                     FileEntry file = default(FileEntry);
-                    file.TrackIndex = i;
+                    file.FileIndex = i;
                     // folderIndex must name an entry in the folder list, or the exception ends
                     // reading of all remaining files.
-                    file.TrackName = folders[folderIndex].Name;
-                    file.TrackPath = folders[folderIndex].FolderPath;
-                    file.TrackCount = folderIndex;
+                    file.FileName = folders[folderIndex].Name;
+                    file.FolderPath = folders[folderIndex].FolderPath;
+                    file.FolderIndex = folderIndex;
                     blockLength -= 7;
-                    Fire_WriteLog(this, "File Element Tag = " + file.TrackName, false);
+                    Fire_WriteLog(this, "File Element Tag = " + file.FileName, false);
                     reader.ReadByte();
                     reader.ReadInt16();
                     int headerLength = reader.ReadInt32();
@@ -820,7 +820,7 @@ namespace BraviBex.Formats
                     // Bytes per second: for example, 48000 Hz × 24 bits / 8 × 2 channels gives
                     // 288000.
                     file.Pan = file.Volume * file.BitDepth / 8d * file.ChannelCount;
-                    file.TrackFlags = reader.ReadByte();
+                    file.FormatCode = reader.ReadByte();
                     // The header fields read here total 17 bytes, so any longer header is skipped
                     // to stay aligned.
                     if (headerLength > 17)

@@ -388,13 +388,13 @@ namespace BraviBex.Formats
                     if (Reverse) TempKey = IPAddress.NetworkToHostOrder(TempKey);
                     FileEntry SourceFile = new FileEntry();
 
-                    SourceFile.TrackIndex = i;
+                    SourceFile.FileIndex = i;
                     // TempKey indexes the folder table. A key out of range throws, and the catch
                     // stops reading the remaining sources.
-                    SourceFile.TrackName = TempList[TempKey].Name;
-                    SourceFile.TrackPath = TempList[TempKey].FolderPath;
-                    SourceFile.TrackCount = TempKey;
-                    Fire_WriteLog(this, "Media Source " + SourceFile.TrackName, false);
+                    SourceFile.FileName = TempList[TempKey].Name;
+                    SourceFile.FolderPath = TempList[TempKey].FolderPath;
+                    SourceFile.FolderIndex = TempKey;
+                    Fire_WriteLog(this, "Media Source " + SourceFile.FileName, false);
 
                     VarType = file.ReadByte();
                     BlockLen = file.ReadInt16();
@@ -678,7 +678,7 @@ namespace BraviBex.Formats
 
                     // Every track's source header is taken from the first file entry, so Files
                     // must not be empty.
-                    AddSource.GetHeader(Files[0].TrackName);
+                    AddSource.GetHeader(Files[0].FileName);
                     AddSource.Nr = OuterLoop + 1;
                     AddSource.FileId = OuterLoop + 1;
                     // Convert.ToInt32 throws once the sample offset passes int.MaxValue, which is
