@@ -500,17 +500,17 @@ namespace BraviBex.Formats
 
         struct AudioClipSettings
         {
-            public int ClipIndex;
+            public int TrackNr;
             public byte ClipKind;
             public string ClipName;
             public int AudioFileId;
-            public int SourceLength;
-            public double Gain;
-            public double FadeIn;
-            public double FadeOut;
+            public int RegionIndex;
+            public double EditInSamples;
+            public double EditOutSamples;
+            public double LengthSamples;
             public double Pitch;
-            public double StretchRatio;
-            public double Pan;
+            public double SourceInSamples;
+            public double SourceOutSamples;
             public bool IsMuted;
             public bool IsLocked;
             public byte Fades;

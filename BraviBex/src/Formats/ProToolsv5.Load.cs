@@ -346,12 +346,12 @@ namespace BraviBex.Formats
                     if (region.ClipKind == 0)
                     {
                         // The track is looked up by its new number first, then by its original
-                        // number, because ClipIndex may hold either one. If both lookups fail, no
+                        // number, because TrackNr may hold either one. If both lookups fail, no
                         // clip is made.
-                        Track track1 = FindTrackByNr(region.ClipIndex);
+                        Track track1 = FindTrackByNr(region.TrackNr);
                         if (track1 == null)
                         {
-                            track1 = FindTrackByNrOrig(region.ClipIndex);
+                            track1 = FindTrackByNrOrig(region.TrackNr);
                         }
                         if (track1 != null)
                         {
@@ -516,16 +516,15 @@ namespace BraviBex.Formats
                             newClip.OverlapOutMillis = 0;
 
                             // Both branches use the same source field, so TimeBase does not change
-                            // the result here. The automation fields are reused as raw sample
-                            // positions: Gain is the edit start, FadeIn the edit end, StretchRatio
-                            // the source start, and Pan the source end.
+                            // the result here. The region's edit and source fields hold raw sample
+                            // positions.
                             if (track1.TimeBase == 2)
                             {
-                                newClip.EditInSamples = (long)region.Gain;
+                                newClip.EditInSamples = (long)region.EditInSamples;
                             }
                             else
                             {
-                                newClip.EditInSamples = (long)region.Gain;
+                                newClip.EditInSamples = (long)region.EditInSamples;
                             }
                             newClip.EditInTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditInSamples, SampleRate);
                             // The milliseconds are worked out in the operand types. If they are
@@ -542,11 +541,11 @@ namespace BraviBex.Formats
 
                             if (track1.TimeBase == 2)
                             {
-                                newClip.EditOutSamples = (long)region.FadeIn;
+                                newClip.EditOutSamples = (long)region.EditOutSamples;
                             }
                             else
                             {
-                                newClip.EditOutSamples = (long)region.FadeIn;
+                                newClip.EditOutSamples = (long)region.EditOutSamples;
                             }
                             newClip.EditOutTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditOutSamples, SampleRate);
                             newClip.EditOutMillis = newClip.EditOutSamples / SampleRate * 1000;
@@ -558,11 +557,11 @@ namespace BraviBex.Formats
 
                             if (track1.TimeBase == 2)
                             {
-                                newClip.SourceInSamples = (long)region.StretchRatio;
+                                newClip.SourceInSamples = (long)region.SourceInSamples;
                             }
                             else
                             {
-                                newClip.SourceInSamples = (long)region.StretchRatio;
+                                newClip.SourceInSamples = (long)region.SourceInSamples;
                             }
                             newClip.SourceInTime = AudioCalculations.GetTimeMsecFromSamples(newClip.SourceInSamples, SampleRate);
                             // The source-side milliseconds are divided by the clip's
@@ -575,11 +574,11 @@ namespace BraviBex.Formats
 
                             if (track1.TimeBase == 2)
                             {
-                                newClip.SourceOutSamples = (long)region.Pan;
+                                newClip.SourceOutSamples = (long)region.SourceOutSamples;
                             }
                             else
                             {
-                                newClip.SourceOutSamples = (long)region.Pan;
+                                newClip.SourceOutSamples = (long)region.SourceOutSamples;
                             }
                             newClip.SourceOutTime = AudioCalculations.GetTimeMsecFromSamples(newClip.SourceOutSamples, SampleRate);
                             newClip.SourceOutMillis = newClip.SourceOutSamples / newClip.FileSampleRate * 1000;
@@ -594,25 +593,25 @@ namespace BraviBex.Formats
                             newClip.DurationFrames = AOUI.PT0;
 
                             // The entry before this clip gives its fade-in, but only if that entry
-                            // is kind 1. Its SourceLength is used as an index into clips, and
+                            // is kind 1. Its RegionIndex is used as an index into clips, and
                             // Width selects the fade style: 3 is a plain fade-in, 1 is a
                             // crossfade.
                             if (v > 0)
                             {
                                 if (automations[v - 1].ClipKind == 1) // Get FadeIn
                                 {
-                                    if (clips[automations[v - 1].SourceLength].Width == 3)
+                                    if (clips[automations[v - 1].RegionIndex].Width == 3)
                                     {
                                         Fade fd = new Fade();
                                         // A plain fade-in is used only when the fade record starts
                                         // where the clip starts. Otherwise the Fade stays empty
                                         // but is still assigned.
-                                        if (automations[v].Gain == automations[v - 1].Gain)
+                                        if (automations[v].EditInSamples == automations[v - 1].EditInSamples)
                                         {
                                             if (track1.TimeBase == 2)
-                                                fd.Samples = (long)clips[automations[v - 1].SourceLength].Rotation;
+                                                fd.Samples = (long)clips[automations[v - 1].RegionIndex].Rotation;
                                             else
-                                                fd.Samples = (long)clips[automations[v - 1].SourceLength].Rotation;
+                                                fd.Samples = (long)clips[automations[v - 1].RegionIndex].Rotation;
 
                                             if (fd.Samples > 0)
                                             {
@@ -623,12 +622,12 @@ namespace BraviBex.Formats
                                                 fd.Alpha = 0;
                                                 fd.Power = 1;
                                                 fd.CutMillis = 0;
-                                                fd.Id = clips[automations[v - 1].SourceLength].Height;
+                                                fd.Id = clips[automations[v - 1].RegionIndex].Height;
                                             }
                                         }
                                         newClip.FadeIn = fd;
                                     }
-                                    else if (clips[automations[v - 1].SourceLength].Width == 1)
+                                    else if (clips[automations[v - 1].RegionIndex].Width == 1)
                                     {
                                         double x1 = 0;
                                         double x2 = 0;
@@ -642,17 +641,17 @@ namespace BraviBex.Formats
                                         // fractions. For example, Rotation 1000, FadeInValue 0.25
                                         // and CropRight 0.1 give x2 = -250, x3 = 100 and Samples =
                                         // 650.
-                                        if (automations[v].Gain == automations[v - 1].FadeIn - automations[v - 1].Pitch)
+                                        if (automations[v].EditInSamples == automations[v - 1].EditOutSamples - automations[v - 1].Pitch)
                                         {
-                                            x1 = clips[automations[v - 1].SourceLength].Rotation;
-                                            if (clips[automations[v - 1].SourceLength].FadeInValue != 0)
+                                            x1 = clips[automations[v - 1].RegionIndex].Rotation;
+                                            if (clips[automations[v - 1].RegionIndex].FadeInValue != 0)
                                             {
-                                                x2 = System.Math.Round(x1 * clips[automations[v - 1].SourceLength].FadeInValue);
+                                                x2 = System.Math.Round(x1 * clips[automations[v - 1].RegionIndex].FadeInValue);
                                                 x2 *= -1;
                                             }
                                             else x2 = 0;
-                                            if (clips[automations[v - 1].SourceLength].CropRight != 0)
-                                                x3 = System.Math.Round(x1 * clips[automations[v - 1].SourceLength].CropRight);
+                                            if (clips[automations[v - 1].RegionIndex].CropRight != 0)
+                                                x3 = System.Math.Round(x1 * clips[automations[v - 1].RegionIndex].CropRight);
                                             else x3 = 0;
                                         }
                                         fd.Samples = (long)(x1 + x2 - x3);
@@ -661,7 +660,7 @@ namespace BraviBex.Formats
                                         // that it takes in its part of the crossfade. The edit-in
                                         // and source-in both move back by it, and the duration is
                                         // computed again.
-                                        xcf = (clips[automations[v - 1].SourceLength].Rotation - automations[v - 1].Pitch) + x2;
+                                        xcf = (clips[automations[v - 1].RegionIndex].Rotation - automations[v - 1].Pitch) + x2;
                                         if (fd.Samples > 0)
                                         {
                                             fd.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(fd.Samples, SampleRate);
@@ -671,7 +670,7 @@ namespace BraviBex.Formats
                                             fd.Alpha = 0;
                                             fd.Power = 1;
                                             fd.CutMillis = 0;
-                                            fd.Id = clips[automations[v - 1].SourceLength].Height;
+                                            fd.Id = clips[automations[v - 1].RegionIndex].Height;
 
                                             newClip.EditInSamples = (long)(newClip.EditInSamples - xcf);
                                             newClip.EditInTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditInSamples, SampleRate);
@@ -712,15 +711,15 @@ namespace BraviBex.Formats
                             {
                                 if (automations[v + 1].ClipKind == 1) // Get FadeOut
                                 {
-                                    if (clips[automations[v + 1].SourceLength].Width == 2)
+                                    if (clips[automations[v + 1].RegionIndex].Width == 2)
                                     {
                                         Fade fd = new Fade();
-                                        if (automations[v].FadeIn == automations[v + 1].FadeIn)
+                                        if (automations[v].EditOutSamples == automations[v + 1].EditOutSamples)
                                         {
                                             if (track1.TimeBase == 2)
-                                                fd.Samples = (long)clips[automations[v + 1].SourceLength].Rotation;
+                                                fd.Samples = (long)clips[automations[v + 1].RegionIndex].Rotation;
                                             else
-                                                fd.Samples = (long)clips[automations[v + 1].SourceLength].Rotation;
+                                                fd.Samples = (long)clips[automations[v + 1].RegionIndex].Rotation;
 
                                             if (fd.Samples > 0)
                                             {
@@ -731,12 +730,12 @@ namespace BraviBex.Formats
                                                 fd.Alpha = 0;
                                                 fd.Power = 1;
                                                 fd.CutMillis = 0;
-                                                fd.Id = clips[automations[v + 1].SourceLength].Layer;
+                                                fd.Id = clips[automations[v + 1].RegionIndex].Layer;
                                             }
                                         }
                                         newClip.FadeOut = fd;
                                     }
-                                    else if (clips[automations[v + 1].SourceLength].Width == 1)
+                                    else if (clips[automations[v + 1].RegionIndex].Width == 1)
                                     {
                                         double x1 = 0;
                                         double x2 = 0;
@@ -749,15 +748,15 @@ namespace BraviBex.Formats
                                         // Rotation minus the AnchorX and AnchorY fractions. For
                                         // example, Rotation 1000, AnchorX 0.2 and AnchorY 0.1 give
                                         // 1000 - 200 - 100 = 700.
-                                        if (automations[v].FadeIn == automations[v + 1].FadeIn - automations[v + 1].Pitch)
+                                        if (automations[v].EditOutSamples == automations[v + 1].EditOutSamples - automations[v + 1].Pitch)
                                         {
-                                            x1 = clips[automations[v + 1].SourceLength].Rotation;
-                                            if (clips[automations[v + 1].SourceLength].AnchorX != 0)
-                                                x2 = System.Math.Round(x1 * clips[automations[v + 1].SourceLength].AnchorX);
+                                            x1 = clips[automations[v + 1].RegionIndex].Rotation;
+                                            if (clips[automations[v + 1].RegionIndex].AnchorX != 0)
+                                                x2 = System.Math.Round(x1 * clips[automations[v + 1].RegionIndex].AnchorX);
                                             else
                                                 x2 = 0;
-                                            if (clips[automations[v + 1].SourceLength].AnchorY != 0)
-                                                x3 = System.Math.Round(x1 * clips[automations[v + 1].SourceLength].AnchorY);
+                                            if (clips[automations[v + 1].RegionIndex].AnchorY != 0)
+                                                x3 = System.Math.Round(x1 * clips[automations[v + 1].RegionIndex].AnchorY);
                                             else
                                                 x3 = 0;
                                         }
@@ -779,7 +778,7 @@ namespace BraviBex.Formats
                                             // 1.
                                             fd.Power = 0;
                                             fd.CutMillis = 0;
-                                            fd.Id = clips[automations[v + 1].SourceLength].Layer;
+                                            fd.Id = clips[automations[v + 1].RegionIndex].Layer;
 
                                             newClip.EditOutSamples = (long)(newClip.EditOutSamples + xcf);
                                             newClip.EditOutTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditOutSamples, SampleRate);

@@ -766,13 +766,13 @@ namespace BraviBex.Formats
                         go.IsMuted = (gp != 0);
                         gp = a.ReadByte();
                         go.IsLocked = (gp != 0);
-                        go.ClipIndex = gi.Nr;
+                        go.TrackNr = gi.Nr;
                         int gq = a.ReadInt32();
                         if (e)
                         {
                             gq = IPAddress.NetworkToHostOrder(gq);
                         }
-                        go.SourceLength = gq;
+                        go.RegionIndex = gq;
                         a.ReadByte();
                         m -= 9;
                         o -= 9;
@@ -784,12 +784,12 @@ namespace BraviBex.Formats
                                 a.ReadInt32();
                                 t = a.ReadInt32();
                                 t = IPAddress.NetworkToHostOrder(t);
-                                go.Gain = (double)t;
+                                go.EditInSamples = (double)t;
                             }
                             else
                             {
                                 t = a.ReadInt32();
-                                go.Gain = (double)t;
+                                go.EditInSamples = (double)t;
                                 a.ReadInt32();
                             }
                             m -= 8;
@@ -868,7 +868,7 @@ namespace BraviBex.Formats
                                     gc += fd * 16777216;
                                 }
                             }
-                            go.Gain = gc;
+                            go.EditInSamples = gc;
                             if (@as >= 0 && @as <= 15)
                             {
                                 ge = 0;
@@ -957,38 +957,38 @@ namespace BraviBex.Formats
                         go.ClipKind = a.ReadByte();
                         m--;
                         o--;
-                        if (go.ClipKind == 0 && go.SourceLength < this.SourceRegions.Count)
+                        if (go.ClipKind == 0 && go.RegionIndex < this.SourceRegions.Count)
                         {
-                            go.ClipName = this.SourceRegions[go.SourceLength].Label;
-                            go.AudioFileId = this.SourceRegions[go.SourceLength].LengthBars;
-                            go.StretchRatio = (double)this.SourceRegions[go.SourceLength].EndSeconds;
-                            go.Pan = (double)this.SourceRegions[go.SourceLength].Tempo;
-                            go.FadeOut = go.Pan - go.StretchRatio;
-                            go.FadeIn = go.Gain + go.FadeOut;
+                            go.ClipName = this.SourceRegions[go.RegionIndex].Label;
+                            go.AudioFileId = this.SourceRegions[go.RegionIndex].LengthBars;
+                            go.SourceInSamples = (double)this.SourceRegions[go.RegionIndex].EndSeconds;
+                            go.SourceOutSamples = (double)this.SourceRegions[go.RegionIndex].Tempo;
+                            go.LengthSamples = go.SourceOutSamples - go.SourceInSamples;
+                            go.EditOutSamples = go.EditInSamples + go.LengthSamples;
                         }
-                        else if (go.SourceLength < this.clips.Count)
+                        else if (go.RegionIndex < this.clips.Count)
                         {
-                            go.AudioFileId = this.clips[go.SourceLength].Y;
-                            go.StretchRatio = this.clips[go.SourceLength].ScaleX;
-                            go.Pan = this.clips[go.SourceLength].ScaleY;
-                            go.FadeOut = go.Pan - go.StretchRatio;
+                            go.AudioFileId = this.clips[go.RegionIndex].Y;
+                            go.SourceInSamples = this.clips[go.RegionIndex].ScaleX;
+                            go.SourceOutSamples = this.clips[go.RegionIndex].ScaleY;
+                            go.LengthSamples = go.SourceOutSamples - go.SourceInSamples;
                             if (FormatID.Equals(StringTable.Strings.Lookup(85022)) || FormatID.Equals(StringTable.Strings.Lookup(85034)) || FormatID.Equals(StringTable.Strings.Lookup(85046)))
                             {
-                                go.Pitch = this.clips[go.SourceLength].Rotation - this.clips[go.SourceLength].FadeStart;
-                                go.Gain -= this.clips[go.SourceLength].FadeStart;
-                                if (go.Gain < 0.0)
+                                go.Pitch = this.clips[go.RegionIndex].Rotation - this.clips[go.RegionIndex].FadeStart;
+                                go.EditInSamples -= this.clips[go.RegionIndex].FadeStart;
+                                if (go.EditInSamples < 0.0)
                                 {
-                                    go.Gain = 0.0;
+                                    go.EditInSamples = 0.0;
                                 }
                             }
                             else
                             {
-                                if (this.clips[go.SourceLength].Width == 1)
+                                if (this.clips[go.RegionIndex].Width == 1)
                                 {
-                                    go.Pitch = go.FadeOut - this.clips[go.SourceLength].FadeStart;
+                                    go.Pitch = go.LengthSamples - this.clips[go.RegionIndex].FadeStart;
                                 }
                             }
-                            go.FadeIn = go.Gain + go.FadeOut;
+                            go.EditOutSamples = go.EditInSamples + go.LengthSamples;
                         }
                         automations.Add(go);
                         ReadBoundedBytes(a, o);
