@@ -518,12 +518,12 @@ namespace BraviBex.Formats
 
         struct AudioFile2
         {
-            public int StartBar;
-            public int LengthBars;
-            public string Label;
+            public int Index;
+            public int FileId;
+            public string Name;
             public double StartSeconds;
-            public double EndSeconds;
-            public double Tempo;
+            public double SourceInSamples;
+            public double SourceOutSamples;
         }
 
         class FadeFile

@@ -429,9 +429,9 @@ namespace BraviBex.Formats
                 for (int i = 0; i < count; i++)
                 {
                     AudioFile2 region = default(AudioFile2);
-                    // StartBar is a 1-based running number counted across all regions already in
+                    // Index is a 1-based running number counted across all regions already in
                     // SourceRegions, not just the ones in this block.
-                    region.StartBar = SourceRegions.Count + 1;
+                    region.Index = SourceRegions.Count + 1;
                     reader.ReadByte();
                     reader.ReadInt16();
                     blockLength = reader.ReadInt32();
@@ -463,7 +463,7 @@ namespace BraviBex.Formats
                         ", UTF8 Name = ",
                         name
                     }), false);
-                    region.Label = name;
+                    region.Name = name;
                     reader.ReadByte();
                     if (bigEndian)
                     {
@@ -529,7 +529,7 @@ namespace BraviBex.Formats
                                 break;
                         }
                     }
-                    region.EndSeconds = value;
+                    region.SourceInSamples = value;
                     // If code1 or code2 exceeds 80, neither branch runs, and lowCount and
                     // highCount keep their values from the previous field.
                     if (code1 >= 0 && code1 <= 15)
@@ -559,7 +559,7 @@ namespace BraviBex.Formats
                     }
                     value = 0.0;
                     // The low-part bytes are skipped, and only the high-part bytes make up the
-                    // value that is added to EndSeconds to give Tempo.
+                    // value that is added to SourceInSamples to give SourceOutSamples.
                     for (int j = 0; j < lowCount; j++)
                     {
                         reader.ReadByte();
@@ -587,7 +587,7 @@ namespace BraviBex.Formats
                                 break;
                         }
                     }
-                    region.Tempo = region.EndSeconds + value;
+                    region.SourceOutSamples = region.SourceInSamples + value;
                     if (code2 >= 0 && code2 <= 15)
                     {
                         lowCount = code2;
@@ -651,7 +651,7 @@ namespace BraviBex.Formats
                     {
                         lengthValue = IPAddress.NetworkToHostOrder(lengthValue);
                     }
-                    region.LengthBars = lengthValue;
+                    region.FileId = lengthValue;
                     blockLength -= 4;
                     // Byte-by-byte skip of the block remainder, which does nothing when the count
                     // is already zero or negative.

@@ -959,10 +959,10 @@ namespace BraviBex.Formats
                         o--;
                         if (go.ClipKind == 0 && go.RegionIndex < this.SourceRegions.Count)
                         {
-                            go.ClipName = this.SourceRegions[go.RegionIndex].Label;
-                            go.AudioFileId = this.SourceRegions[go.RegionIndex].LengthBars;
-                            go.SourceInSamples = (double)this.SourceRegions[go.RegionIndex].EndSeconds;
-                            go.SourceOutSamples = (double)this.SourceRegions[go.RegionIndex].Tempo;
+                            go.ClipName = this.SourceRegions[go.RegionIndex].Name;
+                            go.AudioFileId = this.SourceRegions[go.RegionIndex].FileId;
+                            go.SourceInSamples = (double)this.SourceRegions[go.RegionIndex].SourceInSamples;
+                            go.SourceOutSamples = (double)this.SourceRegions[go.RegionIndex].SourceOutSamples;
                             go.LengthSamples = go.SourceOutSamples - go.SourceInSamples;
                             go.EditOutSamples = go.EditInSamples + go.LengthSamples;
                         }

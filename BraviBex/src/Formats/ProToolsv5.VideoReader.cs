@@ -47,7 +47,7 @@ namespace BraviBex.Formats
                 for (int OuterLoop = 0; OuterLoop < Size; OuterLoop++)
                 {
                     AudioFile2 RawRegion = new AudioFile2();
-                    RawRegion.StartBar = SourceRegions.Count + 1;
+                    RawRegion.Index = SourceRegions.Count + 1;
                     VarType = file.ReadByte();
                     BlockLen = file.ReadInt16();
                     Header = file.ReadInt32();
@@ -67,7 +67,7 @@ namespace BraviBex.Formats
                     if (Reverse) NameLength = IPAddress.NetworkToHostOrder(NameLength);
                     byte[] rgName = file.ReadBytes(NameLength);
                     String RegionName = System.Text.Encoding.UTF8.GetString(rgName);
-                    RawRegion.Label = RegionName;
+                    RawRegion.Name = RegionName;
                     Fire_WriteLog(this, "Region Loop " + (OuterLoop + 1) + ": Region name is '" + RegionName, false);
                     VarType = file.ReadByte();
 
@@ -125,9 +125,9 @@ namespace BraviBex.Formats
                         else if (InnerLoop == 3)
                             Tmp += NextByte * 16777216;
                     }
-                    // EndSeconds holds the region start offset in samples despite its name.
-                    // ReadTracks uses it as the source-in point.
-                    RawRegion.EndSeconds = Tmp;
+                    // SourceInSamples holds the region start offset in samples. ReadTracks uses
+                    // it as the source-in point.
+                    RawRegion.SourceInSamples = Tmp;
 
                     // For this descriptor the low nibble is the length of one field and the high
                     // nibble is the length of the next. Example: 0x23 means 3 bytes, then 2 bytes.
@@ -190,9 +190,9 @@ namespace BraviBex.Formats
                         else if (InnerLoop == 3)
                             Tmp += NextByte * 16777216;
                     }
-                    // Tempo holds the region end as start plus length, in samples. The track
-                    // duration is later taken as Tempo - EndSeconds.
-                    RawRegion.Tempo = RawRegion.EndSeconds + Tmp;
+                    // SourceOutSamples holds the region end as start plus length, in samples.
+                    // The track duration is later taken as SourceOutSamples - SourceInSamples.
+                    RawRegion.SourceOutSamples = RawRegion.SourceInSamples + Tmp;
 
                     if (VarType2 >= 0 && VarType2 <= 15)
                     {
@@ -262,9 +262,9 @@ namespace BraviBex.Formats
 
                     int TrackKey = file.ReadInt32();
                     if (Reverse) TrackKey = IPAddress.NetworkToHostOrder(TrackKey);
-                    // The 32-bit key after the variable area is stored in LengthBars. It is not a
-                    // bar count.
-                    RawRegion.LengthBars = TrackKey;
+                    // The 32-bit key after the variable area is stored in FileId. ReadTracks
+                    // does not use it.
+                    RawRegion.FileId = TrackKey;
                     Header = Header - 4;
 
                     // skip remaining bytes
@@ -707,7 +707,7 @@ namespace BraviBex.Formats
 
                     // Duration is region end minus region start. Example: start 10000 and end
                     // 54100 give 44100 samples.
-                    TmpClip.DurationSamples = (long)(LocalRegion.Tempo - LocalRegion.EndSeconds);
+                    TmpClip.DurationSamples = (long)(LocalRegion.SourceOutSamples - LocalRegion.SourceInSamples);
                     if (TmpClip.FileSampleRate > 0)
                     {
                         TmpClip.DurationMillis = TmpClip.DurationSamples / TmpClip.FileSampleRate * 1000;
@@ -730,7 +730,7 @@ namespace BraviBex.Formats
                         TmpClip.EditOutMillis = TmpClip.EditOutSamples / SampleRate * 1000;
                         TmpClip.EditOutTime = AudioCalculations.GetTimeMsecFromSamples(TmpClip.EditOutSamples, SampleRate);
                     }
-                    TmpClip.SourceInSamples = (long)LocalRegion.EndSeconds;
+                    TmpClip.SourceInSamples = (long)LocalRegion.SourceInSamples;
                     if (TmpClip.FileSampleRate > 0)
                     {
                         TmpClip.SourceInMillis = TmpClip.SourceInSamples / TmpClip.FileSampleRate * 1000;
@@ -743,7 +743,7 @@ namespace BraviBex.Formats
                         TmpClip.SourceInTime = AudioCalculations.GetTimeMsecFromSamples(TmpClip.SourceInSamples, SampleRate);
                         TmpClip.SourceInFrames = "D";
                     }
-                    TmpClip.SourceOutSamples = (long)LocalRegion.Tempo;
+                    TmpClip.SourceOutSamples = (long)LocalRegion.SourceOutSamples;
                     if (TmpClip.FileSampleRate > 0)
                     {
                         TmpClip.SourceOutMillis = TmpClip.SourceOutSamples / TmpClip.FileSampleRate * 1000;
