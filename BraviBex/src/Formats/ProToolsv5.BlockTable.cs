@@ -554,13 +554,13 @@ namespace BraviBex.Formats
         struct ClipGeometry
         {
             public int X;
-            public int Y;
-            public int Width;
-            public int Height;
-            public int Layer;
-            public double ScaleX;
-            public double ScaleY;
-            public double Rotation;
+            public int AudioFileId;
+            public int FadeMode;
+            public int FadeInId;
+            public int FadeOutId;
+            public double SourceInSamples;
+            public double SourceOutSamples;
+            public double LengthSamples;
             public double FadeStart;
             public double AnchorX;
             public double AnchorY;

@@ -594,13 +594,13 @@ namespace BraviBex.Formats
 
                             // The entry before this clip gives its fade-in, but only if that entry
                             // is kind 1. Its RegionIndex is used as an index into clips, and
-                            // Width selects the fade style: 3 is a plain fade-in, 1 is a
+                            // FadeMode selects the fade style: 3 is a plain fade-in, 1 is a
                             // crossfade.
                             if (v > 0)
                             {
                                 if (automations[v - 1].ClipKind == 1) // Get FadeIn
                                 {
-                                    if (clips[automations[v - 1].RegionIndex].Width == 3)
+                                    if (clips[automations[v - 1].RegionIndex].FadeMode == 3)
                                     {
                                         Fade fd = new Fade();
                                         // A plain fade-in is used only when the fade record starts
@@ -609,9 +609,9 @@ namespace BraviBex.Formats
                                         if (automations[v].EditInSamples == automations[v - 1].EditInSamples)
                                         {
                                             if (track1.TimeBase == 2)
-                                                fd.Samples = (long)clips[automations[v - 1].RegionIndex].Rotation;
+                                                fd.Samples = (long)clips[automations[v - 1].RegionIndex].LengthSamples;
                                             else
-                                                fd.Samples = (long)clips[automations[v - 1].RegionIndex].Rotation;
+                                                fd.Samples = (long)clips[automations[v - 1].RegionIndex].LengthSamples;
 
                                             if (fd.Samples > 0)
                                             {
@@ -622,12 +622,12 @@ namespace BraviBex.Formats
                                                 fd.Alpha = 0;
                                                 fd.Power = 1;
                                                 fd.CutMillis = 0;
-                                                fd.Id = clips[automations[v - 1].RegionIndex].Height;
+                                                fd.Id = clips[automations[v - 1].RegionIndex].FadeInId;
                                             }
                                         }
                                         newClip.FadeIn = fd;
                                     }
-                                    else if (clips[automations[v - 1].RegionIndex].Width == 1)
+                                    else if (clips[automations[v - 1].RegionIndex].FadeMode == 1)
                                     {
                                         double x1 = 0;
                                         double x2 = 0;
@@ -637,13 +637,13 @@ namespace BraviBex.Formats
                                         Fade fd = new Fade();
                                         // In the crossfade case, the fade record's end minus its
                                         // Pitch must equal this clip's start. The fade length is
-                                        // then Rotation, adjusted by the FadeInValue and CropRight
-                                        // fractions. For example, Rotation 1000, FadeInValue 0.25
-                                        // and CropRight 0.1 give x2 = -250, x3 = 100 and Samples =
-                                        // 650.
+                                        // then LengthSamples, adjusted by the FadeInValue and
+                                        // CropRight fractions. For example, LengthSamples 1000,
+                                        // FadeInValue 0.25 and CropRight 0.1 give x2 = -250, x3 =
+                                        // 100 and Samples = 650.
                                         if (automations[v].EditInSamples == automations[v - 1].EditOutSamples - automations[v - 1].Pitch)
                                         {
-                                            x1 = clips[automations[v - 1].RegionIndex].Rotation;
+                                            x1 = clips[automations[v - 1].RegionIndex].LengthSamples;
                                             if (clips[automations[v - 1].RegionIndex].FadeInValue != 0)
                                             {
                                                 x2 = System.Math.Round(x1 * clips[automations[v - 1].RegionIndex].FadeInValue);
@@ -660,7 +660,7 @@ namespace BraviBex.Formats
                                         // that it takes in its part of the crossfade. The edit-in
                                         // and source-in both move back by it, and the duration is
                                         // computed again.
-                                        xcf = (clips[automations[v - 1].RegionIndex].Rotation - automations[v - 1].Pitch) + x2;
+                                        xcf = (clips[automations[v - 1].RegionIndex].LengthSamples - automations[v - 1].Pitch) + x2;
                                         if (fd.Samples > 0)
                                         {
                                             fd.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(fd.Samples, SampleRate);
@@ -670,7 +670,7 @@ namespace BraviBex.Formats
                                             fd.Alpha = 0;
                                             fd.Power = 1;
                                             fd.CutMillis = 0;
-                                            fd.Id = clips[automations[v - 1].RegionIndex].Height;
+                                            fd.Id = clips[automations[v - 1].RegionIndex].FadeInId;
 
                                             newClip.EditInSamples = (long)(newClip.EditInSamples - xcf);
                                             newClip.EditInTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditInSamples, SampleRate);
@@ -705,21 +705,21 @@ namespace BraviBex.Formats
                             }
 
                             // The entry after this clip gives its fade-out, but only if that entry
-                            // is kind 1. Width 2 is a plain fade-out, 1 is a crossfade, and the
-                            // fade Id comes from Layer rather than Height.
+                            // is kind 1. FadeMode 2 is a plain fade-out, 1 is a crossfade, and the
+                            // fade Id comes from FadeOutId rather than FadeInId.
                             if (v < automations.Count - 1)
                             {
                                 if (automations[v + 1].ClipKind == 1) // Get FadeOut
                                 {
-                                    if (clips[automations[v + 1].RegionIndex].Width == 2)
+                                    if (clips[automations[v + 1].RegionIndex].FadeMode == 2)
                                     {
                                         Fade fd = new Fade();
                                         if (automations[v].EditOutSamples == automations[v + 1].EditOutSamples)
                                         {
                                             if (track1.TimeBase == 2)
-                                                fd.Samples = (long)clips[automations[v + 1].RegionIndex].Rotation;
+                                                fd.Samples = (long)clips[automations[v + 1].RegionIndex].LengthSamples;
                                             else
-                                                fd.Samples = (long)clips[automations[v + 1].RegionIndex].Rotation;
+                                                fd.Samples = (long)clips[automations[v + 1].RegionIndex].LengthSamples;
 
                                             if (fd.Samples > 0)
                                             {
@@ -730,12 +730,12 @@ namespace BraviBex.Formats
                                                 fd.Alpha = 0;
                                                 fd.Power = 1;
                                                 fd.CutMillis = 0;
-                                                fd.Id = clips[automations[v + 1].RegionIndex].Layer;
+                                                fd.Id = clips[automations[v + 1].RegionIndex].FadeOutId;
                                             }
                                         }
                                         newClip.FadeOut = fd;
                                     }
-                                    else if (clips[automations[v + 1].RegionIndex].Width == 1)
+                                    else if (clips[automations[v + 1].RegionIndex].FadeMode == 1)
                                     {
                                         double x1 = 0;
                                         double x2 = 0;
@@ -745,12 +745,12 @@ namespace BraviBex.Formats
                                         Fade fd = new Fade();
                                         // In the crossfade-out case, the clip's end must equal the
                                         // next record's end minus its Pitch. The length is
-                                        // Rotation minus the AnchorX and AnchorY fractions. For
-                                        // example, Rotation 1000, AnchorX 0.2 and AnchorY 0.1 give
-                                        // 1000 - 200 - 100 = 700.
+                                        // LengthSamples minus the AnchorX and AnchorY fractions.
+                                        // For example, LengthSamples 1000, AnchorX 0.2 and AnchorY
+                                        // 0.1 give 1000 - 200 - 100 = 700.
                                         if (automations[v].EditOutSamples == automations[v + 1].EditOutSamples - automations[v + 1].Pitch)
                                         {
-                                            x1 = clips[automations[v + 1].RegionIndex].Rotation;
+                                            x1 = clips[automations[v + 1].RegionIndex].LengthSamples;
                                             if (clips[automations[v + 1].RegionIndex].AnchorX != 0)
                                                 x2 = System.Math.Round(x1 * clips[automations[v + 1].RegionIndex].AnchorX);
                                             else
@@ -778,7 +778,7 @@ namespace BraviBex.Formats
                                             // 1.
                                             fd.Power = 0;
                                             fd.CutMillis = 0;
-                                            fd.Id = clips[automations[v + 1].RegionIndex].Layer;
+                                            fd.Id = clips[automations[v + 1].RegionIndex].FadeOutId;
 
                                             newClip.EditOutSamples = (long)(newClip.EditOutSamples + xcf);
                                             newClip.EditOutTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditOutSamples, SampleRate);

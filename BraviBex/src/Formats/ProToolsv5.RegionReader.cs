@@ -146,11 +146,11 @@ namespace BraviBex.Formats
                                 break;
                         }
                     }
-                    item.ScaleX = value;
+                    item.SourceInSamples = value;
                     // For code1, the tens range gives highCount, the number of bytes in the second
                     // value, and the remainder gives lowCount, the bytes in the first. For
                     // example, code1 = 35 means 3 bytes for FadeStart followed by 2 for
-                    // Rotation.
+                    // LengthSamples.
                     if (code1 >= 0 && code1 <= 15)
                     {
                         lowCount = 0;
@@ -228,10 +228,10 @@ namespace BraviBex.Formats
                                 break;
                         }
                     }
-                    item.Rotation = value;
-                    // ScaleY is the sum of the first value and the code1 high-part value, so it
-                    // depends on both loops having run.
-                    item.ScaleY = item.ScaleX + item.Rotation;
+                    item.LengthSamples = value;
+                    // SourceOutSamples is the sum of the first value and the code1 high-part
+                    // value, so it depends on both loops having run.
+                    item.SourceOutSamples = item.SourceInSamples + item.LengthSamples;
                     if (code2 >= 0 && code2 <= 15)
                     {
                         lowCount = 0;
@@ -279,7 +279,7 @@ namespace BraviBex.Formats
                     {
                         offset = IPAddress.NetworkToHostOrder(offset);
                     }
-                    item.Y = offset;
+                    item.AudioFileId = offset;
                     blockLength -= 4;
                     innerLength -= 4;
                     // Skips the rest of the inner block after the 4-byte offset, which places the
@@ -288,7 +288,7 @@ namespace BraviBex.Formats
                     blockLength -= innerLength;
                     innerLength = 0;
                     byte mode = reader.ReadByte();
-                    item.Width = mode;
+                    item.FadeMode = mode;
                     reader.ReadByte();
                     blockLength -= 2;
                     // Big-endian doubles are read as 8 raw bytes and reversed before BitConverter,
@@ -375,18 +375,18 @@ namespace BraviBex.Formats
                     // Mode 3 sets only the second fade, mode 2 only the first, and mode 1 both;
                     // any other mode leaves both at default. The shape byte is prefixed with "1"
                     // before being mapped, so shape 4 becomes "14".
-                    if (item.Width == 3)
+                    if (item.FadeMode == 3)
                     {
-                        item.Height = MapFadeToInternalId("1" + secondShape, secondLength);
+                        item.FadeInId = MapFadeToInternalId("1" + secondShape, secondLength);
                     }
-                    else if (item.Width == 2)
+                    else if (item.FadeMode == 2)
                     {
-                        item.Layer = MapFadeToInternalId("1" + firstShape, firstLengthValue);
+                        item.FadeOutId = MapFadeToInternalId("1" + firstShape, firstLengthValue);
                     }
-                    else if (item.Width == 1)
+                    else if (item.FadeMode == 1)
                     {
-                        item.Height = MapFadeToInternalId("1" + secondShape, secondLength);
-                        item.Layer = MapFadeToInternalId("1" + firstShape, firstLengthValue);
+                        item.FadeInId = MapFadeToInternalId("1" + secondShape, secondLength);
+                        item.FadeOutId = MapFadeToInternalId("1" + firstShape, firstLengthValue);
                     }
                     // Items are appended even when decoding yielded zeros. An exception part-way
                     // leaves the earlier entries in clips.

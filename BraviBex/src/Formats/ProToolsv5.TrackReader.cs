@@ -968,13 +968,13 @@ namespace BraviBex.Formats
                         }
                         else if (go.RegionIndex < this.clips.Count)
                         {
-                            go.AudioFileId = this.clips[go.RegionIndex].Y;
-                            go.SourceInSamples = this.clips[go.RegionIndex].ScaleX;
-                            go.SourceOutSamples = this.clips[go.RegionIndex].ScaleY;
+                            go.AudioFileId = this.clips[go.RegionIndex].AudioFileId;
+                            go.SourceInSamples = this.clips[go.RegionIndex].SourceInSamples;
+                            go.SourceOutSamples = this.clips[go.RegionIndex].SourceOutSamples;
                             go.LengthSamples = go.SourceOutSamples - go.SourceInSamples;
                             if (FormatID.Equals(StringTable.Strings.Lookup(85022)) || FormatID.Equals(StringTable.Strings.Lookup(85034)) || FormatID.Equals(StringTable.Strings.Lookup(85046)))
                             {
-                                go.Pitch = this.clips[go.RegionIndex].Rotation - this.clips[go.RegionIndex].FadeStart;
+                                go.Pitch = this.clips[go.RegionIndex].LengthSamples - this.clips[go.RegionIndex].FadeStart;
                                 go.EditInSamples -= this.clips[go.RegionIndex].FadeStart;
                                 if (go.EditInSamples < 0.0)
                                 {
@@ -983,7 +983,7 @@ namespace BraviBex.Formats
                             }
                             else
                             {
-                                if (this.clips[go.RegionIndex].Width == 1)
+                                if (this.clips[go.RegionIndex].FadeMode == 1)
                                 {
                                     go.Pitch = go.LengthSamples - this.clips[go.RegionIndex].FadeStart;
                                 }
