@@ -151,11 +151,11 @@ namespace BraviBex.Formats
                     FadeFile fadeIn = new FadeFile();
                     // The fade directory lives under the project Folder and ends with a separator,
                     // so a file name can be appended directly.
-                    fadeIn.ClipName = Folder + Path.DirectorySeparatorChar + StringTable.Strings.Lookup(89072) + Path.DirectorySeparatorChar;
+                    fadeIn.FolderPath = Folder + Path.DirectorySeparatorChar + StringTable.Strings.Lookup(89072) + Path.DirectorySeparatorChar;
                     // The sanitized GUID must be at least 16 characters long, or Substring throws
                     // and the whole project write ends in the catch of the caller.
                     fadeIn.FileName = StringTable.Strings.Lookup(89096) + SanitizeName(System.Guid.NewGuid().ToString()).Substring(0, 16) + extension;
-                    fadeIn.Kind = typeId;
+                    fadeIn.TypeId = typeId;
                     fadeIn.ClipId = clip.Nr;
 
                     // A crossfaded clip starts its fade from the edit-in point, shortened by the
@@ -164,14 +164,13 @@ namespace BraviBex.Formats
                     if (clip.OverlapInMillis > 0 && previousClip != null && previousClip.FadeOut != null)
                     {
                         fadeIn.StartTime = (int)(clip.EditInSamples + clip.FadeIn.Samples - (previousClip.FadeIn.Samples - previousClip.FadeOut.Samples));
-                        // FadeInLength is used as a kind code here, not a length: 1 marks a
-                        // crossfade in, 3 a plain fade in and 2 a fade out.
-                        fadeIn.FadeInLength = 1;
+                        // FadeKind 1 marks a crossfade in, 3 a plain fade in and 2 a fade out.
+                        fadeIn.FadeKind = 1;
                     }
                     else
                     {
                         fadeIn.StartTime = (int)clip.FadeIn.Samples;
-                        fadeIn.FadeInLength = 3;
+                        fadeIn.FadeKind = 3;
                     }
 
                     grooves.Add(fadeIn);
@@ -183,14 +182,14 @@ namespace BraviBex.Formats
                 if (clip.FadeOut != null && clip.FadeOut.Samples > 0 && clip.OverlapOutMillis <= 0)
                 {
                     FadeFile fadeOut = new FadeFile();
-                    fadeOut.ClipName = Folder + Path.DirectorySeparatorChar + StringTable.Strings.Lookup(89110) + Path.DirectorySeparatorChar;
+                    fadeOut.FolderPath = Folder + Path.DirectorySeparatorChar + StringTable.Strings.Lookup(89110) + Path.DirectorySeparatorChar;
                     fadeOut.FileName = StringTable.Strings.Lookup(89134) + SanitizeName(System.Guid.NewGuid().ToString()).Substring(0, 16) + extension;
-                    fadeOut.Kind = typeId;
+                    fadeOut.TypeId = typeId;
                     // For fade files, StartTime holds a sample count, and it is later written as
                     // the sample count of the file description.
                     fadeOut.StartTime = (int)clip.FadeOut.Samples;
                     fadeOut.ClipId = clip.Nr;
-                    fadeOut.FadeInLength = 2;
+                    fadeOut.FadeKind = 2;
 
                     grooves.Add(fadeOut);
                 }
@@ -441,7 +440,7 @@ namespace BraviBex.Formats
                                 folderEntry = new FolderEntry2();
                                 folderEntry.FullPath = string.Empty;
                                 folderEntry.Folder = grooves[k].FileName;
-                                switch (grooves[k].Kind)
+                                switch (grooves[k].TypeId)
                                 {
                                     case 1: // PCM 16-bit LE (Win
                                     case 2: // PCM 16-bit BE (Mac
@@ -462,7 +461,7 @@ namespace BraviBex.Formats
                                 entries.Add(folderEntry);
                                 // For example, with 3 audio files the first fade gets 4. One more
                                 // is added when it is written into its description.
-                                grooves[k].FadeOutLength = AudioFileList.Count + k + 1;
+                                grooves[k].FileNr = AudioFileList.Count + k + 1;
                             }
                         }
                     } // for each direct in dirList
@@ -727,9 +726,9 @@ namespace BraviBex.Formats
                     shortValue = 0x1003;
                     if (bigEndian) shortValue = IPAddress.HostToNetworkOrder(shortValue);
                     writer.Write(shortValue);
-                    // The reference is FadeOutLength plus one. For example, 3 audio files and the
+                    // The reference is FileNr plus one. For example, 3 audio files and the
                     // first fade give 4 + 1 = 5.
-                    intValue = Convert.ToInt32(fade.FadeOutLength + 1); // 1-based indexing
+                    intValue = Convert.ToInt32(fade.FileNr + 1); // 1-based indexing
                     if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
                     writer.Write(intValue);
 
@@ -771,7 +770,7 @@ namespace BraviBex.Formats
                         writer.Write(intValue);
                     }
 
-                    switch (fade.Kind)
+                    switch (fade.TypeId)
                     {
                         case 1: // PCM 16-bit LE (Win
                         case 2: // PCM 16-bit BE (Mac

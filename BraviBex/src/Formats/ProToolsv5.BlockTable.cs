@@ -528,13 +528,13 @@ namespace BraviBex.Formats
 
         class FadeFile
         {
-            public string ClipName;
+            public string FolderPath;
             public string FileName;
-            public byte Kind;
+            public byte TypeId;
             public int StartTime;
             public int ClipId;
-            public int FadeInLength;
-            public int FadeOutLength;
+            public int FadeKind;
+            public int FileNr;
         }
 
         struct FileEntry

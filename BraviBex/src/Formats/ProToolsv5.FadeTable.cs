@@ -213,7 +213,7 @@ namespace BraviBex.Formats
         /// <summary>
         /// This writes the fade-clip chunk: an outer header, a list header with the entry count,
         /// then one entry per fade file. Each entry holds two sub-records, or three for
-        /// FadeInLength 1. Both lengths are patched at the end.
+        /// FadeKind 1. Both lengths are patched at the end.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         void WriteFadeClips(System.IO.BinaryWriter writer, long pos, bool bigEndian)
@@ -304,9 +304,9 @@ namespace BraviBex.Formats
                     if (bigEndian) shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                     writer.Write(shortValue);
                     // The declared entry size depends on whether the entry has two or three
-                    // sub-records. FadeInLength 1 writes the extra record inside the if block
+                    // sub-records. FadeKind 1 writes the extra record inside the if block
                     // further down.
-                    if (finder.fadeFile.FadeInLength == 1) intValue = 135;
+                    if (finder.fadeFile.FadeKind == 1) intValue = 135;
                     else intValue = 94;
                     if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
                     writer.Write(intValue);
@@ -323,9 +323,9 @@ namespace BraviBex.Formats
                     // The name is written without a terminator, so readers depend on the preceding
                     // length.
                     writer.Write(fadeBlock.Name.ToCharArray());
-                    // The sub-record count matches the branch taken below: 3 for FadeInLength 1,
+                    // The sub-record count matches the branch taken below: 3 for FadeKind 1,
                     // otherwise 2.
-                    if (finder.fadeFile.FadeInLength == 1) intValue = 3;
+                    if (finder.fadeFile.FadeKind == 1) intValue = 3;
                     else intValue = 2;
                     if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
                     writer.Write(intValue);
@@ -352,9 +352,9 @@ namespace BraviBex.Formats
                     shortValue = 0;
                     if (bigEndian) shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                     writer.Write(shortValue);
-                    // Only FadeInLength 1, 2 and 3 set a value here. Any other value writes
+                    // Only FadeKind 1, 2 and 3 set a value here. Any other value writes
                     // whatever intValue held from the previous field.
-                    switch (finder.fadeFile.FadeInLength)
+                    switch (finder.fadeFile.FadeKind)
                     {
                         case 1: intValue = finder.fadeFile.ClipId - 1; break;
                         case 2: intValue = finder.fadeFile.ClipId - 1; break;
@@ -369,7 +369,7 @@ namespace BraviBex.Formats
                     writer.Write(intValue);
                     // Each case chooses both the sample position and the flag byte written after
                     // it, so the two must change together.
-                    switch (finder.fadeFile.FadeInLength)
+                    switch (finder.fadeFile.FadeKind)
                     {
                         case 1:
                             fadeClip = ClipList.Find(finder.IsFadeClip);
@@ -416,7 +416,7 @@ namespace BraviBex.Formats
                     writer.Write(flag);
                     // Case 3 marks the opposite sub-record from cases 1 and 2. The second such
                     // switch below inverts this mapping.
-                    switch (finder.fadeFile.FadeInLength)
+                    switch (finder.fadeFile.FadeKind)
                     {
                         case 1: flag = 0; break;
                         case 2: flag = 0; break;
@@ -446,9 +446,9 @@ namespace BraviBex.Formats
                     shortValue = 0;
                     if (bigEndian) shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                     writer.Write(shortValue);
-                    // For FadeInLength 1 the loop index is written in place of a clip id. The clip
+                    // For FadeKind 1 the loop index is written in place of a clip id. The clip
                     // id instead goes into the extra third record.
-                    switch (finder.fadeFile.FadeInLength)
+                    switch (finder.fadeFile.FadeKind)
                     {
                         case 1: intValue = index; break;
                         case 2: intValue = finder.fadeFile.ClipId; break;
@@ -461,7 +461,7 @@ namespace BraviBex.Formats
                     intValue = 0x0;
                     if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
                     writer.Write(intValue);
-                    switch (finder.fadeFile.FadeInLength)
+                    switch (finder.fadeFile.FadeKind)
                     {
                         case 1:
                             clip = ClipList.Find(finder.IsFadeClipFourth);
@@ -503,14 +503,14 @@ namespace BraviBex.Formats
                     writer.Write(flag);
                     flag = 0;
                     writer.Write(flag);
-                    switch (finder.fadeFile.FadeInLength)
+                    switch (finder.fadeFile.FadeKind)
                     {
                         case 1: flag = 1; break;
                         case 2: flag = 1; break;
                         case 3: flag = 0; break;
                     }
                     writer.Write(flag);
-                    if (finder.fadeFile.FadeInLength == 1)
+                    if (finder.fadeFile.FadeKind == 1)
                     {
                         writer.Write(marker);
                         shortValue = 1;
@@ -548,7 +548,7 @@ namespace BraviBex.Formats
                         if (fadeClip != null && clip != null)
                         {
                             // This uses the same clamp again for the third entry, which only
-                            // FadeInLength 1 writes. The neighbour here comes from
+                            // FadeKind 1 writes. The neighbour here comes from
                             // IsPrecedingFadeClipAlt.
                             samples = fadeClip.EditOutSamples - fadeClip.FadeOut.Samples;
                             if (samples < clip.EditInSamples) intValue = System.Convert.ToInt32(samples);

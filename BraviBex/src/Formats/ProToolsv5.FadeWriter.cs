@@ -85,9 +85,9 @@ namespace BraviBex.Formats {
 
           if (clip.FadeIn != default(Fade) && clip.FadeIn.Samples > 0 && clip.OverlapInMillis > 0) {
             fade = new FadeFile();
-            // FadeInLength stores the record kind: 1 here, 2 for fade-outs, 3 for standalone
+            // FadeKind stores the record kind: 1 here, 2 for fade-outs, 3 for standalone
             // fade-ins. The grooves lookups below match on the same kind.
-            fade.FadeInLength = 1;
+            fade.FadeKind = 1;
             fade.ClipId = i;
             fadeFiles.Add(fade);
             #region General track header data
@@ -369,13 +369,13 @@ namespace BraviBex.Formats {
             #endregion
 
             // Writes -1 when grooves holds no entry of kind 1 for this clip. Otherwise it writes
-            // that entry's FadeOutLength minus 1.
+            // that entry's FileNr minus 1.
             length = -1;
             foreach (FadeFile fadeObj in grooves) {
               fadeRef = fadeObj;
               // Matches on clip.Nr, while the records added above use the loop index i as ClipId.
-              if (fadeRef.FadeInLength == 1 && fadeRef.ClipId == clip.Nr) {
-                length = fadeRef.FadeOutLength - 1;
+              if (fadeRef.FadeKind == 1 && fadeRef.ClipId == clip.Nr) {
+                length = fadeRef.FileNr - 1;
                 break;
               }
             }
@@ -545,7 +545,7 @@ namespace BraviBex.Formats {
           // written as the previous-clip side of pass 1's crossfades.
           if (clip.FadeOut != default(Fade) && clip.FadeOut.Samples > 0 && clip.OverlapOutMillis <= 0) {
             fade = new FadeFile();
-            fade.FadeInLength = 2;
+            fade.FadeKind = 2;
             fade.ClipId = i;
             fadeFiles.Add(fade);
             #region General track header data
@@ -779,8 +779,8 @@ namespace BraviBex.Formats {
             length = -1;
             foreach (FadeFile fadeObj in grooves) {
               fadeRef = fadeObj;
-              if (fadeRef.FadeInLength == 2 && fadeRef.ClipId == clip.Nr) {
-                length = fadeRef.FadeOutLength - 1;
+              if (fadeRef.FadeKind == 2 && fadeRef.ClipId == clip.Nr) {
+                length = fadeRef.FileNr - 1;
                 break;
               }
             }
@@ -912,7 +912,7 @@ namespace BraviBex.Formats {
           // the fade-in's values.
           if (clip.FadeIn != default(Fade) && clip.FadeIn.Samples > 0 && clip.OverlapInMillis <= 0) {
             fade = new FadeFile();
-            fade.FadeInLength = 3;
+            fade.FadeKind = 3;
             fade.ClipId = i;
             fadeFiles.Add(fade);
             #region General track header data
@@ -1145,8 +1145,8 @@ namespace BraviBex.Formats {
             length = -1;
             foreach (FadeFile fadeObj in grooves) {
               fadeRef = fadeObj;
-              if (fadeRef.FadeInLength == 3 && fadeRef.ClipId == clip.Nr) {
-                length = fadeRef.FadeOutLength - 1;
+              if (fadeRef.FadeKind == 3 && fadeRef.ClipId == clip.Nr) {
+                length = fadeRef.FileNr - 1;
                 break;
               }
             }

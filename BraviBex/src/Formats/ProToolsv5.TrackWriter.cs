@@ -150,7 +150,7 @@ namespace BraviBex.Formats {
                         if (gk.FadeIn.Samples > 0 && gk.OverlapInMillis > 0) {
                             gm = -1;
                             for (gn = 0; gn < this.fadeFiles.Count; gn++) {
-                                if (this.fadeFiles[gn].ClipId == gk.Id && this.fadeFiles[gn].FadeInLength == 1) {
+                                if (this.fadeFiles[gn].ClipId == gk.Id && this.fadeFiles[gn].FadeKind == 1) {
                                     gm = gn;
                                     break;
                                 }
@@ -227,7 +227,7 @@ namespace BraviBex.Formats {
                         } else if (gk.FadeIn.Samples > 0 && gk.OverlapInMillis <= 0) {
                             gm = -1;
                             for (gn = 0; gn < this.fadeFiles.Count; gn++) {
-                                if (this.fadeFiles[gn].ClipId == gk.Id && this.fadeFiles[gn].FadeInLength == 3) {
+                                if (this.fadeFiles[gn].ClipId == gk.Id && this.fadeFiles[gn].FadeKind == 3) {
                                     gm = gn;
                                     break;
                                 }
@@ -358,7 +358,7 @@ namespace BraviBex.Formats {
                         if (gk.FadeOut.Samples > 0 && gk.OverlapOutMillis <= 0) {
                             gm = -1;
                             for (gn = 0; gn < this.fadeFiles.Count; gn++) {
-                                if (this.fadeFiles[gn].ClipId == gk.Id && this.fadeFiles[gn].FadeInLength == 2) {
+                                if (this.fadeFiles[gn].ClipId == gk.Id && this.fadeFiles[gn].FadeKind == 2) {
                                     gm = gn;
                                     break;
                                 }
