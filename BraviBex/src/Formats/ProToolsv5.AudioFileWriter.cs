@@ -173,7 +173,7 @@ namespace BraviBex.Formats
                         fadeIn.FadeKind = 3;
                     }
 
-                    grooves.Add(fadeIn);
+                    fadeFileEntries.Add(fadeIn);
                 }
 
                 // If the clip has a fade out, we need to create a file to reference.  We exclude
@@ -191,7 +191,7 @@ namespace BraviBex.Formats
                     fadeOut.ClipId = clip.Nr;
                     fadeOut.FadeKind = 2;
 
-                    grooves.Add(fadeOut);
+                    fadeFileEntries.Add(fadeOut);
                 }
             }
         }
@@ -221,8 +221,8 @@ namespace BraviBex.Formats
                 // and their names go into the folder table.
                 BuildRegionFiles();   // Generate fade files
 
-                // Calling this again would add the fade files to grooves a second time, because
-                // BuildRegionFiles only appends.
+                // Calling this again would add the fade files to fadeFileEntries a second time,
+                // because BuildRegionFiles only appends.
                 writer.BaseStream.Position = position;
                 ChunkEntry entry = new ChunkEntry();
                 entry.Level = 2;
@@ -253,7 +253,7 @@ namespace BraviBex.Formats
 
                 // Each audio file and each generated fade file counts as one object, and each gets
                 // a description block below.
-                objectCount = AudioFileList.Count + grooves.Count;    // Reference count distinct objects
+                objectCount = AudioFileList.Count + fadeFileEntries.Count;    // Reference count distinct objects
                 if (bigEndian) intValue = IPAddress.HostToNetworkOrder(objectCount);
                 else intValue = objectCount;
                 writer.Write(intValue);
@@ -435,12 +435,12 @@ namespace BraviBex.Formats
                         if (matcher.Index == directories.dirList.Count - 1)
                         {
                             // Add the generated fade files
-                            for (int k = 0; k < grooves.Count; k++)
+                            for (int k = 0; k < fadeFileEntries.Count; k++)
                             {
                                 folderEntry = new FolderEntry2();
                                 folderEntry.FullPath = string.Empty;
-                                folderEntry.Folder = grooves[k].FileName;
-                                switch (grooves[k].TypeId)
+                                folderEntry.Folder = fadeFileEntries[k].FileName;
+                                switch (fadeFileEntries[k].TypeId)
                                 {
                                     case 1: // PCM 16-bit LE (Win
                                     case 2: // PCM 16-bit BE (Mac
@@ -461,7 +461,7 @@ namespace BraviBex.Formats
                                 entries.Add(folderEntry);
                                 // For example, with 3 audio files the first fade gets 4. One more
                                 // is added when it is written into its description.
-                                grooves[k].FileNr = AudioFileList.Count + k + 1;
+                                fadeFileEntries[k].FileNr = AudioFileList.Count + k + 1;
                             }
                         }
                     } // for each direct in dirList
@@ -713,9 +713,9 @@ namespace BraviBex.Formats
                     for (int i = 0; i < 53; i++) writer.Write(byteValue);
                 }
 
-                for (int i = 0; i < grooves.Count; i++)
+                for (int i = 0; i < fadeFileEntries.Count; i++)
                 {
-                    FadeFile fade = grooves[i];
+                    FadeFile fade = fadeFileEntries[i];
                     writer.Write(cookie);                // Cookie
                     shortValue = 0x0006;
                     if (bigEndian) shortValue = IPAddress.HostToNetworkOrder(shortValue);

@@ -631,7 +631,7 @@ namespace BraviBex.Formats
             }
         }
 
-        // Clip predicates of WriteFadeClips for one entry of fadeFiles: the clip with the fade is
+        // Clip predicates of WriteFadeClips for one entry of fadeRecords: the clip with the fade is
         // the one whose Id is ClipId, the neighbour whose fade-out it overlaps is the one before.
         private class FadeClipFinder
         {

@@ -276,17 +276,17 @@ namespace BraviBex.Formats
                 shortValue = 4180;
                 if (bigEndian) shortValue = System.Net.IPAddress.HostToNetworkOrder(shortValue);
                 writer.Write(shortValue);
-                // The entry count is written before the loop. An empty fadeFiles list writes a
+                // The entry count is written before the loop. An empty fadeRecords list writes a
                 // count of 0 and no entries, and the lengths are still patched.
-                intValue = fadeFiles.Count;
+                intValue = fadeRecords.Count;
                 if (bigEndian) intValue = System.Net.IPAddress.HostToNetworkOrder(intValue);
                 writer.Write(intValue);
-                for (int index = 0; index < fadeFiles.Count; index++)
+                for (int index = 0; index < fadeRecords.Count; index++)
                 {
                     // A fresh finder per entry carries the current fade file. The ClipList.Find
                     // predicates use it to pick clips for this entry only.
                     FadeClipFinder finder = new FadeClipFinder();
-                    finder.fadeFile = fadeFiles[index];
+                    finder.fadeFile = fadeRecords[index];
                     ChunkEntry fadeBlock = new ChunkEntry();
                     fadeBlock.Level = 89;
                     fadeBlock.BlockType = 4180;
@@ -295,7 +295,7 @@ namespace BraviBex.Formats
                     fadeBlock.ChildCount = 1;
                     fadeBlock.Description = string.Empty;
                     // The list's child count grows by one per fade entry, so it ends at 1 plus
-                    // fadeFiles.Count.
+                    // fadeRecords.Count.
                     listBlock.ChildCount += 1;
                     // Fade entry blocks are added to blocks without changing blockCount.
                     blocks.Add(fadeBlock);

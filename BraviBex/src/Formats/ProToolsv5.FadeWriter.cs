@@ -60,7 +60,7 @@ namespace BraviBex.Formats {
         val = ptoc.BlockType;
         if (converse) val = IPAddress.HostToNetworkOrder(val);
         stream.Write(val);
-        // original points at the fade-count field. It is patched at the end with fadeFiles.Count.
+        // original points at the fade-count field. It is patched at the end with fadeRecords.Count.
         original = stream.BaseStream.Position;
         length = 0;	//number of fades, updated at the end
         if (converse) length = IPAddress.HostToNetworkOrder(length);
@@ -86,10 +86,10 @@ namespace BraviBex.Formats {
           if (clip.FadeIn != default(Fade) && clip.FadeIn.Samples > 0 && clip.OverlapInMillis > 0) {
             fade = new FadeFile();
             // FadeKind stores the record kind: 1 here, 2 for fade-outs, 3 for standalone
-            // fade-ins. The grooves lookups below match on the same kind.
+            // fade-ins. The fadeFileEntries lookups below match on the same kind.
             fade.FadeKind = 1;
             fade.ClipId = i;
-            fadeFiles.Add(fade);
+            fadeRecords.Add(fade);
             #region General track header data
             stream.Write(section);
             val = 0x5;
@@ -111,8 +111,8 @@ namespace BraviBex.Formats {
             val = 0x1;
             if (converse) val = IPAddress.HostToNetworkOrder(val);
             stream.Write(val);
-            // Holds the offset of the inner section length. It is patched once the grooves index
-            // has been written.
+            // Holds the offset of the inner section length. It is patched once the fadeFileEntries
+            // index has been written.
             writepos = stream.BaseStream.Position; //store this to write the position of the fade section
             length = 0x2a; //second section length (42)
             if (converse) length = IPAddress.HostToNetworkOrder(length);
@@ -368,10 +368,10 @@ namespace BraviBex.Formats {
             stream.BaseStream.Position = pos_end;
             #endregion
 
-            // Writes -1 when grooves holds no entry of kind 1 for this clip. Otherwise it writes
-            // that entry's FileNr minus 1.
+            // Writes -1 when fadeFileEntries holds no entry of kind 1 for this clip. Otherwise it
+            // writes that entry's FileNr minus 1.
             length = -1;
-            foreach (FadeFile fadeObj in grooves) {
+            foreach (FadeFile fadeObj in fadeFileEntries) {
               fadeRef = fadeObj;
               // Matches on clip.Nr, while the records added above use the loop index i as ClipId.
               if (fadeRef.FadeKind == 1 && fadeRef.ClipId == clip.Nr) {
@@ -386,7 +386,7 @@ namespace BraviBex.Formats {
             pos_end = stream.BaseStream.Position;
             stream.BaseStream.Position = writepos;
             // This length covers everything from the inner section onward, including the settings
-            // and the grooves index. That is why it is patched only after both are written.
+            // and the fadeFileEntries index. That is why it is patched only after both are written.
             length = Convert.ToInt32(pos_end - writepos - 0x4);
             if (converse) length = IPAddress.HostToNetworkOrder(length);
             stream.Write(length);
@@ -547,7 +547,7 @@ namespace BraviBex.Formats {
             fade = new FadeFile();
             fade.FadeKind = 2;
             fade.ClipId = i;
-            fadeFiles.Add(fade);
+            fadeRecords.Add(fade);
             #region General track header data
             stream.Write(section);
             val = 0x5;
@@ -777,7 +777,7 @@ namespace BraviBex.Formats {
             #endregion
 
             length = -1;
-            foreach (FadeFile fadeObj in grooves) {
+            foreach (FadeFile fadeObj in fadeFileEntries) {
               fadeRef = fadeObj;
               if (fadeRef.FadeKind == 2 && fadeRef.ClipId == clip.Nr) {
                 length = fadeRef.FileNr - 1;
@@ -914,7 +914,7 @@ namespace BraviBex.Formats {
             fade = new FadeFile();
             fade.FadeKind = 3;
             fade.ClipId = i;
-            fadeFiles.Add(fade);
+            fadeRecords.Add(fade);
             #region General track header data
             stream.Write(section);
             val = 0x5;
@@ -1143,7 +1143,7 @@ namespace BraviBex.Formats {
             #endregion
 
             length = -1;
-            foreach (FadeFile fadeObj in grooves) {
+            foreach (FadeFile fadeObj in fadeFileEntries) {
               fadeRef = fadeObj;
               if (fadeRef.FadeKind == 3 && fadeRef.ClipId == clip.Nr) {
                 length = fadeRef.FileNr - 1;
@@ -1252,9 +1252,9 @@ namespace BraviBex.Formats {
         // back to the end.
         pos_end = stream.BaseStream.Position;
         stream.BaseStream.Position = original;
-        // The count is taken from fadeFiles, so it includes any entries the list held before this
+        // The count is taken from fadeRecords, so it includes any entries the list held before this
         // call.
-        length = fadeFiles.Count;
+        length = fadeRecords.Count;
         if (converse) length = IPAddress.HostToNetworkOrder(length);
         stream.Write(length);
         stream.BaseStream.Position = pos;

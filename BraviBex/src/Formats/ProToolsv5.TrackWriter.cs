@@ -149,8 +149,8 @@ namespace BraviBex.Formats {
                         //Crossfade
                         if (gk.FadeIn.Samples > 0 && gk.OverlapInMillis > 0) {
                             gm = -1;
-                            for (gn = 0; gn < this.fadeFiles.Count; gn++) {
-                                if (this.fadeFiles[gn].ClipId == gk.Id && this.fadeFiles[gn].FadeKind == 1) {
+                            for (gn = 0; gn < this.fadeRecords.Count; gn++) {
+                                if (this.fadeRecords[gn].ClipId == gk.Id && this.fadeRecords[gn].FadeKind == 1) {
                                     gm = gn;
                                     break;
                                 }
@@ -179,8 +179,8 @@ namespace BraviBex.Formats {
                                 a.Write(o);
                                 if (gk.Locked) o = 1; else o = 0;
                                 a.Write(o);
-                                // For a fade entry the clip reference is the index into fadeFiles.
-                                // The main entry uses the clip's Nr minus one instead.
+                                // For a fade entry the clip reference is the index into
+                                // fadeRecords. The main entry uses the clip's Nr minus one instead.
                                 i = gm; if (e) i = IPAddress.HostToNetworkOrder(i);
                                 a.Write(i);
                                 o = 0; // index16
@@ -226,8 +226,8 @@ namespace BraviBex.Formats {
 
                         } else if (gk.FadeIn.Samples > 0 && gk.OverlapInMillis <= 0) {
                             gm = -1;
-                            for (gn = 0; gn < this.fadeFiles.Count; gn++) {
-                                if (this.fadeFiles[gn].ClipId == gk.Id && this.fadeFiles[gn].FadeKind == 3) {
+                            for (gn = 0; gn < this.fadeRecords.Count; gn++) {
+                                if (this.fadeRecords[gn].ClipId == gk.Id && this.fadeRecords[gn].FadeKind == 3) {
                                     gm = gn;
                                     break;
                                 }
@@ -357,8 +357,8 @@ namespace BraviBex.Formats {
                         //fade out only
                         if (gk.FadeOut.Samples > 0 && gk.OverlapOutMillis <= 0) {
                             gm = -1;
-                            for (gn = 0; gn < this.fadeFiles.Count; gn++) {
-                                if (this.fadeFiles[gn].ClipId == gk.Id && this.fadeFiles[gn].FadeKind == 2) {
+                            for (gn = 0; gn < this.fadeRecords.Count; gn++) {
+                                if (this.fadeRecords[gn].ClipId == gk.Id && this.fadeRecords[gn].FadeKind == 2) {
                                     gm = gn;
                                     break;
                                 }

@@ -5,8 +5,8 @@ namespace BraviBex.Formats
 {
     public partial class ProToolsv5 : BraviBex.Model.Project
     {
-        private List<FadeFile> grooves;
-        private List<FadeFile> fadeFiles;
+        private List<FadeFile> fadeFileEntries;
+        private List<FadeFile> fadeRecords;
         private List<ChunkEntry> SubRecords;
         private List<ChunkEntry> blocks;
         private List<FileEntry> clips2;
@@ -31,8 +31,8 @@ namespace BraviBex.Formats
             Tracks = new List<BraviBex.Model.Track>();
             tracks = new List<BraviBex.Model.Track>();
             TrackOrder = new List<BraviBex.Model.Track>();
-            grooves = new List<FadeFile>();
-            fadeFiles = new List<FadeFile>();
+            fadeFileEntries = new List<FadeFile>();
+            fadeRecords = new List<FadeFile>();
             blockCount = 0;
         }
         public override List<int> SupportedAudioFormats
