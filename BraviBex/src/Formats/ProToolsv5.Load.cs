@@ -19,7 +19,7 @@ namespace BraviBex.Formats
         /// <summary>
         /// Parses a session file in stages. It reads the header for byte order and version, then
         /// the block directory, then dispatches each block to a reader by its type code. Last, it
-        /// turns the collected automation entries into clips on tracks. It returns false and writes
+        /// turns the collected track regions into clips on tracks. It returns false and writes
         /// to the log on any exception, so a truncated or malformed file never throws to the
         /// caller.
         /// </summary>
@@ -336,13 +336,13 @@ namespace BraviBex.Formats
                 }
 
 
-                // The automation list is walked in order. Entries of kind 0 become clips. Entries
+                // The trackRegions list is walked in order. Entries of kind 0 become clips. Entries
                 // of kind 1 are fade records that belong to the clip next to them: the entry just
                 // before a clip gives its fade-in, and the entry just after gives its fade-out.
                 // Reordering this list would attach fades to the wrong clips.
-                for (int v = 0; v < automations.Count; v++)
+                for (int v = 0; v < trackRegions.Count; v++)
                 {
-                    AudioClipSettings region = automations[v];
+                    AudioClipSettings region = trackRegions[v];
                     if (region.ClipKind == 0)
                     {
                         // The track is looked up by its new number first, then by its original
@@ -377,11 +377,11 @@ namespace BraviBex.Formats
                                 audioFile = new AudioFile();
                                 string file = "";
                                 // The file table is used only when the id is a valid index into
-                                // clips2. Otherwise the path is built from the session folder and
-                                // the clip name.
-                                if (region.AudioFileId >= 0 && clips2.Count > 0 && region.AudioFileId < clips2.Count)
+                                // fileTable. Otherwise the path is built from the session folder
+                                // and the clip name.
+                                if (region.AudioFileId >= 0 && fileTable.Count > 0 && region.AudioFileId < fileTable.Count)
                                 {
-                                    file = clips2[region.AudioFileId].FolderPath + clips2[region.AudioFileId].FileName;
+                                    file = fileTable[region.AudioFileId].FolderPath + fileTable[region.AudioFileId].FileName;
                                 }
                                 else
                                 {
@@ -410,38 +410,38 @@ namespace BraviBex.Formats
                                 audioFile.FileId = AudioFileList.Count + 1;
                                 audioFile.FileIdOld = region.AudioFileId;
                                 audioFile.FileRealName = AOUI.No;
-                                if (region.AudioFileId >= 0 && clips2.Count > 0 && region.AudioFileId < clips2.Count)
+                                if (region.AudioFileId >= 0 && fileTable.Count > 0 && region.AudioFileId < fileTable.Count)
                                 {
                                     audioFile.GetHeader(file);
-                                    audioFile.FilePathOriginal = clips2[region.AudioFileId].FolderPath;
+                                    audioFile.FilePathOriginal = fileTable[region.AudioFileId].FolderPath;
                                     // A StatusId of -1 is taken to mean the header read gave
                                     // nothing useful. The values then come from the session's file
                                     // table, and the project sample rate is used when the table
                                     // holds none.
                                     if (audioFile.StatusId == -1)
                                     {
-                                        audioFile.SampleRate = clips2[region.AudioFileId].DataOffset;
+                                        audioFile.SampleRate = fileTable[region.AudioFileId].DataOffset;
                                         if (audioFile.SampleRate < 1) audioFile.SampleRate = SampleRate;
-                                        audioFile.BitRate = clips2[region.AudioFileId].BitDepth;
-                                        audioFile.Channels = clips2[region.AudioFileId].ChannelCount;
-                                        audioFile.DataSize = clips2[region.AudioFileId].Pan;
-                                        audioFile.FileName = clips2[region.AudioFileId].FileName;
-                                        audioFile.FilePath = clips2[region.AudioFileId].FolderPath;
+                                        audioFile.BitRate = fileTable[region.AudioFileId].BitDepth;
+                                        audioFile.Channels = fileTable[region.AudioFileId].ChannelCount;
+                                        audioFile.DataSize = fileTable[region.AudioFileId].Pan;
+                                        audioFile.FileName = fileTable[region.AudioFileId].FileName;
+                                        audioFile.FilePath = fileTable[region.AudioFileId].FolderPath;
                                     }
                                     // The file type is taken from the table's format code only
                                     // when the header left it unset. Code 2 becomes type 8, 3
                                     // becomes 1, and 4 becomes 4; any other code leaves it unset.
                                     if (audioFile.TypeId < 0)
                                     {
-                                        if (clips2[region.AudioFileId].FormatCode == 2)
+                                        if (fileTable[region.AudioFileId].FormatCode == 2)
                                         {
                                             audioFile.TypeId = 8;
                                         }
-                                        else if (clips2[region.AudioFileId].FormatCode == 3)
+                                        else if (fileTable[region.AudioFileId].FormatCode == 3)
                                         {
                                             audioFile.TypeId = 1;
                                         }
-                                        else if (clips2[region.AudioFileId].FormatCode == 4)
+                                        else if (fileTable[region.AudioFileId].FormatCode == 4)
                                         {
                                             audioFile.TypeId = 4;
                                         }
@@ -598,20 +598,20 @@ namespace BraviBex.Formats
                             // crossfade.
                             if (v > 0)
                             {
-                                if (automations[v - 1].ClipKind == 1) // Get FadeIn
+                                if (trackRegions[v - 1].ClipKind == 1) // Get FadeIn
                                 {
-                                    if (clips[automations[v - 1].RegionIndex].FadeMode == 3)
+                                    if (clips[trackRegions[v - 1].RegionIndex].FadeMode == 3)
                                     {
                                         Fade fd = new Fade();
                                         // A plain fade-in is used only when the fade record starts
                                         // where the clip starts. Otherwise the Fade stays empty
                                         // but is still assigned.
-                                        if (automations[v].EditInSamples == automations[v - 1].EditInSamples)
+                                        if (trackRegions[v].EditInSamples == trackRegions[v - 1].EditInSamples)
                                         {
                                             if (track1.TimeBase == 2)
-                                                fd.Samples = (long)clips[automations[v - 1].RegionIndex].LengthSamples;
+                                                fd.Samples = (long)clips[trackRegions[v - 1].RegionIndex].LengthSamples;
                                             else
-                                                fd.Samples = (long)clips[automations[v - 1].RegionIndex].LengthSamples;
+                                                fd.Samples = (long)clips[trackRegions[v - 1].RegionIndex].LengthSamples;
 
                                             if (fd.Samples > 0)
                                             {
@@ -622,12 +622,12 @@ namespace BraviBex.Formats
                                                 fd.Alpha = 0;
                                                 fd.Power = 1;
                                                 fd.CutMillis = 0;
-                                                fd.Id = clips[automations[v - 1].RegionIndex].FadeInId;
+                                                fd.Id = clips[trackRegions[v - 1].RegionIndex].FadeInId;
                                             }
                                         }
                                         newClip.FadeIn = fd;
                                     }
-                                    else if (clips[automations[v - 1].RegionIndex].FadeMode == 1)
+                                    else if (clips[trackRegions[v - 1].RegionIndex].FadeMode == 1)
                                     {
                                         double x1 = 0;
                                         double x2 = 0;
@@ -641,17 +641,17 @@ namespace BraviBex.Formats
                                         // CropRight fractions. For example, LengthSamples 1000,
                                         // FadeInValue 0.25 and CropRight 0.1 give x2 = -250, x3 =
                                         // 100 and Samples = 650.
-                                        if (automations[v].EditInSamples == automations[v - 1].EditOutSamples - automations[v - 1].Pitch)
+                                        if (trackRegions[v].EditInSamples == trackRegions[v - 1].EditOutSamples - trackRegions[v - 1].Pitch)
                                         {
-                                            x1 = clips[automations[v - 1].RegionIndex].LengthSamples;
-                                            if (clips[automations[v - 1].RegionIndex].FadeInValue != 0)
+                                            x1 = clips[trackRegions[v - 1].RegionIndex].LengthSamples;
+                                            if (clips[trackRegions[v - 1].RegionIndex].FadeInValue != 0)
                                             {
-                                                x2 = System.Math.Round(x1 * clips[automations[v - 1].RegionIndex].FadeInValue);
+                                                x2 = System.Math.Round(x1 * clips[trackRegions[v - 1].RegionIndex].FadeInValue);
                                                 x2 *= -1;
                                             }
                                             else x2 = 0;
-                                            if (clips[automations[v - 1].RegionIndex].CropRight != 0)
-                                                x3 = System.Math.Round(x1 * clips[automations[v - 1].RegionIndex].CropRight);
+                                            if (clips[trackRegions[v - 1].RegionIndex].CropRight != 0)
+                                                x3 = System.Math.Round(x1 * clips[trackRegions[v - 1].RegionIndex].CropRight);
                                             else x3 = 0;
                                         }
                                         fd.Samples = (long)(x1 + x2 - x3);
@@ -660,7 +660,7 @@ namespace BraviBex.Formats
                                         // that it takes in its part of the crossfade. The edit-in
                                         // and source-in both move back by it, and the duration is
                                         // computed again.
-                                        xcf = (clips[automations[v - 1].RegionIndex].LengthSamples - automations[v - 1].Pitch) + x2;
+                                        xcf = (clips[trackRegions[v - 1].RegionIndex].LengthSamples - trackRegions[v - 1].Pitch) + x2;
                                         if (fd.Samples > 0)
                                         {
                                             fd.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(fd.Samples, SampleRate);
@@ -670,7 +670,7 @@ namespace BraviBex.Formats
                                             fd.Alpha = 0;
                                             fd.Power = 1;
                                             fd.CutMillis = 0;
-                                            fd.Id = clips[automations[v - 1].RegionIndex].FadeInId;
+                                            fd.Id = clips[trackRegions[v - 1].RegionIndex].FadeInId;
 
                                             newClip.EditInSamples = (long)(newClip.EditInSamples - xcf);
                                             newClip.EditInTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditInSamples, SampleRate);
@@ -707,19 +707,19 @@ namespace BraviBex.Formats
                             // The entry after this clip gives its fade-out, but only if that entry
                             // is kind 1. FadeMode 2 is a plain fade-out, 1 is a crossfade, and the
                             // fade Id comes from FadeOutId rather than FadeInId.
-                            if (v < automations.Count - 1)
+                            if (v < trackRegions.Count - 1)
                             {
-                                if (automations[v + 1].ClipKind == 1) // Get FadeOut
+                                if (trackRegions[v + 1].ClipKind == 1) // Get FadeOut
                                 {
-                                    if (clips[automations[v + 1].RegionIndex].FadeMode == 2)
+                                    if (clips[trackRegions[v + 1].RegionIndex].FadeMode == 2)
                                     {
                                         Fade fd = new Fade();
-                                        if (automations[v].EditOutSamples == automations[v + 1].EditOutSamples)
+                                        if (trackRegions[v].EditOutSamples == trackRegions[v + 1].EditOutSamples)
                                         {
                                             if (track1.TimeBase == 2)
-                                                fd.Samples = (long)clips[automations[v + 1].RegionIndex].LengthSamples;
+                                                fd.Samples = (long)clips[trackRegions[v + 1].RegionIndex].LengthSamples;
                                             else
-                                                fd.Samples = (long)clips[automations[v + 1].RegionIndex].LengthSamples;
+                                                fd.Samples = (long)clips[trackRegions[v + 1].RegionIndex].LengthSamples;
 
                                             if (fd.Samples > 0)
                                             {
@@ -730,12 +730,12 @@ namespace BraviBex.Formats
                                                 fd.Alpha = 0;
                                                 fd.Power = 1;
                                                 fd.CutMillis = 0;
-                                                fd.Id = clips[automations[v + 1].RegionIndex].FadeOutId;
+                                                fd.Id = clips[trackRegions[v + 1].RegionIndex].FadeOutId;
                                             }
                                         }
                                         newClip.FadeOut = fd;
                                     }
-                                    else if (clips[automations[v + 1].RegionIndex].FadeMode == 1)
+                                    else if (clips[trackRegions[v + 1].RegionIndex].FadeMode == 1)
                                     {
                                         double x1 = 0;
                                         double x2 = 0;
@@ -748,15 +748,15 @@ namespace BraviBex.Formats
                                         // LengthSamples minus the AnchorX and AnchorY fractions.
                                         // For example, LengthSamples 1000, AnchorX 0.2 and AnchorY
                                         // 0.1 give 1000 - 200 - 100 = 700.
-                                        if (automations[v].EditOutSamples == automations[v + 1].EditOutSamples - automations[v + 1].Pitch)
+                                        if (trackRegions[v].EditOutSamples == trackRegions[v + 1].EditOutSamples - trackRegions[v + 1].Pitch)
                                         {
-                                            x1 = clips[automations[v + 1].RegionIndex].LengthSamples;
-                                            if (clips[automations[v + 1].RegionIndex].AnchorX != 0)
-                                                x2 = System.Math.Round(x1 * clips[automations[v + 1].RegionIndex].AnchorX);
+                                            x1 = clips[trackRegions[v + 1].RegionIndex].LengthSamples;
+                                            if (clips[trackRegions[v + 1].RegionIndex].AnchorX != 0)
+                                                x2 = System.Math.Round(x1 * clips[trackRegions[v + 1].RegionIndex].AnchorX);
                                             else
                                                 x2 = 0;
-                                            if (clips[automations[v + 1].RegionIndex].AnchorY != 0)
-                                                x3 = System.Math.Round(x1 * clips[automations[v + 1].RegionIndex].AnchorY);
+                                            if (clips[trackRegions[v + 1].RegionIndex].AnchorY != 0)
+                                                x3 = System.Math.Round(x1 * clips[trackRegions[v + 1].RegionIndex].AnchorY);
                                             else
                                                 x3 = 0;
                                         }
@@ -766,7 +766,7 @@ namespace BraviBex.Formats
                                         // that it covers its part of the crossfade. The edit-out
                                         // and source-out both move, and the duration is computed
                                         // again.
-                                        xcf = automations[v + 1].Pitch - x3;
+                                        xcf = trackRegions[v + 1].Pitch - x3;
                                         if (fd.Samples > 0)
                                         {
                                             fd.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(fd.Samples, SampleRate);
@@ -778,7 +778,7 @@ namespace BraviBex.Formats
                                             // 1.
                                             fd.Power = 0;
                                             fd.CutMillis = 0;
-                                            fd.Id = clips[automations[v + 1].RegionIndex].FadeOutId;
+                                            fd.Id = clips[trackRegions[v + 1].RegionIndex].FadeOutId;
 
                                             newClip.EditOutSamples = (long)(newClip.EditOutSamples + xcf);
                                             newClip.EditOutTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditOutSamples, SampleRate);

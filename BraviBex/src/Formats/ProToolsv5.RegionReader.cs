@@ -857,7 +857,7 @@ namespace BraviBex.Formats
                     {
                         reader.ReadBytes(blockLength);
                     }
-                    clips2.Add(file);
+                    fileTable.Add(file);
                 }
                 Fire_WriteLog(this, "End of file elements", false);
             }

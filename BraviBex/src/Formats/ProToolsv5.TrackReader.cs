@@ -185,8 +185,8 @@ namespace BraviBex.Formats
                 Fire_WriteLog(this, StringTable.Strings.Lookup(84278) + i, false);
                 int gf;
                 List<Track> gg = new List<Track>();
-                gg.AddRange(tracks);
-                gg.AddRange(Tracks);
+                gg.AddRange(audioTracks);
+                gg.AddRange(videoTracks);
                 for (int gh = 0; gh < i; gh++)
                 {
                     if (i > gg.Count)
@@ -502,7 +502,7 @@ namespace BraviBex.Formats
                             string hd = gi.Name;
                             gi.Name = hd + StringTable.Strings.Lookup(84518);
                             TrackOrder.Add(gi);
-                            Track he = tracks[gh + 1];
+                            Track he = audioTracks[gh + 1];
                             if (he.Name == hd)
                             {
                                 gh++;
@@ -697,7 +697,7 @@ namespace BraviBex.Formats
                 for (int gh = 0; gh < f; gh++)
                 {
                     Track gi = new Track();
-                    gi.Nr = this.tracks.Count + 1;
+                    gi.Nr = this.audioTracks.Count + 1;
                     gi.NrOld = gi.Nr;
                     gi.NrOrig = gi.Nr;
                     byte gj = a.ReadByte();
@@ -990,7 +990,7 @@ namespace BraviBex.Formats
                             }
                             go.EditOutSamples = go.EditInSamples + go.LengthSamples;
                         }
-                        automations.Add(go);
+                        trackRegions.Add(go);
                         ReadBoundedBytes(a, o);
                         m -= o;
                         o = 0;
@@ -1006,7 +1006,7 @@ namespace BraviBex.Formats
                     }
                     ReadBoundedBytes(a, m);
                     m = 0;
-                    tracks.Add(gi);
+                    audioTracks.Add(gi);
                 }
                 Fire_WriteLog(this, StringTable.Strings.Lookup(85058), false);
             }

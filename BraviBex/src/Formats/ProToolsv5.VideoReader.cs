@@ -401,7 +401,7 @@ namespace BraviBex.Formats
                     Y = file.ReadInt32();
                     BlockLen = file.ReadInt16();
 
-                    Files.Add(SourceFile);
+                    fileEntries.Add(SourceFile);
                     file.BaseStream.Position = BkMarker;
 
                 }
@@ -676,9 +676,9 @@ namespace BraviBex.Formats
 
                     VideoFile AddSource = new VideoFile();
 
-                    // Every track's source header is taken from the first file entry, so Files
-                    // must not be empty.
-                    AddSource.GetHeader(Files[0].FileName);
+                    // Every track's source header is taken from the first file entry, so
+                    // fileEntries must not be empty.
+                    AddSource.GetHeader(fileEntries[0].FileName);
                     AddSource.Nr = OuterLoop + 1;
                     AddSource.FileId = OuterLoop + 1;
                     // Convert.ToInt32 throws once the sample offset passes int.MaxValue, which is
@@ -763,7 +763,7 @@ namespace BraviBex.Formats
                     file.ReadBytes(Header);
                     Header = 0;
 
-                    Tracks.Add(TmpTrack);
+                    videoTracks.Add(TmpTrack);
                 }
                 Fire_WriteLog(this, "Done reading tracks", false);
             }

@@ -9,27 +9,27 @@ namespace BraviBex.Formats
         private List<FadeFile> fadeRecords;
         private List<ChunkEntry> SubRecords;
         private List<ChunkEntry> blocks;
-        private List<FileEntry> clips2;
-        private List<FileEntry> Files;
+        private List<FileEntry> fileTable;
+        private List<FileEntry> fileEntries;
         private List<AudioFile2> SourceRegions;
         private List<AudioFile2> Regions;
         private List<ClipGeometry> clips;
-        private List<AudioClipSettings> automations;
-        private List<BraviBex.Model.Track> Tracks;
-        private List<BraviBex.Model.Track> tracks;
+        private List<AudioClipSettings> trackRegions;
+        private List<BraviBex.Model.Track> videoTracks;
+        private List<BraviBex.Model.Track> audioTracks;
         private List<BraviBex.Model.Track> TrackOrder;
         private int blockCount;
         public ProToolsv5()
         {
             // Lists start empty and blockCount at zero, so a fresh session holds no records.
-            clips2 = new List<FileEntry>();
-            Files = new List<FileEntry>();
+            fileTable = new List<FileEntry>();
+            fileEntries = new List<FileEntry>();
             SourceRegions = new List<AudioFile2>();
             Regions = new List<AudioFile2>();
             clips = new List<ClipGeometry>();
-            automations = new List<AudioClipSettings>();
-            Tracks = new List<BraviBex.Model.Track>();
-            tracks = new List<BraviBex.Model.Track>();
+            trackRegions = new List<AudioClipSettings>();
+            videoTracks = new List<BraviBex.Model.Track>();
+            audioTracks = new List<BraviBex.Model.Track>();
             TrackOrder = new List<BraviBex.Model.Track>();
             fadeFileEntries = new List<FadeFile>();
             fadeRecords = new List<FadeFile>();
