@@ -601,14 +601,14 @@ namespace BraviBex.Formats
         }
 
         // Distinct video file directories of WritePool.
-        private class ScanState
+        private class VideoDirectoryList
         {
             public System.Collections.Generic.List<DirEntry> dirList;
         }
 
-        private class ParentContext
+        private class VideoFolderMatchContext
         {
-            public ScanState DirectoryList;
+            public VideoDirectoryList DirectoryList;
             public int parentIndex;
             public string folder;
 
@@ -619,10 +619,10 @@ namespace BraviBex.Formats
             }
         }
 
-        private class ScanContext
+        private class VideoFileMatcher
         {
-            public ParentContext FolderContext;
-            public ScanState DirectoryContext;
+            public VideoFolderMatchContext FolderContext;
+            public VideoDirectoryList DirectoryContext;
             public int Index;
 
             public bool MatchesVideoDirectory(VideoFile file)

@@ -44,7 +44,7 @@ namespace BraviBex.Formats {
 			List<VideoFile> tVfList;
 			int vi;
 			Predicate<VideoFile> videoMatch;
-			ParentContext parentContext;
+			VideoFolderMatchContext folderContext;
 			int dii;
 			char[] separators;
 			string[] parts;
@@ -52,7 +52,7 @@ namespace BraviBex.Formats {
 			Predicate<FolderEntry2> folderMatch;
 			FolderEntry2 folderEntry;
 
-			ScanState scanState = new ScanState();
+			VideoDirectoryList directories = new VideoDirectoryList();
 			
 			// Hash Pool
 			temp = 90; // Header
@@ -67,7 +67,7 @@ namespace BraviBex.Formats {
 
 			dirSize = 0;
 
-			scanState.dirList = new List<DirEntry>();
+			directories.dirList = new List<DirEntry>();
 
 			List<FolderEntry2> dirData = new List<FolderEntry2>();
 			try {
@@ -159,14 +159,14 @@ namespace BraviBex.Formats {
 				} else {
 
 					folderMatch = null;
-					parentContext = new ParentContext();
-					parentContext.DirectoryList = scanState;
+					folderContext = new VideoFolderMatchContext();
+					folderContext.DirectoryList = directories;
 
 					match0 = false;
 					for (i = 0; i < VideoFileList.Count; i++ ) {
 						match0 = false;
-						for (j = 0; j < scanState.dirList.Count; j++) {
-							if (VideoFileList[i].FileDirectory == scanState.dirList[j].FileDirectory) {
+						for (j = 0; j < directories.dirList.Count; j++) {
+							if (VideoFileList[i].FileDirectory == directories.dirList[j].FileDirectory) {
 								match0 = true;
 								break;
 							}
@@ -182,23 +182,23 @@ namespace BraviBex.Formats {
 						} else {
 							aDir.DirectoryName = vOnlyFileName;
 						}
-						scanState.dirList.Add(aDir);
+						directories.dirList.Add(aDir);
 					}
-					parentContext.parentIndex = -1;
+					folderContext.parentIndex = -1;
 
 					videoMatch = null;
-					ScanContext scanContext = new ScanContext();
-					scanContext.FolderContext = parentContext;
-					scanContext.DirectoryContext = scanState;
-					scanContext.Index = 0;
+					VideoFileMatcher matcher = new VideoFileMatcher();
+					matcher.FolderContext = folderContext;
+					matcher.DirectoryContext = directories;
+					matcher.Index = 0;
 
 					// Build directory list
-					for (scanContext.Index = 0; scanContext.Index < scanState.dirList.Count; scanContext.Index++) {
-						vOnlyFileName = Path.GetFileName(scanState.dirList[scanContext.Index].FileDirectory);
-						dirName = Path.GetDirectoryName(scanState.dirList[scanContext.Index].FileDirectory);
+					for (matcher.Index = 0; matcher.Index < directories.dirList.Count; matcher.Index++) {
+						vOnlyFileName = Path.GetFileName(directories.dirList[matcher.Index].FileDirectory);
+						dirName = Path.GetDirectoryName(directories.dirList[matcher.Index].FileDirectory);
 						if (vOnlyFileName != String.Empty) {
 							entry = new FolderEntry2();
-							entry.FullPath = scanState.dirList[scanContext.Index].FileDirectory;
+							entry.FullPath = directories.dirList[matcher.Index].FileDirectory;
 							entry.Folder = vOnlyFileName;
 							// -2 means the parent is not known yet. The path-splitting pass below
 							// replaces it with the index of the folder that precedes this name in
@@ -207,9 +207,9 @@ namespace BraviBex.Formats {
 							entry.Flags = 1; // directory
 							entry.Depth = 0;
 							dirData.Add(entry);
-							parentContext.parentIndex = dirData.Count - 1;
+							folderContext.parentIndex = dirData.Count - 1;
 						} else { // root folder
-							vOnlyFileName = Path.GetPathRoot(scanState.dirList[scanContext.Index].FileDirectory);
+							vOnlyFileName = Path.GetPathRoot(directories.dirList[matcher.Index].FileDirectory);
 							// Only the first separator is removed from the root, so "C:\" is
 							// stored as "C:".
 							ib = vOnlyFileName.IndexOf(Path.DirectorySeparatorChar);
@@ -223,17 +223,17 @@ namespace BraviBex.Formats {
 							entry.Flags = 0;
 							entry.Depth = -1;
 							dirData.Add(entry);
-							parentContext.parentIndex = dirData.Count - 1;
+							folderContext.parentIndex = dirData.Count - 1;
 						}
 
-						if (scanContext.Index < scanState.dirList.Count) { // add files
-							tVfList = VideoFileList.FindAll(videoMatch = new Predicate<VideoFile>(scanContext.MatchesVideoDirectory));
+						if (matcher.Index < directories.dirList.Count) { // add files
+							tVfList = VideoFileList.FindAll(videoMatch = new Predicate<VideoFile>(matcher.MatchesVideoDirectory));
 							for (vi = 0; vi < tVfList.Count; vi++) {
 								entry = new FolderEntry2();
 								// File entries hang under the directory entry added just above,
-								// through parentContext.parentIndex.
+								// through folderContext.parentIndex.
 								entry.Folder = SanitizeName(tVfList[vi].FileName);
-								entry.ParentIndex = parentContext.parentIndex;
+								entry.ParentIndex = folderContext.parentIndex;
 								entry.Flags = 2;
 								switch (tVfList[vi].TypeId) {
 									case 1:
@@ -263,48 +263,48 @@ namespace BraviBex.Formats {
 						} // if (i < dirList.Count)
 					} // for
 
-					parentContext.folder = String.Empty;
+					folderContext.folder = String.Empty;
 					dii = -1;
-					parentContext.parentIndex = -1;
+					folderContext.parentIndex = -1;
 					separators = new char[] {Path.DirectorySeparatorChar};
 
-					for (dji = 0; dji < scanState.dirList.Count; dji++) {
+					for (dji = 0; dji < directories.dirList.Count; dji++) {
 						// Each path is split into components, with empty parts dropped. Every
 						// component is looked up by name in dirData and appended if missing, so
 						// shared prefixes reuse one entry.
-						parts = scanState.dirList[dji].FileDirectory.Split(separators, StringSplitOptions.RemoveEmptyEntries);
+						parts = directories.dirList[dji].FileDirectory.Split(separators, StringSplitOptions.RemoveEmptyEntries);
 						for (i = 0; i < parts.Length; i++) {
-							parentContext.folder = parts[i];
-							// MatchesVideoFolder reads parentContext.folder, so that field must be
+							folderContext.folder = parts[i];
+							// MatchesVideoFolder reads folderContext.folder, so that field must be
 							// set before FindIndex is called.
-							dii = dirData.FindIndex(folderMatch = new Predicate<FolderEntry2>(parentContext.MatchesVideoFolder));
+							dii = dirData.FindIndex(folderMatch = new Predicate<FolderEntry2>(folderContext.MatchesVideoFolder));
 
 							// The first component of a path has no parent, so a new one becomes a
 							// root entry.
 							if (dii == -1 && i == 0) {
 								entry = new FolderEntry2();
 								entry.FullPath = String.Empty;
-								entry.Folder = parentContext.folder;
+								entry.Folder = folderContext.folder;
 								entry.ParentIndex = -1; // root
 								entry.Flags = 0;
 								entry.Depth = -1;
 								dirData.Add(entry);
-								parentContext.parentIndex = dirData.Count - 1;
+								folderContext.parentIndex = dirData.Count - 1;
 							} else if (dii == -1) {
 								entry = new FolderEntry2();
 								entry.FullPath = String.Empty;
-								entry.Folder = parentContext.folder;
-								entry.ParentIndex = parentContext.parentIndex;
+								entry.Folder = folderContext.folder;
+								entry.ParentIndex = folderContext.parentIndex;
 								entry.Flags = 1; // directory
 								entry.Depth = 0;
 								dirData.Add(entry);
-								parentContext.parentIndex = dirData.Count - 1;
+								folderContext.parentIndex = dirData.Count - 1;
 							} else {
 								// Only entries still marked -2 get a parent. Entries that already
 								// have one keep it.
 								if (dirData[dii].ParentIndex == -2)
-									dirData[dii].ParentIndex = parentContext.parentIndex;
-								parentContext.parentIndex = dii;
+									dirData[dii].ParentIndex = folderContext.parentIndex;
+								folderContext.parentIndex = dii;
 							}
 						} // for
 					} // for
