@@ -543,7 +543,7 @@ namespace BraviBex.Formats
                 for (int i = 0; i < referenceCount; i++)
                 {
                     FolderEntry2 item = entries[i];
-                    byteValue = (Byte)item.Flags;
+                    byteValue = item.Flags;
                     writer.Write(byteValue);    // Type
                     intValue = item.ParentIndex;     // Write parent index
                     if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);

@@ -267,7 +267,7 @@ namespace BraviBex.Formats
                     writer.BaseStream.Position = nameSizePosition;
                     // Convert.ToInt32 throws if a chunk grows past int.MaxValue. That throw ends
                     // the whole write through the catch.
-                    intValue = Convert.ToInt32((long) ((nameEnd - nameSizePosition) - 4L));
+                    intValue = Convert.ToInt32(((nameEnd - nameSizePosition) - 4L));
                     if (bigEndian)
                     {
                         intValue = IPAddress.HostToNetworkOrder(intValue);
@@ -291,7 +291,7 @@ namespace BraviBex.Formats
                     writer.Write(byteValue);
                     nameBlockEnd = writer.BaseStream.Position;
                     writer.BaseStream.Position = nameBlockSizePosition;
-                    intValue = Convert.ToInt32((long) ((nameBlockEnd - nameBlockSizePosition) - 4L));
+                    intValue = Convert.ToInt32(((nameBlockEnd - nameBlockSizePosition) - 4L));
                     if (bigEndian)
                     {
                         intValue = IPAddress.HostToNetworkOrder(intValue);
@@ -597,7 +597,7 @@ namespace BraviBex.Formats
                             // catch.
                             if (intValue > 60)
                             {
-                                byteValue = Convert.ToByte((int) (intValue - 60));
+                                byteValue = Convert.ToByte(intValue - 60);
                                 levels.Add(byteValue);
                             }
                             else
@@ -653,7 +653,7 @@ namespace BraviBex.Formats
                     }
                     volumeEnd = writer.BaseStream.Position;
                     writer.BaseStream.Position = volumeSizePosition;
-                    intValue = Convert.ToInt32((long) ((volumeEnd - volumeSizePosition) - 4L));
+                    intValue = Convert.ToInt32(((volumeEnd - volumeSizePosition) - 4L));
                     if (bigEndian)
                     {
                         intValue = IPAddress.HostToNetworkOrder(intValue);
@@ -901,7 +901,7 @@ namespace BraviBex.Formats
                     }
                     panEnd = writer.BaseStream.Position;
                     writer.BaseStream.Position = panSizePosition;
-                    intValue = Convert.ToInt32((long) ((panEnd - panSizePosition) - 4L));
+                    intValue = Convert.ToInt32(((panEnd - panSizePosition) - 4L));
                     if (bigEndian)
                     {
                         intValue = IPAddress.HostToNetworkOrder(intValue);
@@ -950,7 +950,7 @@ namespace BraviBex.Formats
                     // chunk's end.
                     panEnd = writer.BaseStream.Position;
                     writer.BaseStream.Position = panGroupSizePosition;
-                    intValue = Convert.ToInt32((long) ((panEnd - panGroupSizePosition) - 4L));
+                    intValue = Convert.ToInt32(((panEnd - panGroupSizePosition) - 4L));
                     if (bigEndian)
                     {
                         intValue = IPAddress.HostToNetworkOrder(intValue);
@@ -1015,7 +1015,7 @@ namespace BraviBex.Formats
                     // above, including both automation chunks.
                     mixEnd = writer.BaseStream.Position;
                     writer.BaseStream.Position = mixSizePosition;
-                    intValue = Convert.ToInt32((long) ((mixEnd - mixSizePosition) - 4L));
+                    intValue = Convert.ToInt32(((mixEnd - mixSizePosition) - 4L));
                     if (bigEndian)
                     {
                         intValue = IPAddress.HostToNetworkOrder(intValue);
@@ -1092,7 +1092,7 @@ namespace BraviBex.Formats
                     writer.Write(byteValue);
                     channelEnd = writer.BaseStream.Position;
                     writer.BaseStream.Position = channelSizePosition;
-                    intValue = Convert.ToInt32((long) ((channelEnd - channelSizePosition) - 4L));
+                    intValue = Convert.ToInt32(((channelEnd - channelSizePosition) - 4L));
                     if (bigEndian)
                     {
                         intValue = IPAddress.HostToNetworkOrder(intValue);
@@ -1136,7 +1136,7 @@ namespace BraviBex.Formats
                     }
                     trackEnd = writer.BaseStream.Position;
                     writer.BaseStream.Position = trackSizePosition;
-                    intValue = Convert.ToInt32((long) ((trackEnd - trackSizePosition) - 4L));
+                    intValue = Convert.ToInt32(((trackEnd - trackSizePosition) - 4L));
                     if (bigEndian)
                     {
                         intValue = IPAddress.HostToNetworkOrder(intValue);
@@ -1148,7 +1148,7 @@ namespace BraviBex.Formats
                 // the loop leaves it at the placeholder 6.
                 endPosition = writer.BaseStream.Position;
                 writer.BaseStream.Position = sizePosition;
-                intValue = Convert.ToInt32((long) ((endPosition - sizePosition) - 4L));
+                intValue = Convert.ToInt32(((endPosition - sizePosition) - 4L));
                 if (bigEndian)
                 {
                     intValue = IPAddress.HostToNetworkOrder(intValue);

@@ -961,8 +961,8 @@ namespace BraviBex.Formats
                         {
                             go.ClipName = this.SourceRegions[go.RegionIndex].Name;
                             go.AudioFileId = this.SourceRegions[go.RegionIndex].FileId;
-                            go.SourceInSamples = (double)this.SourceRegions[go.RegionIndex].SourceInSamples;
-                            go.SourceOutSamples = (double)this.SourceRegions[go.RegionIndex].SourceOutSamples;
+                            go.SourceInSamples = this.SourceRegions[go.RegionIndex].SourceInSamples;
+                            go.SourceOutSamples = this.SourceRegions[go.RegionIndex].SourceOutSamples;
                             go.LengthSamples = go.SourceOutSamples - go.SourceInSamples;
                             go.EditOutSamples = go.EditInSamples + go.LengthSamples;
                         }

@@ -329,7 +329,7 @@ namespace BraviBex.Formats {
                         }
                         if (e) i = IPAddress.HostToNetworkOrder(i);
                         a.Write(i);
-                        if (!e) a.Write((int)0);
+                        if (!e) a.Write(0);
 
                         // The main entry uses 3 here where the fade entries use 1, and it ends
                         // with 0 rather than 1.
