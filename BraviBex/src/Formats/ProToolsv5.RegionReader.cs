@@ -274,15 +274,15 @@ namespace BraviBex.Formats
                     blockLength -= subLength;
                     innerLength -= subLength;
                     subLength = 0;
-                    int offset = reader.ReadInt32();
+                    int audioFileId = reader.ReadInt32();
                     if (bigEndian)
                     {
-                        offset = IPAddress.NetworkToHostOrder(offset);
+                        audioFileId = IPAddress.NetworkToHostOrder(audioFileId);
                     }
-                    item.AudioFileId = offset;
+                    item.AudioFileId = audioFileId;
                     blockLength -= 4;
                     innerLength -= 4;
-                    // Skips the rest of the inner block after the 4-byte offset, which places the
+                    // Skips the rest of the inner block after the 4-byte file id, which places the
                     // reader at the mode byte.
                     reader.ReadBytes(innerLength);
                     blockLength -= innerLength;
@@ -646,12 +646,12 @@ namespace BraviBex.Formats
                     reader.ReadBytes(innerLength);
                     blockLength -= innerLength;
                     innerLength = 0;
-                    int lengthValue = reader.ReadInt32();
+                    int fileId = reader.ReadInt32();
                     if (bigEndian)
                     {
-                        lengthValue = IPAddress.NetworkToHostOrder(lengthValue);
+                        fileId = IPAddress.NetworkToHostOrder(fileId);
                     }
-                    region.FileId = lengthValue;
+                    region.FileId = fileId;
                     blockLength -= 4;
                     // Byte-by-byte skip of the block remainder, which does nothing when the count
                     // is already zero or negative.
