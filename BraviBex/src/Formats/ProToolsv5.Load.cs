@@ -34,7 +34,7 @@ namespace BraviBex.Formats
 
             try
             {
-                Fire_WriteLog(this, AOUI.PTProject + aFileName, false);
+                Fire_WriteLog(this, ProToolsv5Texts.LogStartLoading + aFileName, false);
                 FileName = aFileName;
                 // Everything below reads from this decoded in-memory copy, not from the file on
                 // disk. Absolute positions such as 20 and directoryOffset are offsets into this
@@ -50,7 +50,7 @@ namespace BraviBex.Formats
                 // Title is cut at the last session extension. If the name has no such extension,
                 // LastIndexOf returns -1 and Substring throws. The outer catch then turns that
                 // into a failed load.
-                Title = Title.Substring(0, Title.LastIndexOf(AOUI.PTSessionExt));
+                Title = Title.Substring(0, Title.LastIndexOf(ProToolsv5Texts.SessionExtension));
 
                 // The header fields start at byte 20. The first value read there decides the byte
                 // order for every later multi-byte value.
@@ -98,7 +98,7 @@ namespace BraviBex.Formats
                 // version byte below replaces it with a fixed label.
                 Version = Encoding.UTF8.GetString(reader.ReadBytes(stringLength));		// Version
                 reader.ReadByte();
-                Fire_WriteLog(this, AOUI.PTVersion + Version, false);
+                Fire_WriteLog(this, ProToolsv5Texts.LogVersion + Version, false);
                 stringLength = reader.ReadInt32();
                 if (bigEndian) stringLength = IPAddress.NetworkToHostOrder(stringLength);
                 reader.ReadBytes(stringLength);
@@ -114,24 +114,24 @@ namespace BraviBex.Formats
 
                 if (formatFamily > 1)
                 {
-                    if (Version.StartsWith(AOUI.PTVer9))
+                    if (Version.StartsWith(ProToolsv5Texts.Version9Prefix))
                     {
-                        Version = AOUI.PTV9;
-                        Format = AOUI.PTF9;
-                        FormatID = AOUI.PTF9V1;
+                        Version = ProToolsv5Texts.Version9;
+                        Format = ProToolsv5Texts.Format9;
+                        FormatID = ProToolsv5Texts.FormatId9;
                     }
                     else
                     {
-                        Version = AOUI.PTV10;
-                        Format = AOUI.PTF10;
-                        FormatID = AOUI.PTF10V1;
+                        Version = ProToolsv5Texts.Version10;
+                        Format = ProToolsv5Texts.Format10;
+                        FormatID = ProToolsv5Texts.FormatId10;
                     }
                 }
                 else // Version 6.x and above?
                 {
-                    Version = AOUI.PTV6;
-                    Format = AOUI.PTF60;
-                    FormatID = AOUI.PTF601;
+                    Version = ProToolsv5Texts.Version5And6;
+                    Format = ProToolsv5Texts.Format51;
+                    FormatID = ProToolsv5Texts.FormatId51;
                 }
 
                 reader.ReadByte();
@@ -198,7 +198,7 @@ namespace BraviBex.Formats
                         string blockName = "";
                         // Format 7.0 entries carry no name field. For that format blockName stays
                         // empty, and such blocks can never match the name check used below.
-                        if (!FormatID.Equals(AOUI.PTF70))
+                        if (!FormatID.Equals(ProToolsv5Texts.FormatId70))
                         {
                             int nameLength = reader.ReadInt32();
                             if (bigEndian) nameLength = IPAddress.NetworkToHostOrder(nameLength);
@@ -241,7 +241,7 @@ namespace BraviBex.Formats
                     {
                         continue;
                     }
-                    else if (block.Name.Equals(AOUI.PTSel))
+                    else if (block.Name.Equals(ProToolsv5Texts.SkippedBlockName))
                     {
                         continue;
                     }
@@ -311,7 +311,7 @@ namespace BraviBex.Formats
                     }
                 }
 
-                Fire_WriteLog(this, AOUI.PTProCount, false);
+                Fire_WriteLog(this, ProToolsv5Texts.LogProcessingTracks, false);
                 int trackNr = 0;
 
                 // Tracks are renumbered 1..n in the order of TrackOrder. A track whose TmpNr is
@@ -370,7 +370,7 @@ namespace BraviBex.Formats
                             AudioFile audioFile = FindAudioFileByIdOldInList(region.AudioFileId);
                             if (audioFile == null)
                             {
-                                audioFile = FindAudioFileByPathInList(Folder + Path.DirectorySeparatorChar + AOUI.PTFiles + Path.DirectorySeparatorChar + region.ClipName);
+                                audioFile = FindAudioFileByPathInList(Folder + Path.DirectorySeparatorChar + ProToolsv5Texts.AudioFilesFolder + Path.DirectorySeparatorChar + region.ClipName);
                             }
                             if (audioFile == null)
                             {
@@ -389,7 +389,7 @@ namespace BraviBex.Formats
                                 }
                                 if (file != string.Empty)
                                 {
-                                    string x = AOUI.PTFiles + Path.DirectorySeparatorChar;
+                                    string x = ProToolsv5Texts.AudioFilesFolder + Path.DirectorySeparatorChar;
                                     int endPos = file.IndexOf(x);
                                     // When the stored path contains the files folder, everything
                                     // before it is replaced by the current session folder. The
@@ -409,7 +409,7 @@ namespace BraviBex.Formats
                                 audioFile.Nr = AudioFileList.Count + 1;
                                 audioFile.FileId = AudioFileList.Count + 1;
                                 audioFile.FileIdOld = region.AudioFileId;
-                                audioFile.FileRealName = AOUI.No;
+                                audioFile.FileRealName = ProToolsv5Texts.NoRealName;
                                 if (region.AudioFileId >= 0 && fileTable.Count > 0 && region.AudioFileId < fileTable.Count)
                                 {
                                     audioFile.GetHeader(file);
@@ -531,7 +531,7 @@ namespace BraviBex.Formats
                             // integers, the division truncates before the multiply. For example,
                             // 22050 samples at 44100 gives 0 ms, not 500.
                             newClip.EditInMillis = newClip.EditInSamples / SampleRate * 1000;
-                            newClip.EditInFrames = AOUI.PT0;
+                            newClip.EditInFrames = ProToolsv5Texts.ZeroFrames;
 
                             // EditInFirstSamples starts at the first clip's edit-in, and after
                             // that keeps the smallest edit-in seen.
@@ -549,7 +549,7 @@ namespace BraviBex.Formats
                             }
                             newClip.EditOutTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditOutSamples, SampleRate);
                             newClip.EditOutMillis = newClip.EditOutSamples / SampleRate * 1000;
-                            newClip.EditOutFrames = AOUI.PT0;
+                            newClip.EditOutFrames = ProToolsv5Texts.ZeroFrames;
                             if (newClip.EditOutSamples > EditOutLastSamples) EditOutLastSamples = newClip.EditOutSamples;
                             // This test uses EditInMillis, not EditOutMillis. For this clip the
                             // edit-in is counted twice.
@@ -568,7 +568,7 @@ namespace BraviBex.Formats
                             // FileSampleRate, not the project rate. On this path there is no check
                             // for zero, unlike the fade paths below.
                             newClip.SourceInMillis = newClip.SourceInSamples / newClip.FileSampleRate * 1000;
-                            newClip.SourceInFrames = AOUI.PT0;
+                            newClip.SourceInFrames = ProToolsv5Texts.ZeroFrames;
                             newClip.SourceInOMillis = newClip.SourceInMillis;
                             if (newClip.SourceInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
 
@@ -582,7 +582,7 @@ namespace BraviBex.Formats
                             }
                             newClip.SourceOutTime = AudioCalculations.GetTimeMsecFromSamples(newClip.SourceOutSamples, SampleRate);
                             newClip.SourceOutMillis = newClip.SourceOutSamples / newClip.FileSampleRate * 1000;
-                            newClip.SourceOutFrames = AOUI.PT0;
+                            newClip.SourceOutFrames = ProToolsv5Texts.ZeroFrames;
                             if (newClip.SourceOutMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
 
                             // The duration is edit-out minus edit-in. If the edit-in moves in the
@@ -590,7 +590,7 @@ namespace BraviBex.Formats
                             newClip.DurationSamples = newClip.EditOutSamples - newClip.EditInSamples;
                             newClip.DurationTime = AudioCalculations.GetTimeMsecFromSamples(newClip.DurationSamples, SampleRate);
                             newClip.DurationMillis = newClip.DurationSamples / SampleRate * 1000;
-                            newClip.DurationFrames = AOUI.PT0;
+                            newClip.DurationFrames = ProToolsv5Texts.ZeroFrames;
 
                             // The entry before this clip gives its fade-in, but only if that entry
                             // is kind 1. Its RegionIndex is used as an index into clips, and
@@ -617,7 +617,7 @@ namespace BraviBex.Formats
                                             {
                                                 fd.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(fd.Samples, SampleRate);
                                                 fd.Millis = fd.Samples / SampleRate * 1000;
-                                                fd.TimeInFrames = AOUI.PT0;
+                                                fd.TimeInFrames = ProToolsv5Texts.ZeroFrames;
                                                 fd.MixGaindb = 0;
                                                 fd.Alpha = 0;
                                                 fd.Power = 1;
@@ -665,7 +665,7 @@ namespace BraviBex.Formats
                                         {
                                             fd.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(fd.Samples, SampleRate);
                                             fd.Millis = fd.Samples / SampleRate * 1000;
-                                            fd.TimeInFrames = AOUI.PT0;
+                                            fd.TimeInFrames = ProToolsv5Texts.ZeroFrames;
                                             fd.MixGaindb = 0;
                                             fd.Alpha = 0;
                                             fd.Power = 1;
@@ -675,7 +675,7 @@ namespace BraviBex.Formats
                                             newClip.EditInSamples = (long)(newClip.EditInSamples - xcf);
                                             newClip.EditInTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditInSamples, SampleRate);
                                             newClip.EditInMillis = newClip.EditInSamples / SampleRate * 1000;
-                                            newClip.EditInFrames = AOUI.PT0;
+                                            newClip.EditInFrames = ProToolsv5Texts.ZeroFrames;
                                             if (newClip.EditInSamples < EditInFirstSamples)
                                                 EditInFirstSamples = newClip.EditInSamples;
                                             if (newClip.EditInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
@@ -690,14 +690,14 @@ namespace BraviBex.Formats
                                             else
                                                 newClip.SourceInMillis = newClip.SourceInSamples / SampleRate * 1000;
 
-                                            newClip.SourceInFrames = AOUI.PT0;
+                                            newClip.SourceInFrames = ProToolsv5Texts.ZeroFrames;
                                             newClip.SourceInOMillis = newClip.SourceInMillis;
                                             if (newClip.SourceInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
 
                                             newClip.DurationSamples = newClip.EditOutSamples - newClip.EditInSamples;
                                             newClip.DurationTime = AudioCalculations.GetTimeMsecFromSamples(newClip.DurationSamples, SampleRate);
                                             newClip.DurationMillis = newClip.DurationSamples / SampleRate * 1000;
-                                            newClip.DurationFrames = AOUI.PT0;
+                                            newClip.DurationFrames = ProToolsv5Texts.ZeroFrames;
                                         }
                                         newClip.FadeIn = fd;
                                     }
@@ -725,7 +725,7 @@ namespace BraviBex.Formats
                                             {
                                                 fd.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(fd.Samples, SampleRate);
                                                 fd.Millis = fd.Samples / SampleRate * 1000;
-                                                fd.TimeInFrames = AOUI.PT0;
+                                                fd.TimeInFrames = ProToolsv5Texts.ZeroFrames;
                                                 fd.MixGaindb = 0;
                                                 fd.Alpha = 0;
                                                 fd.Power = 1;
@@ -771,7 +771,7 @@ namespace BraviBex.Formats
                                         {
                                             fd.TimeInMillis = AudioCalculations.GetTimeMsecFromSamples(fd.Samples, SampleRate);
                                             fd.Millis = fd.Samples / SampleRate * 1000;
-                                            fd.TimeInFrames = AOUI.PT0;
+                                            fd.TimeInFrames = ProToolsv5Texts.ZeroFrames;
                                             fd.MixGaindb = 0;
                                             fd.Alpha = 0;
                                             // Power is 0 here, while every other fade sets it to
@@ -783,7 +783,7 @@ namespace BraviBex.Formats
                                             newClip.EditOutSamples = (long)(newClip.EditOutSamples + xcf);
                                             newClip.EditOutTime = AudioCalculations.GetTimeMsecFromSamples(newClip.EditOutSamples, SampleRate);
                                             newClip.EditOutMillis = newClip.EditOutSamples / SampleRate * 1000;
-                                            newClip.EditOutFrames = AOUI.PT0;
+                                            newClip.EditOutFrames = ProToolsv5Texts.ZeroFrames;
                                             if (newClip.EditOutSamples > EditOutLastSamples)
                                                 EditOutLastSamples = newClip.EditOutSamples;
                                             if (newClip.EditOutMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
@@ -794,13 +794,13 @@ namespace BraviBex.Formats
                                                 newClip.SourceOutMillis = newClip.SourceOutSamples / newClip.FileSampleRate * 1000;
                                             else
                                                 newClip.SourceOutMillis = newClip.SourceOutSamples / SampleRate * 1000;
-                                            newClip.SourceOutFrames = AOUI.PT0;
+                                            newClip.SourceOutFrames = ProToolsv5Texts.ZeroFrames;
                                             if (newClip.SourceInMillis > AudioCalculations.CrossingMidnightCheck) CrossingMidnight += 1;
 
                                             newClip.DurationSamples = newClip.EditOutSamples - newClip.EditInSamples;
                                             newClip.DurationTime = AudioCalculations.GetTimeMsecFromSamples(newClip.DurationSamples, SampleRate);
                                             newClip.DurationMillis = newClip.DurationSamples / SampleRate * 1000;
-                                            newClip.DurationFrames = AOUI.PT0;
+                                            newClip.DurationFrames = ProToolsv5Texts.ZeroFrames;
                                         }
                                         newClip.FadeOut = fd;
                                     }
@@ -816,19 +816,19 @@ namespace BraviBex.Formats
                 CalculateFirstAndLastEvent();
                 reader.Close();
                 ReadMemoryStream.Close();
-                Fire_WriteLog(this, AOUI.PTPro + ProjectLength + AOUI.PTSamples + EditInFirst + AOUI.PTSamples + EditOutLast, false);
+                Fire_WriteLog(this, ProToolsv5Texts.LogProjectLength + ProjectLength + ProToolsv5Texts.LogSamplesSeparator + EditInFirst + ProToolsv5Texts.LogSamplesSeparator + EditOutLast, false);
 
                 return true;
             }
             catch (FileNotFoundException exc)
             {
-                Fire_WriteLog(this, AOUI.PTNotFound + aFileName, true);
+                Fire_WriteLog(this, ProToolsv5Texts.LogFileNotFound + aFileName, true);
                 Fire_WriteLog(this, exc.Message, true);
                 return false;
             }
             catch (Exception exc)
             {
-                Fire_WriteLog(this, AOUI.PTLoading + aFileName, true);
+                Fire_WriteLog(this, ProToolsv5Texts.LogLoadError + aFileName, true);
                 Fire_WriteLog(this, exc.Message, true);
                 return false;
             }
