@@ -42,9 +42,9 @@ namespace BraviBex.Formats
                 // A new list is built on every read, so a caller that edits the result does not
                 // change what later reads return.
                 List<int> list = new List<int>();
-                list.Add((int)BraviBex.Model.AudioFormat.TwentyFourBit);
-                list.Add((int)BraviBex.Model.AudioFormat.OneBit);
-                list.Add((int)BraviBex.Model.AudioFormat.SixteenBit);
+                list.Add((int)BraviBex.Model.FileTypes.AIFF);
+                list.Add((int)BraviBex.Model.FileTypes.WAVE);
+                list.Add((int)BraviBex.Model.FileTypes.BWFWAVE);
                 return list;
             }
         }

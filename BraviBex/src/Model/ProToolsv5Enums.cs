@@ -1,16 +1,6 @@
 namespace BraviBex.Model
 {
 	/// <summary>
-	/// Audio type ids of Project.SupportedAudioFormats, in the numbering the other formats list as 4, 1, 2.
-	/// </summary>
-	public enum AudioFormat
-	{
-		OneBit = 1,
-		SixteenBit = 2,
-		TwentyFourBit = 4
-	}
-
-	/// <summary>
 	/// Sample rates in Hz, the values of Project.SupportedSampleRates.
 	/// </summary>
 	public enum SampleRate
