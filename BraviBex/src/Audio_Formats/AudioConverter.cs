@@ -448,7 +448,7 @@ namespace BraviBex.Audio_Formats
         {
             FileStream inputStream = null;
             BinaryReader reader = null;
-            LibsndfileWrapper openWriter = null;
+            LibsndfileWrapper writer = null;
             long dataPosition = 0;
             try
             {
@@ -459,7 +459,7 @@ namespace BraviBex.Audio_Formats
                 dataPosition = aSourceAudio.DataStart + aSourceAudio.DataOffSet;
                 reader.BaseStream.Position = dataPosition;
 
-                LibsndfileWrapper writer = new LibsndfileWrapper();
+                writer = new LibsndfileWrapper();
                 LibsndfileWrapper.SF_INFO targetInfo = new LibsndfileWrapper.SF_INFO();
                 targetInfo.format = GetFormatFlag(aSourceAudio, ref aTargetAudioFile);
 
@@ -476,7 +476,6 @@ namespace BraviBex.Audio_Formats
                 targetInfo.channels = aSourceAudio.Channels;
                 targetInfo.frames = (long)aSourceAudio.SampleCount;
                 writer.InitializeForWriting(aTargetAudioFile.FilePath, targetInfo);
-                openWriter = writer;
 
                 byte[] buffer;
                 int[] intBuffer;
@@ -553,9 +552,9 @@ namespace BraviBex.Audio_Formats
             }
             finally
             {
-                if (openWriter != null)
+                if (writer != null)
                 {
-                    openWriter.Close();
+                    writer.Close();
                 }
                 if (reader != null)
                 {
