@@ -1859,7 +1859,7 @@ namespace BraviBex.Model
 
         /// <summary>
         /// Trims a clip to a new in/out window given in samples. inDelta is the amount cut from the
-        /// front of the clip, and fades are shortened by the same amount.
+        /// front of the clip and shortens the fade-in; outDelta, cut from the end, shortens the fade-out.
         /// </summary>
         public void ConvertClipTimes(Clip aClip, long anInTimeIn, long anOutTime, Track aTrack, int aClipIndex)
         {
@@ -1905,13 +1905,13 @@ namespace BraviBex.Model
 
                 if (aClip.FadeOut != null)
                 {
-                    if (aClip.FadeOut.Samples == 0 || aClip.FadeOut.Samples <= inDelta)
+                    if (aClip.FadeOut.Samples == 0 || aClip.FadeOut.Samples <= outDelta)
                     {
                         aClip.FadeOut = new Fade();
                     }
                     else
                     {
-                        aClip.FadeOut.Samples = aClip.FadeOut.Samples - inDelta;
+                        aClip.FadeOut.Samples = aClip.FadeOut.Samples - outDelta;
                         if (aClip.FadeOut.Samples <= 0)
                         {
                             aClip.FadeOut = new Fade();
