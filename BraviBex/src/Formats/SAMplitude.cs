@@ -172,414 +172,421 @@ namespace BraviBex.Formats
                 _SR = new StreamReader(aFileName);
             }
 
-            this.FileName = aFileName;
-           
-            // Returns false on an unsupported version line or when no source files were found.
-            // Whatever was filled in before that point stays in the project.
-            while ((EdlLine = _SR.ReadLine()) != null)
+            try
             {
-                EdlLine = EdlLine.Trim();
-                if (EdlLine.StartsWith(FormatInfo.SamplitudeEdlIdentifier))
+                this.FileName = aFileName;
+           
+                // Returns false on an unsupported version line or when no source files were found.
+                // Whatever was filled in before that point stays in the project.
+                while ((EdlLine = _SR.ReadLine()) != null)
                 {
-                    this.Version = EdlLine;
+                    EdlLine = EdlLine.Trim();
+                    if (EdlLine.StartsWith(FormatInfo.SamplitudeEdlIdentifier))
+                    {
+                        this.Version = EdlLine;
                     
-                    // Only the first matching tag counts. An unrecognised header still loads, and
-                    // its last three characters are kept in Format.
-                    if (EdlLine.Contains("[M.3]"))
-                    {
-                      this.Format = "Samplitude4";
-                      this.FormatID = "CD-Version-4.00";
-                      this.FadeType = 6;
-                    }
-                    else if (EdlLine.Contains("[M.5.3]"))
-                    {
-                      this.Format = "Samplitude5";
-                      this.FormatID = "Sam-EDL-Version-5.0";
-                      this.FadeType = 6;
-                    }
-                    else if (EdlLine.Contains("[M.11]"))
-                    {
-                        this.Format = "Samplitude11";
-                        this.FormatID = "Sam-EDL-Version-11.0";
-                        this.FadeType = 6;
-                    }
-                    else
-                    {
-                       // Substring needs the header line to be at least three characters long.
-                       this.Format = "Unknown:   " + EdlLine.Substring(EdlLine.Length - 3);
-                       this.FormatID = "Unknown Version?";
-                       this.FadeType = 6;
-                    }
-                }
-                else if (EdlLine.StartsWith(FormatInfo.SamEdlLineVer))
-                { 
-                    // check for our specific version
-                    if (!EdlLine.Contains("V5.0"))
-                    {
-                        // Any version line without "V5.0" stops loading right away, and the
-                        // project is left half filled.
-                        return false;
-                    }
-                }
-                else if (EdlLine.StartsWith(FormatInfo.SamEdlLineSourceFile))
-                {
-                    //"Source-File      :"
-                }
-                else if (EdlLine.StartsWith(FormatInfo.SamEdlLineTitle))
-                {
-                    // Title of EDL
-                    string TH = EdlLine.Remove(0, 6);  // remove "Title:"
-                    // Both quotes and spaces are removed, so a title like "My Song" becomes
-                    // "MySong". This is not reversed when saving.
-                    TH = TH.Replace("\"", "");      // remove quotes 
-                    TH = TH.Replace(" ", "");
-
-                    this.Title = TH;
-                }
-                else if (EdlLine.StartsWith(FormatInfo.SamEdlLineSyncRate))
-                {
-                    string SR = EdlLine.Remove(0, 16);  // remove "Sync-Rate      :"
-                    // int.Parse throws when the text left after the fixed-width prefix is not a
-                    // plain integer.
-                    this.SampleRate = int.Parse(SR);
-                }
-                else if (EdlLine.StartsWith(FormatInfo.SamEdlLineOutputChannels))
-                {
-                    string OC = EdlLine.Substring(EdlLine.IndexOf('/') + 1);  // gets b from a/b
-                    this.OutputChannels = int.Parse(OC);
-                }
-                else if (EdlLine.StartsWith(FormatInfo.SamEdlLineSourceFiles))
-                {
-                    string LN;
-                    int SId = 0;
-                    // The text after the prefix must parse as an int. That count says how many of
-                    // the following lines are read as source entries, whether or not each one is
-                    // valid.
-                    string Fc = EdlLine.Remove(0, 18).Split('/')[0]; // contains 1 or more files
-                    int n = int.Parse(Fc);
-
-                    for (int i = 0; i < n; i++)
-                    {
-                        LN = _SR.ReadLine();
-                        if (LN != null)
+                        // Only the first matching tag counts. An unrecognised header still loads, and
+                        // its last three characters are kept in Format.
+                        if (EdlLine.Contains("[M.3]"))
                         {
-                            // A valid entry has exactly one quoted path, which gives three parts:
-                            // the id in front, the path, and the type tag after it. Lines with no
-                            // quote or with extra quotes are skipped but still count toward n.
-                            string[] xx = LN.Split('"');
-                            if (xx != null && xx.Length == 3)
-                            {
-                                // The second tab field before the path must parse as the id.
-                                // Entries where it does not are dropped.
-                                if (int.TryParse(xx[0].Split('\t')[1], out SId))
-                                {
-                                    if (this.SrcList == null) this.SrcList = new List<SourceFileEntry>();
-                                    SourceFileEntry s = new SourceFileEntry();
-                                    s.Id = SId;
-                                    // Anything that is neither WAVE nor MP3 is treated as video.
-                                    if (xx[2].Contains("WAVE"))
-                                    {
-                                        // Every "..\" is removed, so paths that point to parent
-                                        // folders become relative to the project folder.
-                                        s.FilePath = xx[1].Replace("..\\", "");
-                                        s.FileType = "WAV";
-                                    }
-                                    else if (xx[2].Contains("MP3"))
-                                    {
-                                        s.FilePath = xx[1].Replace("..\\", "");
-                                        s.FileType = "MP3";
-                                    }
-                                    else
-                                    {
-                                        s.FilePath = xx[1].Replace("..\\", "");
-                                        s.FileType = "VIDEO";
-                                    }
-
-                                    this.SrcList.Add(s);
-                                }
-                            }
+                          this.Format = "Samplitude4";
+                          this.FormatID = "CD-Version-4.00";
+                          this.FadeType = 6;
+                        }
+                        else if (EdlLine.Contains("[M.5.3]"))
+                        {
+                          this.Format = "Samplitude5";
+                          this.FormatID = "Sam-EDL-Version-5.0";
+                          this.FadeType = 6;
+                        }
+                        else if (EdlLine.Contains("[M.11]"))
+                        {
+                            this.Format = "Samplitude11";
+                            this.FormatID = "Sam-EDL-Version-11.0";
+                            this.FadeType = 6;
+                        }
+                        else
+                        {
+                           // Substring needs the header line to be at least three characters long.
+                           this.Format = "Unknown:   " + EdlLine.Substring(EdlLine.Length - 3);
+                           this.FormatID = "Unknown Version?";
+                           this.FadeType = 6;
                         }
                     }
-
-
-                    // From here to the end of the file, every line is checked against the track,
-                    // volume, pan and marker headers. Lines that match none of them are ignored.
-                    while ((LN = _SR.ReadLine()) != null)
-                    {
-                        LN = LN.Trim();
-
-                        if (LN.StartsWith(FormatInfo.SamEdlLineTrack))
+                    else if (EdlLine.StartsWith(FormatInfo.SamEdlLineVer))
+                    { 
+                        // check for our specific version
+                        if (!EdlLine.Contains("V5.0"))
                         {
-                            // New Track
-                            Track t = GetTrackParams(LN);
-                            this.TrackList.Add(t);  // new track started
-
-                            // Clip rows of a track run until the first row that does not start
-                            // with a digit. That row is put into LN, but the outer loop then reads
-                            // a fresh line, so the row that ended the track is never checked as a
-                            // section header.
-                            while ((EdlLine = _SR.ReadLine()) != null)
-                            {
-                                EdlLine = EdlLine.Trim();
-                                // Dash separator rows are skipped and do not end the track.
-                                if (!EdlLine.StartsWith((FormatInfo.SamEdlLineDashRow))) // ignore row with only '----'
-                            {
-                                int xx = 0;
-                                // Only the first character is tested. A row counts as an edit line
-                                // when it starts with any digit.
-                                if (EdlLine != string.Empty && int.TryParse(EdlLine[0].ToString(), out xx))
-                                    {   // must contain a valid sourceID
-                                        if (this.EventList == null) this.EventList = new List<string>();
-                                        // EventList keeps the raw rows. Its Count gives the
-                                        // original 1-based position of each clip (see NrOrig).
-                                        this.EventList.Add(EdlLine);
-                                        DecodeEditLine(EdlLine, t);
-                                    }
-                                    else
-                                    {
-                                        LN = EdlLine;
-                                        break;
-                                    }
-                                }
-                            } // end while
-
+                            // Any version line without "V5.0" stops loading right away, and the
+                            // project is left half filled.
+                            return false;
                         }
-                        else if (LN.StartsWith(FormatInfo.SamplitudeTrackIdentifierVolumePoints))
+                    }
+                    else if (EdlLine.StartsWith(FormatInfo.SamEdlLineSourceFile))
+                    {
+                        //"Source-File      :"
+                    }
+                    else if (EdlLine.StartsWith(FormatInfo.SamEdlLineTitle))
+                    {
+                        // Title of EDL
+                        string TH = EdlLine.Remove(0, 6);  // remove "Title:"
+                        // Both quotes and spaces are removed, so a title like "My Song" becomes
+                        // "MySong". This is not reversed when saving.
+                        TH = TH.Replace("\"", "");      // remove quotes 
+                        TH = TH.Replace(" ", "");
+
+                        this.Title = TH;
+                    }
+                    else if (EdlLine.StartsWith(FormatInfo.SamEdlLineSyncRate))
+                    {
+                        string SR = EdlLine.Remove(0, 16);  // remove "Sync-Rate      :"
+                        // int.Parse throws when the text left after the fixed-width prefix is not a
+                        // plain integer.
+                        this.SampleRate = int.Parse(SR);
+                    }
+                    else if (EdlLine.StartsWith(FormatInfo.SamEdlLineOutputChannels))
+                    {
+                        string OC = EdlLine.Substring(EdlLine.IndexOf('/') + 1);  // gets b from a/b
+                        this.OutputChannels = int.Parse(OC);
+                    }
+                    else if (EdlLine.StartsWith(FormatInfo.SamEdlLineSourceFiles))
+                    {
+                        string LN;
+                        int SId = 0;
+                        // The text after the prefix must parse as an int. That count says how many of
+                        // the following lines are read as source entries, whether or not each one is
+                        // valid.
+                        string Fc = EdlLine.Remove(0, 18).Split('/')[0]; // contains 1 or more files
+                        int n = int.Parse(Fc);
+
+                        for (int i = 0; i < n; i++)
                         {
-                            // Volume points for the given track .....
-                            int x = LN.IndexOf("Track") + 6;
-                            // The track number is the text between a fixed offset after "Track"
-                            // and the first ']'. The header must follow that exact layout, or
-                            // Substring or int.Parse throws.
-                            string tNr = LN.Substring(x, LN.IndexOf("]") - x);
-                            Track t = FindTrackByNr(int.Parse(tNr));
-                            // For an unknown track, its point rows are left to the outer loop,
-                            // where they match no header and are ignored.
-                            if (t == null) continue; // track containing the volume point
-
-                            // A point section ends at an empty line or at the end of the file.
-                            while ((LN = _SR.ReadLine()) != null && LN != string.Empty)
+                            LN = _SR.ReadLine();
+                            if (LN != null)
                             {
-                                LN = LN.Trim();
-                                if (! LN.StartsWith(FormatInfo.SamEdlLineDashRow))
+                                // A valid entry has exactly one quoted path, which gives three parts:
+                                // the id in front, the path, and the type tag after it. Lines with no
+                                // quote or with extra quotes are skipped but still count toward n.
+                                string[] xx = LN.Split('"');
+                                if (xx != null && xx.Length == 3)
                                 {
-                                    string[] Wl = LN.Split(new string[] { "\t" }, StringSplitOptions.RemoveEmptyEntries);
-                                    // Wl[1] is read below without a length check, so each point
-                                    // row needs at least two tab-separated fields.
-                                    if (Wl[0] != string.Empty)
+                                    // The second tab field before the path must parse as the id.
+                                    // Entries where it does not are dropped.
+                                    if (int.TryParse(xx[0].Split('\t')[1], out SId))
                                     {
-                                        VolumePoint vp = new VolumePoint();
-                                        double dd;
-
-                                        // position of volume point in samples
-                                        if (Double.TryParse(Wl[0], out dd))
+                                        if (this.SrcList == null) this.SrcList = new List<SourceFileEntry>();
+                                        SourceFileEntry s = new SourceFileEntry();
+                                        s.Id = SId;
+                                        // Anything that is neither WAVE nor MP3 is treated as video.
+                                        if (xx[2].Contains("WAVE"))
                                         {
-                                            vp.MixPositionInSamples = dd;
-                                            // Example: position 88200 at 44100 Hz gives 2000 ms.
-                                            // Both operands are double here.
-                                            vp.MixPositionInMsec = dd / this.SampleRate * 1000.0;
+                                            // Every "..\" is removed, so paths that point to parent
+                                            // folders become relative to the project folder.
+                                            s.FilePath = xx[1].Replace("..\\", "");
+                                            s.FileType = "WAV";
                                         }
-
-                                         // get volume value
-                                        if (Double.TryParse(Wl[1], out dd))
+                                        else if (xx[2].Contains("MP3"))
                                         {
-                                            // MaxVolGain keeps the largest converted volume seen
-                                            // over all tracks.
-                                            vp.Value = AudioCalculations.GetGainFc(dd);
-                                            if (vp.Value > base.MaxVolGain) base.MaxVolGain = vp.Value;
+                                            s.FilePath = xx[1].Replace("..\\", "");
+                                            s.FileType = "MP3";
                                         }
                                         else
                                         {
-                                            string WS;
+                                            s.FilePath = xx[1].Replace("..\\", "");
+                                            s.FileType = "VIDEO";
+                                        }
 
-                                            // not invariant format
-                                            if (CultureInfo.InvariantCulture.NumberFormat.NumberDecimalSeparator == ".")
-                                                WS = Wl[1].Replace(",", ".");
-                                            else
-                                                WS = Wl[1];
+                                        this.SrcList.Add(s);
+                                    }
+                                }
+                            }
+                        }
 
-                                            if (Double.TryParse(WS, out dd))
+
+                        // From here to the end of the file, every line is checked against the track,
+                        // volume, pan and marker headers. Lines that match none of them are ignored.
+                        while ((LN = _SR.ReadLine()) != null)
+                        {
+                            LN = LN.Trim();
+
+                            if (LN.StartsWith(FormatInfo.SamEdlLineTrack))
+                            {
+                                // New Track
+                                Track t = GetTrackParams(LN);
+                                this.TrackList.Add(t);  // new track started
+
+                                // Clip rows of a track run until the first row that does not start
+                                // with a digit. That row is put into LN, but the outer loop then reads
+                                // a fresh line, so the row that ended the track is never checked as a
+                                // section header.
+                                while ((EdlLine = _SR.ReadLine()) != null)
+                                {
+                                    EdlLine = EdlLine.Trim();
+                                    // Dash separator rows are skipped and do not end the track.
+                                    if (!EdlLine.StartsWith((FormatInfo.SamEdlLineDashRow))) // ignore row with only '----'
+                                {
+                                    int xx = 0;
+                                    // Only the first character is tested. A row counts as an edit line
+                                    // when it starts with any digit.
+                                    if (EdlLine != string.Empty && int.TryParse(EdlLine[0].ToString(), out xx))
+                                        {   // must contain a valid sourceID
+                                            if (this.EventList == null) this.EventList = new List<string>();
+                                            // EventList keeps the raw rows. Its Count gives the
+                                            // original 1-based position of each clip (see NrOrig).
+                                            this.EventList.Add(EdlLine);
+                                            DecodeEditLine(EdlLine, t);
+                                        }
+                                        else
+                                        {
+                                            LN = EdlLine;
+                                            break;
+                                        }
+                                    }
+                                } // end while
+
+                            }
+                            else if (LN.StartsWith(FormatInfo.SamplitudeTrackIdentifierVolumePoints))
+                            {
+                                // Volume points for the given track .....
+                                int x = LN.IndexOf("Track") + 6;
+                                // The track number is the text between a fixed offset after "Track"
+                                // and the first ']'. The header must follow that exact layout, or
+                                // Substring or int.Parse throws.
+                                string tNr = LN.Substring(x, LN.IndexOf("]") - x);
+                                Track t = FindTrackByNr(int.Parse(tNr));
+                                // For an unknown track, its point rows are left to the outer loop,
+                                // where they match no header and are ignored.
+                                if (t == null) continue; // track containing the volume point
+
+                                // A point section ends at an empty line or at the end of the file.
+                                while ((LN = _SR.ReadLine()) != null && LN != string.Empty)
+                                {
+                                    LN = LN.Trim();
+                                    if (! LN.StartsWith(FormatInfo.SamEdlLineDashRow))
+                                    {
+                                        string[] Wl = LN.Split(new string[] { "\t" }, StringSplitOptions.RemoveEmptyEntries);
+                                        // Wl[1] is read below without a length check, so each point
+                                        // row needs at least two tab-separated fields.
+                                        if (Wl[0] != string.Empty)
+                                        {
+                                            VolumePoint vp = new VolumePoint();
+                                            double dd;
+
+                                            // position of volume point in samples
+                                            if (Double.TryParse(Wl[0], out dd))
                                             {
+                                                vp.MixPositionInSamples = dd;
+                                                // Example: position 88200 at 44100 Hz gives 2000 ms.
+                                                // Both operands are double here.
+                                                vp.MixPositionInMsec = dd / this.SampleRate * 1000.0;
+                                            }
+
+                                             // get volume value
+                                            if (Double.TryParse(Wl[1], out dd))
+                                            {
+                                                // MaxVolGain keeps the largest converted volume seen
+                                                // over all tracks.
                                                 vp.Value = AudioCalculations.GetGainFc(dd);
                                                 if (vp.Value > base.MaxVolGain) base.MaxVolGain = vp.Value;
                                             }
-                                        }
-
-                                         // atach point to track
-                                        t.VolumePointList.Add(vp);
-
-                                    }
-                                }
-                            }
-                        }
-                        else if (LN.StartsWith(FormatInfo.SamplitudeTrackIdentifierPanPoints))
-                        {
-                            // Pan points for the given track .....
-                            int x = LN.IndexOf("Track") + 6;
-                            string tNr = LN.Substring(x, LN.IndexOf("]") - x);
-                            Track t = FindTrackByNr(int.Parse(tNr));
-
-                            while ((LN = _SR.ReadLine()) != null && LN != string.Empty)
-                            {
-                                LN = LN.Trim();
-                                if (!LN.StartsWith(FormatInfo.SamEdlLineDashRow))
-                                {
-                                    string[] Wl = LN.Split(new string[] { "\t" }, StringSplitOptions.RemoveEmptyEntries);
-                                    if (Wl[0] != string.Empty)
-                                    {
-                                        PanPoint pp = new PanPoint();
-                                        // Pan points from this format are always marked absolute
-                                        // (2).
-                                        pp.MixType = 2;     // absolute
-
-                                        // position of pan point in samples
-                                        long l;
-                                        // A position that is not an integer leaves the point at
-                                        // its default position but still adds it.
-                                        if (long.TryParse(Wl[0], out l))
-                                        {
-                                            pp.MixPositionInSamples = l;
-                                            pp.MixPositionInMsec = l / this.SampleRate * 1000.0;
-                                        }
-
-                                        // get pan value
-                                        if (long.TryParse(Wl[1], out l))
-                                        {
-                                            // not invariant format
-                                            string WS;
-                                            if (CultureInfo.InvariantCulture.NumberFormat.NumberDecimalSeparator == ".")
-                                                WS = Wl[1].Replace(",", ".");
                                             else
-                                                WS = Wl[1];
+                                            {
+                                                string WS;
 
-                                            pp.Value = long.Parse(WS);
+                                                // not invariant format
+                                                if (CultureInfo.InvariantCulture.NumberFormat.NumberDecimalSeparator == ".")
+                                                    WS = Wl[1].Replace(",", ".");
+                                                else
+                                                    WS = Wl[1];
+
+                                                if (Double.TryParse(WS, out dd))
+                                                {
+                                                    vp.Value = AudioCalculations.GetGainFc(dd);
+                                                    if (vp.Value > base.MaxVolGain) base.MaxVolGain = vp.Value;
+                                                }
+                                            }
+
+                                             // atach point to track
+                                            t.VolumePointList.Add(vp);
+
                                         }
-
-                                        // atach point to track
-                                        t.PanPointList.Add(pp);
                                     }
                                 }
                             }
-                        }
-                        else if (LN.StartsWith(FormatInfo.SamplitudeIdentifierMarker))
-                        {
-                            // start of marker section
-                            while ((LN = _SR.ReadLine()) != null && LN != string.Empty)
+                            else if (LN.StartsWith(FormatInfo.SamplitudeTrackIdentifierPanPoints))
                             {
-                                // Marker rows are read up to the first empty line. They are not
-                                // trimmed before the dash test, so a separator row with leading
-                                // spaces would be read as a marker.
-                                if (!LN.StartsWith(FormatInfo.SamEdlLineDashRow))
+                                // Pan points for the given track .....
+                                int x = LN.IndexOf("Track") + 6;
+                                string tNr = LN.Substring(x, LN.IndexOf("]") - x);
+                                Track t = FindTrackByNr(int.Parse(tNr));
+
+                                while ((LN = _SR.ReadLine()) != null && LN != string.Empty)
                                 {
-                                    Marker m = new Marker();
-                                    // An empty char array makes TrimStart strip leading white
-                                    // space.
-                                    LN = LN.TrimStart(new char[] { });
-                                    string[] Wl = LN.Split(new string[] { "\t" }, StringSplitOptions.RemoveEmptyEntries);
-
-                                    // With fewer than two tab fields, the name is built from the
-                                    // current marker count, before this marker is added.
-                                    if (Wl.Length < 2)
+                                    LN = LN.Trim();
+                                    if (!LN.StartsWith(FormatInfo.SamEdlLineDashRow))
                                     {
-                                        m.Name = "Marker " + MarkerCount;
-                                        m.ISRC = string.Empty;
-                                    }
-                                    else
-                                    {
-                                        LN = Wl[0];
-                                        m.Name = Wl[1];
-                                        m.ISRC = string.Empty;
-                                    }
-
-                                    // A four-field row carries time/type, ISRC, an unused field
-                                    // and the name, so it overrides the two-field reading above.
-                                    if (Wl.Length == 4)
-                                    {
-                                        LN = Wl[0];
-                                        m.Name = Wl[3];
-                                        m.ISRC = Wl[1].Trim().Trim('"');
-                                    }
-                                    else
-                                    {
-                                        m.ISRC = string.Empty;
-                                    }
-
-                                    m.Description = string.Empty;
-
-                                    // The first field holds space-separated parts: time, type, an
-                                    // optional copy flag and an optional pre-emphasis flag. With
-                                    // fewer than two parts, the time and type keep their defaults.
-                                    string[] TP = LN.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);   // remove " "
-                                    if (!(TP.Length < 2))
-                                    {
-                                        // double.Parse and byte.Parse use the current culture and
-                                        // throw on bad text. A type above 255 also throws.
-                                        m.TimeRead = double.Parse(TP[0]);
-                                        m.TimeWrite = m.TimeRead;
-                                        m.TypeRead = byte.Parse(TP[1]);
-
-                                        // set marker attributes
-                                        switch (m.TypeRead)
+                                        string[] Wl = LN.Split(new string[] { "\t" }, StringSplitOptions.RemoveEmptyEntries);
+                                        if (Wl[0] != string.Empty)
                                         {
-                                            // Types 1 to 4 are CD (PQ) markers. All other types
-                                            // are plain markers.
-                                            case 1:     // ISRC
-                                            case 2:     // Auto CD
-                                            case 3:     // Mark CD
-                                            case 4:     // X-File
-                                                m.PQData = true;
-                                                m.MarkerData = false;
-                                                break;
-                                            default:
-                                                m.PQData = false;
-                                                m.MarkerData = true;    // regular marker
-                                                break;
+                                            PanPoint pp = new PanPoint();
+                                            // Pan points from this format are always marked absolute
+                                            // (2).
+                                            pp.MixType = 2;     // absolute
+
+                                            // position of pan point in samples
+                                            long l;
+                                            // A position that is not an integer leaves the point at
+                                            // its default position but still adds it.
+                                            if (long.TryParse(Wl[0], out l))
+                                            {
+                                                pp.MixPositionInSamples = l;
+                                                pp.MixPositionInMsec = l / this.SampleRate * 1000.0;
+                                            }
+
+                                            // get pan value
+                                            if (long.TryParse(Wl[1], out l))
+                                            {
+                                                // not invariant format
+                                                string WS;
+                                                if (CultureInfo.InvariantCulture.NumberFormat.NumberDecimalSeparator == ".")
+                                                    WS = Wl[1].Replace(",", ".");
+                                                else
+                                                    WS = Wl[1];
+
+                                                pp.Value = long.Parse(WS);
+                                            }
+
+                                            // atach point to track
+                                            t.PanPointList.Add(pp);
                                         }
                                     }
-
-                                    if (TP.Length == 3)
+                                }
+                            }
+                            else if (LN.StartsWith(FormatInfo.SamplitudeIdentifierMarker))
+                            {
+                                // start of marker section
+                                while ((LN = _SR.ReadLine()) != null && LN != string.Empty)
+                                {
+                                    // Marker rows are read up to the first empty line. They are not
+                                    // trimmed before the dash test, so a separator row with leading
+                                    // spaces would be read as a marker.
+                                    if (!LN.StartsWith(FormatInfo.SamEdlLineDashRow))
                                     {
-                                        // "-89" is the writer's "copy not permitted" value (see
-                                        // WriteMarkerSection). Anything else means copy is
-                                        // permitted.
-                                        if (TP[2] == "-89") m.CopyPermit = 0; else m.CopyPermit = 1;
-                                    }
-                                    else
-                                        m.CopyPermit = 1;
+                                        Marker m = new Marker();
+                                        // An empty char array makes TrimStart strip leading white
+                                        // space.
+                                        LN = LN.TrimStart(new char[] { });
+                                        string[] Wl = LN.Split(new string[] { "\t" }, StringSplitOptions.RemoveEmptyEntries);
 
-                                    if (TP.Length == 4)
-                                    {
-                                        // Pre-emphasis is read only from a four-part field, so the
-                                        // copy flag must be present before it.
-                                        if (TP[3] == "+05") m.Preemphasis = 1; else m.Preemphasis = 0;
-                                    }
-                                    else
-                                        m.Preemphasis = 0;
+                                        // With fewer than two tab fields, the name is built from the
+                                        // current marker count, before this marker is added.
+                                        if (Wl.Length < 2)
+                                        {
+                                            m.Name = "Marker " + MarkerCount;
+                                            m.ISRC = string.Empty;
+                                        }
+                                        else
+                                        {
+                                            LN = Wl[0];
+                                            m.Name = Wl[1];
+                                            m.ISRC = string.Empty;
+                                        }
 
-                                    // AddMarker is called for every non-separator row, even when
-                                    // its time and type could not be read.
-                                    this.AddMarker(m);
+                                        // A four-field row carries time/type, ISRC, an unused field
+                                        // and the name, so it overrides the two-field reading above.
+                                        if (Wl.Length == 4)
+                                        {
+                                            LN = Wl[0];
+                                            m.Name = Wl[3];
+                                            m.ISRC = Wl[1].Trim().Trim('"');
+                                        }
+                                        else
+                                        {
+                                            m.ISRC = string.Empty;
+                                        }
+
+                                        m.Description = string.Empty;
+
+                                        // The first field holds space-separated parts: time, type, an
+                                        // optional copy flag and an optional pre-emphasis flag. With
+                                        // fewer than two parts, the time and type keep their defaults.
+                                        string[] TP = LN.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);   // remove " "
+                                        if (!(TP.Length < 2))
+                                        {
+                                            // double.Parse and byte.Parse use the current culture and
+                                            // throw on bad text. A type above 255 also throws.
+                                            m.TimeRead = double.Parse(TP[0]);
+                                            m.TimeWrite = m.TimeRead;
+                                            m.TypeRead = byte.Parse(TP[1]);
+
+                                            // set marker attributes
+                                            switch (m.TypeRead)
+                                            {
+                                                // Types 1 to 4 are CD (PQ) markers. All other types
+                                                // are plain markers.
+                                                case 1:     // ISRC
+                                                case 2:     // Auto CD
+                                                case 3:     // Mark CD
+                                                case 4:     // X-File
+                                                    m.PQData = true;
+                                                    m.MarkerData = false;
+                                                    break;
+                                                default:
+                                                    m.PQData = false;
+                                                    m.MarkerData = true;    // regular marker
+                                                    break;
+                                            }
+                                        }
+
+                                        if (TP.Length == 3)
+                                        {
+                                            // "-89" is the writer's "copy not permitted" value (see
+                                            // WriteMarkerSection). Anything else means copy is
+                                            // permitted.
+                                            if (TP[2] == "-89") m.CopyPermit = 0; else m.CopyPermit = 1;
+                                        }
+                                        else
+                                            m.CopyPermit = 1;
+
+                                        if (TP.Length == 4)
+                                        {
+                                            // Pre-emphasis is read only from a four-part field, so the
+                                            // copy flag must be present before it.
+                                            if (TP[3] == "+05") m.Preemphasis = 1; else m.Preemphasis = 0;
+                                        }
+                                        else
+                                            m.Preemphasis = 0;
+
+                                        // AddMarker is called for every non-separator row, even when
+                                        // its time and type could not be read.
+                                        this.AddMarker(m);
+                                    }
                                 }
                             }
                         }
                     }
                 }
-            }
 
-            // CHECK FOR SIZE
-            if (SrcList == null || SrcList.Count == 0)
+                // CHECK FOR SIZE
+                if (SrcList == null || SrcList.Count == 0)
+                {
+                    // A project without source files is refused with a message box. Load must
+                    // therefore run where the UI can show a dialog.
+                    MessageBox.Show(this.rm.GetString("S1008"), this.rm.GetString("S1006"), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return false; 
+                }
+
+                // Placeholder automation points are removed before the first and last event are worked
+                // out, so they do not change those bounds.
+                CleanUp();
+                CalculateFirstAndLastEvent();
+                return true;
+            }
+            finally
             {
-                // A project without source files is refused with a message box. Load must
-                // therefore run where the UI can show a dialog.
-                MessageBox.Show(this.rm.GetString("S1008"), this.rm.GetString("S1006"), MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return false; 
+                _SR.Close();
             }
-
-            // Placeholder automation points are removed before the first and last event are worked
-            // out, so they do not change those bounds.
-            CleanUp();
-            CalculateFirstAndLastEvent();
-            return true;
         }
 
         /// <summary>
