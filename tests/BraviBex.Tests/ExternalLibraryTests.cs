@@ -189,7 +189,7 @@ namespace BraviBex.Tests
                 {
                     List<string> errors = new List<string>();
                     project.WriteLog += (sender, text, isError) => errors.Add(text);
-                    LoadAsWindow(project, path);
+                    Assert.False(project.Load(path, null));
                     Assert.Empty(project.TrackList);
                     Assert.Contains(errors, e => e.StartsWith("Failed to re", System.StringComparison.OrdinalIgnoreCase));
                 }

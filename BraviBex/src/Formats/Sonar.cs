@@ -283,10 +283,10 @@ namespace BraviBex.Formats
 				else
 				{
 					Fire_WriteLog(this, "Failed to retrieve project info from file.", false);
+					return false;
 				}
 				Fire_WriteLog(this, "End Importing Sonic Foundry Project file.", false);
-				// Returns true even when project info could not be read; only an exception makes
-				// the load report failure.
+				// Returns false when project info could not be read, and on an exception.
 				return true;
 			}
 			catch (Exception lEx)

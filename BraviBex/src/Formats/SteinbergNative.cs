@@ -187,8 +187,7 @@ namespace BraviBex.Formats
                 ProjectStruct prj = new ProjectStruct();
                 prj.Name = aFileName;
                 // Everything below runs only when the native library accepts the project;
-                // otherwise only a log line is written, and the method still reaches the true
-                // return below.
+                // otherwise a log line is written and the load fails.
                 if (prcGetProjectInformation(ref prj))
                 {
                     CreateInternalProject(prj);
@@ -367,10 +366,11 @@ namespace BraviBex.Formats
                 else
                 {
                     Fire_WriteLog(this, "Failed to Read project", false);
+                    return false;
                 }
                 Fire_WriteLog(this, "Reading file done.", false);
-                // True here means only that the version check passed and no exception was thrown.
-                // Native calls that fail are reported through the log alone.
+                // True here means the version check passed, the project was read and no exception
+                // was thrown. Later native calls that fail are reported through the log alone.
                 return true;
             }
             catch (Exception ex)
