@@ -161,7 +161,9 @@ namespace BraviBexControl
         {
             if (lstVideoFiles.SelectedIndex < 0)
                 return;
-            VideoFile videoSelected = (VideoFile)lstVideoFiles.SelectedItem;
+            // The list shows clones; Replace acts on the project's entry at the same place.
+            int index = lstVideoFiles.SelectedIndex;
+            VideoFile videoSelected = targetProject.VideoFileList[index];
             
             if (videoSelected != null)
             {
@@ -186,6 +188,7 @@ namespace BraviBexControl
                     }
                     else // Replacement was successful
                     {
+                        FileList[index] = (VideoFile)targetProject.VideoFileList[index].Clone();
                         updateUI();
                     }
                 }
