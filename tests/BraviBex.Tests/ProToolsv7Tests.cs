@@ -81,6 +81,11 @@ namespace BraviBex.Tests
                 Assert.True(loaded.Load(saved, null));
                 Assert.Equal(target.ClipList.Count, loaded.ClipList.Count);
                 Assert.Single(loaded.MarkerList);
+
+                // A clip whose file index lies past the session's audio files still loads.
+                target.ClipList[0].File.FileId = 100;
+                Assert.True(target.Save(Path.GetDirectoryName(saved) + Path.DirectorySeparatorChar, "Mix" + FormatInfo.ProToolsExtension));
+                Assert.True(new ProToolsv7().Load(saved, null));
             }
         }
 

@@ -543,10 +543,9 @@ namespace BraviBex.Formats
 
                                 tempWavF.FileRealName = "Using PTX-Header";
 
-                                // This guard does not check the upper bound that the one above
-                                // does. A Start past the end of audioFiles throws here, and Load
-                                // then returns false.
-                                if (cInfo.Start >= 0 && audioFiles.Count > 0)
+                                // The same guard as above: a Start past the end of audioFiles
+                                // reads the header from the path built above.
+                                if (cInfo.Start >= 0 && audioFiles.Count > 0 && cInfo.Start < audioFiles.Count)
                                 {
                                     tempWavF.GetHeader(af);
 
