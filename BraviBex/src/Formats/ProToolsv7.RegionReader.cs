@@ -295,8 +295,6 @@ namespace BraviBex.Formats
                     short chn0 = bt.ReadInt16();
                     if (BigEndian == true)
                         chn0 = IPAddress.NetworkToHostOrder(chn0);
-                    else
-                        chn0 = chn1;
                     dlen -= 6;
                     if (BigEndian == true)
                     {
