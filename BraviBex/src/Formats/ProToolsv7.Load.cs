@@ -1134,9 +1134,9 @@ namespace BraviBex.Formats
                             // are frames * 1000 / Duration, used as a rate. For example, 50 frames
                             // at 25 give 2000 ms, which is 96000 samples at 48000 Hz.
                             if (
-                                FormatID == "10.0/11.0" ||
-                                FormatID == "12.x/13.x"  ||
-                                FormatID.Equals("9.0/8.0")
+                                FormatID == "Pro Tools 11.x" ||
+                                FormatID == "Pro Tools 12.x"  ||
+                                FormatID.Equals("Pro Tools 9.x")
                                 )
                             {
                                 vc.SourceInFrames = HelperMethods.ConvertDoubleToString(lTemp.Release);
