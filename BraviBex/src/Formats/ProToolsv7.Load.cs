@@ -1073,7 +1073,7 @@ namespace BraviBex.Formats
                 // present.
                 foreach (Track videoTrack in videoTracks)
                 {
-                    if (videoTrack.TmpNr == 4128 && (FormatID == "Pro Tools 7.x" || FormatID == "Pro Tools 10.0") || FormatID.Equals("Pro Tools 9.X"))
+                    if (videoTrack.TmpNr == 4128 && (FormatID == "Pro Tools 7.X" || FormatID == "Pro Tools 11.x" || FormatID.Equals("Pro Tools 9.x")))
                         continue;
 
                     Track lTr = videoTracks.Find(t => t.TmpNr == videoTrack.TmpNrOld);
