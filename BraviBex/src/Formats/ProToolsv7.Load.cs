@@ -1103,12 +1103,11 @@ namespace BraviBex.Formats
                             {
                                 lVF = new VideoFile();
 
-                                // A missing video file always takes its path from the first region
-                                // clip, not from the clip's own region.
-                                if (pendingRegionClips[0].FileName.StartsWith("0/"))
-                                    fp = pendingRegionClips[0].FileName.Replace("0/", "");
+                                // A missing video file takes its path from the clip's own region.
+                                if (pendingRegionClips[pendingEnvelopes[vc.Id].Count].FileName.StartsWith("0/"))
+                                    fp = pendingRegionClips[pendingEnvelopes[vc.Id].Count].FileName.Replace("0/", "");
                                 else
-                                    fp = pendingRegionClips[0].FileName;
+                                    fp = pendingRegionClips[pendingEnvelopes[vc.Id].Count].FileName;
 
                                 lVF.GetHeader(fp);
 
