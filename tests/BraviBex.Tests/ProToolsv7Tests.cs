@@ -82,6 +82,19 @@ namespace BraviBex.Tests
                 Assert.Equal(target.ClipList.Count, loaded.ClipList.Count);
                 Assert.Single(loaded.MarkerList);
 
+                // Audio from a second folder, also named "out": the folder table places it under
+                // its own parent, and the fade references still name the fade files.
+                string other = Path.Combine(files.Folder, "other", "out");
+                target.AudioFileList[2].FileDirectory = other;
+                Assert.True(target.Save(Path.GetDirectoryName(saved) + Path.DirectorySeparatorChar, "Mix" + FormatInfo.ProToolsExtension));
+                loaded = new ProToolsv7();
+                Assert.True(loaded.Load(saved, null));
+                Assert.Contains(other.TrimStart(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, loaded.AudioFileList.ConvertAll(f => f.FilePathOriginal));
+                System.Collections.IList read = (System.Collections.IList)typeof(ProToolsv7).GetField("audioFiles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(loaded);
+                Assert.Equal(target.AudioFileList.Count + 4, read.Count);
+                for (int f = target.AudioFileList.Count; f < read.Count; f++)
+                    Assert.StartsWith("BRAVIBEX_FADE", (string)read[f].GetType().GetField("FileName").GetValue(read[f]));
+
                 // A clip whose file index lies past the session's audio files still loads.
                 target.ClipList[0].File.FileId = 100;
                 Assert.True(target.Save(Path.GetDirectoryName(saved) + Path.DirectorySeparatorChar, "Mix" + FormatInfo.ProToolsExtension));

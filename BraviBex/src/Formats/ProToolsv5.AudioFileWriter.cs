@@ -459,8 +459,9 @@ namespace BraviBex.Formats
                                 }
                                 folderEntry.ParentIndex = folderContext.parentIndex;
                                 entries.Add(folderEntry);
-                                // For example, with 3 audio files the first fade gets 4. One more
-                                // is added when it is written into its description.
+                                // For example, with 3 audio files the first fade gets 4. The
+                                // directory entries ahead of it are added when it is written into
+                                // its description.
                                 fadeFileEntries[k].FileNr = AudioFileList.Count + k + 1;
                             }
                         }
@@ -726,9 +727,11 @@ namespace BraviBex.Formats
                     shortValue = 0x1003;
                     if (bigEndian) shortValue = IPAddress.HostToNetworkOrder(shortValue);
                     writer.Write(shortValue);
-                    // The reference is FileNr plus one. For example, 3 audio files and the
-                    // first fade give 4 + 1 = 5.
-                    intValue = Convert.ToInt32(fade.FileNr + 1); // 1-based indexing
+                    // The reference is the fade's index in the folder table: FileNr counts the
+                    // audio files before it, and dirList.Count the directory entries, the media
+                    // folder included. For example, 3 audio files in one folder and the first
+                    // fade give 4 + 2 - 1 = 5.
+                    intValue = Convert.ToInt32(fade.FileNr + directories.dirList.Count - 1);
                     if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
                     writer.Write(intValue);
 

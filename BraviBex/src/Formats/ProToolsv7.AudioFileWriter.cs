@@ -350,9 +350,10 @@ namespace BraviBex.Formats
                                 }
                                 fadeEntry.ParentIndex = parentIndex;
                                 tsoList.Add(fadeEntry);
-                                // Records each fade's table position. For example, with 3 audio
-                                // files the first fade gets FileNr 4, and the FADES block writes
-                                // FileNr + 1 = 5.
+                                // Records each fade's place after the audio files, counted from 1.
+                                // For example, with 3 audio files the first fade gets FileNr 4; the
+                                // fade regions write FileNr - 1 = 3, and with 2 directory entries the
+                                // FADES block writes FileNr + 1 = 5.
                                 renderedFadeFiles[j].FileNr = AudioFileList.Count + j + 1;
                             }
                         }
@@ -373,8 +374,10 @@ namespace BraviBex.Formats
                         {
                             virtualFolder = sTemp[j];
 
-                            //Does (the virtual) folder already exist?
-                            fIndex = tsoList.FindIndex(delegate(FolderEntry t) { return t.Folder == virtualFolder; });
+                            //Does (the virtual) folder already exist? A folder of the same name under
+                            // another parent does not count, unless its parent is still open (-2) or
+                            // it is a root (-1).
+                            fIndex = tsoList.FindIndex(delegate(FolderEntry t) { return t.Folder == virtualFolder && (t.ParentIndex == parentIndex || t.ParentIndex == -2 || t.ParentIndex == -1); });
                             if (fIndex == -1 && j == 0)
                             {
                                 //Not found, Is the first in diList!!
@@ -620,9 +623,10 @@ namespace BraviBex.Formats
                     tShort = 4099;
                     if (isMac) tShort = (System.Net.IPAddress.HostToNetworkOrder(tShort));
                     swFile.Write(tShort);
-                    // FileNr + 1 is the fade's reference, one past the index stored when the folder
-                    // table was built.
-                    tInt32 = iFade.FileNr + 1;
+                    // The fade's reference is its index in the folder table: FileNr counts the
+                    // audio files before it, and diList.Count the directory entries, the output
+                    // folder included.
+                    tInt32 = iFade.FileNr + diList.Count - 1;
                     if (isMac) tInt32 = (System.Net.IPAddress.HostToNetworkOrder(tInt32));
                     swFile.Write(tInt32);
 
