@@ -2466,7 +2466,7 @@ namespace BraviBex.Formats {
                 int pqEndCount = 0;
                 int otherCount = 0;
                 int markerTotal = 0;
-                for (i50 = 0; i50 < this.MarkerCount; i50++) {
+                for (i50 = 0; i50 < this.MarkerList.Count; i50++) {
                     Marker marker = this.MarkerList[(int)i50];
 
                     switch (marker.TypeWrite) {
@@ -2496,21 +2496,21 @@ namespace BraviBex.Formats {
                     pqStartIndex = markerTotal;
                     markerTotal = markerTotal + pqStartCount;
                 } else if (pqStartCount > 0 && markerTotal <= 100) {
-                    pqStartIndex = 99;
+                    pqStartIndex = 100;
                     markerTotal = pqStartCount + 100;
                 }
                 if (otherCount > 0 && markerTotal > 200) {
                     otherIndex = markerTotal;
                     markerTotal = markerTotal + otherCount;
                 } else if (otherCount > 0 && markerTotal <= 200) {
-                    otherIndex = 199;
-                    markerTotal = pqStartCount + 200;
+                    otherIndex = 200;
+                    markerTotal = otherCount + 200;
                 }
                 if (pqEndCount > 0 && markerTotal > 300) {
                     pqEndIndex = markerTotal;
                     markerTotal = markerTotal + pqEndCount;
-                } else if (pqEndCount > 0 && markerTotal <= 100) {
-                    pqEndIndex = 299;
+                } else if (pqEndCount > 0 && markerTotal <= 300) {
+                    pqEndIndex = 300;
                     markerTotal = pqEndCount + 300;
                 }
 
@@ -2520,15 +2520,20 @@ namespace BraviBex.Formats {
                 int prevIndex, curIndex;
                 MarkerRecord record;
                 if (markerTotal > 0) {
+                    // One record per slot, as Load reads them: slots without a marker keep a
+                    // negative time, which Load skips.
                     records = new List<MarkerRecord>();
+                    for (i2 = 0; i2 < markerTotal; i2++) {
+                        records.Add(new MarkerRecord { Name = string.Empty.PadRight(64, '\0'), SampleOffset = -1, NextIndex = -1 });
+                    }
                     prevIndex = 0;
                     curIndex = 0;
                     // Each record's NextIndex points to the slot of the following marker in list
                     // order, which builds a linked list across the slot ranges.
-                    for (i50 = 0; i50 < this.MarkerCount; i50++) {
+                    for (i50 = 0; i50 < this.MarkerList.Count; i50++) {
                         Marker marker = this.MarkerList[(int)i50];
                         prevIndex = curIndex;
-                        if (marker.MarkerData) {
+                        if (marker.TypeWrite < 1 || marker.TypeWrite > 4) {
                             curIndex = markerIndex;
                             markerIndex ++;
                         } else if (marker.TypeWrite == 1) {
@@ -2558,7 +2563,7 @@ namespace BraviBex.Formats {
                         else {
                             records[prevIndex].NextIndex = curIndex;
                         }
-                        records.Add(record);
+                        records[curIndex] = record;
                     }
                     for (i2 = 0; i2 < records.Count; i2++) {
                         MarkerRecord rec = records[i2];

@@ -3024,7 +3024,7 @@ namespace BraviBex.Formats
 				int tmpCounterPQ_End = 0;
 				int tmpCounterPQ_Sub = 0;
 				int tmpCounterNoPQ = 0;
-				for (int i = 0; i < this.MarkerCount; i++)
+				for (int i = 0; i < this.MarkerList.Count; i++)
 				{
 					Marker aMarker = this.MarkerList[i];
 					switch (aMarker.TypeWrite)
@@ -3056,7 +3056,7 @@ namespace BraviBex.Formats
 				}
 				else if (tmpCounterPQ_Start > 0 && tmpCounterNoPQ <= 100)
 				{
-					indxPQ_Start = 99;
+					indxPQ_Start = 100;
 					tmpCounterNoPQ = tmpCounterPQ_Start + 100;
 				}
 				if (tmpCounterPQ_End > 0 && tmpCounterNoPQ > 200)
@@ -3066,7 +3066,7 @@ namespace BraviBex.Formats
 				}
 				else if (tmpCounterPQ_End > 0 && tmpCounterNoPQ <= 200)
 				{
-					indxPQ_End = 199;
+					indxPQ_End = 200;
 					tmpCounterNoPQ = tmpCounterPQ_End + 200;
 				}
 				if (tmpCounterPQ_Sub > 0 && tmpCounterNoPQ > 300)
@@ -3076,7 +3076,7 @@ namespace BraviBex.Formats
 				}
 				else if (tmpCounterPQ_Sub > 0 && tmpCounterNoPQ <= 300)
 				{
-					indxPQ_Sub = 299;
+					indxPQ_Sub = 300;
 					tmpCounterNoPQ = tmpCounterPQ_Sub + 300;
 				}
 				// The marker count is written first, followed by the index of the first marker and
@@ -3084,14 +3084,18 @@ namespace BraviBex.Formats
 				writer.Write(tmpCounterNoPQ);
 				if (tmpCounterNoPQ > 0)
 				{
+					// One entry per slot, as Load reads them: slots without a marker keep a negative
+					// time, which Load skips.
 					List<MarkerEntry> list = new List<MarkerEntry>();
+					for (tmpTrackNr = 0; tmpTrackNr < tmpCounterNoPQ; tmpTrackNr++)
+						list.Add(new MarkerEntry { Time = -1, Name = string.Empty.PadRight(0x40, '\0'), NextIndex = -1 });
 					int tmpIndexActual = 0;
 					int tmpIndexBefore = 0;
-					for (tmpTrackNr = 0; tmpTrackNr < this.MarkerCount; tmpTrackNr++)
+					for (tmpTrackNr = 0; tmpTrackNr < this.MarkerList.Count; tmpTrackNr++)
 					{
 						Marker aMarker = this.MarkerList[tmpTrackNr];
 						tmpIndexActual = tmpIndexBefore;
-						if (aMarker.MarkerData)
+						if (aMarker.TypeWrite < BraviBex.Model.PQType.Beginning || aMarker.TypeWrite > BraviBex.Model.PQType.Index)
 						{
 							tmpIndexBefore = indxNoPQ;
 							indxNoPQ++;
@@ -3128,7 +3132,7 @@ namespace BraviBex.Formats
 						{
 							list[tmpIndexActual].NextIndex = tmpIndexBefore;
 						}
-						list.Add(entry);
+						list[tmpIndexBefore] = entry;
 					}
 					tmpTrackNr = 0;
 					while (tmpTrackNr < list.Count)
