@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Net;
 using System.Linq;
+using System.Text;
 using BraviBex.Model;
 
 #region "Avid"
@@ -553,9 +554,9 @@ namespace BraviBex.Formats
                     if (item.Flags == 0)
                     {
                         text = item.Folder;
-                        // The length prefix counts characters. It matches the byte count only when
-                        // every character encodes to one byte in the writer's encoding.
-                        intValue = text.Length;    // String length
+                        // The length prefix counts the bytes the writer's UTF-8 encoding gives the
+                        // characters.
+                        intValue = Encoding.UTF8.GetByteCount(text);    // String length
                         if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
                         writer.Write(intValue);
                         writer.Write(text.ToCharArray());
@@ -566,7 +567,7 @@ namespace BraviBex.Formats
                     else
                     {
                         text = item.Folder;
-                        intValue = text.Length;    // String length
+                        intValue = Encoding.UTF8.GetByteCount(text);    // String length
                         if (bigEndian) intValue = IPAddress.HostToNetworkOrder(intValue);
                         writer.Write(intValue);
                         writer.Write(text.ToCharArray());

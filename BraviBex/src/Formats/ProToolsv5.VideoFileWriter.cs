@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Net;
 using BraviBex.Model;
 using System.Runtime.CompilerServices;
+using System.Text;
 
 namespace BraviBex.Formats {
 
@@ -358,10 +359,9 @@ namespace BraviBex.Formats {
 						// Both branches write the same layout: length, characters, Depth.
 						if (folderEntry.Flags == 0) { // folder
 							tstr = folderEntry.Folder;
-							// The length prefix is a character count. The characters are then
-							// encoded by the writer's own encoding, so non-ASCII names take more
-							// bytes than this count.
-							lsize = tstr.Length;
+							// The length prefix counts the bytes the writer's UTF-8 encoding gives
+							// the characters.
+							lsize = Encoding.UTF8.GetByteCount(tstr);
 							if (bigEndian) {
 								lsize = IPAddress.HostToNetworkOrder(lsize);
 							}
@@ -375,7 +375,7 @@ namespace BraviBex.Formats {
 							writer.Write(lsize);
 						} else {
 							tstr = folderEntry.Folder;
-							lsize = tstr.Length;
+							lsize = Encoding.UTF8.GetByteCount(tstr);
 							if (bigEndian) {
 								lsize = IPAddress.HostToNetworkOrder(lsize);
 							}
