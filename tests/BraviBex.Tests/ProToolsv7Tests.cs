@@ -82,9 +82,9 @@ namespace BraviBex.Tests
                 Assert.Equal(target.ClipList.Count, loaded.ClipList.Count);
                 Assert.Single(loaded.MarkerList);
 
-                // Audio from a second folder, also named "out": the folder table places it under
-                // its own parent, and the fade references still name the fade files.
-                string other = Path.Combine(files.Folder, "other", "out");
+                // Audio from a second folder, also named "out", under a non-ASCII name: the folder
+                // table places it under its own parent, and the fade references still name the fade files.
+                string other = Path.Combine(files.Folder, "öther", "out");
                 target.AudioFileList[2].FileDirectory = other;
                 Assert.True(target.Save(Path.GetDirectoryName(saved) + Path.DirectorySeparatorChar, "Mix" + FormatInfo.ProToolsExtension));
                 loaded = new ProToolsv7();

@@ -444,9 +444,9 @@ namespace BraviBex.Formats
                         //Folder
 
                         tString = tso.Folder;
-                        // The length counts characters. It equals the bytes written only when
-                        // every character encodes to one byte in the writer's encoding.
-                        tInt32 = tString.Length;
+                        // The length counts the bytes the writer's UTF-8 encoding gives the
+                        // characters.
+                        tInt32 = System.Text.Encoding.UTF8.GetByteCount(tString);
                         if (isMac) tInt32 = (System.Net.IPAddress.HostToNetworkOrder(tInt32));
                         swFile.Write(tInt32);
                         swFile.Write(tString.ToCharArray());
@@ -460,7 +460,7 @@ namespace BraviBex.Formats
                     {
                         //File
                         tString = tso.Folder;
-                        tInt32 = tString.Length;
+                        tInt32 = System.Text.Encoding.UTF8.GetByteCount(tString);
                         if (isMac) tInt32 = (System.Net.IPAddress.HostToNetworkOrder(tInt32));
                         swFile.Write(tInt32);
                         swFile.Write(tString.ToCharArray());

@@ -333,10 +333,9 @@ namespace BraviBex.Formats
                         if (directoryEntries[x].Flags == 0)
                         {
                             sVar = directoryEntries[x].Folder;
-                            // The prefix counts characters. It equals the number of bytes written
-                            // only when the writer's encoding emits one byte per character, as
-                            // with ASCII names.
-                            inttmp = sVar.Length; if (IsBigEndian) inttmp = System.Net.IPAddress.HostToNetworkOrder(inttmp); 
+                            // The prefix counts the bytes the writer's UTF-8 encoding gives the
+                            // characters.
+                            inttmp = System.Text.Encoding.UTF8.GetByteCount(sVar); if (IsBigEndian) inttmp = System.Net.IPAddress.HostToNetworkOrder(inttmp); 
                             fs.Write(inttmp);
 
                             fs.Write(sVar.ToCharArray());
@@ -349,7 +348,7 @@ namespace BraviBex.Formats
                         else    // Type = FILE
                         {
                             sVar = directoryEntries[x].Folder;
-                            inttmp = sVar.Length; if (IsBigEndian) inttmp = System.Net.IPAddress.HostToNetworkOrder(inttmp);
+                            inttmp = System.Text.Encoding.UTF8.GetByteCount(sVar); if (IsBigEndian) inttmp = System.Net.IPAddress.HostToNetworkOrder(inttmp);
                             fs.Write(inttmp);
 
                             fs.Write(sVar.ToCharArray());
