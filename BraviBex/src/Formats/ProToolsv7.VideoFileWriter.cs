@@ -254,12 +254,12 @@ namespace BraviBex.Formats
                         {
                             folderName = arrayPath[y];
                             
-                            // The match is by Folder name alone, and the first hit wins. Two
-                            // different folders with the same name, or a file with the same name
-                            // as a folder, resolve to the same entry.
+                            // The match is by Folder name, and the first hit wins. A folder of the
+                            // same name under another parent does not count, unless its parent is
+                            // still open (-2) or it is a root (-1).
                             FindParentResult = directoryEntries.FindIndex(delegate(FolderEntry r)
                                                     {
-                                                        return r.Folder == folderName;
+                                                        return r.Folder == folderName && (r.ParentIndex == parentIndex || r.ParentIndex == -2 || r.ParentIndex == -1);
                                                     });
                              
                             if (FindParentResult == -1)
