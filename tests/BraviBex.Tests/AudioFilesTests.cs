@@ -133,6 +133,12 @@ namespace BraviBex.Tests
                 Assert.Equal(new[] { 1, 1, 16, 48000, 480000 }, new[] { dummy.StatusId, dummy.TypeId, dummy.BitRate, (int)dummy.SampleRate, (int)dummy.SampleCount });
                 Assert.Equal("___DUMMY___gone.wav", dummy.FileName);
                 Assert.Equal(dummy.FileSize - 8, System.BitConverter.ToInt32(File.ReadAllBytes(dummy.FilePath), 4));
+
+                WAVEFile bwf = new WAVEFile { Channels = 1, BitRate = 16, SampleRate = 48000, DataSize = 96000 };
+                bwf.SetHeader();
+                bwf.CreateDummy(files.Folder + "/bwf.wav");
+                AudioFile bwfDummy = Header(files.Folder + "/bwf.wav");
+                Assert.Equal(new[] { 2, 48000 }, new[] { bwfDummy.TypeId, (int)bwfDummy.SampleCount });
             }
         }
 

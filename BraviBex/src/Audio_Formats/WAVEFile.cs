@@ -662,19 +662,18 @@ namespace BraviBex.Audio_Formats
                 if (IsBWF)
                 {
                     w_Org.Write("bext".ToCharArray());
-                    // 612 is written as the bext size regardless of the bytes actually emitted
-                    // after it.
+                    // 612 is the 602 bytes of fixed fields plus the 10-byte coding history below.
                     len = 612;
                     w_Org.Write(len);
 
-                    // BinaryWriter.Write(string) puts a length prefix before each string, so these
-                    // fields take their padded width plus one byte each.
-                    w_Org.Write(BWFDescriptionPart1);
-                    w_Org.Write(BWFDescriptionPart2);
-                    w_Org.Write(BWFOriginator);
-                    w_Org.Write(BWFOriginatorReference);
-                    w_Org.Write(BWFDate);
-                    w_Org.Write(BWFTime);
+                    // The texts go out as characters, without BinaryWriter's length prefix, padded
+                    // with NUL to their field widths here, since the property setters cut the padding.
+                    w_Org.Write(BWFDescriptionPart1.PadRight(64, '\0').ToCharArray());
+                    w_Org.Write(BWFDescriptionPart2.PadRight(192, '\0').ToCharArray());
+                    w_Org.Write(BWFOriginator.PadRight(32, '\0').ToCharArray());
+                    w_Org.Write(BWFOriginatorReference.PadRight(32, '\0').ToCharArray());
+                    w_Org.Write(BWFDate.PadRight(10, '\0').ToCharArray());
+                    w_Org.Write(BWFTime.PadRight(8, '\0').ToCharArray());
                     w_Org.Write(Convert.ToInt32(BWFTimeRefLow));
                     w_Org.Write(Convert.ToInt32(BWFTimeRefHig));
                     w_Org.Write((short)BWFVersion);
@@ -693,7 +692,7 @@ namespace BraviBex.Audio_Formats
 
                     string s = "SonicFoundry";
                     s = s.PadRight(10, '\0');
-                    w_Org.Write(s);
+                    w_Org.Write(s.ToCharArray(0, 10));
                 }
 
                 // data chunk
