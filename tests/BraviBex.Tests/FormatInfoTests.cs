@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.IO;
+using BraviBex.Audio_Formats;
 using BraviBex.Model;
 using Xunit;
 
@@ -58,6 +61,16 @@ namespace BraviBex.Tests
                 Assert.Equal(4800 * 2 * 2, audioFile.DataSize);
                 Assert.Equal(1, audioFile.TypeId);
                 Assert.Equal("tone", audioFile.FileBaseName);
+
+                // A PCM "fmt " chunk of 18 bytes (with an empty extension) read by WAVEFile.
+                List<byte> bytes = new List<byte>(File.ReadAllBytes(files.Wav("ext.wav", 44100, 1, 10)));
+                bytes.InsertRange(36, new byte[2]);
+                bytes[16] = 18;
+                WAVEFile wave = new WAVEFile("RIFF", "WAVE", bytes.Count);
+                BinaryReader reader = new BinaryReader(new MemoryStream(bytes.ToArray()));
+                reader.BaseStream.Position = 12;
+                wave.GetInfo(reader, 12);
+                Assert.Equal(new long[] { 1, 44100, 2, 16, 20 }, new long[] { wave.Channels, wave.SampleRate, wave.BlockAlign, wave.BitRate, wave.DataSize });
             }
         }
     }

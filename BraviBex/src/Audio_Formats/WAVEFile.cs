@@ -497,10 +497,10 @@ namespace BraviBex.Audio_Formats
 
             tmpHeader.FormatCode = r_Src.ReadUInt16();
             // A PCM "fmt " chunk with a size other than 16 is probed 24 bytes further on for a
-            // subtype id. Afterwards the read continues from the new position, not back at the
-            // channel field.
+            // subtype id. Afterwards the read goes back to the channel field.
             if ((tmpHeader.FormatCode == 1) && (tmpHeader.ChunkSize3 != 16))
             {
+                long channelsPosition = r_Src.BaseStream.Position;
                 r_Src.BaseStream.Position += 24;
 
                 string xMag = ReadChunkId();
@@ -515,6 +515,7 @@ namespace BraviBex.Audio_Formats
                     // GetInfo still uses the size from the file.
                     ChunkSize = 16;
                 }
+                r_Src.BaseStream.Position = channelsPosition;
             }
 
             tmpHeader.Channels = r_Src.ReadUInt16();
