@@ -169,6 +169,10 @@ namespace BraviBex.Tests
                     "Invalid bit rate in audio file notes.wav!", "Audio file notes.wav is skipped!" }, _errors);
                 Assert.Equal(files.Folder + "/Video Files/pic.avi", target.VideoTrackList[0].ClipList[0].File.FullFileName);
                 Assert.True(File.Exists(files.Folder + "/Video Files/pic.avi"));
+
+                VideoFile avi = new VideoFile();
+                avi.GetHeader(files.Avi("clip.avi"));
+                Assert.Equal(new[] { 11, 320, 240, 3, 25 }, new[] { avi.TypeId, (int)avi.Width, (int)avi.Height, (int)avi.FrameCount, (int)avi.SampleRate });
             }
         }
     }

@@ -51,6 +51,39 @@ namespace BraviBex.Tests
             return path;
         }
 
+        /// <summary>
+        /// A video-only AVI header: 320 x 240, 3 frames at 25 per second, ending with an empty idx1.
+        /// </summary>
+        public string Avi(string aName)
+        {
+            string path = Path.Combine(Folder, aName);
+            using (BinaryWriter w = new BinaryWriter(File.Create(path)))
+            {
+                w.Write(Encoding.ASCII.GetBytes("RIFF"));
+                w.Write(212);
+                w.Write(Encoding.ASCII.GetBytes("AVI LIST"));
+                w.Write(192);
+                w.Write(Encoding.ASCII.GetBytes("hdrlavih"));
+                w.Write(56);
+                foreach (int value in new[] { 40000, 0, 0, 0, 3, 0, 1, 0, 320, 240, 0, 0, 0, 0 })
+                    w.Write(value);
+                w.Write(Encoding.ASCII.GetBytes("LIST"));
+                w.Write(116);
+                w.Write(Encoding.ASCII.GetBytes("strlstrh"));
+                w.Write(56);
+                w.Write(Encoding.ASCII.GetBytes("vidsDIB "));
+                foreach (int value in new[] { 0, 0, 0, 1, 25, 0, 3, 0, 0, 0, 0, 0 })
+                    w.Write(value);
+                w.Write(Encoding.ASCII.GetBytes("strf"));
+                w.Write(40);
+                foreach (int value in new[] { 40, 320, 240, 0x180001, 0, 0, 0, 0, 0, 0 })
+                    w.Write(value);
+                w.Write(Encoding.ASCII.GetBytes("idx1"));
+                w.Write(0);
+            }
+            return path;
+        }
+
         public void Dispose()
         {
             try { Directory.Delete(Folder, true); } catch (IOException) { }

@@ -93,15 +93,13 @@ namespace BraviBex.Model
                             FileExt = "AVI";
                             FileName += ".avi";
                         }
-                        // After the 12-byte header the stream sits at 12, so the test pos <
-                        // Position passes only on the first entry. Each later pass depends on the
-                        // stream having been read beyond pos; a jump that lands at or past the
-                        // current position ends the loop.
-                        pos = 13;
+                        // The walk starts at the first chunk tag, just after the 12-byte header,
+                        // and goes on while pos lies inside the file.
+                        pos = 12;
 
                         // pos > 0 also ends the walk once an odd or corrupt size has made pos wrap
                         // to a negative value.
-                        while (pos < reader.BaseStream.Position && pos > 0)
+                        while (pos < reader.BaseStream.Length && pos > 0)
                         {
                             // reel position in stream
                             reader.BaseStream.Position = pos;
@@ -114,10 +112,9 @@ namespace BraviBex.Model
                             {
                                 // get 4 bytes size
                                 size = reader.ReadInt32();
-                                // An even size is raised by one, so an 8-byte chunk moves pos by
-                                // 9. The jump lands one byte past the end of the data, not on the
-                                // next chunk's word-aligned tag.
-                                if (size % 2 == 0) size++;
+                                // An odd size is raised by one for the pad byte, so the jump lands
+                                // on the next chunk's word-aligned tag.
+                                if (size % 2 != 0) size++;
                                 // set last position end data
                                 pos = reader.BaseStream.Position + size;
 
@@ -138,7 +135,7 @@ namespace BraviBex.Model
                             {
                                 // get 4 bytes size
                                 size = reader.ReadInt32();
-                                if (size % 2 == 0) size++;
+                                if (size % 2 != 0) size++;
                                 // set last position end data
                                 pos = reader.BaseStream.Position;
                                 pos2 = reader.BaseStream.Position + size;
@@ -154,7 +151,7 @@ namespace BraviBex.Model
                                     tagt = System.Text.Encoding.UTF8.GetString(taigs).ToLower();
                                     // get 4 bytes size
                                     size = reader.ReadInt32();
-                                    if (size % 2 == 0) size++;
+                                    if (size % 2 != 0) size++;
                                     // set new position at start data
                                     pos = reader.BaseStream.Position + size;
                                     // The avih fields are read in order: the fifth is the total
@@ -190,7 +187,7 @@ namespace BraviBex.Model
                                     tagt = System.Text.Encoding.UTF8.GetString(taigs).ToLower();
                                     // get 4 bytes size
                                     size = reader.ReadInt32();
-                                    if (size % 2 == 0) size++;
+                                    if (size % 2 != 0) size++;
 
                                     // set new position at start data
                                     pos = reader.BaseStream.Position + size;
@@ -224,6 +221,9 @@ namespace BraviBex.Model
                                             reader.ReadInt32();
                                             reader.ReadInt32();
                                             reader.ReadInt32();
+                                            // Its strf holds a picture format, not a wave format,
+                                            // and is stepped over from pos.
+                                            continue;
                                         }
                                         else
                                         {
@@ -277,7 +277,7 @@ namespace BraviBex.Model
                                             tagt = System.Text.Encoding.UTF8.GetString(taigs).ToLower();
                                             // get 4 bytes size
                                             size = reader.ReadInt32();
-                                            if (size % 2 == 0) size++;
+                                            if (size % 2 != 0) size++;
                                             // set new position at start data
                                             pos = reader.BaseStream.Position + size;
                                             continue;
@@ -290,7 +290,7 @@ namespace BraviBex.Model
                                     tagt = System.Text.Encoding.UTF8.GetString(taigs).ToLower();
                                     // get 4 bytes size
                                     size = reader.ReadInt32();
-                                    if (size % 2 == 0) size++;
+                                    if (size % 2 != 0) size++;
                                     // set new position at start data
                                     pos = reader.BaseStream.Position + size;
 
@@ -359,7 +359,7 @@ namespace BraviBex.Model
                                     tagt = System.Text.Encoding.UTF8.GetString(taigs).ToLower();
                                     // get 4 bytes size
                                     size = reader.ReadInt32();
-                                    if (size % 2 == 0) size++;
+                                    if (size % 2 != 0) size++;
                                     // set last position end data
                                     pos = reader.BaseStream.Position + size;
                                     if (tagt == "list")
@@ -380,7 +380,7 @@ namespace BraviBex.Model
                                     tagt = System.Text.Encoding.UTF8.GetString(taigs).ToLower();
                                     // get 4 bytes size
                                     size = reader.ReadInt32();
-                                    if (size % 2 == 0) size++;
+                                    if (size % 2 != 0) size++;
                                     // set new position at start data
                                     pos = reader.BaseStream.Position + size;
 
@@ -415,6 +415,8 @@ namespace BraviBex.Model
                                 {
                                     continue;
                                 }
+                                // "idx1", the index after the movi list, ends the walk.
+                                break;
                             }
                         }
 
