@@ -62,15 +62,21 @@ namespace BraviBex.Tests
                 Assert.Equal(1, audioFile.TypeId);
                 Assert.Equal("tone", audioFile.FileBaseName);
 
-                // A PCM "fmt " chunk of 18 bytes (with an empty extension) read by WAVEFile.
-                List<byte> bytes = new List<byte>(File.ReadAllBytes(files.Wav("ext.wav", 44100, 1, 10)));
+                // A PCM "fmt " chunk of 18 bytes (with an empty extension) read by WAVEFile, in an
+                // 8-bit mono file of 19 samples whose data chunk ends with the pad byte.
+                byte[] wav = File.ReadAllBytes(files.Wav("ext.wav", 44100, 1, 10));
+                System.BitConverter.GetBytes(44100).CopyTo(wav, 28);
+                wav[32] = 1;
+                wav[34] = 8;
+                wav[40] = 19;
+                List<byte> bytes = new List<byte>(wav);
                 bytes.InsertRange(36, new byte[2]);
                 bytes[16] = 18;
                 WAVEFile wave = new WAVEFile("RIFF", "WAVE", bytes.Count);
                 BinaryReader reader = new BinaryReader(new MemoryStream(bytes.ToArray()));
                 reader.BaseStream.Position = 12;
                 wave.GetInfo(reader, 12);
-                Assert.Equal(new long[] { 1, 44100, 2, 16, 20 }, new long[] { wave.Channels, wave.SampleRate, wave.BlockAlign, wave.BitRate, wave.DataSize });
+                Assert.Equal(new long[] { 1, 44100, 1, 8, 19 }, new long[] { wave.Channels, wave.SampleRate, wave.BlockAlign, wave.BitRate, wave.DataSize });
             }
         }
     }

@@ -264,7 +264,8 @@ namespace BraviBex.Audio_Formats
                 {
                     id = ReadChunkId();
                     // chpos points at the size field, just after the id; the jumps below add 4 for
-                    // that field plus the declared chunk size to land on the next id.
+                    // that field plus the declared chunk size, and the pad byte after an odd size,
+                    // to land on the next id.
                     chpos = r_Src.BaseStream.Position;
 
                     if (id == "fmt ")
@@ -282,7 +283,7 @@ namespace BraviBex.Audio_Formats
                         // Repositioning from chpos makes the next read independent of how many
                         // fields ReadFormatChunk consumed. For example, with chpos 16 and a size
                         // of 16, the next id starts at 36.
-                        r_Src.BaseStream.Position = (chpos + formatChunk.ChunkSize3) + 4;
+                        r_Src.BaseStream.Position = (chpos + formatChunk.ChunkSize3 + formatChunk.ChunkSize3 % 2) + 4;
                     }
                     else if (id == "fact")
                     {
@@ -292,7 +293,7 @@ namespace BraviBex.Audio_Formats
                             break;
                         }
 
-                        r_Src.BaseStream.Position = (chpos + factChunk.ChunkSize2) + 4;
+                        r_Src.BaseStream.Position = (chpos + factChunk.ChunkSize2 + factChunk.ChunkSize2 % 2) + 4;
                     }
                     else if (id == "data")
                     {
@@ -304,7 +305,7 @@ namespace BraviBex.Audio_Formats
                             break;
                         }
 
-                        r_Src.BaseStream.Position = (chpos + dataChunk.ChunkSize4) + 4;
+                        r_Src.BaseStream.Position = (chpos + dataChunk.ChunkSize4 + dataChunk.ChunkSize4 % 2) + 4;
                     }
                     else if (id == "bext")
                     {
@@ -318,7 +319,7 @@ namespace BraviBex.Audio_Formats
                             break;
                         }
 
-                        r_Src.BaseStream.Position = (chpos + bextChunk.ChunkSize) + 4;
+                        r_Src.BaseStream.Position = (chpos + bextChunk.ChunkSize + bextChunk.ChunkSize % 2) + 4;
                     }
                     else if (id == "icrd")
                     {
