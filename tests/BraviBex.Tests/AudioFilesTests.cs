@@ -136,9 +136,17 @@ namespace BraviBex.Tests
 
                 WAVEFile bwf = new WAVEFile { Channels = 1, BitRate = 16, SampleRate = 48000, DataSize = 96000 };
                 bwf.SetHeader();
+                bwf.BWFTimeRefLow = 96000;
                 bwf.CreateDummy(files.Folder + "/bwf.wav");
                 AudioFile bwfDummy = Header(files.Folder + "/bwf.wav");
                 Assert.Equal(new[] { 2, 48000 }, new[] { bwfDummy.TypeId, (int)bwfDummy.SampleCount });
+                WAVEFile bwfRead = new WAVEFile("RIFF", "WAVE", (int)new FileInfo(files.Folder + "/bwf.wav").Length);
+                using (BinaryReader reader = new BinaryReader(File.OpenRead(files.Folder + "/bwf.wav")))
+                {
+                    reader.BaseStream.Position = 12;
+                    bwfRead.GetInfo(reader, 12);
+                }
+                Assert.Equal(96000, bwfRead.BWFTimeRefLow);
             }
         }
 

@@ -479,9 +479,9 @@ namespace BraviBex.Audio_Formats
             _chunkBytes = r_Src.ReadBytes(8);
             aHeader.Time = Encoding.UTF8.GetString(_chunkBytes);
 
-            // The high word is read before the low word.
-            aHeader.TimeRefHigh = r_Src.ReadInt32();
+            // The low word is read before the high word.
             aHeader.TimRefLow = r_Src.ReadInt32();
+            aHeader.TimeRefHigh = r_Src.ReadInt32();
             aHeader.SMPTE = r_Src.ReadBytes(63);
             aHeader.Reserved = r_Src.ReadBytes(189);
 
