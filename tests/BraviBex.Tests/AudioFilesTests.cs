@@ -180,7 +180,8 @@ namespace BraviBex.Tests
 
                 VideoFile avi = new VideoFile();
                 avi.GetHeader(files.Avi("clip.avi"));
-                Assert.Equal(new[] { 11, 320, 240, 3, 25 }, new[] { avi.TypeId, (int)avi.Width, (int)avi.Height, (int)avi.FrameCount, (int)avi.SampleRate });
+                Assert.Equal(new[] { 11, 320, 240, 3, 1 }, new[] { avi.TypeId, (int)avi.Width, (int)avi.Height, (int)avi.FrameCount, (int)avi.FrameRate });
+                Assert.Equal("clip", avi.FileBaseName);
             }
         }
     }

@@ -64,11 +64,7 @@ namespace BraviBex.Model
                     FileName = fileInf.Name;
                     FileDirectory = fileInf.Directory.FullName;
                     FileExt = fileInf.Extension.ToUpper();
-                    // The length taken off the name is the index of the first match of the
-                    // upper-cased extension plus one. A lower-case extension is not found, so
-                    // IndexOf returns -1 and the whole length is kept; an upper-case extension
-                    // found early in the name shortens the base name differently.
-                    FileBaseName = FileName.Substring(0,FileName.Length - FileName.IndexOf(FileExt) -1);
+                    FileBaseName = FileName.Substring(0,FileName.Length - FileExt.Length);
                     FilePath = fileInf.DirectoryName;
                     FileSize = fileInf.Length;
                     StatusId = (int)StatusType.New;
@@ -198,13 +194,14 @@ namespace BraviBex.Model
                                         tagt = System.Text.Encoding.UTF8.GetString(taigs).ToLower();
                                         // A "vids" stream header marks the file as video with
                                         // audio, and an audio stream found afterwards keeps TypeId
-                                        // 11 because VideoAudio is set.
-                                        if (tagt == "vids")
+                                        // 11 because VideoAudio is set. Every other stream is read
+                                        // as audio.
+                                        if (tagt != "vids")
                                         {
-                                            TypeId = 11;
-                                            FileType = "avi video";
-                                            MediaType = "video";
-                                            VideoAudio = true;
+                                            if (VideoAudio) TypeId = 11;
+                                            else TypeId = 21;
+                                            FileType = "avi audio";
+                                            MediaType = "audio";
                                             // hdrl.strl.strh
                                             taigs = reader.ReadBytes(4);
                                             reader.ReadInt32();
@@ -212,7 +209,7 @@ namespace BraviBex.Model
                                             reader.ReadInt32();
                                             int dwScale = reader.ReadInt32();
                                             int dwRate = reader.ReadInt32();
-                                            // get from video stream  hdrl.strl.strh.dwRate / hdrl.strl.strh.dwScale 
+                                            // get from audio stream  hdrl.strl.strh.dwRate / hdrl.strl.strh.dwScale 
                                             SampleRate = dwRate / dwScale;
                                             reader.ReadInt32();
                                             SampleCount = reader.ReadInt32();
@@ -221,16 +218,15 @@ namespace BraviBex.Model
                                             reader.ReadInt32();
                                             reader.ReadInt32();
                                             reader.ReadInt32();
-                                            // Its strf holds a picture format, not a wave format,
-                                            // and is stepped over from pos.
+                                            // Its strf is stepped over from pos.
                                             continue;
                                         }
                                         else
                                         {
-                                            if (VideoAudio) TypeId = 11;
-                                            else TypeId = 21;
-                                            FileType = "avi audio";
-                                            MediaType = "audio";
+                                            TypeId = 11;
+                                            FileType = "avi video";
+                                            MediaType = "video";
+                                            VideoAudio = true;
                                             // hdrl.strl.strh
                                             taigs = reader.ReadBytes(4);
                                             reader.ReadInt32();
@@ -272,7 +268,7 @@ namespace BraviBex.Model
                                             // header, which is expected to be strf.
                                             reader.BaseStream.Position = pos;
 
-                                            //get 4 bytes tag (audio tags = wav header)
+                                            //get 4 bytes tag (the picture format, stepped over)
                                             taigs = reader.ReadBytes(4);
                                             tagt = System.Text.Encoding.UTF8.GetString(taigs).ToLower();
                                             // get 4 bytes size
