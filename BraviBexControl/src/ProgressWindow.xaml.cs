@@ -166,6 +166,7 @@ namespace BraviBexControl
         public bool StartSilentConvert(String aSourceProjectPath, String aTargetProjectPath, int aTargetFormat)
         {
             this._isSilent = true;
+            this._isFinishedOk = true;
             this.btnDone.IsEnabled = false;
             this.btnCancel.IsEnabled = true;
             this.Show();
