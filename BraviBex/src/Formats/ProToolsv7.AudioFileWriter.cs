@@ -735,8 +735,8 @@ namespace BraviBex.Formats
                 // everything written after it.
                 endOffset = swFile.BaseStream.Position;
                 swFile.BaseStream.Position = startOffset;
-                // Convert.ToInt32 throws if the span exceeds int range, and the failure is only
-                // logged.
+                // Convert.ToInt32 throws if the span exceeds int range; the catch below logs the
+                // failure and hands it on to Save.
                 tInt32 = Convert.ToInt32(endOffset - startOffset - 4);
                 if (isMac) tInt32 = (System.Net.IPAddress.HostToNetworkOrder(tInt32));
                 swFile.Write(tInt32);
@@ -749,6 +749,7 @@ namespace BraviBex.Formats
             {
                 Fire_WriteLog(this, "Unable to write file header.", true);
                 Fire_WriteLog(this, ex.Message, true);
+                throw;
             }
         }
 

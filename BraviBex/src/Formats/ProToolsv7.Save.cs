@@ -21,9 +21,9 @@ namespace BraviBex.Formats
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool Save(string aFolder, string aFileName)
         {
-            // Failures inside the individual Write helpers are logged and caught there, so this
-            // outer catch only sees exceptions raised here, in the stream transform or while
-            // saving the file, and returns false for those.
+            // Failures inside the individual Write helpers are logged and caught there, except in
+            // WriteProject, which hands them on. This outer catch sees those and the exceptions
+            // raised here, in the stream transform or while saving the file, and returns false.
             try
             {
                 // Folder must be set before the writers run, because WriteFolderPaths builds the
