@@ -420,6 +420,7 @@ namespace BraviBex.Formats
                                 int x = LN.IndexOf("Track") + 6;
                                 string tNr = LN.Substring(x, LN.IndexOf("]") - x);
                                 Track t = FindTrackByNr(int.Parse(tNr));
+                                if (t == null) continue; // track containing the pan point
 
                                 while ((LN = _SR.ReadLine()) != null && LN != string.Empty)
                                 {
