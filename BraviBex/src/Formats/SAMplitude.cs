@@ -1388,7 +1388,7 @@ namespace BraviBex.Formats
                         // As in the video section, a clip without a file writes the previous LN as
                         // its source id.
                         if (c.File != null)
-                            LN = c.File.Nr.ToString();
+                            LN = (VideoFileList.Count + c.File.Nr).ToString();
 
                         LN = LN.PadLeft(8, ' ');
                         SB.Append(LN + " ^");
