@@ -1462,7 +1462,7 @@ namespace BraviBex.Formats
 
                             // Only the description is written, not the id, so jazz and equal power
                             // come back as the same curve type.
-                            LN = "" + MapIdToFadeDescription(c.FadeIn.Id) + "";
+                            LN = "\"" + MapIdToFadeDescription(c.FadeIn.Id) + "\"";
                             LN = LN.PadRight(34, ' ');
                             SB.Append(LN + " ");
                         }
@@ -1492,7 +1492,7 @@ namespace BraviBex.Formats
                             LN = LN.PadLeft(5, ' ');
                             SB.Append(LN + " ^");
 
-                            LN = "" + MapIdToFadeDescription(c.FadeOut.Id) + "";
+                            LN = "\"" + MapIdToFadeDescription(c.FadeOut.Id) + "\"";
                             LN = LN.PadRight(34, ' ');
                             SB.Append(LN + " ");
                         }
