@@ -383,7 +383,7 @@ namespace BraviBex.Formats
                                             }
 
                                              // get volume value
-                                            if (Double.TryParse(Wl[1], out dd))
+                                            if (Double.TryParse(Wl[1], NumberStyles.Float, Usc, out dd))
                                             {
                                                 // MaxVolGain keeps the largest converted volume seen
                                                 // over all tracks.
@@ -400,7 +400,7 @@ namespace BraviBex.Formats
                                                 else
                                                     WS = Wl[1];
 
-                                                if (Double.TryParse(WS, out dd))
+                                                if (Double.TryParse(WS, NumberStyles.Float, Usc, out dd))
                                                 {
                                                     vp.Value = AudioCalculations.GetGainFc(dd);
                                                     if (vp.Value > base.MaxVolGain) base.MaxVolGain = vp.Value;
