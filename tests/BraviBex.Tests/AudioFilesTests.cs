@@ -147,6 +147,8 @@ namespace BraviBex.Tests
                     bwfRead.GetInfo(reader, 12);
                 }
                 Assert.Equal(96000, bwfRead.BWFTimeRefLow);
+                Assert.Equal(1, bwfRead.BWFVersion);
+                Assert.Equal(new byte[64], bwfRead.BWFSMPTE);
             }
         }
 

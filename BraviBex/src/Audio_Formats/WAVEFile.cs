@@ -439,6 +439,7 @@ namespace BraviBex.Audio_Formats
                     BWFTime = bextChunk.Time;
                     BWFTimeRefHig = bextChunk.TimeRefHigh;
                     BWFTimeRefLow = bextChunk.TimRefLow;
+                    BWFVersion = bextChunk.Version;
                     BWFSMPTE = bextChunk.SMPTE;
                 }
             }
@@ -460,7 +461,7 @@ namespace BraviBex.Audio_Formats
             aHeader.ChunkSize = r_Src.ReadUInt32();
 
             // Field widths in bytes are 64, 192, 32, 32, 10, 8, then two 4-byte time references,
-            // 63 and 189. The total is 602 bytes after the size.
+            // a 2-byte version, 64 and 190. The total is 602 bytes after the size.
             byte[] _chunkBytes = r_Src.ReadBytes(64);
             aHeader.Description1 = Encoding.UTF8.GetString(_chunkBytes);
 
@@ -482,8 +483,9 @@ namespace BraviBex.Audio_Formats
             // The low word is read before the high word.
             aHeader.TimRefLow = r_Src.ReadInt32();
             aHeader.TimeRefHigh = r_Src.ReadInt32();
-            aHeader.SMPTE = r_Src.ReadBytes(63);
-            aHeader.Reserved = r_Src.ReadBytes(189);
+            aHeader.Version = r_Src.ReadUInt16();
+            aHeader.SMPTE = r_Src.ReadBytes(64);
+            aHeader.Reserved = r_Src.ReadBytes(190);
 
             return aHeader;
         }
