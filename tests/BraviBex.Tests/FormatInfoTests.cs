@@ -77,6 +77,14 @@ namespace BraviBex.Tests
                 reader.BaseStream.Position = 12;
                 wave.GetInfo(reader, 12);
                 Assert.Equal(new long[] { 1, 44100, 1, 8, 19 }, new long[] { wave.Channels, wave.SampleRate, wave.BlockAlign, wave.BitRate, wave.DataSize });
+
+                // Text tags inside a LIST INFO chunk after the data.
+                bytes.AddRange(System.Text.Encoding.ASCII.GetBytes("LIST\x0e\0\0\0INFOICRD\x02\0\0\0ab"));
+                wave = new WAVEFile("RIFF", "WAVE", bytes.Count);
+                reader = new BinaryReader(new MemoryStream(bytes.ToArray()));
+                reader.BaseStream.Position = 12;
+                wave.GetInfo(reader, 12);
+                Assert.Equal("ab", wave.ListComments);
             }
         }
     }

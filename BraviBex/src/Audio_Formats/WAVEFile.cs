@@ -389,11 +389,16 @@ namespace BraviBex.Audio_Formats
                         byte[] _unit = aReader.ReadBytes(textLength);
                         ListSoftware = Encoding.UTF8.GetString(_unit);
                     }
+                    else if (id == "list")
+                    {
+                        // A "list" wrapper is entered: its size and its type (such as "INFO") are
+                        // read, and the chunks inside it, such as the text tags above, follow.
+                        r_Src.ReadUInt32();
+                        ReadChunkId();
+                    }
                     else
                     {
-                        // Unknown chunks, including a "list" wrapper, are stepped over by their
-                        // size. A "list" wrapper uses its 4-byte size and nothing else, so the
-                        // text tags inside it are reached only when they appear at top level.
+                        // Unknown chunks are stepped over by their size.
                         SkipChunk();
                     }
                 }
