@@ -1186,9 +1186,9 @@ namespace BraviBex.Audio_Formats
                         broadcastInfo.origination_date = aTargetAudio.BWFDate.ToCharArray();
                         broadcastInfo.origination_time = aTargetAudio.BWFTime.ToCharArray();
                         
-                        // Writes the generated broadcast information back into the source file,
-                        // not only the target.
-                        libSndfile.SetBroadCastInformation(aSourceAudio.FilePath, broadcastInfo);
+                        // The generated broadcast information goes to the target only; the
+                        // user's source file is left as it is.
+                        libSndfile.SetBroadCastInformation(aTargetAudio.FilePath, broadcastInfo);
                     }
 
                     //copy new information into header ALWAYS
