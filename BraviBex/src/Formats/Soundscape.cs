@@ -1113,10 +1113,9 @@ namespace BraviBex.Formats {
 
                 //  Volume- en panpunten aan de tracks toevoegen
                 foreach (AutomationPoint tmpCt in this.automationPoints) {
-                    // Assumes every automation track number has a track. If it has none,
-                    // FindTrackByNr returns nothing and the exception goes to the catch below, so
-                    // Load returns false.
+                    // Points for a track number that has no track are dropped.
                     Model.Track tmpMC = this.FindTrackByNr(tmpCt.TrackNr);
+                    if (tmpMC == null) continue;
                     if(tmpCt.MixType == 1) {
                         BraviBex.Model.VolumePoint tmpVP = new VolumePoint();
                         tmpVP.MixType = tmpCt.MixType;
@@ -1361,7 +1360,7 @@ namespace BraviBex.Formats {
                 char[] tmpe;
                 System.IO.FileInfo fileInfo = new System.IO.FileInfo(aFileName);
                 BinaryReader reader = new BinaryReader(fileInfo.Open(FileMode.Open, FileAccess.Read, FileShare.Read));
-                tmpe = Encoding.UTF8.GetChars(reader.ReadBytes(4));
+                tmpe = Encoding.UTF8.GetChars(reader.ReadBytes(8));
                 sscid = new String(tmpe);
                 if (sscid.ToUpper().IndexOf("INFO") > -1)
                 {
@@ -2296,7 +2295,6 @@ namespace BraviBex.Formats {
             // WriteSSCTrack writes after the audio stamps.
             int tmpNr = (AudioFileCount - 1) + this.generatedFiles.Count;
 
-            // This part is filled in here but never added to sortedParts.
             SortedPart part = new SortedPart();
             part.SortIndex = Convert.ToInt16(this.sortedParts.Count);
             part.TimeSamples = 0;
@@ -2329,6 +2327,7 @@ namespace BraviBex.Formats {
 
             int tmpLen = WriteAutomationFile(folder2, folder, aTrack, entry, withVolPoints, withPanPoints);
             part.Part.DurationSamples = tmpLen;
+            this.sortedParts.Add(part);
         }
 
         /// <summary>
@@ -2697,8 +2696,8 @@ namespace BraviBex.Formats {
 
         /// <summary>
         /// Writes the volume and pan curves of one track in the layout LoadAutomationFile reads. It
-        /// returns one more than the last point position as the length, and returns 0 if writing
-        /// fails, since errors are ignored here.
+        /// returns one more than the last point position as the length, and throws if writing
+        /// fails, so Save returns false.
         /// </summary>
         private int WriteAutomationFile(string aFilePath, string aName, Track aTrack, GeneratedFileEntry aEntry, bool withVolumePoints, bool withPanPoints) {
             //  Schrijft het bestand met volume- en panpunten weg
@@ -2841,8 +2840,8 @@ namespace BraviBex.Formats {
                     tmpInt = 0;
                     writer.Write(tmpInt);
 
-                    if (volumeIndex == impr) text = "PT0C-0x20_low_Equalizer";
-                    else if (panIndex == impr) text = "PT0C-0x20_high_Equalizer";
+                    if (volumeIndex == impr) text = "PT0C-0x20_START";
+                    else if (panIndex == impr) text = "PT0C-0x20_STOP";
                     else text = string.Empty;
                     text = text.PadRight(64, '\0');
                     writer.Write(text.ToCharArray());
@@ -2917,11 +2916,13 @@ namespace BraviBex.Formats {
 
                 if (File.Exists(this.Folder + Path.DirectorySeparatorChar + aFilePath)) File.Delete(this.Folder + Path.DirectorySeparatorChar + aFilePath);
 
+                Directory.CreateDirectory(Path.GetDirectoryName(aFilePath));
                 output = System.IO.File.Create(aFilePath);
                 mem_stream.WriteTo(output);
 
             }
             catch (Exception) {
+                throw;
             }
             finally {
                 if (mem_stream != null) mem_stream.Close();
