@@ -2641,7 +2641,7 @@ namespace BraviBex.Formats {
                 if (this.SessionStart > 0 && this.SampleRate > 0) {
                     // Stored in samples. For example, a 2000 ms start at 48000 Hz gives 96000, the
                     // inverse of the Load calculation.
-                    tmpInt = (int)Math.Round((this.SessionStart / 1000L) * this.SampleRate);
+                    tmpInt = (int)Math.Round((this.SessionStart / 1000.0) * this.SampleRate);
                 } else {     
                     tmpInt = 0;
                 }
