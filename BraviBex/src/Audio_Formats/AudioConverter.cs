@@ -1185,6 +1185,10 @@ namespace BraviBex.Audio_Formats
                         broadcastInfo.originator_reference = aTargetAudio.BWFOriginatorReference.ToCharArray();
                         broadcastInfo.origination_date = aTargetAudio.BWFDate.ToCharArray();
                         broadcastInfo.origination_time = aTargetAudio.BWFTime.ToCharArray();
+                        
+                        // The generated broadcast information goes to the target only; the
+                        // user's source file is left as it is.
+                        libSndfile.SetBroadCastInformation(aTargetAudio.FilePath, broadcastInfo);
                     }
 
                     //copy new information into header ALWAYS
