@@ -2921,6 +2921,9 @@ namespace BraviBex.Formats {
                 mem_stream.WriteTo(output);
 
             }
+            catch (Exception) {
+                throw;
+            }
             finally {
                 if (mem_stream != null) mem_stream.Close();
                 if (writer != null) writer.Close();
